@@ -1,0 +1,156 @@
+using System;
+using System.IO;
+
+namespace App.Media {
+    /// <summary>
+    /// Wraps a Stream for device file access. Every operation catches all exceptions and reports
+    /// failure as false, -1 or null instead of throwing.
+    /// </summary>
+    public sealed class AfcFileStream2 : AfcFileStream {
+
+        private Stream stream;
+        private bool leaveOpen;
+
+        public System.IO.Stream InnerStream {
+            get {
+                return this.stream;
+            }
+        }
+
+        public override bool IsClosed {
+            get {
+                return this.closed;
+            }
+        }
+
+        public override System.IO.Stream GetUnderlyingStream() {
+            return this.stream;
+        }
+
+        /// <summary>
+        /// Returns -1 when the call throws, so -1 means "unknown" rather than a real length.
+        /// </summary>
+        public override long GetLength() {
+            try {
+                return StreamLengthReader.Call(this.stream);
+            }
+            catch {
+                return -1;
+            }
+        }
+
+        /// <summary>
+        /// Returns false both when SharedHolder80 rejects the stream and when seeking throws.
+        /// </summary>
+        public override bool SeekTo(long offset, System.IO.SeekOrigin origin) {
+            try {
+                if (SharedHolder80.Call(this.stream)) {
+                    StreamSeeker.Call(this.stream, offset, origin);
+                    return true;
+                }
+                return false;
+            }
+            catch {
+                return false;
+            }
+        }
+
+        public override bool SetSize(ulong size) {
+            try {
+                Singleton29.Call(this.stream, (long)size);
+                return true;
+            }
+            catch {
+                return false;
+            }
+        }
+
+        public override long GetPathHash() {
+            try {
+                return Singleton62.Call(this.stream);
+            }
+            catch {
+                return -1;
+            }
+        }
+
+        /// <summary>
+        /// The seek is skipped when offset equals the value from GetLength. A single read is made,
+        /// so data may hold fewer than count bytes; a count of 0 gives an empty array.
+        /// </summary>
+        public override bool ReadAt(long offset, uint count, out byte[] data) {
+            try {
+                // Allocating count bytes can fail for large counts; the catch then returns false
+                // with data null.
+                byte[] buffer = new byte[count];
+                if ((((this.GetLength() != offset) 
+                                && (this.SeekTo(offset, System.IO.SeekOrigin.Begin) == false)))) {
+                    data = null;
+                    return false;
+                }
+                System.Int32 bytesRead = Singleton87.Call(this.stream, buffer, 0, buffer.Length);
+                data = new byte[bytesRead];
+                System.Array.Copy(buffer, data, bytesRead);
+                return true;
+            }
+            catch {
+                data = null;
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Uses the same seek rule as ReadAt: no seek when offset equals the value from GetLength.
+        /// </summary>
+        public override bool WriteAt(byte[] data, long offset, uint count) {
+            try {
+                if ((((this.GetLength() != offset)
+                            && (this.SeekTo(offset, System.IO.SeekOrigin.Begin) == false)))) {
+                    return false;
+                }
+                SharedHolder150.Call(this.stream, data, 0, (int)count);
+                return true;
+            }
+            catch {
+                return false;
+            }
+        }
+
+        public override bool SupportsSeeking() {
+            try {
+                StreamFlusher.Call(this.stream);
+                return true;
+            }
+            catch {
+                return false;
+            }
+        }
+
+        public override bool Lock(bool blocking = true) {
+            return false;
+        }
+
+        public override bool Unlock() {
+            return false;
+        }
+
+        /// <summary>
+        /// closed is set before the leaveOpen check, so a second call always returns early, whether
+        /// or not the inner stream was handed to InstanceHolder024.
+        /// </summary>
+        internal override void ReleaseHandle() {
+            if (this.closed) {
+                return;
+            }
+            try {
+                this.closed = true;
+                if (this.leaveOpen) {
+                    return;
+                }
+                InstanceHolder024.Call(this.stream);
+            }
+            catch {
+            }
+        }
+    }
+}

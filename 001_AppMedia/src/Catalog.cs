@@ -1,0 +1,339 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.Linq;
+
+namespace App.Media
+{
+    /// <summary>
+    /// Loads four record tables once through Load, then serves per-item views built from them; the
+    /// dictionaries are not refreshed after Create.
+    /// </summary>
+    internal sealed class Catalog : IRecordIndex
+
+    {
+        private SqliteDatabase database;
+
+        private Dictionary<long, ItemRecord3> items = new Dictionary<long, ItemRecord3>();
+
+        private Dictionary<long, BatchRecord> batches = new Dictionary<long, BatchRecord>();
+
+        private Dictionary<long, ExtendedRecord> extendedRecords = new Dictionary<long, ExtendedRecord>();
+
+        private Dictionary<long, TimedRecord> timedRecords = new Dictionary<long, TimedRecord>();
+
+        private Catalog(SqliteDatabase database)
+        {
+            this.database = database;
+        }
+
+        /// <summary>
+        /// Returns null when the path is null or loading fails; otherwise a fully loaded catalog.
+        /// </summary>
+        internal static Catalog Create(string databasePath)
+        {
+            if (databasePath != null)
+            {
+                Catalog catalog = new Catalog(new SqliteDatabase(databasePath));
+                if (!catalog.Load())
+                {
+                    catalog = null;
+                }
+
+                return catalog;
+            }
+
+            return null;
+        }
+
+        private bool Load()
+        {
+            bool result = false;
+            // A null connection also makes Load return false without touching the dictionaries.
+            System.Data.Common.DbConnection dbConnection = database.OpenConnection();
+            if (dbConnection != null)
+            {
+                // All four tables are read inside one transaction so that they reflect the same
+                // database state; the transaction is committed even though nothing is written.
+                System.Data.Common.DbTransaction dbTransaction = dbConnection.BeginTransaction();
+                try
+                {
+                    items = ItemRecord3.LoadItems(database, dbConnection, dbTransaction);
+                    batches = BatchRecord.LoadBatches(database, dbConnection, dbTransaction);
+                    extendedRecords = ExtendedRecord.LoadExtendedRecords(database, dbConnection, dbTransaction);
+                    timedRecords = TimedRecord.LoadTimedRecords(database, dbConnection, dbTransaction);
+                    dbTransaction.Commit();
+                    result = true;
+                }
+                catch 
+                {
+                    dbTransaction.Rollback();
+                }
+                finally
+                {
+                    if (dbTransaction != null)
+                    {
+                        dbTransaction.Dispose();
+                    }
+                }
+
+                dbConnection.Close();
+            }
+
+            return result;
+        }
+
+        Dictionary<long, ISnapshotInfo> IRecordIndex.GetRecordMap()
+        {
+            Dictionary<long, ISnapshotInfo> dictionary = new Dictionary<long, ISnapshotInfo>();
+            List<ItemRecord3> list = new List<ItemRecord3>(items.Values);
+            int num = 0;
+            while (num < list.Count)
+            {
+                long? version = list[num].Version;
+                // A null Version compares unequal to 257, so items without a Version are included.
+                bool flag = version != 257L;
+                if (flag)
+                {
+                    // Add throws ArgumentException if two loaded items share the same Id.
+                    dictionary.Add(list[num].Id, new Catalog.ItemView(this, list[num]));
+                }
+
+                num++;
+            }
+
+            return dictionary;
+        }
+
+        /// <summary>
+        /// Each view scans all batches and timed records of its owner in the constructor, so
+        /// building N views costs N full scans.
+        /// </summary>
+        private sealed class ItemView : ISnapshotInfo
+        {
+            private static List<long> excludedTagIds;
+
+            private Catalog owner;
+
+            private ItemRecord3 item;
+
+            private Dictionary<long, BatchRecord> batchesByCheckpoint;
+
+            private Dictionary<long, ExtendedRecord> extendedById;
+
+            public ItemView(Catalog owner, ItemRecord3 item)
+            {
+                this.owner = owner;
+                this.item = item;
+                InitBatches();
+                InitExtended();
+            }
+
+            static ItemView()
+            {
+                List<long> list = new List<long>();
+                list.Add(1501L);
+                list.Add(1503L);
+                list.Add(1552L);
+                list.Add(1600L);
+                list.Add(1601L);
+                list.Add(1602L);
+                list.Add(3571L);
+                list.Add(3572L);
+                list.Add(3573L);
+                excludedTagIds = list;
+            }
+
+            private void InitBatches()
+            {
+                List<BatchRecord> list = new List<BatchRecord>(owner.batches.Values);
+                List<BatchRecord> list2 = list.FindAll(new Predicate<BatchRecord>(IsBatchOfItem));
+                Dictionary<long, BatchRecord> dictionary = new Dictionary<long, BatchRecord>();
+                int num = 0;
+                while (num < list2.Count)
+                {
+                    BatchRecord batch = list2[num];
+                    long? num2 = batch.Checkpoint;
+                    if (num2.HasValue)
+                    {
+                        // Batches without a Checkpoint are skipped; two batches of one item with
+                        // the same Checkpoint make Add throw.
+                        dictionary.Add(batch.Checkpoint.Value, batch);
+                    }
+
+                    num++;
+                }
+
+                batchesByCheckpoint = dictionary;
+            }
+
+            private void InitExtended()
+            {
+                ExtendedRecord extended;
+                List<TimedRecord> list = new List<TimedRecord>(owner.timedRecords.Values);
+                List<TimedRecord> list2 = list.FindAll(new Predicate<TimedRecord>(IsTimedOfItem));
+                Dictionary<long, ExtendedRecord> dictionary = new Dictionary<long, ExtendedRecord>();
+                int num = 0;
+                while (num < list2.Count)
+                {
+                    long? num2 = list2[num].Created;
+                    // Created is used as the key into extendedRecords; timed records with no
+                    // Created, or no matching record, contribute nothing.
+                    if (num2.HasValue && owner.extendedRecords.TryGetValue(list2[num].Created.Value, out extended))
+                    {
+                        // Add throws if two timed records of this item lead to extended records
+                        // with the same RecordId.
+                        dictionary.Add(extended.RecordId, extended);
+                    }
+
+                    num++;
+                }
+
+                extendedById = dictionary;
+            }
+
+            public long GetSize()
+            {
+                return item.Id;
+            }
+
+            public string GetPath()
+            {
+                string result;
+                // Yields a path only when Title is non-null and Code is non-empty; an empty Title
+                // is still accepted.
+                if (item.Title != null && !string.IsNullOrEmpty(item.Code))
+                {
+                    result = string.Concat(item.Title, StringTable.c689cd193d76f18b7673891947ca083a0(6595), item.Code);
+                }
+                else
+                {
+                    result = null;
+                }
+
+                return result;
+            }
+
+            public string GetName()
+            {
+                // Concat treats a null Name as empty, so the result is never null.
+                string result = string.Concat(item.Name, StringTable.c689cd193d76f18b7673891947ca083a0(17207), item.Id);
+                return result;
+            }
+
+            public long GetOffset()
+            {
+                BatchRecord batch;
+                long result;
+                if (batchesByCheckpoint.TryGetValue(3L, out batch) && batch != null)
+                {
+                    // Only a boxed long yields a value here; a boxed int, a double or null all
+                    // fall through to 0.
+                    long? num = batch.Payload as long?;
+                    bool flag = num.HasValue;
+                    if (flag)
+                    {
+                        result = num.Value;
+                        return result;
+                    }
+                }
+
+                result = 0L;
+                return result;
+            }
+
+            public DateTime GetTimestamp()
+            {
+                // Stored values are seconds from 2001-01-01, for example 86400 gives 2001-01-02;
+                // Ratio wins over Weight, and with neither the base date itself is returned.
+                DateTime result = new DateTime(2001, 1, 1);
+                double? num = item.Ratio;
+                if (num.HasValue)
+                {
+                    result = result.AddSeconds(item.Ratio.Value);
+                }
+                else
+                {
+                    double? num2 = item.Weight;
+                    if (num2.HasValue)
+                    {
+                        result = result.AddSeconds(item.Weight.Value);
+                    }
+                }
+
+                return result;
+            }
+
+            public List<string> GetTags()
+            {
+                List<string> list = new List<string>();
+                // Tag order follows dictionary enumeration, not any sort.
+                List<ExtendedRecord> list2 = new List<ExtendedRecord>(extendedById.Values);
+                int num = 0;
+                while (num < list2.Count)
+                {
+                    ExtendedRecord extended = list2[num];
+                    if (extended != null)
+                    {
+                        long? num2 = extended.StartTicks;
+                        // Records with a null StartTicks are kept, using their Title, which may
+                        // itself be null.
+                        if (!num2.HasValue || !excludedTagIds.Contains(extended.StartTicks.Value))
+                        {
+                            string value = extended.Title;
+                            num2 = extended.StartTicks;
+                            if (num2.HasValue)
+                            {
+                                bool flag = extended.StartTicks.Value == 1000L;
+                                if (flag)
+                                {
+                                    value = StringTable.c689cd193d76f18b7673891947ca083a0(17210);
+                                }
+                                else
+                                {
+                                    flag = extended.StartTicks.Value == 1500L;
+                                    if (flag)
+                                    {
+                                        value = StringTable.c689cd193d76f18b7673891947ca083a0(17233);
+                                    }
+                                }
+                            }
+
+                            list.Add(value);
+                        }
+                    }
+
+                    num++;
+                }
+
+                return list;
+            }
+
+            private bool IsBatchOfItem(BatchRecord batch)
+            {
+                long? num = batch.Revision;
+                long num2 = item.Id;
+                // The HasValue check keeps a null Revision, which GetValueOrDefault turns into 0,
+                // from matching an item whose Id is 0.
+                if (num.GetValueOrDefault() == num2)
+                {
+                    return num.HasValue;
+                }
+
+                return false;
+            }
+
+            private bool IsTimedOfItem(TimedRecord timed)
+            {
+                long? num = timed.Updated;
+                long num2 = item.Id;
+                if (num.GetValueOrDefault() == num2)
+                {
+                    return num.HasValue;
+                }
+
+                return false;
+            }
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using System.IO;
+
+using TagLib;
+
+namespace App.Media {
+    sealed class ConnectionFactory {
+        string dataSource;
+        internal ConnectionFactory(string dataSource) {
+            this.dataSource = dataSource;
+        }
+        /// <summary>
+        /// Any failure while creating or opening the connection yields null instead of an
+        /// exception, so callers must check the result.
+        /// </summary>
+        internal System.Data.Common.DbConnection OpenConnection() {
+            System.Data.SQLite.SQLiteConnection connection;
+            try {
+                connection = DefaultHolder28.Create(Shared42.Create(StringTable.Get(9518), dataSource));
+                ConnectionOpener.Invoke(connection);
+            } catch {
+                connection = null;
+            }
+            return connection;
+        }
+
+        /// <summary>
+        /// Both arguments are cast to the SQLite types, so they must come from that provider; a
+        /// null transaction still passes the cast.
+        /// </summary>
+        internal System.Data.Common.DbCommand CreateCommand(string sql, System.Data.Common.DbConnection connection, System.Data.Common.DbTransaction transaction = null) {
+            System.Data.SQLite.SQLiteCommand command = SingletonHolder116.Create(sql, (System.Data.SQLite.SQLiteConnection)connection, (System.Data.SQLite.SQLiteTransaction)transaction);
+            return command;
+        }
+    }
+}

@@ -1,0 +1,295 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Windows.Threading;
+
+namespace App.Media {
+
+
+    // AMDeviceConnect, AMDeviceDisconnect, AMDeviceIsPaired, AMDevicePair, AMDeviceValidatePairing, AMDeviceStartSession, AMDeviceStopSession, AMDeviceGetInterfaceType, AMDeviceCopyValue, AMDeviceSetValue, AMDeviceLookupApplications, AMDeviceCreateWakeupToken, AMDeviceWakeupUsingToken, AMSInitialize
+
+    public sealed partial class DeviceInfo {
+        private Dispatcher uiDispatcher;
+        private bool connected;
+        private bool shutdownComplete;
+        private NotificationProxy primarySession;
+        private NotificationProxy secondarySession;
+        private int openCount;
+        private AfcFileStream primaryLock;
+        private AfcFileStream secondaryLock;
+        private ActionDelegate invalidated;
+        private ActionDelegate updated;
+        private ActionDelegate deviceStateChanged;
+
+        private Dictionary<string, AppInfo> appCache;
+
+        private AppEventHandler<DeviceInfo, AppInfo> Settings;
+        private AppEventHandler<DeviceInfo, AppInfo> uninstalledHandler;
+        private SyncSession notifier;
+        private bool? cachedState;
+        private Action<Exception> errorHandler;
+        private int cachedNumber;
+
+        private string cachedProperty00;
+        private string cachedProperty01;
+        private string cachedProperty02;
+        private string cachedProperty03;
+        private string cachedProperty04;
+        private string cachedProperty05;
+        private string cachedProperty06;
+        private string cachedProperty07;
+        private string cachedProperty08;
+        private string cachedProperty09;
+        private string cachedProperty10;
+        private string cachedProperty11;
+        private string cachedProperty12;
+        private string cachedProperty13;
+        private string cachedProperty14;
+        private string cachedProperty15;
+        private string cachedProperty16;
+        private string cachedProperty17;
+        private string cachedProperty18;
+        private string cachedProperty19;
+        private string cachedProperty20;
+        private string cachedProperty21;
+        private string cachedProperty22;
+        private string cachedProperty23;
+        private string cachedProperty24;
+        private string cachedProperty25;
+        private string cachedProperty26;
+        private string cachedProperty27;
+        private string cachedProperty28;
+        private string cachedProperty29;
+        private string cachedProperty30;
+        private string cachedProperty31;
+        private string cachedProperty32;
+        private string cachedProperty33;
+        private string cachedProperty34;
+        private WelteVio.DeviceModelType modelType;
+        private string deviceValue00;
+        private string deviceValue01;
+        private string deviceValue02;
+        private string deviceValue03;
+        private string deviceValue04;
+        private string deviceValue05;
+        private string deviceValue06;
+        private string deviceValue07;
+        private string deviceValue08;
+        private string deviceValue09;
+        private string deviceValue10;
+        private string deviceValue11;
+        private string deviceValue12;
+        private string deviceValue13;
+        private string deviceValue14;
+        private string deviceValue15;
+        private string deviceValue16;
+        private string deviceValue17;
+        private string deviceValue18;
+        private string deviceValue19;
+        private string deviceValue20;
+        private string cachedSerial;
+
+        // iTunesMobileDevice
+        [DllImport("iTunesMobileDevice.dll", CallingConvention = CallingConvention.Cdecl)]
+        private static extern int AMDeviceConnect(DeviceHandle device);
+
+        [DllImport("iTunesMobileDevice.dll", CallingConvention = CallingConvention.Cdecl)]
+        private static extern int AMDeviceDisconnect(DeviceHandle device);
+
+        /// <summary>
+        /// A bool return is marshalled as a 4-byte Win32 BOOL by default.
+        /// </summary>
+        [DllImport("iTunesMobileDevice.dll", CallingConvention = CallingConvention.Cdecl)]
+        private static extern bool AMDeviceIsPaired(DeviceHandle device);
+
+        [DllImport("iTunesMobileDevice.dll", CallingConvention = CallingConvention.Cdecl)]
+        private static extern int AMDevicePair(DeviceHandle device);
+
+        [DllImport("iTunesMobileDevice.dll", CallingConvention = CallingConvention.Cdecl)]
+        private static extern int AMDeviceValidatePairing(DeviceHandle device);
+
+        [DllImport("iTunesMobileDevice.dll", CallingConvention = CallingConvention.Cdecl)]
+        private static extern int AMDeviceStartSession(DeviceHandle device);
+
+        [DllImport("iTunesMobileDevice.dll", CallingConvention = CallingConvention.Cdecl)]
+        private static extern int AMDeviceStopSession(DeviceHandle device);
+
+        [DllImport("iTunesMobileDevice.dll", CallingConvention = CallingConvention.Cdecl)]
+        private static extern DeviceState AMDeviceGetInterfaceType(DeviceHandle device);
+
+        /// <summary>
+        /// Domain and key are passed as raw pointers. The result is an unmanaged pointer that
+        /// callers must interpret themselves.
+        /// </summary>
+        [DllImport("iTunesMobileDevice.dll",
+            EntryPoint = "AMDeviceCopyValue", CallingConvention = CallingConvention.Cdecl)]
+        private static extern IntPtr AMDeviceCopyValue(DeviceHandle device, IntPtr domain, IntPtr key);
+
+        [DllImport("iTunesMobileDevice.dll",
+            EntryPoint = "AMDeviceSetValue", CallingConvention = CallingConvention.Cdecl)]
+        private static extern int AMDeviceSetValue(DeviceHandle device, IntPtr domain, IntPtr key, IntPtr value);
+
+        [DllImport("iTunesMobileDevice.dll",
+            EntryPoint = "AMDeviceLookupApplications", CallingConvention = CallingConvention.Cdecl)]
+        private static extern int AMDeviceLookupApplications(DeviceHandle device, IntPtr dict, out IntPtr result);
+
+        /// <summary>
+        /// The token comes back through an out pointer and is later passed to
+        /// AMDeviceWakeupUsingToken.
+        /// </summary>
+        [DllImport("iTunesMobileDevice.dll", CallingConvention = CallingConvention.Cdecl)]
+        private static extern int AMDeviceCreateWakeupToken(DeviceHandle device, int mode, out IntPtr wakeupToken);
+
+        [DllImport("iTunesMobileDevice.dll", CallingConvention = CallingConvention.Cdecl)]
+        private static extern int AMDeviceWakeupUsingToken(IntPtr wakeupToken, double timeout);
+
+        [DllImport("iTunesMobileDevice.dll", CallingConvention = CallingConvention.Cdecl)]
+        private static extern int AMSInitialize(DeviceHandle device);
+
+        private DeviceHandle device = new DeviceHandle();
+        private DeviceHandle fallbackDevice = new DeviceHandle();
+        private string label = DeviceDefaults.Label;
+        /// <summary>
+        /// These nullable flags start as null, which means no value has been stored yet.
+        /// </summary>
+        private bool? cachedFlag0 = null;
+        private bool? cachedFlag1 = null;
+        private bool? cachedFlag2 = null;
+        private bool? cachedFlag3 = null;
+        private bool legacyMode = true;
+        /// <summary>
+        /// Both maps are keyed by string and hold AfcClient instances. They start empty for each
+        /// device.
+        /// </summary>
+        private Dictionary<string, AfcClient> pendingCalls = new Dictionary<string, AfcClient>();
+        private Dictionary<string, AfcClient> completedCalls = new Dictionary<string, AfcClient>();
+        /// <summary>
+        /// A weak reference does not keep its target alive, so Target can become null at any time.
+        /// </summary>
+        private WeakReference connectionReference = new WeakReference(null);
+
+        /// <summary>
+        /// The device is attached before the worker thread starts, and the constructor returns only
+        /// after that thread has signalled.
+        /// </summary>
+        private DeviceInfo(DeviceHandle deviceHandle) {
+            this.notifier = new SyncSession(this);
+            AttachDevice(deviceHandle);
+            StartWorkerThread();
+        }
+
+        private void StartWorkerThread() {
+            Thread thread;
+
+            // The waiter carries the owner and the signal into the thread procedure, so the new
+            // thread can report back to this instance.
+            var waiter = new DispatcherWaiter();
+            waiter.owner = this;
+            waiter.signal = new ManualResetEvent(false);
+            thread = new Thread(new ThreadStart(waiter.RunOnDispatcher));
+            // A background thread does not keep the process alive at exit.
+            thread.IsBackground = true;
+            thread.Name = StringTable.Get(1);
+            thread.Start();
+
+            // Waits with no timeout, so construction blocks until the worker sets the signal.
+            bool started = waiter.signal.WaitOne();
+        }
+
+        /// <summary>
+        /// Runs a delegate on the device dispatcher thread and returns its result. Once
+        /// shutdownComplete is set it returns null without running anything. If the dispatcher is
+        /// missing or shutting down it throws instead.
+        /// </summary>
+        public object Invoke(Delegate method, params object[] args) {
+            if (shutdownComplete)
+                return null;
+
+            if (uiDispatcher == null || uiDispatcher.HasShutdownStarted || uiDispatcher.HasShutdownFinished)
+                throw new InvalidOperationException(StringTable.Get(46));
+
+            // On the dispatcher thread itself the delegate is called directly rather than queued.
+            if (uiDispatcher.CheckAccess()) {
+                if (method == null)
+                    return null;
+                // Empty or null args become an empty array, so a parameterless delegate is called
+                // with no arguments.
+                if (args == null || args.Length == 0)
+                    return method.DynamicInvoke(new object[0]);
+                return method.DynamicInvoke(args);
+            }
+
+            // From another thread the call blocks until the dispatcher has run the delegate at
+            // Normal priority.
+            if (args == null || args.Length == 0)
+                return uiDispatcher.Invoke(DispatcherPriority.Normal, method);
+
+            if (args.Length == 1)
+                return uiDispatcher.Invoke(DispatcherPriority.Normal, method, args[0]);
+
+            // This Dispatcher.Invoke overload takes the first argument separately and the rest as
+            // an array. For args {a, b, c}, args[0] is a and rest is {b, c}.
+            object[] rest = new object[args.Length - 1];
+            Array.Copy(args, 1, rest, 0, rest.Length);
+            return uiDispatcher.Invoke(DispatcherPriority.Normal, method, args[0], rest);
+        }
+
+        /// <summary>
+        /// The typed overloads below pack their arguments into an array for Invoke and cast the
+        /// result back. InvokeVoid discards the result.
+        /// </summary>
+        public void InvokeVoid(ActionDelegate method) {
+            object result = Invoke((Delegate)method, new object[0]);
+        }
+
+        public void Invoke<TArg>(Action<TArg> method, TArg arg) {
+            object result = Invoke((Delegate)method, new object[] { arg });
+        }
+
+        public TResult InvokeFunc<TResult>(ResultCallback<TResult> method) {
+            return (TResult)Invoke((Delegate)method, new object[0]);
+        }
+
+        public TResult Invoke<TResult, TArg>(DelegateThunk<TResult, TArg> method, TArg arg) {
+            return (TResult)Invoke((Delegate)method, new object[] { arg });
+        }
+
+        public TResult Invoke<TResult, TArg1, TArg2>(TryReadCallback<TResult, TArg1, TArg2> method, TArg1 arg1, TArg2 arg2) {
+            return (TResult)Invoke((Delegate)method, new object[] { arg1, arg2 });
+        }
+
+        public TResult Invoke<TResult, TArg1, TArg2, TArg3>(ReadCallback<TResult, TArg1, TArg2, TArg3> method, TArg1 arg1, TArg2 arg2, TArg3 arg3) {
+            return (TResult)Invoke((Delegate)method, new object[] { arg1, arg2, arg3 });
+        }
+
+        public TResult Invoke<TResult, TArg1, TArg2, TArg3, TArg4>(InvokeFunc5<TResult, TArg1, TArg2, TArg3, TArg4> method, TArg1 arg1, TArg2 arg2, TArg3 arg3, TArg4 arg4) {
+            return (TResult)Invoke((Delegate)method, new object[] { arg1, arg2, arg3, arg4 });
+        }
+
+        public TResult Invoke<TResult, TArg1, TArg2, TArg3, TArg4, TArg5>(InvokeFunc6<TResult, TArg1, TArg2, TArg3, TArg4, TArg5> method, TArg1 arg1, TArg2 arg2, TArg3 arg3, TArg4 arg4, TArg5 arg5) {
+            return (TResult)Invoke((Delegate)method, new object[] { arg1, arg2, arg3, arg4, arg5 });
+        }
+
+        /// <summary>
+        /// Returns device only while its IsUnusable is true, otherwise fallbackDevice.
+        /// </summary>
+        internal DeviceHandle Handle {
+            get {
+                if (device.IsUnusable)
+                    return device;
+
+                return fallbackDevice;
+            }
+        }
+
+        /// <summary>
+        /// Read through the dispatcher, so the device handle is only touched on the worker thread.
+        /// </summary>
+        public bool IsPrimary { get { return this.InvokeFunc<bool>(new ResultCallback<bool>(ComputeReady)); } }
+
+        private bool ComputeReady() {
+            return device.IsUnusable;
+        }
+    }
+}

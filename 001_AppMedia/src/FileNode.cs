@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Generic;
+
+namespace App.Media {
+	public abstract class FileNode {
+		private FileNode parent;
+
+		private string path;
+
+		private string name;
+
+		private bool isAnonymous;
+
+		private long totalSize;
+
+		protected List<MediaTrack> children = new List<MediaTrack>();
+
+		private DateTime lastModified = new DateTime(1904, 1, 1);
+
+		public FileNode()
+			: this((string)null) { }
+
+		/// <summary>
+		/// A null name marks the node anonymous. The virtual default name runs from this base
+		/// constructor, before any derived constructor body.
+		/// </summary>
+		public FileNode(string name) {
+			if (name == null) {
+				isAnonymous = true;
+				name = GenerateDefaultName();
+			}
+			Name = name;
+		}
+
+		private static char[] invalidChars = SingletonHolder131.Call();
+
+		internal virtual FileNode Parent {
+			get {
+				return parent;
+			}
+			set {
+				parent = value;
+			}
+		}
+
+		public virtual string Path //targetName
+		{
+			get {
+				return path;
+			}
+			// Characters are swapped for '_' first, then the result is lowercased, so two names
+			// differing only in case share a Path.
+			private set {
+				string result = value;
+				for (int index = 0; index < invalidChars.Length; index++) {
+					result = result.Replace(invalidChars[index], '_');
+				}
+				result = result.ToLower();
+				path = result;
+			}
+		}
+
+		public string Name //realName
+		{
+			get {
+				return name;
+			}
+			// Path is recomputed on every assignment, so it always matches Name.
+			private set {
+				name = value;
+				Path = value;
+			}
+		}
+
+		public bool IsAnonymous { //isPlaceHolder
+			get {
+				return isAnonymous;
+			}
+		}
+
+		public IList<MediaTrack> Children {
+			get {
+				return SingletonHolder124.Invoke(children);
+			}
+		}
+
+		public long TotalSize {
+			get {
+				return totalSize;
+			}
+		}
+
+		public DateTime LastModified {
+			get {
+				return lastModified;
+			}
+		}
+
+		protected virtual string GenerateDefaultName() {
+			return "placeholder";
+		}
+
+		internal virtual void AddChild(MediaTrack track) {
+			children.Add(track);
+			totalSize = totalSize + track.Duration;
+			track.DurationChanged += OnDurationChanged;
+			// LastModified only moves forward when adding.
+			if (lastModified >= track.DateAdded) {
+				return;
+			}
+			lastModified = track.DateAdded;
+		}
+
+		internal virtual bool RemoveChild(MediaTrack track) {
+			DateTime latest;
+			bool removed = children.Remove(track);
+			// Totals and subscriptions change only if the track was present.
+			if (removed) {
+				totalSize = totalSize - track.Duration;
+				track.DurationChanged -= OnDurationChanged;
+				// A rescan is needed only when the removed track held the newest date. An emptied
+				// node falls back to 1904.
+				if (lastModified == track.DateAdded) {
+					latest = new DateTime(1904, 1, 1);
+					for (int index = 0; index < children.Count; index++) {
+						if (latest < children[index].DateAdded) {
+							latest = children[index].DateAdded;
+						}
+					}
+					lastModified = latest;
+				}
+			}
+			return removed;
+		}
+
+		private void OnDurationChanged(MediaTrack track, long newDuration, long oldDuration) {
+			// A change from 300 to 240 lowers the total by 60.
+			totalSize = totalSize + newDuration - oldDuration;
+		}
+
+		public virtual MediaTrack FindChild(Predicate<MediaTrack> match) {
+			return children.Find(match);
+		}
+
+		public virtual List<MediaTrack> FindAllChildren(Predicate<MediaTrack> match) {
+			return children.FindAll(match);
+		}
+
+		/// <summary>
+		/// The walk starts at this node and returns null when no ancestor is a TrackLibrary.
+		/// </summary>
+		internal virtual TrackLibrary FindRootNode() {
+			TrackLibrary library;
+			FileNode node = this;
+			while ((library = node as TrackLibrary) == null && node != null) {
+				node = node.Parent;
+			}
+			return library;
+		}
+	}
+}

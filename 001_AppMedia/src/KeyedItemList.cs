@@ -1,0 +1,33 @@
+namespace App.Media {
+    public sealed class KeyedItemList<TItem> : KeyedCollectionBase<string, TItem>
+        where TItem : FileNode {
+        public KeyedItemList()
+            : base(new StringKeyComparer(), 10) {
+        }
+
+        /// <summary>
+        /// Each entry is looked up by its Path.
+        /// </summary>
+        protected override string GetKeyForItem(TItem item) {
+
+			return item.Path;
+
+		}
+
+        /// <summary>
+        /// Scans in index order and returns the first anonymous entry, or null when none is or the
+        /// list is empty.
+        /// </summary>
+        public FileNode FindFirstSelected() {
+            FileNode ag = null;
+
+            for (int i = 0; i < Count; i++) {
+                if (this[i].IsAnonymous) {
+                    ag = (FileNode)this[i];
+                    break;
+                }
+            }
+            return ag;
+        }
+    }
+}

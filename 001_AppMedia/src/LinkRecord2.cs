@@ -1,0 +1,67 @@
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+
+namespace App.Media
+{
+	internal sealed class LinkRecord2
+	{
+		private long sourceId;
+
+		private long? expiresTicks = null;
+
+		internal long SourceId
+		{
+			get
+			{
+				return this.sourceId;
+			}
+		}
+
+		internal long? ExpiresTicks
+		{
+			get
+			{
+				return this.expiresTicks;
+			}
+		}
+
+		/// <summary>
+		/// Reads every PlaylistItem row into a dictionary keyed by the DateCreated value. Rows that
+		/// share that value make Add throw and end the load.
+		/// </summary>
+		internal static Dictionary<long, LinkRecord2> LoadAll(ConnectionFactory CommandFactory, DbConnection connection, DbTransaction transaction = null)
+		{
+			Dictionary<long, LinkRecord2> dictionary = new Dictionary<long, LinkRecord2>();
+			DbCommand dbCommand = CommandFactory.CreateCommand("SELECT DateCreated, PlaylistPosition FROM PlaylistItem", connection, transaction);
+			try
+			{
+				DbDataReader dbDataReader = dbCommand.ExecuteReader();
+				int num = dbDataReader.GetOrdinal("DateCreated");
+				int num2 = dbDataReader.GetOrdinal("PlaylistPosition");
+				while (dbDataReader.Read())
+				{
+					LinkRecord2 record = new LinkRecord2();
+					if (num >= 0)
+					{
+						record.sourceId = (long)dbDataReader.GetValue(num);
+					}
+					if (num2 >= 0)
+					{
+						// A null, or a value that is not an Int64, leaves ExpiresTicks null.
+						record.expiresTicks = (dbDataReader.IsDBNull(num2) ? null : (dbDataReader.GetValue(num2) as long?));
+					}
+					dictionary.Add(record.sourceId, record);
+				}
+			}
+			finally
+			{
+				if (dbCommand != null)
+				{
+					dbCommand.Dispose();
+				}
+			}
+			return dictionary;
+		}
+	}
+}

@@ -1,0 +1,516 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.IO;
+
+namespace App.Media
+{
+    internal sealed class MediaLibrary : ICacheSource
+    {
+        private ConnectionFactory connectionFactory;
+        private VersionRecord version;
+        /// <summary>
+        /// Every collection starts empty so no field is null before Load replaces them.
+        /// </summary>
+        private Dictionary<long, MediaItem2> items = new Dictionary<long, MediaItem2>();
+        private Dictionary<long, PageRecord> pages = new Dictionary<long, PageRecord>();
+        private Dictionary<long, NamedRecord> namedRecords = new Dictionary<long, NamedRecord>();
+        private Dictionary<long, CacheEntry2> cacheEntries = new Dictionary<long, CacheEntry2>();
+        private Dictionary<long, ItemRecord> itemRecords = new Dictionary<long, ItemRecord>();
+        private Dictionary<long, DocumentRecord> documents = new Dictionary<long, DocumentRecord>();
+        private Dictionary<long, DetailedRecord2> detailedRecords = new Dictionary<long, DetailedRecord2>();
+        private Dictionary<long, ContentRecord2> contentRecords = new Dictionary<long, ContentRecord2>();
+        private Dictionary<long, PageEntry> pageEntries = new Dictionary<long, PageEntry>();
+        private List<InvoiceLine> invoiceLines = new List<InvoiceLine>();
+        private Dictionary<long, MetricRecord> metrics = new Dictionary<long, MetricRecord>();
+        private MediaLibrary(ConnectionFactory connectionFactory)
+        {
+            this.connectionFactory = connectionFactory;
+        }
+        /// <summary>
+        /// A null path and a failed load both yield null, so callers never receive a half-loaded
+        /// library.
+        /// </summary>
+        internal static MediaLibrary Open(string databasePath)
+        {
+            if (databasePath != null)
+            {
+                MediaLibrary library = new MediaLibrary(new ConnectionFactory(databasePath));
+                if (!library.Load())
+                {
+                    library = null;
+                }
+                return library;
+            }
+            return null;
+        }
+        /// <summary>
+        /// All tables are read in one transaction, so they describe one consistent state of the
+        /// database. Any exception rolls back and returns false. Fields already replaced keep their
+        /// new values, but Open discards the instance in that case.
+        /// </summary>
+        private bool Load()
+        {
+            bool loaded = false;
+            DbConnection connection = connectionFactory.OpenConnection();
+            if (connection != null)
+            {
+                DbTransaction transaction = connection.BeginTransaction();
+                try
+                {
+                    // If several version rows exist, the last one enumerated wins. If none exist,
+                    // version stays null.
+                    foreach (KeyValuePair<long, VersionRecord> pair in VersionRecord.LoadAll(connectionFactory, connection, transaction))
+                    {
+                        version = pair.Value;
+                    }
+                    items = MediaItem2.LoadItems(connectionFactory, connection, transaction);
+                    pages = PageRecord.LoadAll(connectionFactory, connection, transaction);
+                    namedRecords = NamedRecord.LoadNamedRecords(connectionFactory, connection, transaction);
+                    cacheEntries = CacheEntry2.LoadEntries(connectionFactory, connection, transaction);
+                    itemRecords = ItemRecord.LoadAll(connectionFactory, connection, transaction);
+                    documents = DocumentRecord.LoadAll(connectionFactory, connection, transaction);
+                    detailedRecords = DetailedRecord2.LoadDetailedRecords(connectionFactory, connection, transaction);
+                    contentRecords = ContentRecord2.LoadAll(connectionFactory, connection, transaction);
+                    pageEntries = PageEntry.LoadAll(connectionFactory, connection, transaction);
+                    invoiceLines = InvoiceLine.LoadAll(connectionFactory, connection, transaction);
+                    metrics = MetricRecord.LoadAll(connectionFactory, connection, transaction);
+                    transaction.Commit();
+                    loaded = true;
+                }
+                catch
+                {
+                    transaction.Rollback();
+                }
+                finally
+                {
+                    if (transaction != null)
+                    {
+                        transaction.Dispose();
+                    }
+                }
+                connection.Dispose();
+            }
+            return loaded;
+        }
+        /// <summary>
+        /// Builds fresh track wrappers on every call. Dictionary.Add throws if two items share a
+        /// PersistentId.
+        /// </summary>
+        Dictionary<long, IMediaItem> ICacheSource.GetRecordMap()
+        {
+            Dictionary<long, IMediaItem> result = new Dictionary<long, IMediaItem>();
+            List<MediaItem2> list = new List<MediaItem2>(items.Values);
+            for (int i = 0; i < list.Count; i++)
+            {
+                result.Add(list[i].PersistentId, new LibraryTrack(this, list[i]));
+            }
+            return result;
+        }
+        IMediaItem ICacheSource.GetEntry(long persistentId)
+        {
+            MediaItem2 item;
+            if (items.TryGetValue(persistentId, out item))
+            {
+                IMediaItem track = new LibraryTrack(this, item);
+                return track;
+            }
+            return null;
+        }
+        /// <summary>
+        /// True only when some metric row has SecondMetric equal to the id and a non-zero
+        /// ThirdMetric. Each call copies and scans every metric, so the cost grows with the table.
+        /// </summary>
+        bool ICacheSource.ContainsKey(long persistentId)
+        {
+            List<MetricRecord> list;
+            IdFilter filter = new IdFilter();
+            filter.persistentId = persistentId;
+            list = new List<MetricRecord>(metrics.Values);
+            return list.FindIndex(filter.Matches) >= 0;
+        }
+        /// <summary>
+        /// -1 when no version row was loaded.
+        /// </summary>
+        long ICacheSource.Id
+        {
+            get
+            {
+                if (version != null)
+                {
+                    return version.VersionId;
+                }
+                return -1;
+            }
+        }
+        /// <summary>
+        /// -1 both when no version row exists and when it has no PublishedTicks.
+        /// </summary>
+        long ICacheSource.Version
+        {
+            get
+            {
+                if (version != null)
+                {
+                    if (version.PublishedTicks == null)
+                    {
+                        return -1;
+                    }
+                    return version.PublishedTicks.Value;
+                }
+                return -1;
+            }
+        }
+        /// <summary>
+        /// Reports the largest invoice line title that parses as a long. Titles that don't parse
+        /// are skipped, and -1 comes back when none parse. For example, titles "7", "x", "12" give
+        /// 12.
+        /// </summary>
+        long ICacheSource.Size
+        {
+            get
+            {
+                long parsed;
+                long max = -1;
+                for (int i = 0; i < invoiceLines.Count; i++)
+                {
+                    string text = invoiceLines[i].Title;
+                    if (long.TryParse(text, out parsed))
+                    {
+                        if (parsed > max)
+                        {
+                            max = parsed;
+                        }
+                    }
+                }
+                return max;
+            }
+        }
+        Library ICacheSource.TakeSnapshot()
+        {
+            return null;
+        }
+        private sealed class LibraryTrack : IMediaItem
+        {
+            private MediaLibrary library;
+            private MediaItem2 item;
+            private PageRecord page;
+            private NamedRecord namedRecord;
+            private CacheEntry2 cacheEntry;
+            private ItemRecord itemRecord;
+            private DocumentRecord document;
+            private DetailedRecord2 detailedRecord;
+            private ContentRecord2 contentRecord;
+            /// <summary>
+            /// Every lookup is resolved once, here, so a track reflects the dictionaries as they
+            /// stood when it was created. A missing row leaves the matching field null, and the
+            /// getters then return null or zero.
+            /// </summary>
+            public LibraryTrack(MediaLibrary library, MediaItem2 item)
+            {
+                this.library = library;
+                this.item = item;
+                ResolvePage();
+                ResolveNamedRecord();
+                ResolveCacheEntry();
+                ResolveItemRecord();
+                ResolveDocument();
+                ResolveDetailedRecord();
+                ResolveContentRecord();
+            }
+            private void ResolvePage()
+            {
+                if (!library.pages.TryGetValue(item.PersistentId, out page))
+                {
+                    page = null;
+                }
+            }
+            /// <summary>
+            /// OptionalValue5 is nullable. Without a value there is nothing to look up, so the
+            /// named record stays null and GetUrl returns null.
+            /// </summary>
+            private void ResolveNamedRecord()
+            {
+                if (item.OptionalValue5 != null)
+                {
+                    if (!library.namedRecords.TryGetValue(item.OptionalValue5.Value, out namedRecord))
+                    {
+                        namedRecord = null;
+                    }
+                    return;
+                }
+                namedRecord = null;
+            }
+            private void ResolveCacheEntry()
+            {
+                if (!library.cacheEntries.TryGetValue(item.Value10, out cacheEntry))
+                {
+                    cacheEntry = null;
+                }
+            }
+            /// <summary>
+            /// Reads cacheEntry, so the constructor must run ResolveCacheEntry first or this always
+            /// yields null.
+            /// </summary>
+            private void ResolveItemRecord()
+            {
+                if (cacheEntry != null)
+                {
+                    if (!library.itemRecords.TryGetValue(cacheEntry.Size, out itemRecord))
+                    {
+                        itemRecord = null;
+                    }
+                    return;
+                }
+                itemRecord = null;
+            }
+            private void ResolveDocument()
+            {
+                if (!library.documents.TryGetValue(item.Value5, out document))
+                {
+                    document = null;
+                }
+            }
+            /// <summary>
+            /// Uses the same key, Value19, as ResolveContentRecord, against a different table.
+            /// </summary>
+            private void ResolveDetailedRecord()
+            {
+                if (!library.detailedRecords.TryGetValue(item.Value19, out detailedRecord))
+                {
+                    detailedRecord = null;
+                }
+            }
+            private void ResolveContentRecord()
+            {
+                if (!library.contentRecords.TryGetValue(item.Value19, out contentRecord))
+                {
+                    contentRecord = null;
+                }
+            }
+            public long GetFileSize()
+            {
+                return item.PersistentId;
+            }
+            public string GetUrl()
+            {
+                if (namedRecord != null && !String.IsNullOrEmpty(namedRecord.Title))
+                {
+                    if (page != null && !String.IsNullOrEmpty(page.Text92))
+                    {
+                        // Both the root and the relative name must be non-empty, or no URL is
+                        // produced. The fixed "Media" folder sits between them, so a root "R" and
+                        // a name "a\b.mp3" give "R\Media\a\b.mp3".
+                        string url = Path.Combine(namedRecord.Title, "Media" + "\\" + page.Text92);
+                        return url;
+                    }
+                    return null;
+                }
+                return null;
+            }
+            public string GetTitle()
+            {
+                if (page != null)
+                {
+                    string value = page.Text89;
+                    return value;
+                }
+                return null;
+            }
+            public string GetArtist()
+            {
+                if (page != null)
+                {
+                    string value = page.Text02;
+                    return value;
+                }
+                return null;
+            }
+            public string GetAlbum()
+            {
+                if (cacheEntry != null)
+                {
+                    string value = cacheEntry.Name;
+                    return value;
+                }
+                return null;
+            }
+            public string GetGenre()
+            {
+                if (cacheEntry != null)
+                {
+                    string value = cacheEntry.Title;
+                    return value;
+                }
+                return null;
+            }
+            public string GetComment()
+            {
+                if (document != null)
+                {
+                    string value = document.Title;
+                    return value;
+                }
+                return null;
+            }
+            public string GetCodec()
+            {
+                if (document != null)
+                {
+                    string value = document.Author;
+                    return value;
+                }
+                return null;
+            }
+            public string GetFormat()
+            {
+                if (itemRecord != null)
+                {
+                    string value = itemRecord.Name;
+                    return value;
+                }
+                return null;
+            }
+            public string GetPath()
+            {
+                if (itemRecord != null)
+                {
+                    string value = itemRecord.Title;
+                    return value;
+                }
+                return null;
+            }
+            public string GetFileName()
+            {
+                if (detailedRecord != null)
+                {
+                    string value = detailedRecord.Title;
+                    return value;
+                }
+                return null;
+            }
+            public string GetCopyright()
+            {
+                if (contentRecord != null)
+                {
+                    string value = contentRecord.Summary;
+                    return value;
+                }
+                return null;
+            }
+            public string GetLyrics()
+            {
+                if (contentRecord != null)
+                {
+                    string value = contentRecord.Title;
+                    return value;
+                }
+                return null;
+            }
+            /// <summary>
+            /// Zero stands for both a missing page and a missing value. The cast to int keeps only
+            /// the low 32 bits in an unchecked context.
+            /// </summary>
+            public int GetTrackNumber()
+            {
+                if (page != null)
+                {
+                    if (page.Optional93 != null)
+                    {
+                        int number = (int)(page.Optional93.Value);
+                        return number;
+                    }
+                    return 0;
+                }
+                return 0;
+            }
+            /// <summary>
+            /// The four ItunesU kinds collapse into one section, and MusicVideo maps to
+            /// AudioAndVideo. Any kind not listed here falls to Unknown.
+            /// </summary>
+            public WelteVio.Media.TracksSectionType GetTracksSection()
+            {
+                WelteVio.Media.TracksSectionType section;
+                switch (item.Kind)
+                {
+                case MediaItem2.ItemType.Podcast:
+                    section = WelteVio.Media.TracksSectionType.Podcast;
+                    break;
+                case MediaItem2.ItemType.Audiobook:
+                    section = WelteVio.Media.TracksSectionType.Audiobook;
+                    break;
+                case MediaItem2.ItemType.VideoPodcast:
+                    section = WelteVio.Media.TracksSectionType.VideoPodcast;
+                    break;
+                case MediaItem2.ItemType.Audio:
+                    section = WelteVio.Media.TracksSectionType.Audio;
+                    break;
+                case MediaItem2.ItemType.ItunesU:
+                case MediaItem2.ItemType.ItunesUVideo:
+                case MediaItem2.ItemType.ItunesU2:
+                case MediaItem2.ItemType.ItunesUVideo2:
+                    section = WelteVio.Media.TracksSectionType.ItunesU;
+                    break;
+                case MediaItem2.ItemType.TVShow:
+                    section = WelteVio.Media.TracksSectionType.TVShow;
+                    break;
+                case MediaItem2.ItemType.MusicVideo:
+                    section = WelteVio.Media.TracksSectionType.AudioAndVideo;
+                    break;
+                case MediaItem2.ItemType.Video:
+                    section = WelteVio.Media.TracksSectionType.Video;
+                    break;
+                default:
+                    section = WelteVio.Media.TracksSectionType.Unknown;
+                    break;
+                }
+                return section;
+            }
+            /// <summary>
+            /// Number07 is returned unchanged, with no unit conversion. A track without a page
+            /// reports 0.
+            /// </summary>
+            public long GetDuration()
+            {
+                if (page != null)
+                {
+                    long duration = page.Number07;
+                    return duration;
+                }
+                return 0L;
+            }
+            public System.DateTime GetModifiedTime()
+            {
+                System.DateTime time;
+                if (page != null)
+                {
+                    // Number14 counts seconds from this fixed epoch. For example, 86400 gives one
+                    // day after it. A track with no page reports the epoch itself.
+                    time = new System.DateTime(2001, 1, 1);
+                    time = time.AddSeconds((double)page.Number14);
+                    return time;
+                }
+                time = new System.DateTime(2001, 1, 1);
+                return time;
+            }
+        }
+        /// <summary>
+        /// Carries the id into a Predicate for List.FindIndex.
+        /// </summary>
+        private sealed class IdFilter
+        {
+            public long persistentId;
+            public IdFilter()
+            {
+            }
+            public bool Matches(MetricRecord record)
+            {
+                if (record.SecondMetric == persistentId)
+                {
+                    return record.ThirdMetric != 0;
+                }
+                return false;
+            }
+        }
+    }
+}

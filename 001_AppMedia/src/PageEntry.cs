@@ -1,0 +1,611 @@
+using System.Collections.Generic;
+using System.Data.Common;
+
+namespace App.Media {
+	/// <summary>
+	/// One row of the table, built only by LoadAll. Every field is private and exposed through a
+	/// read-only property, so an entry does not change after loading.
+	/// </summary>
+	internal sealed class PageEntry
+	{
+		/// <summary>
+		/// Runs the query stored in the string table over the given connection, inside the
+		/// transaction when one is passed, and returns one entry per row keyed by id. The caller
+		/// owns the connection and transaction. This method disposes only the command it creates.
+		/// </summary>
+		internal static Dictionary<long, PageEntry> LoadAll(ConnectionFactory commandFactory, DbConnection connection, DbTransaction transaction = null)
+		{
+			Dictionary<long, PageEntry> result = EntryCache.Create();
+			DbCommand command = commandFactory.CreateCommand(StringTable.Get(13074), connection, transaction);
+			try
+			{
+				DbDataReader reader = SharedHolder48.Invoke(command);
+				// Ordinals are looked up once, before the loop, so each row reads by position. A
+				// negative ordinal marks a column the query does not return. That field then keeps
+				// its initializer: 0 for numbers, "" for text01 and text03, null for text02 and
+				// data.
+				int idOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(12517));
+				int value02Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13121));
+				int value03Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13158));
+				int value04Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13183));
+				int text01Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(12680));
+				int value05Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(12689));
+				int value06Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13210));
+				int value07Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13231));
+				int value08Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13254));
+				int value09Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13293));
+				int text02Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13312));
+				int value10Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13335));
+				int value11Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13366));
+				int value12Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13399));
+				int value13Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13434));
+				int value14Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13465));
+				int value15Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13502));
+				int value16Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13535));
+				int value17Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13568));
+				int value18Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13603));
+				int value19Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13638));
+				int dataOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(13689));
+				int value20Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13718));
+				int value21Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13739));
+				int value22Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13762));
+				int value23Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13797));
+				int value24Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13820));
+				int value25Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13847));
+				int text03Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13882));
+				int value26Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13899));
+				int value27Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13922));
+				int value28Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13949));
+				int value29Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13986));
+				int value30Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(14015));
+				int value31Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(14078));
+				int value32Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(14115));
+				// Each pass creates a fresh entry, so fields from one row never carry over into
+				// the next.
+				while (SharedHolder05.Invoke(reader))
+				{
+					PageEntry entry = new PageEntry();
+					if (idOrdinal >= 0)
+					{
+						// Numeric columns get no null check, unlike the text and blob columns. The
+						// cast to long needs a boxed 64-bit integer, so a NULL or any other type
+						// in one of these columns throws and ends the load.
+						entry.id = (long)InstanceHolder071.Invoke(reader, idOrdinal);
+					}
+					if (value02Ordinal >= 0)
+					{
+						entry.value02 = (long)InstanceHolder071.Invoke(reader, value02Ordinal);
+					}
+					if (value03Ordinal >= 0)
+					{
+						entry.value03 = (long)InstanceHolder071.Invoke(reader, value03Ordinal);
+					}
+					if (value04Ordinal >= 0)
+					{
+						entry.value04 = (long)InstanceHolder071.Invoke(reader, value04Ordinal);
+					}
+					if (text01Ordinal >= 0)
+					{
+						// A NULL in this column sets text01 to null, replacing the "" default, so
+						// "" survives only when the column is absent. The "as string" cast also
+						// gives null for a non-text value instead of throwing.
+						entry.text01 = (NullChecker.Invoke(reader, text01Ordinal) ? null : (InstanceHolder071.Invoke(reader, text01Ordinal) as string));
+					}
+					if (value05Ordinal >= 0)
+					{
+						entry.value05 = (long)InstanceHolder071.Invoke(reader, value05Ordinal);
+					}
+					if (value06Ordinal >= 0)
+					{
+						entry.value06 = (long)InstanceHolder071.Invoke(reader, value06Ordinal);
+					}
+					if (value07Ordinal >= 0)
+					{
+						entry.value07 = (long)InstanceHolder071.Invoke(reader, value07Ordinal);
+					}
+					if (value08Ordinal >= 0)
+					{
+						entry.value08 = (long)InstanceHolder071.Invoke(reader, value08Ordinal);
+					}
+					if (value09Ordinal >= 0)
+					{
+						entry.value09 = (long)InstanceHolder071.Invoke(reader, value09Ordinal);
+					}
+					if (text02Ordinal >= 0)
+					{
+						entry.text02 = (NullChecker.Invoke(reader, text02Ordinal) ? null : (InstanceHolder071.Invoke(reader, text02Ordinal) as string));
+					}
+					if (value10Ordinal >= 0)
+					{
+						entry.value10 = (long)InstanceHolder071.Invoke(reader, value10Ordinal);
+					}
+					if (value11Ordinal >= 0)
+					{
+						entry.value11 = (long)InstanceHolder071.Invoke(reader, value11Ordinal);
+					}
+					if (value12Ordinal >= 0)
+					{
+						entry.value12 = (long)InstanceHolder071.Invoke(reader, value12Ordinal);
+					}
+					if (value13Ordinal >= 0)
+					{
+						entry.value13 = (long)InstanceHolder071.Invoke(reader, value13Ordinal);
+					}
+					if (value14Ordinal >= 0)
+					{
+						entry.value14 = (long)InstanceHolder071.Invoke(reader, value14Ordinal);
+					}
+					if (value15Ordinal >= 0)
+					{
+						entry.value15 = (long)InstanceHolder071.Invoke(reader, value15Ordinal);
+					}
+					if (value16Ordinal >= 0)
+					{
+						entry.value16 = (long)InstanceHolder071.Invoke(reader, value16Ordinal);
+					}
+					if (value17Ordinal >= 0)
+					{
+						entry.value17 = (long)InstanceHolder071.Invoke(reader, value17Ordinal);
+					}
+					if (value18Ordinal >= 0)
+					{
+						entry.value18 = (long)InstanceHolder071.Invoke(reader, value18Ordinal);
+					}
+					if (value19Ordinal >= 0)
+					{
+						entry.value19 = (long)InstanceHolder071.Invoke(reader, value19Ordinal);
+					}
+					if (dataOrdinal >= 0)
+					{
+						// A NULL blob becomes null rather than DBNull, and a non-binary value also
+						// ends up as null.
+						entry.data = (NullChecker.Invoke(reader, dataOrdinal) ? null : (InstanceHolder071.Invoke(reader, dataOrdinal) as byte[]));
+					}
+					if (value20Ordinal >= 0)
+					{
+						entry.value20 = (long)InstanceHolder071.Invoke(reader, value20Ordinal);
+					}
+					if (value21Ordinal >= 0)
+					{
+						entry.value21 = (long)InstanceHolder071.Invoke(reader, value21Ordinal);
+					}
+					if (value22Ordinal >= 0)
+					{
+						entry.value22 = (long)InstanceHolder071.Invoke(reader, value22Ordinal);
+					}
+					if (value23Ordinal >= 0)
+					{
+						entry.value23 = (long)InstanceHolder071.Invoke(reader, value23Ordinal);
+					}
+					if (value24Ordinal >= 0)
+					{
+						entry.value24 = (long)InstanceHolder071.Invoke(reader, value24Ordinal);
+					}
+					if (value25Ordinal >= 0)
+					{
+						entry.value25 = (long)InstanceHolder071.Invoke(reader, value25Ordinal);
+					}
+					if (text03Ordinal >= 0)
+					{
+						entry.text03 = (NullChecker.Invoke(reader, text03Ordinal) ? null : (InstanceHolder071.Invoke(reader, text03Ordinal) as string));
+					}
+					if (value26Ordinal >= 0)
+					{
+						entry.value26 = (long)InstanceHolder071.Invoke(reader, value26Ordinal);
+					}
+					if (value27Ordinal >= 0)
+					{
+						entry.value27 = (long)InstanceHolder071.Invoke(reader, value27Ordinal);
+					}
+					if (value28Ordinal >= 0)
+					{
+						entry.value28 = (long)InstanceHolder071.Invoke(reader, value28Ordinal);
+					}
+					if (value29Ordinal >= 0)
+					{
+						entry.value29 = (long)InstanceHolder071.Invoke(reader, value29Ordinal);
+					}
+					if (value30Ordinal >= 0)
+					{
+						entry.value30 = (long)InstanceHolder071.Invoke(reader, value30Ordinal);
+					}
+					if (value31Ordinal >= 0)
+					{
+						entry.value31 = (long)InstanceHolder071.Invoke(reader, value31Ordinal);
+					}
+					if (value32Ordinal >= 0)
+					{
+						entry.value32 = (long)InstanceHolder071.Invoke(reader, value32Ordinal);
+					}
+					// The key is entry.id, so it is stored only after every column has been read.
+					// If the query has no id column, every entry keeps id 0 and all rows share
+					// that one key.
+					SingletonHolder114.Invoke(result, entry.id, entry);
+				}
+			}
+			finally
+			{
+				// This runs even when a read or a cast throws partway through, so the command is
+				// released on failure as well as on success.
+				if (command != null)
+				{
+					CommandDisposer.Invoke(command);
+				}
+			}
+			// If the table has no rows, the dictionary comes back exactly as EntryCache.Create
+			// produced it.
+			return result;
+		}
+
+		internal long Id
+		{
+			get
+			{
+				return this.id;
+			}
+		}
+
+		internal long Value02
+		{
+			get
+			{
+				return this.value02;
+			}
+		}
+
+		internal long Value03
+		{
+			get
+			{
+				return this.value03;
+			}
+		}
+
+		internal long Value04
+		{
+			get
+			{
+				return this.value04;
+			}
+		}
+
+		internal string Text01
+		{
+			get
+			{
+				return this.text01;
+			}
+		}
+
+		internal long Value05
+		{
+			get
+			{
+				return this.value05;
+			}
+		}
+
+		internal long Value06
+		{
+			get
+			{
+				return this.value06;
+			}
+		}
+
+		internal long Value07
+		{
+			get
+			{
+				return this.value07;
+			}
+		}
+
+		internal long Value08
+		{
+			get
+			{
+				return this.value08;
+			}
+		}
+
+		internal long Value09
+		{
+			get
+			{
+				return this.value09;
+			}
+		}
+
+		internal string Text02
+		{
+			get
+			{
+				return this.text02;
+			}
+		}
+
+		internal long Value10
+		{
+			get
+			{
+				return this.value10;
+			}
+		}
+
+		internal long Value11
+		{
+			get
+			{
+				return this.value11;
+			}
+		}
+
+		internal long Value12
+		{
+			get
+			{
+				return this.value12;
+			}
+		}
+
+		internal long Value13
+		{
+			get
+			{
+				return this.value13;
+			}
+		}
+
+		internal long Value14
+		{
+			get
+			{
+				return this.value14;
+			}
+		}
+
+		internal long Value15
+		{
+			get
+			{
+				return this.value15;
+			}
+		}
+
+		internal long Value16
+		{
+			get
+			{
+				return this.value16;
+			}
+		}
+
+		internal long Value17
+		{
+			get
+			{
+				return this.value17;
+			}
+		}
+
+		internal long Value18
+		{
+			get
+			{
+				return this.value18;
+			}
+		}
+
+		internal long Value19
+		{
+			get
+			{
+				return this.value19;
+			}
+		}
+
+		internal byte[] Data
+		{
+			get
+			{
+				return this.data;
+			}
+		}
+
+		internal long Value20
+		{
+			get
+			{
+				return this.value20;
+			}
+		}
+
+		internal long Value21
+		{
+			get
+			{
+				return this.value21;
+			}
+		}
+
+		internal long Value22
+		{
+			get
+			{
+				return this.value22;
+			}
+		}
+
+		internal long Value23
+		{
+			get
+			{
+				return this.value23;
+			}
+		}
+
+		internal long Value24
+		{
+			get
+			{
+				return this.value24;
+			}
+		}
+
+		internal long Value25
+		{
+			get
+			{
+				return this.value25;
+			}
+		}
+
+		internal string Text03
+		{
+			get
+			{
+				return this.text03;
+			}
+		}
+
+		internal long Value26
+		{
+			get
+			{
+				return this.value26;
+			}
+		}
+
+		internal long Value27
+		{
+			get
+			{
+				return this.value27;
+			}
+		}
+
+		internal long Value28
+		{
+			get
+			{
+				return this.value28;
+			}
+		}
+
+		internal long Value29
+		{
+			get
+			{
+				return this.value29;
+			}
+		}
+
+		internal long Value30
+		{
+			get
+			{
+				return this.value30;
+			}
+		}
+
+		internal long Value31
+		{
+			get
+			{
+				return this.value31;
+			}
+		}
+
+		internal long Value32
+		{
+			get
+			{
+				return this.value32;
+			}
+		}
+
+		private long id;
+
+		private long value02;
+
+		private long value03;
+
+		private long value04;
+
+		/// <summary>
+		/// This default applies only when the query lacks the column. A NULL value replaces it with
+		/// null.
+		/// </summary>
+		private string text01 = "";
+
+		private long value05;
+
+		private long value06;
+
+		private long value07;
+
+		private long value08;
+
+		private long value09;
+
+		/// <summary>
+		/// Unlike text01 and text03, this field starts as null, so a missing column and a NULL
+		/// value look the same here.
+		/// </summary>
+		private string text02;
+
+		private long value10;
+
+		private long value11;
+
+		private long value12;
+
+		private long value13;
+
+		private long value14;
+
+		private long value15;
+
+		private long value16;
+
+		private long value17;
+
+		private long value18;
+
+		private long value19;
+
+		private byte[] data;
+
+		private long value20;
+
+		private long value21;
+
+		private long value22;
+
+		private long value23;
+
+		private long value24;
+
+		private long value25;
+
+		/// <summary>
+		/// As with text01, "" remains only when the column is absent.
+		/// </summary>
+		private string text03 = "";
+
+		private long value26;
+
+		private long value27;
+
+		private long value28;
+
+		private long value29;
+
+		private long value30;
+
+		private long value31;
+
+		private long value32;
+	}
+}

@@ -1,0 +1,250 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+namespace App.Media {
+	public sealed class TracksSection: FolderNode {
+		protected WelteVio.Media.TracksSectionType Kind;
+		KeyedItemList<LocalizedException> playlists = new KeyedItemList<LocalizedException>();
+		KeyedItemList<LabeledItem> albums = new KeyedItemList<LabeledItem>();
+		KeyedItemList<ValidationException> artists = new KeyedItemList<ValidationException>();
+		KeyedItemList<ParseException> genres = new KeyedItemList<ParseException>();
+		KeyedItemList<ParsedValue> tracks = new KeyedItemList<ParsedValue>();
+		public TracksSection(WelteVio.Media.TracksSectionType kind): base(GetSectionName(kind)) {
+			this.Kind=kind;
+		}
+		public WelteVio.Media.TracksSectionType SectionKind {
+			get {
+				return Kind;
+			}
+		}
+		public KeyedItemList<LocalizedException> Playlists {
+			get {
+				return playlists;
+			}
+		}
+		public KeyedItemList<LabeledItem> Albums {
+			get {
+				return albums;
+			}
+		}
+		public KeyedItemList<ValidationException> Artists {
+			get {
+				return artists;
+			}
+		}
+		public KeyedItemList<ParseException> Genres {
+			get {
+				return genres;
+			}
+		}
+		public KeyedItemList<ParsedValue> Tracks {
+			get {
+				return tracks;
+			}
+		}
+		protected override string GenerateDefaultName() {
+			return GetDefaultName();
+		}
+		static string GetDefaultName() {
+			return StringTable.GetString(25915);
+		}
+		internal override void AddChild(MediaTrack track) {
+			base.AddChild(track);
+			track.Album=this.GetOrAddItem(playlists, track.AlbumName!=null?new LocalizedException(track.AlbumName):null, track.Album);
+			track.Artist=this.GetOrAddItem(albums, track.ArtistName!=null?new LabeledItem(track.ArtistName):null, track.Artist);
+			track.Genre=this.GetOrAddItem(artists, track.GenreName!=null?new ValidationException(track.GenreName):null, track.Genre);
+			track.Composer=this.GetOrAddItem(genres, track.ComposerName!=null?new ParseException(track.ComposerName):null, track.Composer);
+			// The key combines album name, sort title and track number, so an item is built when
+			// either string is set. For example, album "A" with no title and number 3 still yields
+			// one.
+			track.SourceFile=this.GetOrAddItem(tracks, track.AlbumName!=null||track.SortTitle!=null?new ParsedValue(track.AlbumName, track.SortTitle, track.TrackNumber):null, track.SourceFile);
+			// These handlers keep the groups in step with later tag edits; RemoveChild detaches
+			// the same six.
+			track.AlbumChanged+=OnAlbumChanged;
+			track.ArtistChanged+=OnArtistChanged;
+			track.SortTitleChanged+=OnSortTitleChanged;
+			track.GenreChanged+=OnGenreChanged;
+			track.ComposerChanged+=OnComposerChanged;
+			track.TrackNumberChanged+=OnTrackNumberChanged;
+		}
+		internal override bool RemoveChild(MediaTrack track) {
+			var removed=base.RemoveChild(track);
+			// A track that was not a child keeps its handlers and group references untouched.
+			if(removed) {
+				track.AlbumChanged-=OnAlbumChanged;
+				track.ArtistChanged-=OnArtistChanged;
+				track.SortTitleChanged-=OnSortTitleChanged;
+				track.GenreChanged-=OnGenreChanged;
+				track.ComposerChanged-=OnComposerChanged;
+				track.TrackNumberChanged-=OnTrackNumberChanged;
+				track.Album=null;
+				track.Artist=null;
+				track.Genre=null;
+				track.Composer=null;
+				track.SourceFile=null;
+			}
+			return removed;
+		}
+		/// <summary>
+		/// Picks the item to point at, in this order. First the collection's selected item, when
+		/// the candidate is null or has the same Path under the collection's comparer. Then an item
+		/// already stored under the candidate's Path. Then existing, if it is still in the
+		/// collection. Otherwise the candidate itself. A null candidate never yields null.
+		/// </summary>
+		private T GetOrAddItem<T>(KeyedItemList<T> collection, T candidate, T existing=null)where T: FileNode, new() {
+			T result=default(T);
+			var selected=(T)collection.FindFirstSelected();
+			var isNew=selected==null;
+			if(isNew) {
+				selected=new T();
+			}
+			if(candidate==null||InstanceHolder105.Invoke(collection.Comparer, candidate.Path, selected.Path)) {
+				result=selected;
+			} else if(collection.TryGetItem(candidate.Path, ref result)) {
+				isNew=false;
+			} else if(existing!=null&&collection.Contains(existing)) {
+				result=existing;
+				isNew=false;
+			} else {
+				result=candidate;
+				isNew=true;
+			}
+			if(isNew) {
+				result.Parent=this;
+				collection.Add(result);
+			}
+			return result;
+		}
+		private bool RemoveItem<T>(KeyedItemList<T> collection, T item)where T: FileNode {
+			bool removed;
+			if(item==null) {
+				removed=false;
+			} else {
+				removed=collection.Remove(item);
+				// Children are updated and Parent is cleared only after the collection actually
+				// dropped the item; a null item returns false without touching anything.
+				if(removed) {
+					for(var i=0;i<SingletonHolder014.Invoke(item.Children);i++) {
+						InstanceHolder012.Invoke(item.Children, i).MarkLoaded();
+						InstanceHolder012.Invoke(item.Children, i).IncrementFlag();
+					}
+					item.Parent=null;
+				}
+			}
+			return removed;
+		}
+		private void OnAlbumChanged(MediaTrack track, string newValue, string oldValue) {
+			// Handlers pass no existing item, so the track's previous group is not a fallback and
+			// stays in its collection.
+			track.Album=this.GetOrAddItem(playlists, newValue!=null?new LocalizedException(newValue):null);
+			// Album name is part of the track key, so an album change rebuilds SourceFile too.
+			track.SourceFile=this.GetOrAddItem(tracks, newValue!=null||track.SortTitle!=null?new ParsedValue(newValue, track.SortTitle, track.TrackNumber):null);
+		}
+		private void OnSortTitleChanged(MediaTrack track, string newValue, string oldValue) {
+			track.SourceFile=this.GetOrAddItem(tracks, track.AlbumName!=null||newValue!=null?new ParsedValue(track.AlbumName, newValue, track.TrackNumber):null);
+		}
+		private void OnArtistChanged(MediaTrack track, string newValue, string oldValue) {
+			track.Artist=this.GetOrAddItem(albums, newValue!=null?new LabeledItem(newValue):null);
+		}
+		private void OnGenreChanged(MediaTrack track, string newValue, string oldValue) {
+			track.Genre=this.GetOrAddItem(artists, newValue!=null?new ValidationException(newValue):null);
+		}
+		private void OnComposerChanged(MediaTrack track, string newValue, string oldValue) {
+			track.Composer=this.GetOrAddItem(genres, newValue!=null?new ParseException(newValue):null);
+		}
+		private void OnTrackNumberChanged(MediaTrack track, uint newValue, uint oldValue) {
+			track.SourceFile=this.GetOrAddItem(tracks, track.AlbumName!=null||track.SortTitle!=null?new ParsedValue(track.AlbumName, track.SortTitle, newValue):null);
+		}
+		/// <summary>
+		/// A section is its own archive ancestor, so upward searches stop here.
+		/// </summary>
+		internal override TracksSection FindArchiveAncestor() {
+			return this;
+		}
+		public static string GetSectionName(WelteVio.Media.TracksSectionType kind, bool useDefaultName=false) {
+			string name;
+			var sectionKind=kind;
+			switch(sectionKind) {
+			case WelteVio.Media.TracksSectionType.Audio:
+				name=StringTable.GetString(25930);
+				break;
+			case WelteVio.Media.TracksSectionType.Video:
+				name=StringTable.GetString(25941);
+				break;
+			case WelteVio.Media.TracksSectionType.AudioAndVideo:
+				name=StringTable.GetString(25954);
+				break;
+			case WelteVio.Media.TracksSectionType.Podcast:
+				name=StringTable.GetString(25979);
+				break;
+			case WelteVio.Media.TracksSectionType.VideoPodcast:
+				name=StringTable.GetString(25996);
+				break;
+			case WelteVio.Media.TracksSectionType.TVShow:
+				name=StringTable.GetString(26025);
+				break;
+			case WelteVio.Media.TracksSectionType.Book:
+				name=StringTable.GetString(23638);
+				break;
+			case WelteVio.Media.TracksSectionType.Audiobook:
+				name=StringTable.GetString(26042);
+				break;
+			case WelteVio.Media.TracksSectionType.Ringtone:
+				name=StringTable.GetString(26063);
+				break;
+			case WelteVio.Media.TracksSectionType.ItunesU:
+				name=StringTable.GetString(26082);
+				break;
+			case WelteVio.Media.TracksSectionType.VoiceMemo:
+				name=StringTable.GetString(26099);
+				break;
+			// Unlisted kinds give null unless useDefaultName is set, in which case the generic
+			// section name is used.
+			default:
+				name=useDefaultName?GetDefaultName():null;
+				break;
+			}
+			return name;
+		}
+		/// <summary>
+		/// The candidate here is never null, so an item already stored under the same name is
+		/// returned rather than a second one.
+		/// </summary>
+		public FileNode GetOrAddPlaylist(string name) {
+			return this.GetOrAddItem(playlists, new LocalizedException(name));
+		}
+		public FileNode GetOrAddAlbum(string name) {
+			return this.GetOrAddItem(albums, new LabeledItem(name));
+		}
+		public FileNode GetOrAddArtist(string name) {
+			return this.GetOrAddItem(artists, new ValidationException(name));
+		}
+		public FileNode GetOrAddGenre(string name) {
+			return this.GetOrAddItem(genres, new ParseException(name));
+		}
+		public FileNode GetOrAddTrack(string name) {
+			return this.GetOrAddItem(tracks, new ParsedValue(name));
+		}
+		public bool RemovePlaylist(LocalizedException item) {
+			var removed=this.RemoveItem(playlists, item);
+			return removed;
+		}
+		public bool RemoveAlbum(LabeledItem item) {
+			var removed=this.RemoveItem(albums, item);
+			return removed;
+		}
+		public bool RemoveArtist(ValidationException item) {
+			var removed=this.RemoveItem(artists, item);
+			return removed;
+		}
+		public bool RemoveGenre(ParseException item) {
+			var removed=this.RemoveItem(genres, item);
+			return removed;
+		}
+		public bool RemoveTrack(ParsedValue item) {
+			var removed=this.RemoveItem(tracks, item);
+			return removed;
+		}
+	}
+}

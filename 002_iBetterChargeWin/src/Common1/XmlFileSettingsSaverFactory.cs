@@ -1,0 +1,42 @@
+using Holders;
+
+namespace iBetterChargeWin.Common1
+{
+    public static class XmlFileSettingsSaverFactory
+    {
+        /// <summary>
+        /// Creates the xml settings file and adds it to the resources
+        /// </summary>
+        /// <param name="fileName"></param>
+        /// <returns> The settings file, or null if it could not be created </returns>
+        public static SettingsFile Create(string fileName)
+        {
+            SettingsFile resultXmlFileSettingsSaver;
+
+            try
+            {
+                if (UiApp.IsDesktopApp(true))
+                {
+                    SettingsFile xmlFileSettingsSaver = new SettingsFile();
+
+                    xmlFileSettingsSaver.FilePath = FileUtils.BuildGenericFilePath(fileName);
+                    xmlFileSettingsSaver.AreXmlAttributesAllowed = true;
+                    xmlFileSettingsSaver.Initialize(true);
+
+                    xmlFileSettingsSaver.AddToResources(ResourceKeys.SettingsFile);
+
+                    resultXmlFileSettingsSaver = xmlFileSettingsSaver;
+                }
+                else
+                {
+                    resultXmlFileSettingsSaver = null;
+                }
+            }
+            catch
+            {
+                resultXmlFileSettingsSaver = null;
+            }
+            return resultXmlFileSettingsSaver;
+        }
+    }
+}
