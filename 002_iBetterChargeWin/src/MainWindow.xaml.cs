@@ -9,8 +9,6 @@ using System.Windows.Threading;
 using iBetterChargeWin.UI;
 using Common.UI;
 using Timer = System.Timers.Timer;
-using Common.Core.API;
-using Common.Core.API.Messages;
 using DeviceHelper = iBetterCharge.Bll.DeviceHelper;
 using Common.Core;
 
@@ -19,6 +17,9 @@ using System.Windows;
 using System.Collections.Generic;
 using System.Linq;
 using iBetterChargeWin.Presenters;
+using iBetterChargeWin.Common1;
+using iBetterChargeWin.Model;
+using iBetterChargeWin.Updates;
 using Drawing = System.Drawing;
 using System.Threading;
 using Forms = System.Windows.Forms;
@@ -202,6 +203,35 @@ namespace iBetterChargeWin
                     Thread.Sleep(500);
                 });
             }
+        }
+
+        /// <summary>
+        /// Joins the program's parts before the window shows: the settings file, the device list
+        /// and, on a pool thread, the update check.
+        /// </summary>
+        public void Initialize()
+        {
+            StoredData.CurrentSaver = XmlFileSettingsSaverFactory.Create("Settings.xml");
+            SubscribeToUpdates();
+
+            ThreadPool.QueueUserWorkItem(s =>
+            {
+                try
+                {
+                    // The installer only runs an update whose signature verifies.
+                    string[] update = new iBetterChargeWinUpdateChecker().CheckForUpdate(false);
+                    if (update != null && new iBetterChargeWinUpdateInstaller().Install(update[1], update[2]))
+                        Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+                        {
+                            InstallUpdateWindow.Current = new InstallUpdateWindow();
+                            InstallUpdateWindow.Current.Show();
+                        }));
+                }
+                catch (Exception ex)
+                {
+                    Logger.Log(new ExceptionProperties("Cannot check for updates", ex.Message, ex.ToString()));
+                }
+            });
         }
 
         public void SubscribeToUpdates()

@@ -19,7 +19,7 @@ namespace iBetterChargeWin.Common1
                 {
                     SettingsFile xmlFileSettingsSaver = new SettingsFile();
 
-                    xmlFileSettingsSaver.FilePath = FileUtils.BuildGenericFilePath(fileName);
+                    xmlFileSettingsSaver.FilePath = WorkDirHelper.GetFullPath(fileName);
                     xmlFileSettingsSaver.AreXmlAttributesAllowed = true;
                     xmlFileSettingsSaver.Initialize(true);
 

@@ -127,7 +127,7 @@ namespace iBetterChargeWin.Model
 
                         if (shown == 1 && ContainsPair(device_activation))
                         {
-                            resultComercialPopup = new ComercialPopup(imageURL, tz, link, device_activation, shown);
+                            resultComercialPopup = new ComercialPopup(tz, imageURL, link, device_activation, shown);
 
                             if (AnalyticsService.Current.IsEnabled)
                             {

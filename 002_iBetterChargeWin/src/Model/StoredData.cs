@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using System.IO.IsolatedStorage;
 
 using Common.Core;
-using Common.Core.IO;
 using Common.Core.Serialization;
 
 

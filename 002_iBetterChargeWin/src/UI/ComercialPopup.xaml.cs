@@ -79,10 +79,10 @@ namespace iBetterChargeWin.UI
         {
             UpdateAvailabilityChecker.OpenLink(this.Link);
 
-            if ((MainWindow.Instance as MainWindow).IsAnalyticsEnabled)
+            if (AnalyticsService.Current.IsEnabled)
             {
-                (MainWindow.Instance as MainWindow).Analytics.Enqueue(new AnalyticsHit(DefinicoesSingleton.EventCategory, DefinicoesSingleton.EventAction, DefinicoesSingleton.EventSource, string.Format(StringTable.GetString(826), this.Id, this.Link), DateTime.Now.ToFileTime().ToString(), 0u));
-                bool sent = (MainWindow.Instance as MainWindow).Analytics.Flush();
+                AnalyticsService.Current.Tracker.TrackEvent(new AnalyticsEvent(DefinicoesSingleton.EventCategory, DefinicoesSingleton.EventAction, DefinicoesSingleton.EventSource, string.Format(StringTable.GetString(826), this.Id, this.Link), DateTime.Now.ToFileTime().ToString(), 0u));
+                bool sent = AnalyticsService.Current.Tracker.Flush();
 
                 if (!sent)
                 {

@@ -74,9 +74,8 @@ namespace iBetterChargeWin.UI
             this.m_hWnd = new WindowInteropHelper(this).Handle;
             HwndSource.FromHwnd(m_hWnd).AddHook(WindowProc);
 
-            // Each tab change re-initializes mainContent from the selected item's
-            // ApplicationScreen and DeviceNotificationsTypeHolder.
-            topMenu.selectedTabChanged(s => { mainContent.Initialize(s.ApplicationScreen, s.DeviceNotificationsTypeHolder); });
+            // Each tab change switches mainContent from the old tab to the new one.
+            topMenu.SelectedTabChanged += s => { mainContent.ChangeTab(s.OldTab, s.NewTab); };
             
         }
 

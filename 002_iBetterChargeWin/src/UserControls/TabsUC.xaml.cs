@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using Common.Messaging;
 
 namespace iBetterChargeWin.UserControls
 {
