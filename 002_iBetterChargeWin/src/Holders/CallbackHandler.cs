@@ -1,0 +1,4 @@
+namespace Holders
+{
+    public delegate void CallbackHandler();
+}
