@@ -1,0 +1,10 @@
+namespace iBetterChargeWin.Common1
+{
+    /// <summary>
+    /// Keys of the application resources the program puts in at run time.
+    /// </summary>
+    public static class ResourceKeys
+    {
+        public const string SettingsFile = "SettingsFile";
+    }
+}

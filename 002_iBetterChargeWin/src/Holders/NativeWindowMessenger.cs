@@ -1,0 +1,11 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Holders
+{
+    internal static class NativeWindowMessenger
+    {
+        [DllImport("User32.DLL")]
+        public static extern int SendMessage(IntPtr lhwnd, UInt32 msg, int wParam, int lParam);
+    }
+}

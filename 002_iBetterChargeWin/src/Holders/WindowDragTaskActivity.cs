@@ -1,0 +1,15 @@
+using System.Windows;
+
+namespace Holders
+{
+    internal static class WindowDragTaskActivity
+    {
+        /// <summary>
+        /// Drags the window while the left mouse button is held, as a title bar would.
+        /// </summary>
+        public static void WmNcLButtonDownMessage(Window window)
+        {
+            window.DragMove();
+        }
+    }
+}
