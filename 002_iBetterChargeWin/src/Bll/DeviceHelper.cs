@@ -1,0 +1,9 @@
+namespace iBetterCharge.Bll
+{
+    /// <summary>
+    /// Device values for the presenters, read through the back end (AppMedia).
+    /// </summary>
+    public static class DeviceHelper
+    {
+    }
+}
