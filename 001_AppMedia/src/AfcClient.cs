@@ -780,7 +780,7 @@ namespace App.Media
       {
          return ConnectedDevice.Invoke<AfcFileStream, string, FileAccess, FileShare, FileMode,
                                        CallSite<AfcFileStream, AfcClient, string, IntPtr, bool, bool, FileShare>>(
-            new CallSixArgs<AfcFileStream, string, FileAccess, FileShare, FileMode,
+            new InvokeFunc6<AfcFileStream, string, FileAccess, FileShare, FileMode,
                             CallSite<AfcFileStream, AfcClient, string, IntPtr, bool, bool, FileShare>>(OpenFile_internal),
             path, access, share, mode,
             (CallSite<AfcFileStream, AfcClient, string, IntPtr, bool, bool, FileShare>)null);
@@ -798,7 +798,7 @@ namespace App.Media
 
          return ConnectedDevice.Invoke<AfcFileStream, string, FileAccess, FileShare, FileMode,
                                        CallSite<AfcFileStream, AfcClient, string, IntPtr, bool, bool, FileShare>>(
-            new CallSixArgs<AfcFileStream, string, FileAccess, FileShare, FileMode,
+            new InvokeFunc6<AfcFileStream, string, FileAccess, FileShare, FileMode,
                             CallSite<AfcFileStream, AfcClient, string, IntPtr, bool, bool, FileShare>>(OpenFile_internal),
             path, access, share, mode, factory);
       }
@@ -844,7 +844,7 @@ namespace App.Media
                                SyncGate callBack = null)
       {
          return ConnectedDevice.Invoke<bool, string, Stream, int, bool, SyncGate>(
-            new CallSixArgs<bool, string, Stream, int, bool, SyncGate>(DownloadFile_internal),
+            new InvokeFunc6<bool, string, Stream, int, bool, SyncGate>(DownloadFile_internal),
             src, destStream, bufSize, seekToZero, callBack);
       }
 
@@ -882,7 +882,7 @@ namespace App.Media
                                SyncGate callBack = null)
       {
          return ConnectedDevice.Invoke<bool, AfcFileStream, Stream, int, bool, SyncGate>(
-            new CallSixArgs<bool, AfcFileStream, Stream, int, bool, SyncGate>(DownloadFile_internal),
+            new InvokeFunc6<bool, AfcFileStream, Stream, int, bool, SyncGate>(DownloadFile_internal),
             src, destStream, bufSize, seekToZero, callBack);
       }
 
@@ -911,7 +911,7 @@ namespace App.Media
                      destStream.Seek(0, SeekOrigin.Begin);
                   }
                }
-               bool isContinue = !callBack.Cancel;
+               bool isContinue = !callBack.IsCancelled;
 
                long current = 0L;
                // Each read is capped at bufSize, and the last one asks only for the remainder.
@@ -929,7 +929,7 @@ namespace App.Media
                      current += res.Length;
                      readCount = maxLen - current < bufSize ? (int)(maxLen - current) : bufSize;
 
-                     isContinue = !callBack.Cancel;
+                     isContinue = !callBack.IsCancelled;
                   }
                   else
                   {
@@ -1002,7 +1002,7 @@ namespace App.Media
                              SyncGate callBack = null)
       {
          return ConnectedDevice.Invoke<bool, string, Stream, int, bool, SyncGate>(
-            new CallSixArgs<bool, string, Stream, int, bool, SyncGate>(UploadFile_internal),
+            new InvokeFunc6<bool, string, Stream, int, bool, SyncGate>(UploadFile_internal),
             dest, srcStream, bufSize, seekToZero, callBack);
       }
 
@@ -1038,7 +1038,7 @@ namespace App.Media
                              SyncGate callBack = null)
       {
          return ConnectedDevice.Invoke<bool, AfcFileStream, Stream, int, bool, SyncGate>(
-            new CallSixArgs<bool, AfcFileStream, Stream, int, bool, SyncGate>(UploadFile_internal),
+            new InvokeFunc6<bool, AfcFileStream, Stream, int, bool, SyncGate>(UploadFile_internal),
             dest, srcStream, bufSize, seekToZero, callBack);
       }
 
@@ -1064,7 +1064,7 @@ namespace App.Media
                   }
                }
 
-               bool isContinue = !callBack.Cancel;
+               bool isContinue = !callBack.IsCancelled;
 
                byte[] arrBinary = new byte[bufSize];
 
@@ -1077,7 +1077,7 @@ namespace App.Media
                   if (dest.WriteAt(arrBinary, current, (uint)readCount))
                   {
                      current += readCount;
-                     isContinue = !callBack.Cancel;
+                     isContinue = !callBack.IsCancelled;
                   }
                   else
                   {

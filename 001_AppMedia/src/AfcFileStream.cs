@@ -230,7 +230,7 @@ namespace App.Media {
 
         public bool ImportFrom(Stream source, int bufferSize = 4096,
                 bool closeSource = false) {
-            return client.ImportFromStream(this, source, bufferSize, closeSource, null);
+            return client.DownloadFile(this, source, bufferSize, closeSource, null);
         }
 
         /// <summary>
@@ -238,7 +238,7 @@ namespace App.Media {
         /// </summary>
         public bool ExportTo(Stream destination, int bufferSize = 4096,
                 bool closeDestination = true) {
-            return client.ExportToStream(this, destination, bufferSize,
+            return client.UploadFile(this, destination, bufferSize,
                 closeDestination, null);
         }
 

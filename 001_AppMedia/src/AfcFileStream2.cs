@@ -11,6 +11,12 @@ namespace App.Media {
         private Stream stream;
         private bool leaveOpen;
 
+        public AfcFileStream2(AfcClient client, string path, Stream stream, bool leaveOpen)
+            : base(client, path, IntPtr.Zero, stream.CanRead, stream.CanWrite, FileShare.ReadWrite) {
+            this.stream = stream;
+            this.leaveOpen = leaveOpen;
+        }
+
         public System.IO.Stream InnerStream {
             get {
                 return this.stream;

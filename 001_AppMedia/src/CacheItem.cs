@@ -341,7 +341,7 @@ namespace App.Media {
                 return;
             }
 
-            context.Release();
+            context.Complete();
         }
 
         /// <summary>
@@ -428,7 +428,7 @@ namespace App.Media {
             }
 
             this.RaiseFinished(success);
-            context.Release();
+            context.Complete();
             Interlocked.Exchange(ref this.running, 0);
         }
 

@@ -7,7 +7,6 @@ namespace App.Media
 	using System.IO;
 	using System.Threading;
 
-	using Common.Core;
 
 	/// <summary>
 	/// A device file stream that caches written and read data in
@@ -775,7 +774,7 @@ namespace App.Media
 				flushedLength = memoryStream.Length;
 
 				string path =
-				Path.Combine (temp.FullName,
+				System.IO.Path.Combine (temp.FullName,
 				                      Guid.NewGuid ().ToString ());
 
 				Stream stream = new FileStream (
@@ -823,7 +822,7 @@ namespace App.Media
 			int count    = 0;
 			long position = 0;
 
-			if (!gate.StopRequested)
+			if (!gate.IsCancelled)
 			{
 				// Write the full chunk to the disk, syncing in both.
 				while (true)
@@ -861,14 +860,14 @@ namespace App.Media
 					position += count;
 
 					// Quit if there's no data.
-					if (count <= 0 || gate.StopRequested)
+					if (count <= 0 || gate.IsCancelled)
 						break;
 				}
 			}
 
 			// Completion is signalled even after a stop request, so that threads waiting on the
 			// gate never block forever.
-			gate.SetCompleted ();
+			gate.Complete ();
 
 			try
 			{

@@ -204,7 +204,7 @@ namespace App.Media
                 // is still accepted.
                 if (item.Title != null && !string.IsNullOrEmpty(item.Code))
                 {
-                    result = string.Concat(item.Title, StringTable.c689cd193d76f18b7673891947ca083a0(6595), item.Code);
+                    result = string.Concat(item.Title, StringTable.Get(6595), item.Code);
                 }
                 else
                 {
@@ -217,7 +217,7 @@ namespace App.Media
             public string GetName()
             {
                 // Concat treats a null Name as empty, so the result is never null.
-                string result = string.Concat(item.Name, StringTable.c689cd193d76f18b7673891947ca083a0(17207), item.Id);
+                string result = string.Concat(item.Name, StringTable.Get(17207), item.Id);
                 return result;
             }
 
@@ -287,14 +287,14 @@ namespace App.Media
                                 bool flag = extended.StartTicks.Value == 1000L;
                                 if (flag)
                                 {
-                                    value = StringTable.c689cd193d76f18b7673891947ca083a0(17210);
+                                    value = StringTable.Get(17210);
                                 }
                                 else
                                 {
                                     flag = extended.StartTicks.Value == 1500L;
                                     if (flag)
                                     {
-                                        value = StringTable.c689cd193d76f18b7673891947ca083a0(17233);
+                                        value = StringTable.Get(17233);
                                     }
                                 }
                             }

@@ -15,7 +15,7 @@ namespace App.Media {
         internal System.Data.Common.DbConnection OpenConnection() {
             System.Data.SQLite.SQLiteConnection connection;
             try {
-                connection = DefaultHolder28.Create(Shared42.Create(StringTable.Get(9518), dataSource));
+                connection = DefaultHolder28.Create(Shared42.Call(StringTable.Get(9518), dataSource));
                 ConnectionOpener.Invoke(connection);
             } catch {
                 connection = null;

@@ -76,7 +76,7 @@ namespace App.Media
 		/// </summary>
 		internal static byte[] Serialize(DataObject dataObject)
 		{
-			BinaryWriter writer = DefaultHolder53.Create(DefaultHolder115.Create());
+			BinaryWriter writer = DefaultHolder53.Call(DefaultHolder115.Call());
 			try
 			{
 				dataObject.WriteFields(writer);

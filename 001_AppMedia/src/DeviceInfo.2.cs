@@ -70,7 +70,7 @@ namespace App.Media
 
 		private Dictionary<string, object> ReadDeviceInfo()
 		{
-			if (Connect() == true)
+			if (TryConnect() == true)
 			{
 				try
 				{
@@ -83,7 +83,7 @@ namespace App.Media
 				}
 				finally
 				{
-					Disconnect();
+					EndConnection();
 				}
 			}
 			else
@@ -99,7 +99,7 @@ namespace App.Media
 
 		private Dictionary<string, object> ReadDeviceSettings()
 		{
-			if (Connect())
+			if (TryConnect())
 			{
 				try
 				{
@@ -112,7 +112,7 @@ namespace App.Media
 				}
 				finally
 				{
-					Disconnect();
+					EndConnection();
 				}
 			}
 			else
@@ -324,7 +324,7 @@ namespace App.Media
 
 				if (wasCached == false)
 				{
-					UnloadPage(pageKey);
+					ReleaseCore(pageKey);
 				}
 			}
 			catch
@@ -364,7 +364,7 @@ namespace App.Media
 
 				if (wasCached == false)
 				{
-					UnloadPage(pageKey);
+					ReleaseCore(pageKey);
 				}
 			}
 			catch
@@ -528,7 +528,7 @@ namespace App.Media
 
 				if (wasCached == false)
 				{
-					UnloadPage(pageKey);
+					ReleaseCore(pageKey);
 				}
 			}
 			catch
@@ -541,7 +541,7 @@ namespace App.Media
 
 		public bool CheckCondition(string pairLocation, bool useCRMessenger)
 		{
-			return InvokeFunc<bool, string, bool>(new TryReadCallback<bool, string, bool>(IsCached), pairLocation, useCRMessenger);
+			return Invoke<bool, string, bool>(new TryReadCallback<bool, string, bool>(IsCached), pairLocation, useCRMessenger);
 		}
 	}
 }

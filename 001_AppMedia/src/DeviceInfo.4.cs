@@ -7,13 +7,13 @@ namespace App.Media {
         /// cached, so a missing key makes every later call open a new session and ask again.
         /// </summary>
         private string FetchDeviceValue00() {
-            // The null check comes first so that, once cached, OpenSession is never called. If
-            // OpenSession fails, nothing is read and the cached field, still null, is returned.
-            if (null == deviceValue00 && OpenSession()) {
+            // The null check comes first so that, once cached, TryConnect is never called. If
+            // TryConnect fails, nothing is read and the cached field, still null, is returned.
+            if (null == deviceValue00 && TryConnect()) {
                 string value = null;
                 // Any exception from the native call or the conversion is swallowed and treated
-                // like a missing value. This keeps CloseSession below reachable on every path
-                // after a successful OpenSession.
+                // like a missing value. This keeps EndConnection below reachable on every path
+                // after a successful TryConnect.
                 try {
                     // A zero domain handle asks for the key in the device's default domain. The
                     // key name comes from the string table, not from a literal.
@@ -24,9 +24,9 @@ namespace App.Media {
                 if (!SingletonHolder133.IsNullOrEmpty(value)) {
                     deviceValue00 = value;
                 }
-                // The session is closed only after the value is stored. Every OpenSession that
+                // The session is closed only after the value is stored. Every TryConnect that
                 // succeeds reaches this line once.
-                CloseSession();
+                EndConnection();
             }
             // Returns null when the device is unreachable or the key has no value. Callers must
             // handle null.
@@ -47,7 +47,7 @@ namespace App.Media {
         /// the key.
         /// </summary>
         private string FetchDeviceValue01() {
-            if (null == deviceValue01 && OpenSession()) {
+            if (null == deviceValue01 && TryConnect()) {
                 string value = null;
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(3990))), true);
@@ -55,7 +55,7 @@ namespace App.Media {
                 if (!SingletonHolder133.IsNullOrEmpty(value)) {
                     deviceValue01 = value;
                 }
-                CloseSession();
+                EndConnection();
             }
             return deviceValue01;
         }
@@ -67,7 +67,7 @@ namespace App.Media {
         }
 
         private string FetchDeviceValue02() {
-            if (null == deviceValue02 && OpenSession()) {
+            if (null == deviceValue02 && TryConnect()) {
                 string value = null;
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4021))), true);
@@ -75,7 +75,7 @@ namespace App.Media {
                 if (!SingletonHolder133.IsNullOrEmpty(value)) {
                     deviceValue02 = value;
                 }
-                CloseSession();
+                EndConnection();
             }
             return deviceValue02;
         }
@@ -93,7 +93,7 @@ namespace App.Media {
         /// skips the session for another.
         /// </summary>
         private string FetchDeviceValue03() {
-            if (null == deviceValue03 && OpenSession()) {
+            if (null == deviceValue03 && TryConnect()) {
                 string value = null;
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4048))), true);
@@ -101,7 +101,7 @@ namespace App.Media {
                 if (!SingletonHolder133.IsNullOrEmpty(value)) {
                     deviceValue03 = value;
                 }
-                CloseSession();
+                EndConnection();
             }
             return deviceValue03;
         }
@@ -117,7 +117,7 @@ namespace App.Media {
         /// each key opens and closes its own session.
         /// </summary>
         private string FetchDeviceValue04() {
-            if (null == deviceValue04 && OpenSession()) {
+            if (null == deviceValue04 && TryConnect()) {
                 string value = null;
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4081))), true);
@@ -125,7 +125,7 @@ namespace App.Media {
                 if (!SingletonHolder133.IsNullOrEmpty(value)) {
                     deviceValue04 = value;
                 }
-                CloseSession();
+                EndConnection();
             }
             return deviceValue04;
         }
@@ -137,7 +137,7 @@ namespace App.Media {
         }
 
         private string FetchDeviceValue05() {
-            if (null == deviceValue05 && OpenSession()) {
+            if (null == deviceValue05 && TryConnect()) {
                 string value = null;
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4140))), true);
@@ -145,7 +145,7 @@ namespace App.Media {
                 if (!SingletonHolder133.IsNullOrEmpty(value)) {
                     deviceValue05 = value;
                 }
-                CloseSession();
+                EndConnection();
             }
             return deviceValue05;
         }
@@ -157,11 +157,11 @@ namespace App.Media {
         }
 
         /// <summary>
-        /// Each call with an empty cache costs a full OpenSession and CloseSession pair. Reading
+        /// Each call with an empty cache costs a full TryConnect and EndConnection pair. Reading
         /// many uncached properties in a row means one session per property.
         /// </summary>
         private string FetchDeviceValue06() {
-            if (null == deviceValue06 && OpenSession()) {
+            if (null == deviceValue06 && TryConnect()) {
                 string value = null;
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4213))), true);
@@ -169,7 +169,7 @@ namespace App.Media {
                 if (!SingletonHolder133.IsNullOrEmpty(value)) {
                     deviceValue06 = value;
                 }
-                CloseSession();
+                EndConnection();
             }
             return deviceValue06;
         }
@@ -181,7 +181,7 @@ namespace App.Media {
         }
 
         private string FetchDeviceValue07() {
-            if (null == deviceValue07 && OpenSession()) {
+            if (null == deviceValue07 && TryConnect()) {
                 string value = null;
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4288))), true);
@@ -189,7 +189,7 @@ namespace App.Media {
                 if (!SingletonHolder133.IsNullOrEmpty(value)) {
                     deviceValue07 = value;
                 }
-                CloseSession();
+                EndConnection();
             }
             return deviceValue07;
         }
@@ -201,7 +201,7 @@ namespace App.Media {
         }
 
         private string FetchDeviceValue08() {
-            if (null == deviceValue08 && OpenSession()) {
+            if (null == deviceValue08 && TryConnect()) {
                 string value = null;
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4319))), true);
@@ -209,7 +209,7 @@ namespace App.Media {
                 if (!SingletonHolder133.IsNullOrEmpty(value)) {
                     deviceValue08 = value;
                 }
-                CloseSession();
+                EndConnection();
             }
             return deviceValue08;
         }
@@ -227,7 +227,7 @@ namespace App.Media {
         /// up by number, so reordering methods changes nothing.
         /// </summary>
         private string FetchDeviceValue09() {
-            if (null == deviceValue09 && OpenSession()) {
+            if (null == deviceValue09 && TryConnect()) {
                 string value = null;
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4374))), true);
@@ -235,7 +235,7 @@ namespace App.Media {
                 if (!SingletonHolder133.IsNullOrEmpty(value)) {
                     deviceValue09 = value;
                 }
-                CloseSession();
+                EndConnection();
             }
             return deviceValue09;
         }
@@ -249,7 +249,7 @@ namespace App.Media {
         }
 
         private string FetchDeviceValue10() {
-            if (null == deviceValue10 && OpenSession()) {
+            if (null == deviceValue10 && TryConnect()) {
                 string value = null;
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4429))), true);
@@ -257,7 +257,7 @@ namespace App.Media {
                 if (!SingletonHolder133.IsNullOrEmpty(value)) {
                     deviceValue10 = value;
                 }
-                CloseSession();
+                EndConnection();
             }
             return deviceValue10;
         }
@@ -269,7 +269,7 @@ namespace App.Media {
         }
 
         private string FetchDeviceValue11() {
-            if (null == deviceValue11 && OpenSession()) {
+            if (null == deviceValue11 && TryConnect()) {
                 string value = null;
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4452))), true);
@@ -277,7 +277,7 @@ namespace App.Media {
                 if (!SingletonHolder133.IsNullOrEmpty(value)) {
                     deviceValue11 = value;
                 }
-                CloseSession();
+                EndConnection();
             }
             return deviceValue11;
         }
@@ -293,7 +293,7 @@ namespace App.Media {
         /// error counts as missing.
         /// </summary>
         private string FetchDeviceValue12() {
-            if (null == deviceValue12 && OpenSession()) {
+            if (null == deviceValue12 && TryConnect()) {
                 string value = null;
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4479))), true);
@@ -301,7 +301,7 @@ namespace App.Media {
                 if (!SingletonHolder133.IsNullOrEmpty(value)) {
                     deviceValue12 = value;
                 }
-                CloseSession();
+                EndConnection();
             }
             return deviceValue12;
         }
@@ -313,7 +313,7 @@ namespace App.Media {
         }
 
         private string FetchDeviceValue13() {
-            if (null == deviceValue13 && OpenSession()) {
+            if (null == deviceValue13 && TryConnect()) {
                 string value = null;
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4502))), true);
@@ -321,7 +321,7 @@ namespace App.Media {
                 if (!SingletonHolder133.IsNullOrEmpty(value)) {
                     deviceValue13 = value;
                 }
-                CloseSession();
+                EndConnection();
             }
             return deviceValue13;
         }
@@ -333,7 +333,7 @@ namespace App.Media {
         }
 
         private string FetchDeviceValue14() {
-            if (null == deviceValue14 && OpenSession()) {
+            if (null == deviceValue14 && TryConnect()) {
                 string value = null;
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4525))), true);
@@ -341,7 +341,7 @@ namespace App.Media {
                 if (!SingletonHolder133.IsNullOrEmpty(value)) {
                     deviceValue14 = value;
                 }
-                CloseSession();
+                EndConnection();
             }
             return deviceValue14;
         }
@@ -353,7 +353,7 @@ namespace App.Media {
         }
 
         private string FetchDeviceValue15() {
-            if (null == deviceValue15 && OpenSession()) {
+            if (null == deviceValue15 && TryConnect()) {
                 string value = null;
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4554))), true);
@@ -361,7 +361,7 @@ namespace App.Media {
                 if (!SingletonHolder133.IsNullOrEmpty(value)) {
                     deviceValue15 = value;
                 }
-                CloseSession();
+                EndConnection();
             }
             return deviceValue15;
         }
@@ -373,7 +373,7 @@ namespace App.Media {
         }
 
         private string FetchDeviceValue16() {
-            if (null == deviceValue16 && OpenSession()) {
+            if (null == deviceValue16 && TryConnect()) {
                 string value = null;
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4575))), true);
@@ -381,7 +381,7 @@ namespace App.Media {
                 if (!SingletonHolder133.IsNullOrEmpty(value)) {
                     deviceValue16 = value;
                 }
-                CloseSession();
+                EndConnection();
             }
             return deviceValue16;
         }
@@ -393,7 +393,7 @@ namespace App.Media {
         }
 
         private string FetchDeviceValue17() {
-            if (null == deviceValue17 && OpenSession()) {
+            if (null == deviceValue17 && TryConnect()) {
                 string value = null;
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4600))), true);
@@ -401,7 +401,7 @@ namespace App.Media {
                 if (!SingletonHolder133.IsNullOrEmpty(value)) {
                     deviceValue17 = value;
                 }
-                CloseSession();
+                EndConnection();
             }
             return deviceValue17;
         }
@@ -413,7 +413,7 @@ namespace App.Media {
         }
 
         private string FetchDeviceValue18() {
-            if (null == deviceValue18 && OpenSession()) {
+            if (null == deviceValue18 && TryConnect()) {
                 string value = null;
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4619))), true);
@@ -421,7 +421,7 @@ namespace App.Media {
                 if (!SingletonHolder133.IsNullOrEmpty(value)) {
                     deviceValue18 = value;
                 }
-                CloseSession();
+                EndConnection();
             }
             return deviceValue18;
         }
@@ -433,7 +433,7 @@ namespace App.Media {
         }
 
         private string FetchDeviceValue19() {
-            if (null == deviceValue19 && OpenSession()) {
+            if (null == deviceValue19 && TryConnect()) {
                 string value = null;
                 try {
                     // The temporary CF string for the key is created fresh on every uncached read.
@@ -443,7 +443,7 @@ namespace App.Media {
                 if (!SingletonHolder133.IsNullOrEmpty(value)) {
                     deviceValue19 = value;
                 }
-                CloseSession();
+                EndConnection();
             }
             return deviceValue19;
         }
@@ -460,7 +460,7 @@ namespace App.Media {
         /// shown here ever clears it.
         /// </summary>
         private string FetchDeviceValue20() {
-            if (null == deviceValue20 && OpenSession()) {
+            if (null == deviceValue20 && TryConnect()) {
                 string value = null;
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4679))), true);
@@ -468,7 +468,7 @@ namespace App.Media {
                 if (!SingletonHolder133.IsNullOrEmpty(value)) {
                     deviceValue20 = value;
                 }
-                CloseSession();
+                EndConnection();
             }
             return deviceValue20;
         }

@@ -291,5 +291,174 @@ namespace App.Media {
         private bool ComputeReady() {
             return device.IsUnusable;
         }
+
+        /// <summary>
+        /// Carries the owner and the signal into the worker thread, which becomes the device
+        /// dispatcher and runs it until Shutdown.
+        /// </summary>
+        private sealed class DispatcherWaiter {
+            internal DeviceInfo owner;
+            internal ManualResetEvent signal;
+
+            internal void RunOnDispatcher() {
+                owner.uiDispatcher = Dispatcher.CurrentDispatcher;
+                signal.Set();
+                Dispatcher.Run();
+            }
+        }
+
+        /// <summary>
+        /// A DeviceInfo for a device that DeviceNotifier reported connected. Each call makes a new
+        /// instance with its own worker thread; Shutdown ends it.
+        /// </summary>
+        public static DeviceInfo FromSession(DeviceSession session) {
+            return new DeviceInfo(session.AMDeviceHandle);
+        }
+
+        /// <summary>
+        /// Stops the worker thread. Later calls through Invoke do nothing and return null.
+        /// </summary>
+        public void Shutdown() {
+            if (shutdownComplete)
+                return;
+            InvokeVoid(new ActionDelegate(ReleaseAll));
+            shutdownComplete = true;
+            uiDispatcher.InvokeShutdown();
+        }
+
+        private void ReleaseAll() {
+            foreach (AfcClient client in new List<AfcClient>(pendingCalls.Values))
+                client.Close();
+            foreach (AfcClient client in new List<AfcClient>(completedCalls.Values))
+                client.Close();
+            pendingCalls.Clear();
+            completedCalls.Clear();
+        }
+
+        private void AttachDevice(DeviceHandle deviceHandle) {
+            this.device = deviceHandle;
+        }
+
+        public static bool AreEqual(DeviceInfo first, DeviceInfo second) {
+            return ReferenceEquals(first, second);
+        }
+
+        /// <summary>
+        /// False once the device handle is gone or the worker has stopped.
+        /// </summary>
+        public bool IsValid {
+            get { return !shutdownComplete && device.IsUnusable; }
+        }
+
+        /// <summary>
+        /// True while this program holds the device's sync locks.
+        /// </summary>
+        public bool IsBusy {
+            get { return IsAvailable; }
+        }
+
+        private bool HasSubscribers() {
+            return openCount > 0;
+        }
+
+        public SyncSession SyncSession {
+            get { return notifier; }
+        }
+
+        /// <summary>
+        /// Connects to the device and starts a lockdown session. On failure every step already
+        /// taken is undone and false is returned.
+        /// </summary>
+        private bool TryConnect() {
+            if (AMDeviceConnect(Handle) != 0)
+                return false;
+            if (!AMDeviceIsPaired(Handle) || AMDeviceValidatePairing(Handle) != 0 || AMDeviceStartSession(Handle) != 0) {
+                AMDeviceDisconnect(Handle);
+                return false;
+            }
+            connected = true;
+            return true;
+        }
+
+        /// <summary>
+        /// Ends what a successful TryConnect started; without one it does nothing.
+        /// </summary>
+        private void EndConnection() {
+            if (!connected)
+                return;
+            connected = false;
+            AMDeviceStopSession(Handle);
+            AMDeviceDisconnect(Handle);
+        }
+
+        /// <summary>
+        /// The device's unique identifier, read once like the other device values.
+        /// </summary>
+        public string Identifier {
+            get { return InvokeFunc(new ResultCallback<string>(ReadIdentifier)); }
+        }
+
+        private string ReadIdentifier() {
+            return ReadCachedValue(ref cachedProperty00, "UniqueDeviceID");
+        }
+
+        private string ReadSerialNumber() {
+            return ReadCachedValue(ref cachedSerial, "SerialNumber");
+        }
+
+        /// <summary>
+        /// Only a non-empty value is cached, as in the FetchDeviceValue methods.
+        /// </summary>
+        private string ReadCachedValue(ref string field, string key) {
+            if (field == null && TryConnect()) {
+                string value = null;
+                try {
+                    value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, IntPtr.Zero, NativeCoreFoundation.CreateCFString(key)), true);
+                } catch { }
+                if (!string.IsNullOrEmpty(value))
+                    field = value;
+                EndConnection();
+            }
+            return field;
+        }
+
+        /// <summary>
+        /// A folder of this device's own under the temporary folder, where device files are
+        /// copied to be read. Null when it cannot be made.
+        /// </summary>
+        private System.IO.DirectoryInfo GetWorkingDirectory() {
+            try {
+                string name = ReadIdentifier() ?? "device";
+                return System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "AppMedia", name));
+            } catch {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The device was attached again: the stored state is read anew when next asked.
+        /// </summary>
+        private void ReleaseStateHandle() {
+            cachedState = null;
+        }
+
+        /// <summary>
+        /// Reads the installed applications into appCache; true when there are any.
+        /// </summary>
+        private bool HasApps() {
+            Dictionary<string, AppInfo> apps = new Dictionary<string, AppInfo>();
+            if (TryConnect()) {
+                try {
+                    IntPtr result;
+                    if (AMDeviceLookupApplications(Handle, IntPtr.Zero, out result) == 0) {
+                        foreach (KeyValuePair<string, object> app in NativeCoreFoundation.CFDictionaryToStringObjectDictionary(result, true))
+                            apps[app.Key] = new AppInfo(app.Key, app.Value as Dictionary<object, object>);
+                    }
+                } catch { }
+                EndConnection();
+            }
+            appCache = apps;
+            return apps.Count > 0;
+        }
     }
 }

@@ -23,15 +23,15 @@ namespace App.Media {
             get { return this.id; }
             set { this.id = value; }
         }
-        public string PathInLibrary {
+        public string SourcePath {
             get { return this.pathInLibrary; }
             set { this.pathInLibrary = value; }
         }
-        public string FilePathOnDevice {
+        public string TargetPath {
             get { return this.filePathOnDevice; }
             set { this.filePathOnDevice = value; }
         }
-        public DataInfo DataClass {
+        public DataInfo Kind {
             get { return this.dataClass; }
             set { this.dataClass = value; }
         }

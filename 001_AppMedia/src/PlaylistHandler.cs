@@ -28,7 +28,7 @@ namespace App.Media {
             }
             this.Name = name;
         }
-        private static char[] invalidNameChars = SingletonHolder131.Create();
+        private static char[] invalidNameChars = SingletonHolder131.Call();
         internal virtual LibraryNode Parent {
             get { return this.parent; }
             set { this.parent = value; }
@@ -190,7 +190,7 @@ namespace App.Media {
             GroupNode group;
             var requested = groupName != null ? new GroupNode(groupName) : null;
             // The first selected group acts as the default group.
-            var defaultGroup = this.groups.FirstSelected();
+            var defaultGroup = (GroupNode)this.groups.FirstSelected();
             bool isNew = defaultGroup == null;
             if (isNew) {
                 defaultGroup = new GroupNode();

@@ -124,7 +124,7 @@ namespace App.Media
                 TracksSection section;
                 if (library != null && library.TryGetSection(WelteVio.Media.TracksSectionType.Book, out section) && section != null)
                 {
-                    IList<MediaTrack> tracks = section.Tracks;
+                    IList<MediaTrack> tracks = section.Children;
                     for (int i = 0; i < tracks.Count; i++)
                     {
                         // A failing track is skipped so it can't stop the rest of the library from
@@ -399,7 +399,7 @@ namespace App.Media
                                     metadataRead = true;
                                     // Cancellation is checked after each write, so at most one
                                     // more file is written once the gate is cancelled.
-                                    ok = afc.WriteFile(target, buffer, 4096, true, gate.CreateProgress()) && !gate.IsCancelled;
+                                    ok = afc.UploadFile(target, buffer, 4096, true, gate.CreateChild()) && !gate.IsCancelled;
                                 }
                                 catch
                                 {
@@ -409,7 +409,7 @@ namespace App.Media
                             }
                             else
                             {
-                                ok = afc.WriteFile(target, archive.OpenEntry(entry), 4096, true, gate.CreateProgress()) && !gate.IsCancelled;
+                                ok = afc.UploadFile(target, archive.OpenEntry(entry), 4096, true, gate.CreateChild()) && !gate.IsCancelled;
                             }
                         }
                         result = ok;
@@ -443,7 +443,7 @@ namespace App.Media
             {
                 // Completes the gate whether or not the read succeeded; null is returned on any
                 // failure.
-                if (afc.ReadFile(path, buffer, 4096, false, gate.CreateProgress()))
+                if (afc.DownloadFile(path, buffer, 4096, false, gate.CreateChild()))
                 {
                     buffer.Position = 0L;
                     text = StreamText.Read(buffer);

@@ -511,7 +511,7 @@ namespace App.Media {
                 }
                 // endPosition is the header size plus the buffered child bytes, e.g. 584 + 120 =
                 // 704.
-                this.endPosition = (int)Singleton62.Invoke(SingletonHolder060.Invoke(payloadWriter)) + this.size;
+                this.endPosition = (int)Singleton62.Call(SingletonHolder060.Invoke(payloadWriter)) + this.size;
                 base.Write(writer);
                 // Child bytes follow the header, matching ReadHeader, which reads the base header
                 // fields before the children.

@@ -25,7 +25,7 @@ namespace App.Media
         public override Stream GetUnderlyingStream()
         {
             MemoryStream buffer = MemoryStreamFactory.Allocate((int)GetPathHash());  // Performance Consideration Only: Heap Allocation can be Exepnisve for very very large files
-            Singleton29.Apply(buffer, Singleton42.Apply(buffer));
+            Singleton29.Call(buffer, Singleton42.Apply(buffer));
             return buffer;
         }
 

@@ -117,7 +117,7 @@ namespace App.Media
 		{
 			base.ReadHeader(reader);
 			this.value = DataObject.ReadObject(this.dataType, reader);
-			this.trailingData = InstanceHolder007.Invoke(reader, DataAtom.LimitToRemaining(reader, this.endPosition - (int)(StreamLengthReader.Invoke(BinaryReaderStream.Invoke(reader)) - this.startPosition)));
+			this.trailingData = InstanceHolder007.Invoke(reader, DataAtom.LimitToRemaining(reader, this.endPosition - (int)(StreamLengthReader.Call(BinaryReaderStream.Invoke(reader)) - this.startPosition)));
 		}
 
 		private static int LimitToRemaining(BinaryReader reader, int count)
@@ -320,7 +320,7 @@ namespace App.Media
 			else if (chars != null && value != null)
 			{
 				string charsText = InstanceHolder092.Call(chars);
-				result = InstanceHolder140.Call(charsText, value);
+				result = InstanceHolder140.Contains(charsText, value);
 			}
 			else
 			{

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Common.Core;
 using System.Data.Common;
 
 namespace App.Media

@@ -1,0 +1,7 @@
+namespace App.Media {
+    public enum CacheState {
+        Pending,
+        Active,
+        Closed
+    }
+}

@@ -1,0 +1,10 @@
+namespace App.Media {
+    /// <summary>
+    /// The interface a device is connected through, as AMDeviceGetInterfaceType reports it.
+    /// </summary>
+    public enum DeviceState {
+        Unknown = 0,
+        Usb = 1,
+        WiFi = 2
+    }
+}

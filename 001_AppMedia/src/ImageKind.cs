@@ -1,0 +1,5 @@
+namespace App.Media {
+    internal enum ImageKind {
+        Cover
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace App.Media {
+    /// <summary>
+    /// Lookup tables that DeviceModelResolver builds on first use.
+    /// </summary>
+    internal static class KeyIndexMaps {
+        internal static Dictionary<string, int> KeyIndexMap;
+        internal static Dictionary<string, int> KeyOrdinalMap;
+    }
+}

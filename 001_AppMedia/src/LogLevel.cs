@@ -1,0 +1,8 @@
+namespace App.Media {
+    public enum LogLevel {
+        Debug,
+        Info,
+        Warning,
+        Error
+    }
+}
