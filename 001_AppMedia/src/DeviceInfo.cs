@@ -402,6 +402,22 @@ namespace App.Media {
             return ReadCachedValue(ref cachedProperty00, "UniqueDeviceID");
         }
 
+        /// <summary>
+        /// The device's model and colour, resolved once from its product type, model number and
+        /// colour. None when they match no known model.
+        /// </summary>
+        public WelteVio.DeviceModelType ModelType {
+            get { return InvokeFunc(new ResultCallback<WelteVio.DeviceModelType>(ReadModelType)); }
+        }
+
+        private WelteVio.DeviceModelType ReadModelType() {
+            if (modelType == WelteVio.DeviceModelType.None) {
+                modelType = DeviceModelResolver.ResolveModel(ReadCachedValue(ref cachedProperty01, "ProductType"),
+                    ReadCachedValue(ref cachedProperty02, "ModelNumber"), ReadCachedValue(ref cachedProperty03, "DeviceColor"));
+            }
+            return modelType;
+        }
+
         private string ReadSerialNumber() {
             return ReadCachedValue(ref cachedSerial, "SerialNumber");
         }

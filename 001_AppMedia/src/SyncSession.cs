@@ -12,8 +12,11 @@ namespace App.Media {
             this.device = device;
         }
 
+        /// <summary>
+        /// True when the native device library that syncs go through is in place.
+        /// </summary>
         public static bool CanSync() {
-            throw new NotImplementedException();
+            return ItunesLocator.TryInstallLocatedComponents();
         }
 
         public bool SendFileList(Dictionary<DataInfo, List<Dictionary<string, object>>> recordsByKind) {
