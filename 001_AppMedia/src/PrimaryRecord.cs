@@ -50,7 +50,7 @@ namespace App.Media
             {
                 DbDataReader reader =
                     command.ExecuteReader();
-                int idOrdinal = reader.GetOrdinal("_rowid_");
+                int idOrdinal = reader.GetOrdinal("rowid");
                 int parentIdOrdinal = reader.GetOrdinal("ID");
                 int ownerIdOrdinal = reader.GetOrdinal("PreviousID");
                 int nameOrdinal = reader.GetOrdinal("NextID");
