@@ -184,5 +184,20 @@ namespace AppMedia.Tests {
                 Assert.Equal("last", Assert.Single(albums).Value.Text);
             }
         }
+
+        [Fact]
+        public void HiddenSqlLoadersRunAndFailAsSqliteReports() {
+            using (TestDb db = new TestDb()) {
+                List<Action> loaders = new List<Action> {
+                    () => CacheEntry2.LoadEntries(db.Factory, db.Connection),
+                    () => InvoiceLine.LoadAll(db.Factory, db.Connection),
+                    () => CacheEntry.LoadAll(db.Database, db.Connection),
+                };
+                foreach (Action load in loaders) {
+                    SQLiteException error = Assert.Throws<SQLiteException>(load);
+                    Assert.Contains("near \"<\": syntax error", error.Message);
+                }
+            }
+        }
     }
 }
