@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using App.Media;
+using WelteVio.Media;
+using Xunit;
+
+namespace AppMedia.Tests {
+    public class MediaLibraryTests {
+        private sealed class Track : IMediaItem {
+            internal string Title, Artist;
+            public long GetFileSize() { return 0; }
+            public string GetTitle() { return Title; }
+            public string GetArtist() { return Artist; }
+            public string GetAlbum() { return null; }
+            public string GetGenre() { return null; }
+            public string GetComment() { return null; }
+            public string GetCodec() { return null; }
+            public string GetFormat() { return null; }
+            public string GetPath() { return null; }
+            public string GetFileName() { return null; }
+            public string GetCopyright() { return null; }
+            public string GetLyrics() { return null; }
+            public int GetTrackNumber() { return 0; }
+            public TracksSectionType GetTracksSection() { return TracksSectionType.Unknown; }
+            public string GetUrl() { return null; }
+            public long GetDuration() { return 0; }
+            public DateTime GetModifiedTime() { return new DateTime(2001, 1, 1); }
+        }
+
+        private sealed class Source : ICacheSource {
+            internal Dictionary<long, IMediaItem> Items = new Dictionary<long, IMediaItem>();
+            internal long SourceId = -1;
+            public Dictionary<long, IMediaItem> GetRecordMap() { return new Dictionary<long, IMediaItem>(Items); }
+            public IMediaItem GetEntry(long id) { IMediaItem item; return Items.TryGetValue(id, out item) ? item : null; }
+            public bool ContainsKey(long id) { return Items.ContainsKey(id); }
+            public long Id { get { return SourceId; } }
+            public long Version { get { return -1; } }
+            public long Size { get { return -1; } }
+            public Library TakeSnapshot() { return null; }
+        }
+
+        [Fact]
+        public void OpenGivesNullWhileItsConnectionStringIsAHiddenString() {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".sqlitedb");
+            try {
+                using (TestDb db = new TestDb(path))
+                    db.Exec("CREATE TABLE Playlist (DateCreated INTEGER)");
+                // "<string 9518>" + path has no '=', so System.Data.SQLite rejects it before any SQL runs.
+                Assert.Null(MediaLibrary.Open(path));
+            } finally {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void CompositeResolverWrapsItemsThatSourcesShare() {
+            Track first = new Track { Title = "One" }, second = new Track { Title = "Uno", Artist = "Band" }, only = new Track { Title = "Two" };
+            Source a = new Source(), b = new Source { SourceId = 8 };
+            a.Items[1] = first;
+            b.Items[1] = second;
+            b.Items[2] = only;
+            CompositeResolver resolver = new CompositeResolver(a, b);
+
+            Dictionary<long, IMediaItem> map = resolver.GetRecordMap();
+
+            Assert.Equal(2, map.Count);
+            TagMetadataCache merged = Assert.IsType<TagMetadataCache>(map[1]);
+            Assert.Equal(1L, merged.GetFileSize());
+            Assert.Equal("One", merged.GetTitle());
+            Assert.Equal("Band", merged.GetArtist());
+            Assert.Same(only, map[2]);
+            Assert.Equal("One", resolver.GetEntry(1).GetTitle());
+            Assert.Same(only, resolver.GetEntry(2));
+            Assert.Null(resolver.GetEntry(3));
+            Assert.True(resolver.ContainsKey(2));
+            Assert.Equal(8L, resolver.Id);
+        }
+    }
+}
