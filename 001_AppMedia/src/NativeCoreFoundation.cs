@@ -213,13 +213,13 @@ namespace App.Media
                 try
                 {
                     int length = CFStringGetLength(cfstr);
-                    // CFStringGetLength counts UTF-16 units, not bytes. For example, "héllo" has
-                    // length 5 and gets an 11-byte buffer, while its UTF-8 form needs 6 bytes.
-                    overflow_buffer = Marshal.AllocHGlobal(sizeof(byte) * length * 2 + 1);
+                    // CFStringGetLength counts UTF-16 units, not bytes. One unit takes at most 3
+                    // bytes in UTF-8, so "大" has length 1 and gets a 4-byte buffer.
+                    overflow_buffer = Marshal.AllocHGlobal(sizeof(byte) * length * 3 + 1);
                     int usedBufLen;
                     // The return value is the number of characters converted. usedBufLen is the
                     // number of bytes written, and no terminator is added.
-                    int result = CFStringGetBytes(cfstr, new CFRange { Length = length, Location = 0 }, CFStringEncoding.UTF8, 95, false, overflow_buffer, length * 2 + 1, out usedBufLen);
+                    int result = CFStringGetBytes(cfstr, new CFRange { Length = length, Location = 0 }, CFStringEncoding.UTF8, 95, false, overflow_buffer, length * 3 + 1, out usedBufLen);
 
                     // Zero characters converted, including for an empty string, gives "" rather
                     // than null.

@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Threading;
+using App.Media;
+using Xunit;
+
+namespace AppMedia.Tests {
+    /// <summary>
+    /// Device tests share the one process-wide subscription and the stand-in device folder, so they
+    /// run one at a time.
+    /// </summary>
+    [CollectionDefinition("devices", DisableParallelization = true)]
+    public class DeviceCollection {
+    }
+
+    /// <summary>
+    /// Makes and removes devices of the native stand-in (the folder MOBILEDEVICE_STANDIN names) and
+    /// waits for DeviceNotifier to report them.
+    /// </summary>
+    internal static class StandInDevices {
+        internal static readonly string Root = Path.GetFullPath(Environment.GetEnvironmentVariable("MOBILEDEVICE_STANDIN") ?? "devices");
+        private static readonly List<DeviceSession> connected = new List<DeviceSession>();
+        private static readonly List<DeviceSession> disconnected = new List<DeviceSession>();
+        private static int counter;
+
+        static StandInDevices() {
+            if (Directory.Exists(Root))
+                Directory.Delete(Root, true);
+            Directory.CreateDirectory(Root);
+            DeviceNotifier.Connected += session => { lock (connected) connected.Add(session); };
+            DeviceNotifier.Disconnected += session => { lock (disconnected) disconnected.Add(session); };
+            DeviceNotifier.Subscribe();
+        }
+
+        internal static int ConnectedCount {
+            get { lock (connected) return connected.Count; }
+        }
+
+        internal static string NewName() {
+            return "device-" + Environment.ProcessId + "-" + Interlocked.Increment(ref counter);
+        }
+
+        /// <summary>
+        /// A property list in XML of the given keys and values: strings, longs, byte arrays and
+        /// nested dictionaries.
+        /// </summary>
+        internal static string Plist(Dictionary<string, object> values) {
+            StringBuilder text = new StringBuilder("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<plist version=\"1.0\">");
+            AppendValue(text, values);
+            return text.Append("</plist>").ToString();
+        }
+
+        private static void AppendValue(StringBuilder text, object value) {
+            if (value is Dictionary<string, object> dictionary) {
+                text.Append("<dict>");
+                foreach (KeyValuePair<string, object> entry in dictionary) {
+                    text.Append("<key>").Append(System.Security.SecurityElement.Escape(entry.Key)).Append("</key>");
+                    AppendValue(text, entry.Value);
+                }
+                text.Append("</dict>");
+            } else if (value is long number) {
+                text.Append("<integer>").Append(number).Append("</integer>");
+            } else if (value is byte[] data) {
+                text.Append("<data>").Append(Convert.ToBase64String(data)).Append("</data>");
+            } else {
+                text.Append("<string>").Append(System.Security.SecurityElement.Escape((string)value)).Append("</string>");
+            }
+        }
+
+        internal static void WriteLockdown(string name, Dictionary<string, object> values) {
+            File.WriteAllText(Path.Combine(Root, name, "lockdown.plist"), Plist(values));
+        }
+
+        /// <summary>
+        /// Makes a device folder and waits until DeviceNotifier reports the device.
+        /// </summary>
+        internal static DeviceSession Add(string name, Dictionary<string, object> lockdown) {
+            int seen;
+            lock (connected)
+                seen = connected.Count;
+            Directory.CreateDirectory(Path.Combine(Root, name, "afc"));
+            WriteLockdown(name, lockdown);
+            return WaitFor(connected, seen);
+        }
+
+        /// <summary>
+        /// Removes a device folder and waits until DeviceNotifier reports it gone.
+        /// </summary>
+        internal static DeviceSession Remove(string name) {
+            int seen;
+            lock (disconnected)
+                seen = disconnected.Count;
+            Directory.Delete(Path.Combine(Root, name), true);
+            return WaitFor(disconnected, seen);
+        }
+
+        private static DeviceSession WaitFor(List<DeviceSession> sessions, int seen) {
+            for (int i = 0; i < 100; i++) {
+                lock (sessions) {
+                    if (sessions.Count > seen)
+                        return sessions[seen];
+                }
+                Thread.Sleep(50);
+            }
+            throw new TimeoutException("the stand-in reported no device change");
+        }
+    }
+}
