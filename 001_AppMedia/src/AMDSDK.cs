@@ -9,7 +9,7 @@ namespace App.Media
 
         public ElementGroupSection() {}
         public override string BoxType {
-            get { return "DevicePropsSection"; }
+            get { return "mith"; }
         }
 
         public List<TrackRecord> Attachments {
@@ -115,11 +115,7 @@ namespace App.Media
             // This mirrors ReadHeader: 100 content bytes with size 12 give endPosition 112.
             endPosition = mContent.Length + size;
             base.Write(bw);
-        }
-
-        protected override void WriteSizeFields(BinaryWriter bw) {
-            base.WriteSizeFields(bw);
-            // The content goes out right after the size fields, as part of the header write.
+            // The content follows the whole header, where ReadHeader reads it.
             bw.Write(mContent);
         }
     }

@@ -54,5 +54,29 @@ namespace App.Media
 			itemCount = reader.ReadInt32();
 			length = reader.ReadInt32();
 		}
+
+		protected override void Write(System.IO.BinaryWriter writer)
+		{
+			if (data == null)
+				data = new byte[0];
+
+			if (size <= 0)
+				size = 88;
+
+			// The payload follows the header, where ReadHeader reads it.
+			endPosition = data.Length + size;
+
+			base.Write(writer);
+
+			writer.Write(data);
+		}
+
+		protected override void WriteSizeFields(System.IO.BinaryWriter writer)
+		{
+			base.WriteSizeFields(writer);
+
+			writer.Write(itemCount);
+			writer.Write(length);
+		}
 	}
 }

@@ -48,6 +48,25 @@ namespace App.Media
 			}
 		}
 
+		protected override void Write(System.IO.BinaryWriter writer)
+		{
+			using (System.IO.BinaryWriter buffer = new System.IO.BinaryWriter(new MemoryStream()))
+			{
+				for (int index = 0; index < fragmentList.Count; index++)
+					buffer.Write(Box.Serialize(fragmentList[index]));
+
+				if (size <= 0)
+					size = 92;
+
+				// The header carries the fragment count that ReadHeader loops over.
+				endPosition = fragmentList.Count;
+
+				base.Write(writer);
+
+				writer.Write(((MemoryStream)buffer.BaseStream).ToArray());
+			}
+		}
+
 		private static void CheckCount(System.IO.BinaryReader reader, long count)
 		{
 			Stream stream = reader.BaseStream;

@@ -29,7 +29,7 @@ namespace App.Media
         {
             get
             {
-                return "list";
+                return "mhit";
             }
         }
         public ListBlockType Kind
@@ -38,12 +38,20 @@ namespace App.Media
             {
                 return kind;
             }
+            set
+            {
+                kind = value;
+            }
         }
         public SectionBase Content
         {
             get
             {
                 return content;
+            }
+            set
+            {
+                content = value;
             }
         }
         protected override void ReadHeader(System.IO.BinaryReader br)

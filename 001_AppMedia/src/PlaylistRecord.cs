@@ -33,7 +33,7 @@ namespace App.Media
         {
             get
             {
-                return "list";
+                return "mpit";
             }
         }
         public byte Revision
