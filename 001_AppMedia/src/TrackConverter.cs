@@ -27,12 +27,41 @@ namespace App.Media {
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// The section type of a file by its extension, leading dot included, in any case.
+        /// Unknown for any other.
+        /// </summary>
         internal static TracksSectionType ParseTracksSectionType(string kindName) {
-            throw new NotImplementedException();
+            switch (kindName == null ? null : kindName.ToLowerInvariant()) {
+                case ".mp3":
+                case ".m4a":
+                case ".aac":
+                case ".wav":
+                case ".aif":
+                case ".aiff":
+                    return TracksSectionType.Audio;
+                case ".m4b":
+                    return TracksSectionType.Audiobook;
+                case ".m4r":
+                    return TracksSectionType.Ringtone;
+                case ".mp4":
+                case ".m4v":
+                case ".mov":
+                    return TracksSectionType.Video;
+                case ".epub":
+                case ".pdf":
+                    return TracksSectionType.Book;
+                default:
+                    return TracksSectionType.Unknown;
+            }
         }
 
+        /// <summary>
+        /// The name of the kind of media a file of this extension holds: its section's name, null
+        /// for an unknown extension.
+        /// </summary>
         internal static string GetMediaKindName(string kindName) {
-            throw new NotImplementedException();
+            return TracksSection.GetSectionName(ParseTracksSectionType(kindName));
         }
     }
 }

@@ -55,7 +55,6 @@ public sealed class TrackMetadata  {
 				var tagAlbum = CleanTagValue(tag.Album, stringType);
 				var tagAlbumSort = CleanTagValue(tag.AlbumSort, stringType);
 				var tagFirstAlbumArtist = CleanTagValue(tag.FirstAlbumArtist, stringType);
-				var tagFirstAlbumArtistSort = CleanTagValue(tag.FirstAlbumArtistSort, stringType);
 				var tagComposer = CleanTagValue(tag.FirstComposer, stringType);
 				var tagComposerSort = CleanTagValue(tag.FirstComposerSort, stringType);
 				var tagFirstGenre = CleanTagValue(tag.FirstGenre, stringType);
@@ -72,8 +71,8 @@ public sealed class TrackMetadata  {
 				this.album = o.album ?? tagAlbum;
 				this.albumSort = BuildSortName(o.album, o.albumSort, tagAlbum, tagAlbumSort);
 
-				this.genre = o.genre ?? tagFirstAlbumArtist;
-				this.genreSort = BuildSortName(o.genre, o.genreSort, tagFirstAlbumArtist, tagFirstAlbumArtistSort);
+				this.genre = o.genre ?? tagFirstGenre;
+				this.genreSort = BuildSortName(o.genre, o.genreSort, tagFirstGenre, null);
 				// Must run after album and genre are both set. Each fills the other when it is
 				// empty, so afterwards they are either both empty or both non-empty, and their
 				// sort names travel with them.
@@ -88,7 +87,7 @@ public sealed class TrackMetadata  {
 				this.composer = o.composer ?? tagComposer;
 				this.composerSort = BuildSortName(o.composer, o.composerSort, tagComposer, tagComposerSort);
 
-				this.albumArtist = o.albumArtist ?? tagFirstGenre;
+				this.albumArtist = o.albumArtist ?? tagFirstAlbumArtist;
 				this.comment = o.comment ?? tagComment;
 
 				// From here on, zero counts as unset, so an earlier value of zero is replaced by
@@ -100,11 +99,12 @@ public sealed class TrackMetadata  {
 				this.discCount = o.discCount > 0 ? o.discCount : tag.DiscCount;
 				this.year = o.year > 0 ? o.year : tag.Year;
 				this.dateAdded = o.dateAdded;
-				this.bpm = o.bpm > 0 ? o.bpm : file.Properties.AudioSampleRate;
-				this.rating = o.rating > 0 ? o.rating : file.Properties.AudioChannels;
-				this.playCount = o.playCount > 0 ? o.playCount : file.Properties.AudioBitrate;
+				this.bpm = o.bpm > 0 ? o.bpm : (int)tag.BeatsPerMinute;
+				// Tags hold no rating or play count, so only an earlier record gives them.
+				this.rating = o.rating;
+				this.playCount = o.playCount;
 				// Must follow the duration and PlayCount lines, since it reads both. For example,
-				// 200.5 seconds times 320 gives 64160, and the cast to ulong drops any fraction.
+				// 200.5 seconds times 3 gives 601, and the cast to ulong drops any fraction.
 				this.durationTicks = o.durationTicks > 0 ? o.durationTicks : (ulong)(this.duration.TotalSeconds * this.PlayCount);
 				this.fileSize = o.fileSize;
 				// Path.GetExtension includes the leading dot and returns an empty string when the
@@ -488,9 +488,7 @@ public sealed class TrackMetadata  {
 			FillSortName(ref this.albumSort, this.album);
 		}
 		public void SetAlbumArtist(string value) {
-			this.genre = value;
-			this.genreSort = null;
-			FillSortName(ref this.genreSort, this.genre);
+			this.albumArtist = value;
 		}
 		public void SetComposer(string value) {
 			this.composer = value;
