@@ -51,10 +51,10 @@ namespace App.Media {
 		}
 		internal override void AddChild(MediaTrack track) {
 			base.AddChild(track);
-			track.Album=this.GetOrAddItem(playlists, track.AlbumName!=null?new LocalizedException(track.AlbumName):null, track.Album);
-			track.Artist=this.GetOrAddItem(albums, track.ArtistName!=null?new LabeledItem(track.ArtistName):null, track.Artist);
-			track.Genre=this.GetOrAddItem(artists, track.GenreName!=null?new ValidationException(track.GenreName):null, track.Genre);
-			track.Composer=this.GetOrAddItem(genres, track.ComposerName!=null?new ParseException(track.ComposerName):null, track.Composer);
+			track.Album=this.GetOrAddItem(albums, track.AlbumName!=null?new LabeledItem(track.AlbumName):null, track.Album);
+			track.Artist=this.GetOrAddItem(artists, track.ArtistName!=null?new ValidationException(track.ArtistName):null, track.Artist);
+			track.Genre=this.GetOrAddItem(genres, track.GenreName!=null?new ParseException(track.GenreName):null, track.Genre);
+			track.Composer=this.GetOrAddItem(playlists, track.ComposerName!=null?new LocalizedException(track.ComposerName):null, track.Composer);
 			// The key combines album name, sort title and track number, so an item is built when
 			// either string is set. For example, album "A" with no title and number 3 still yields
 			// one.
@@ -137,7 +137,7 @@ namespace App.Media {
 		private void OnAlbumChanged(MediaTrack track, string newValue, string oldValue) {
 			// Handlers pass no existing item, so the track's previous group is not a fallback and
 			// stays in its collection.
-			track.Album=this.GetOrAddItem(playlists, newValue!=null?new LocalizedException(newValue):null);
+			track.Album=this.GetOrAddItem(albums, newValue!=null?new LabeledItem(newValue):null);
 			// Album name is part of the track key, so an album change rebuilds SourceFile too.
 			track.SourceFile=this.GetOrAddItem(tracks, newValue!=null||track.SortTitle!=null?new ParsedValue(newValue, track.SortTitle, track.TrackNumber):null);
 		}
@@ -145,13 +145,13 @@ namespace App.Media {
 			track.SourceFile=this.GetOrAddItem(tracks, track.AlbumName!=null||newValue!=null?new ParsedValue(track.AlbumName, newValue, track.TrackNumber):null);
 		}
 		private void OnArtistChanged(MediaTrack track, string newValue, string oldValue) {
-			track.Artist=this.GetOrAddItem(albums, newValue!=null?new LabeledItem(newValue):null);
+			track.Artist=this.GetOrAddItem(artists, newValue!=null?new ValidationException(newValue):null);
 		}
 		private void OnGenreChanged(MediaTrack track, string newValue, string oldValue) {
-			track.Genre=this.GetOrAddItem(artists, newValue!=null?new ValidationException(newValue):null);
+			track.Genre=this.GetOrAddItem(genres, newValue!=null?new ParseException(newValue):null);
 		}
 		private void OnComposerChanged(MediaTrack track, string newValue, string oldValue) {
-			track.Composer=this.GetOrAddItem(genres, newValue!=null?new ParseException(newValue):null);
+			track.Composer=this.GetOrAddItem(playlists, newValue!=null?new LocalizedException(newValue):null);
 		}
 		private void OnTrackNumberChanged(MediaTrack track, uint newValue, uint oldValue) {
 			track.SourceFile=this.GetOrAddItem(tracks, track.AlbumName!=null||track.SortTitle!=null?new ParsedValue(track.AlbumName, track.SortTitle, newValue):null);

@@ -9,7 +9,7 @@ namespace AppMedia.Tests {
         private static readonly byte[] Png = { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10 };
 
         // Twenty MPEG-1 layer III frames (128 kbit/s, 44.1 kHz, 417 bytes each), tagged by TagLib.
-        internal static MemoryStream TaggedMp3(Action<TagLib.Tag> tag) {
+        private static MemoryStream TaggedMp3(Action<TagLib.Tag> tag) {
             MemoryStream stream = new MemoryStream();
             for (int i = 0; i < 20; i++) {
                 byte[] frame = new byte[417];
@@ -85,6 +85,33 @@ namespace AppMedia.Tests {
             Assert.Equal(3u, metadata.TrackNumber);
             Assert.Equal(4, metadata.PlayCount);
             Assert.Equal((ulong)(metadata.Duration.TotalSeconds * 4), metadata.DurationTicks);
+        }
+
+        [Fact]
+        public void TrackStillToBeSentTakesItsValuesFromItsFile() {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".mp3");
+            try {
+                File.WriteAllBytes(path, TaggedMp3(tag => {
+                    tag.Title = "The Song";
+                    tag.Album = "The Album";
+                    tag.Composers = new[] { "Writer" };
+                }).ToArray());
+                MediaTrack track = new MediaTrack(path, null);
+                MediaTrack unreadable = new MediaTrack(path + ".missing", null);
+
+                TrackMetadata metadata = track.CreateSnapshot();
+                track.ApplySnapshot(true, metadata);
+
+                Assert.True(track.HasNoSource);
+                Assert.Equal(new FileInfo(path).Length, metadata.FileSize);
+                Assert.Equal("The Song", track.SortTitle);
+                Assert.Equal("The Album", track.AlbumName);
+                Assert.Equal("Writer", track.ComposerName);
+                Assert.Null(unreadable.CreateSnapshot());
+            }
+            finally {
+                File.Delete(path);
+            }
         }
 
         [Fact]
