@@ -293,6 +293,11 @@ namespace App.Media {
         }
 
         /// <summary>
+        /// The interface the device is connected through (USB or Wi-Fi), read on the worker thread.
+        /// </summary>
+        public DeviceState InterfaceType { get { return this.InvokeFunc<DeviceState>(new ResultCallback<DeviceState>(() => AMDeviceGetInterfaceType(Handle))); } }
+
+        /// <summary>
         /// Carries the owner and the signal into the worker thread, which becomes the device
         /// dispatcher and runs it until Shutdown.
         /// </summary>
