@@ -67,6 +67,14 @@ namespace iBetterChargeWin.Model
             return popup;
         }
 
+        /// <summary>
+        /// The charge level whose descriptions ConstructPopup picks for capacity; 0 below the lowest.
+        /// </summary>
+        public static int GetDescriptionLevel(int capacity)
+        {
+            return s_Descriptions.Keys.Where(k => k <= capacity).DefaultIfEmpty(0).Max();
+        }
+
         public static TweetPopup ConstructTweetPopup(string deviceName)
         {
             return new TweetPopup(deviceName);
