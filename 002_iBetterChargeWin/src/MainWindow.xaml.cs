@@ -207,12 +207,26 @@ namespace iBetterChargeWin
 
         /// <summary>
         /// Joins the program's parts before the window shows: the settings file, the device list
-        /// and, on a pool thread, the update check.
+        /// and the device layer under it, and, on a pool thread, the update check.
         /// </summary>
         public void Initialize()
         {
             StoredData.CurrentSaver = XmlFileSettingsSaverFactory.Create("Settings.xml");
             SubscribeToUpdates();
+
+            try
+            {
+                MainPresenter.Instance.Start();
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(new ExceptionProperties("Cannot start device notifications", ex.Message, ex.ToString()));
+                // The device library did not load: the user is offered its download. Shown once
+                // the main window's dialog loop runs, since ShowDialog disables the windows
+                // already open.
+                if (ex is DllNotFoundException || ex is BadImageFormatException || ex is TypeInitializationException)
+                    Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => new DownloadItunes().Show()));
+            }
 
             ThreadPool.QueueUserWorkItem(s =>
             {
