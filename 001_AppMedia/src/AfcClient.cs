@@ -607,21 +607,21 @@ namespace App.Media
 
       public static DateTime? GetModifiedTime(Dictionary<string, string> attributes)
       {
-         // st_birthtime is preferred over st_mtime. Both are nanoseconds since the Unix epoch; for
-         // example 86400000000000 becomes 86400 seconds, one day past the epoch. The DateTime has
-         // Kind Unspecified, and attributes must not be null.
+         // st_mtime is preferred; st_birthtime is used only without it. Both are nanoseconds since
+         // the Unix epoch; for example 86400000000000 becomes 86400 seconds, one day past the epoch.
+         // The DateTime has Kind Unspecified, and attributes must not be null.
          DateTime UNIX_EPOCH = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-
-         if (attributes.TryGetValue("st_birthtime", out string st_birthtime) &&
-             UInt64.TryParse(st_birthtime, out UInt64 birthTime))
-         {
-            return UNIX_EPOCH.AddSeconds(birthTime / 1000000000.0);
-         }
 
          if (attributes.TryGetValue("st_mtime", out string st_mtime) &&
              UInt64.TryParse(st_mtime, out UInt64 modTime))
          {
             return UNIX_EPOCH.AddSeconds(modTime / 1000000000.0);
+         }
+
+         if (attributes.TryGetValue("st_birthtime", out string st_birthtime) &&
+             UInt64.TryParse(st_birthtime, out UInt64 birthTime))
+         {
+            return UNIX_EPOCH.AddSeconds(birthTime / 1000000000.0);
          }
 
          return null;

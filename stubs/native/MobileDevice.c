@@ -599,17 +599,20 @@ static int afc_status(int e) {
     }
 }
 
-/* statvfs of the connection's root: FSTotalBytes, FSFreeBytes, FSBlockSize; Model from lockdown's ProductType. */
+/* statvfs of the connection's root: FSTotalBytes, FSFreeBytes, FSBlockSize; MaxFileSize from its
+   file system's FILESIZEBITS; Model from lockdown's ProductType. */
 static CFTypeRef device_info(const Afc *c) {
     struct statvfs vfs;
-    char *p = path_of(c->dev->id, c->sub), v[4][32];
-    const char *k[4] = { "FSTotalBytes", "FSFreeBytes", "FSBlockSize", "Model" };
-    int r = p ? statvfs(p, &vfs) : -1, n = 3;
+    char *p = path_of(c->dev->id, c->sub), v[5][32];
+    const char *k[5] = { "FSTotalBytes", "FSFreeBytes", "FSBlockSize", "MaxFileSize", "Model" };
+    int r = p ? statvfs(p, &vfs) : -1, n = 4;
+    long bits = r ? -1 : pathconf(p, _PC_FILESIZEBITS);
     free(p);
     if (r) return NULL;
     snprintf(v[0], 32, "%llu", (unsigned long long)vfs.f_blocks * vfs.f_frsize);
     snprintf(v[1], 32, "%llu", (unsigned long long)vfs.f_bavail * vfs.f_frsize);
     snprintf(v[2], 32, "%lu", (unsigned long)vfs.f_bsize);
+    snprintf(v[3], 32, "%llu", bits > 1 && bits < 64 ? (1ULL << (bits - 1)) - 1 : (unsigned long long)INT64_MAX);
     CFTypeRef key = str("ProductType"), model = AMDeviceCopyValue(c->dev, NULL, key);
     if (cstr(model)) snprintf(v[n++], 32, "%s", cstr(model));
     CFRelease(model);

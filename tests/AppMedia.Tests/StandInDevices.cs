@@ -96,6 +96,16 @@ namespace AppMedia.Tests {
             return WaitFor(disconnected, seen);
         }
 
+        /// <summary>
+        /// Writes the device's apps.plist: each bundle id with an empty info dictionary.
+        /// </summary>
+        internal static void WriteApps(string name, params string[] bundleIds) {
+            Dictionary<string, object> apps = new Dictionary<string, object>();
+            foreach (string bundleId in bundleIds)
+                apps[bundleId] = new Dictionary<string, object>();
+            File.WriteAllText(Path.Combine(Root, name, "apps.plist"), Plist(apps));
+        }
+
         private static DeviceSession WaitFor(List<DeviceSession> sessions, int seen) {
             for (int i = 0; i < 100; i++) {
                 lock (sessions) {
@@ -105,6 +115,42 @@ namespace AppMedia.Tests {
                 Thread.Sleep(50);
             }
             throw new TimeoutException("the stand-in reported no device change");
+        }
+    }
+
+    /// <summary>
+    /// A stand-in device and its DeviceInfo for one test. Its apps.plist holds the bundle id that
+    /// DeviceInfo opens its own AFC client for. Dispose shuts the DeviceInfo down and removes the device.
+    /// </summary>
+    internal sealed class TestDevice : IDisposable {
+        internal readonly string Name = StandInDevices.NewName();
+        internal readonly string Folder;
+        internal readonly DeviceInfo Info;
+
+        internal TestDevice() {
+            Info = DeviceInfo.FromSession(StandInDevices.Add(Name, new Dictionary<string, object> { { "UniqueDeviceID", Name } }));
+            Folder = Path.Combine(StandInDevices.Root, Name);
+            StandInDevices.WriteApps(Name, StringTable.Get(1065), "com.example.app");
+        }
+
+        /// <summary>
+        /// The local path of a file in the device's afc/ folder.
+        /// </summary>
+        internal string Afc(string path) {
+            return Path.Combine(Folder, "afc", path);
+        }
+
+        /// <summary>
+        /// Makes the device post a notification once someone observes it.
+        /// </summary>
+        internal void Post(string notification) {
+            Directory.CreateDirectory(Path.Combine(Folder, "notifications"));
+            File.WriteAllText(Path.Combine(Folder, "notifications", notification), "");
+        }
+
+        public void Dispose() {
+            Info.Shutdown();
+            StandInDevices.Remove(Name);
         }
     }
 }
