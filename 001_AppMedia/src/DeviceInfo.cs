@@ -333,6 +333,12 @@ namespace App.Media {
                 client.Close();
             pendingCalls.Clear();
             completedCalls.Clear();
+            // The device's notification proxies stop listening, so no event reaches a shut-down
+            // DeviceInfo.
+            if (primarySession != null)
+                primarySession.ScheduleRelease();
+            if (secondarySession != null)
+                secondarySession.ScheduleRelease();
         }
 
         private void AttachDevice(DeviceHandle deviceHandle) {

@@ -120,15 +120,18 @@ namespace AppMedia.Tests {
 
     /// <summary>
     /// A stand-in device and its DeviceInfo for one test. Its apps.plist holds the bundle id that
-    /// DeviceInfo opens its own AFC client for. Dispose shuts the DeviceInfo down and removes the device.
+    /// DeviceInfo opens its own AFC client for. Dispose shuts the DeviceInfo down and removes the
+    /// device unless the test did.
     /// </summary>
     internal sealed class TestDevice : IDisposable {
         internal readonly string Name = StandInDevices.NewName();
         internal readonly string Folder;
+        internal readonly DeviceSession Session;
         internal readonly DeviceInfo Info;
 
         internal TestDevice() {
-            Info = DeviceInfo.FromSession(StandInDevices.Add(Name, new Dictionary<string, object> { { "UniqueDeviceID", Name } }));
+            Session = StandInDevices.Add(Name, new Dictionary<string, object> { { "UniqueDeviceID", Name } });
+            Info = DeviceInfo.FromSession(Session);
             Folder = Path.Combine(StandInDevices.Root, Name);
             StandInDevices.WriteApps(Name, StringTable.Get(1065), "com.example.app");
         }
@@ -150,7 +153,8 @@ namespace AppMedia.Tests {
 
         public void Dispose() {
             Info.Shutdown();
-            StandInDevices.Remove(Name);
+            if (Directory.Exists(Folder))
+                StandInDevices.Remove(Name);
         }
     }
 }
