@@ -4,7 +4,8 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using App.Media;
 
-// Lists the devices that arrive while it runs, with their values, and says when each one leaves.
+// Lists the devices that arrive while it runs, with their values and the names in their root
+// folder, and says when each one leaves.
 // The argument is the stand-in device folder (see the README); on Windows, with the real
 // libraries, no argument is needed.
 static class Program {
@@ -35,6 +36,8 @@ static class Program {
         lock (devices)
             devices[session.AMDeviceHandle] = device;
         Dictionary<string, object> info = device.GetDeviceInfo();
+        AfcClient afc = device.ReadPage(AfcClient.AfcServiceName);
+        List<string> root = afc == null ? null : afc.ListDirectory("/");
         lock (Console.Out) {
             Console.WriteLine("Arrived: " + device.Identifier);
             Console.WriteLine("  Name:          " + device.AppName);
@@ -46,6 +49,7 @@ static class Program {
             Console.WriteLine("  Model:         " + device.ModelType);
             Console.WriteLine("  Disk size:     " + DeviceInfo.ReadTotalSize(info));
             Console.WriteLine("  Disk free:     " + DeviceInfo.ReadAvailableSize(info));
+            Console.WriteLine("  Root folder:   " + (root == null ? "(cannot be read)" : string.Join(", ", root)));
         }
     }
 
