@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using App.Media;
+using WelteVio.Media;
 using Xunit;
 
 namespace AppMedia.Tests {
@@ -115,6 +116,61 @@ namespace AppMedia.Tests {
             bytes[0] = (byte)'x';
 
             Assert.Throws<InvalidDataException>(() => Read<Library>(bytes));
+        }
+
+        [Fact]
+        public void SentTrackIsKeptRetitledAndRemovedInTheDatabase() {
+            TrackDatabase database = new TrackDatabase(new Library());
+            TrackMetadata metadata = new TrackMetadata();
+            metadata.SetTitle("Song");
+            metadata.SetAlbum("Album");
+            metadata.TrackNumber = 3;
+            metadata.FileSize = 1234;
+            MediaItem item = new MediaItem { Id = 42, TargetPath = "Music/a.mp3", Metadata = metadata };
+
+            IMediaItem created = TrackConverter.CreateTrackFromItem(database, item);
+
+            Assert.Equal(ListBlock.ListBlockType.Tracks, Assert.Single(database.TakeSnapshot().Blocks).Kind);
+            IMediaItem read = Assert.Single(database.GetRecordMap()).Value;
+            Assert.Equal(new object[] { 42L, "Song", "Album", "Music/a.mp3", 3, 1234L, TracksSectionType.Audio },
+                new object[] { read.GetFileSize(), read.GetTitle(), read.GetAlbum(), read.GetUrl(), read.GetTrackNumber(), read.GetDuration(), read.GetTracksSection() });
+            Assert.Equal(1L, database.Size);
+
+            TrackMetadata title = new TrackMetadata();
+            title.SetTitle("Renamed");
+            item.Metadata = title;
+            Assert.Equal("Renamed", TrackConverter.UpdateTrackTitles(database, item).GetTitle());
+            Assert.Equal("Album", database.GetEntry(42).GetAlbum());
+
+            Assert.True(TrackConverter.TryMoveTrackToPlaylist(database, 42));
+            Assert.False(TrackConverter.TryMoveTrackToPlaylist(database, 42));
+            Assert.Null(database.GetEntry(42));
+            item.Track = new MediaTrack("a.mp3", created);
+            Assert.Same(created, TrackConverter.UpdateTrackTitles(database, item));
+        }
+
+        [Fact]
+        public void SentFilesKeepTheSectionsOfTheirKinds() {
+            TrackDatabase database = new TrackDatabase(new Library());
+            Func<TracksSectionType, string, bool?, TracksSectionType> send = (kind, extension, video) => {
+                TrackMetadata metadata = new TrackMetadata();
+                metadata.MediaKind = kind;
+                metadata.KindName = extension;
+                metadata.IsVideo = video;
+                return TrackConverter.CreateTrackFromItem(database, new MediaItem { Metadata = metadata }).GetTracksSection();
+            };
+
+            Assert.Equal(TracksSectionType.Book, send(TracksSectionType.Book, ".pdf", false));
+            Assert.Equal(TracksSectionType.ItunesU, send(TracksSectionType.ItunesU, ".m4v", true));
+            Assert.Equal(TracksSectionType.Video, send(TracksSectionType.Unknown, ".xyz", true));
+            Assert.Equal(TracksSectionType.Audio, send(TracksSectionType.Unknown, ".xyz", null));
+        }
+
+        [Fact]
+        public void DeflatedDatabaseIsReadAsCompressedAndNoneGivesNoLibrary() {
+            Assert.IsType<CompressedAtom>(TrackDatabase.Read(Write(Build<CompressedAtom>())).TakeSnapshot());
+            Assert.IsType<Library>(TrackDatabase.Read(Write(Build<Library>())).TakeSnapshot());
+            Assert.Null(TrackConverter.CreateArtworkEntry(null, null, "Device"));
         }
     }
 }
