@@ -369,7 +369,7 @@ namespace App.Media {
         /// Connects to the device and starts a lockdown session. On failure every step already
         /// taken is undone and false is returned.
         /// </summary>
-        private bool TryConnect() {
+        internal bool TryConnect() {
             if (AMDeviceConnect(Handle) != 0)
                 return false;
             if (!AMDeviceIsPaired(Handle) || AMDeviceValidatePairing(Handle) != 0 || AMDeviceStartSession(Handle) != 0) {
@@ -383,7 +383,7 @@ namespace App.Media {
         /// <summary>
         /// Ends what a successful TryConnect started; without one it does nothing.
         /// </summary>
-        private void EndConnection() {
+        internal void EndConnection() {
             if (!connected)
                 return;
             connected = false;

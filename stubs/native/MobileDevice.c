@@ -840,3 +840,127 @@ int AMDeviceUninstallApplication(Service *s, CFTypeRef bundleId, void *options,
     free(p);
     return r;
 }
+
+/* ---- sync service: AMDServiceConnectionSendMessage, AMDServiceConnectionReceiveMessage ----
+   Every message a connection sends is kept in the device folder as sync/<n>.plist (XML, numbered from 1)
+   and answered with { Status: OK or Refused }, which the connection's next ReceiveMessage returns. The
+   message's Command decides: BeginSync takes the device's sync lock, an exclusive flock on sync/lock, and
+   is refused while any other connection or program holds it; Records, Files and HostInfo are refused
+   without the lock; HostInfo and SyncFailed let it go. Files is answered with Accepted too: the Ids of
+   its Files ({ Id, Path, Size }) that fit, in order, in the free space left in the device's afc/ folder. */
+
+typedef struct Sync { struct Sync *next; Service *svc; int lockfd, format; CFTypeRef reply; } Sync;
+static Sync *syncs;
+
+/* The connection's sync state; made on its first message, holding a reference to the service. */
+static Sync *sync_of(Service *s, int create) {
+    Sync *c;
+    pthread_mutex_lock(&lock);
+    for (c = syncs; c && c->svc != s; c = c->next) {}
+    if (!c && create && try_retain(s)) {
+        c = calloc(1, sizeof(Sync));
+        c->svc = s;
+        c->lockfd = -1;
+        c->next = syncs;
+        syncs = c;
+    }
+    pthread_mutex_unlock(&lock);
+    return c;
+}
+
+static void keep_message(const Device *d, CFTypeRef msg) {
+    char *dir = path_of(d->id, "sync"), *file = malloc(strlen(dir) + 24);
+    CFTypeRef data = CFPropertyListCreateData(NULL, msg, kCFPropertyListXMLFormat, 0, NULL);
+    FILE *f = NULL;
+    if (mkpath(dir) == 0) {
+        for (int n = 1; sprintf(file, "%s/%d.plist", dir, n), access(file, F_OK) == 0; n++) {}
+        f = fopen(file, "wb");
+    }
+    if (f && data) fwrite(CFDataGetBytePtr(data), 1, CFDataGetLength(data), f);
+    if (f) fclose(f);
+    CFRelease(data);
+    free(file);
+    free(dir);
+}
+
+static int take_sync_lock(Sync *c) {
+    char *p = path_of(c->svc->dev->id, "sync/lock");
+    int fd = open(p, O_RDWR | O_CREAT | O_CLOEXEC, 0644);
+    free(p);
+    if (fd >= 0 && flock(fd, LOCK_EX | LOCK_NB) != 0) {
+        close(fd);
+        fd = -1;
+    }
+    return (c->lockfd = fd) >= 0;
+}
+
+static void drop_sync_lock(Sync *c) {
+    if (c->lockfd >= 0) close(c->lockfd); /* closing the file lets its flock go */
+    c->lockfd = -1;
+}
+
+/* The Ids of the files that fit, in order, in the free space of afc/ (+1); NULL without a list of files. */
+static CFTypeRef fitting_files(const Device *d, CFTypeRef files) {
+    struct statvfs vfs;
+    char *p = path_of(d->id, "afc");
+    int ok = statvfs(p, &vfs) == 0;
+    free(p);
+    if (!ok || CFGetTypeID(files) != CFArrayGetTypeID()) return NULL;
+    int64_t room = (int64_t)(vfs.f_bavail * vfs.f_frsize), size;
+    CFIndex n = CFArrayGetCount(files), m = 0;
+    const void **ids = malloc((n + 1) * sizeof(void *));
+    CFTypeRef idkey = str("Id"), sizekey = str("Size");
+    for (CFIndex i = 0; i < n; i++) {
+        CFTypeRef file = CFArrayGetValueAtIndex(files, i), id = NULL;
+        size = -1;
+        if (CFGetTypeID(file) == CFDictionaryGetTypeID()) {
+            id = CFDictionaryGetValue(file, idkey);
+            CFNumberGetValue(CFDictionaryGetValue(file, sizekey), kCFNumberSInt64Type, &size);
+        }
+        if (CFGetTypeID(id) == CFNumberGetTypeID() && size >= 0 && size <= room) {
+            room -= size;
+            ids[m++] = id;
+        }
+    }
+    CFTypeRef r = CFArrayCreate(NULL, ids, m, &kCFTypeArrayCallBacks);
+    CFRelease(idkey);
+    CFRelease(sizekey);
+    free(ids);
+    return r;
+}
+
+int AMDServiceConnectionSendMessage(Service *s, CFTypeRef msg, int format) {
+    if (!s || CFGetTypeID(msg) != CFDictionaryGetTypeID()) return ERR_ARG;
+    if (!present(s->dev)) return ERR_GONE;
+    Sync *c = sync_of(s, 1);
+    if (!c) return ERR_ARG;
+    keep_message(s->dev, msg);
+    CFTypeRef key = str("Command"), filekey = str("Files"), accepted = NULL;
+    const char *cmd = cstr(CFDictionaryGetValue(msg, key));
+    int ok = 0;
+    if (!cmd) ok = 0;
+    else if (!strcmp(cmd, "BeginSync")) ok = c->lockfd >= 0 || take_sync_lock(c);
+    else if (!strcmp(cmd, "SyncFailed")) { drop_sync_lock(c); ok = 1; }
+    else if (c->lockfd < 0) ok = 0;
+    else if (!strcmp(cmd, "Records")) ok = 1;
+    else if (!strcmp(cmd, "Files")) ok = (accepted = fitting_files(s->dev, CFDictionaryGetValue(msg, filekey))) != NULL;
+    else if (!strcmp(cmd, "HostInfo")) { drop_sync_lock(c); ok = 1; }
+    const void *k[2] = { str("Status"), str("Accepted") }, *v[2] = { str(ok ? "OK" : "Refused"), accepted };
+    CFRelease(c->reply);
+    c->reply = CFDictionaryCreate(NULL, k, v, accepted ? 2 : 1, &kCFTypeDictionaryKeyCallBacks, &kCFTypeDictionaryValueCallBacks);
+    c->format = format;
+    for (int i = 0; i < 2; i++) { CFRelease(k[i]); CFRelease(v[i]); }
+    CFRelease(key);
+    CFRelease(filekey);
+    return 0;
+}
+
+/* The answer to the connection's last message (+1), once. */
+int AMDServiceConnectionReceiveMessage(Service *s, CFTypeRef *msg, int *format) {
+    Sync *c = s ? sync_of(s, 0) : NULL;
+    if (!msg || !c || !c->reply) return ERR_ARG;
+    *msg = c->reply;
+    c->reply = NULL;
+    if (format) *format = c->format;
+    return 0;
+}
