@@ -86,6 +86,20 @@ namespace AppMedia.Tests {
         }
 
         /// <summary>
+        /// A device with the app container that the code opens as its media file system
+        /// (StringTable 1065, not an AFC service name, so it goes to house arrest): its DeviceInfo
+        /// and the container's folder.
+        /// </summary>
+        internal static DeviceInfo AddMediaDevice(string name, out string container) {
+            DeviceSession session = Add(name, new Dictionary<string, object> { { "UniqueDeviceID", name } });
+            var app = new Dictionary<string, object> { { StringTable.Get(1065), new Dictionary<string, object>() } };
+            File.WriteAllText(Path.Combine(Root, name, "apps.plist"), Plist(app));
+            container = Path.Combine(Root, name, "apps", StringTable.Get(1065));
+            Directory.CreateDirectory(container);
+            return DeviceInfo.FromSession(session);
+        }
+
+        /// <summary>
         /// Removes a device folder and waits until DeviceNotifier reports it gone.
         /// </summary>
         internal static DeviceSession Remove(string name) {

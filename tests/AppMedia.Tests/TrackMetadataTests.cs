@@ -9,7 +9,7 @@ namespace AppMedia.Tests {
         private static readonly byte[] Png = { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10 };
 
         // Twenty MPEG-1 layer III frames (128 kbit/s, 44.1 kHz, 417 bytes each), tagged by TagLib.
-        private static MemoryStream TaggedMp3(Action<TagLib.Tag> tag) {
+        internal static MemoryStream TaggedMp3(Action<TagLib.Tag> tag) {
             MemoryStream stream = new MemoryStream();
             for (int i = 0; i < 20; i++) {
                 byte[] frame = new byte[417];
