@@ -8,7 +8,7 @@ using Xunit;
 
 namespace AppMedia.Tests {
     public class TrackDatabaseTests {
-        private static byte[] Write(Library library) {
+        internal static byte[] Write(Library library) {
             MemoryStream stream = new MemoryStream();
             library.Write(stream);
             return stream.ToArray();
@@ -20,7 +20,7 @@ namespace AppMedia.Tests {
             return library;
         }
 
-        private static ListBlock Block(ListBlock.ListBlockType kind, SectionBase content) {
+        internal static ListBlock Block(ListBlock.ListBlockType kind, SectionBase content) {
             ListBlock block = new ListBlock();
             block.Kind = kind;
             block.Content = content;

@@ -19,19 +19,6 @@ namespace AppMedia.Tests {
         private static readonly string Media = StringTable.Get(1065);
         private static readonly string Rebuilt = StringTable.Get(24766) + StringTable.Get(24826);
 
-        private static ListBlock Block(ListBlock.ListBlockType kind, SectionBase content) {
-            ListBlock block = new ListBlock();
-            block.Kind = kind;
-            block.Content = content;
-            return block;
-        }
-
-        private static byte[] Bytes(Library library) {
-            MemoryStream stream = new MemoryStream();
-            library.Write(stream);
-            return stream.ToArray();
-        }
-
         /// <summary>
         /// A new file waiting to be sent, added to the library; kept in the device's folder.
         /// </summary>
@@ -70,9 +57,9 @@ namespace AppMedia.Tests {
                 ElementListSection lists = new ElementListSection("mdcl");
                 lists.Children.Add(new PlaylistRecord());
                 Library database = new Library();
-                database.Blocks.Add(Block(ListBlock.ListBlockType.Tracks, new ElementGroupSection()));
-                database.Blocks.Add(Block(ListBlock.ListBlockType.Playlists, lists));
-                File.WriteAllBytes(Path.Combine(box, StringTable.Get(1092)), Bytes(database));
+                database.Blocks.Add(TrackDatabaseTests.Block(ListBlock.ListBlockType.Tracks, new ElementGroupSection()));
+                database.Blocks.Add(TrackDatabaseTests.Block(ListBlock.ListBlockType.Playlists, lists));
+                File.WriteAllBytes(Path.Combine(box, StringTable.Get(1092)), TrackDatabaseTests.Write(database));
                 File.WriteAllText(Path.Combine(box, StringTable.Get(1216)), "media library");
 
                 TrackLibrary library = device.GetDeviceImage();
@@ -101,8 +88,8 @@ namespace AppMedia.Tests {
             DeviceInfo device = StandInDevices.AddMediaDevice(name, out box);
             try {
                 Library database = new Library();
-                database.Blocks.Add(Block(ListBlock.ListBlockType.Tracks, new ElementGroupSection()));
-                byte[] withoutTrack = Bytes(database);
+                database.Blocks.Add(TrackDatabaseTests.Block(ListBlock.ListBlockType.Tracks, new ElementGroupSection()));
+                byte[] withoutTrack = TrackDatabaseTests.Write(database);
                 TrackMetadata metadata = new TrackMetadata();
                 metadata.SetTitle("Old");
                 metadata.SetAlbum("Gone");
