@@ -1,5 +1,6 @@
 // Stand-in for WPF's System.Windows.Threading.Dispatcher and DispatcherPriority, which .NET does not
-// have outside Windows: one worker thread running a queue of calls. Only what DeviceInfo uses.
+// have outside Windows: one worker thread running a queue of calls. Only what DeviceInfo and
+// DispatcherHost use.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -19,12 +20,14 @@ namespace System.Windows.Threading {
         private readonly Queue<Operation> queue = new Queue<Operation>();
         private bool shutdownStarted;
         private bool shutdownFinished;
+        private bool running;
 
         private sealed class Operation {
             internal Delegate Method;
             internal object[] Args;
             internal object Result;
             internal Exception Error;
+            internal Dispatcher Caller;
             internal readonly ManualResetEvent Done = new ManualResetEvent(false);
         }
 
@@ -56,16 +59,26 @@ namespace System.Windows.Threading {
         /// </summary>
         public static void Run() {
             Dispatcher dispatcher = CurrentDispatcher;
+            dispatcher.running = true;
+            dispatcher.Pump(null);
+        }
+
+        /// <summary>
+        /// Runs queued calls until the awaited call is done, or with none until shutdown.
+        /// </summary>
+        private void Pump(Operation awaited) {
             while (true) {
                 Operation operation;
-                lock (dispatcher.queue) {
-                    while (dispatcher.queue.Count == 0 && !dispatcher.shutdownStarted)
-                        Monitor.Wait(dispatcher.queue);
-                    if (dispatcher.queue.Count == 0) {
-                        dispatcher.shutdownFinished = true;
+                lock (queue) {
+                    while (queue.Count == 0 && (awaited != null ? !awaited.Done.WaitOne(0) : !shutdownStarted))
+                        Monitor.Wait(queue);
+                    if (awaited != null && awaited.Done.WaitOne(0))
+                        return;
+                    if (queue.Count == 0) {
+                        shutdownFinished = true;
                         return;
                     }
-                    operation = dispatcher.queue.Dequeue();
+                    operation = queue.Dequeue();
                 }
                 try {
                     operation.Result = operation.Method.DynamicInvoke(operation.Args);
@@ -75,6 +88,10 @@ namespace System.Windows.Threading {
                     operation.Error = e;
                 }
                 operation.Done.Set();
+                if (operation.Caller != null) {
+                    lock (operation.Caller.queue)
+                        Monitor.PulseAll(operation.Caller.queue);
+                }
             }
         }
 
@@ -105,19 +122,26 @@ namespace System.Windows.Threading {
 
         /// <summary>
         /// Runs the call on the dispatcher thread and waits for it; an exception it throws is
-        /// thrown again here. After shutdown nothing runs and the result is null.
+        /// thrown again here. After shutdown nothing runs and the result is null. A caller that runs
+        /// a dispatcher of its own keeps running the calls queued to it while it waits, so two
+        /// dispatchers that call each other do not deadlock.
         /// </summary>
         private object InvokeCore(Delegate method, object[] args) {
             if (CheckAccess())
                 return method.DynamicInvoke(args);
             Operation operation = new Operation { Method = method, Args = args };
+            if (current != null && current.running)
+                operation.Caller = current;
             lock (queue) {
                 if (shutdownStarted)
                     return null;
                 queue.Enqueue(operation);
                 Monitor.Pulse(queue);
             }
-            operation.Done.WaitOne();
+            if (operation.Caller != null)
+                operation.Caller.Pump(operation);
+            else
+                operation.Done.WaitOne();
             if (operation.Error != null)
                 ExceptionDispatchInfo.Capture(operation.Error).Throw();
             return operation.Result;

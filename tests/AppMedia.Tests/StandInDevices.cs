@@ -43,8 +43,8 @@ namespace AppMedia.Tests {
         }
 
         /// <summary>
-        /// A property list in XML of the given keys and values: strings, longs, byte arrays and
-        /// nested dictionaries.
+        /// A property list in XML of the given keys and values: strings, longs, byte arrays, arrays
+        /// and nested dictionaries.
         /// </summary>
         internal static string Plist(Dictionary<string, object> values) {
             StringBuilder text = new StringBuilder("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<plist version=\"1.0\">");
@@ -64,6 +64,11 @@ namespace AppMedia.Tests {
                 text.Append("<integer>").Append(number).Append("</integer>");
             } else if (value is byte[] data) {
                 text.Append("<data>").Append(Convert.ToBase64String(data)).Append("</data>");
+            } else if (value is object[] array) {
+                text.Append("<array>");
+                foreach (object element in array)
+                    AppendValue(text, element);
+                text.Append("</array>");
             } else {
                 text.Append("<string>").Append(System.Security.SecurityElement.Escape((string)value)).Append("</string>");
             }
@@ -71,6 +76,36 @@ namespace AppMedia.Tests {
 
         internal static void WriteLockdown(string name, Dictionary<string, object> values) {
             File.WriteAllText(Path.Combine(Root, name, "lockdown.plist"), Plist(values));
+        }
+
+        /// <summary>
+        /// Lists the apps in the device's apps.plist; returns the folder of the first one's
+        /// container.
+        /// </summary>
+        internal static string WriteApps(string name, params string[] bundleIds) {
+            Dictionary<string, object> apps = new Dictionary<string, object>();
+            foreach (string bundleId in bundleIds)
+                apps[bundleId] = new Dictionary<string, object> { { "CFBundleIdentifier", bundleId } };
+            File.WriteAllText(Path.Combine(Root, name, "apps.plist"), Plist(apps));
+            return Path.Combine(Root, name, "apps", bundleIds[0]);
+        }
+
+        /// <summary>
+        /// Runs the test on a new device that has the app, with the folder of the app's container;
+        /// the device is shut down and removed after.
+        /// </summary>
+        internal static void WithContainer(string bundleId, Action<DeviceInfo, string> test) {
+            string name = NewName();
+            DeviceSession session = Add(name, new Dictionary<string, object> { { "UniqueDeviceID", name } });
+            string root = WriteApps(name, bundleId);
+            Directory.CreateDirectory(root);
+            DeviceInfo device = DeviceInfo.FromSession(session);
+            try {
+                test(device, root);
+            } finally {
+                device.Shutdown();
+                Remove(name);
+            }
         }
 
         /// <summary>
