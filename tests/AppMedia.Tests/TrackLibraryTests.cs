@@ -7,7 +7,7 @@ using Xunit;
 
 namespace AppMedia.Tests {
     public class TrackLibraryTests {
-        private sealed class Item : IMediaItem {
+        internal sealed class Item : IMediaItem {
             internal long Id;
             internal string Url, Title, Artist, Album;
             internal TracksSectionType Section = TracksSectionType.Audio;
@@ -46,7 +46,7 @@ namespace AppMedia.Tests {
             public Library TakeSnapshot() { return null; }
         }
 
-        private static TrackLibrary Build(params Item[] items) {
+        internal static TrackLibrary Build(params Item[] items) {
             Cache cache = new Cache();
             foreach (Item item in items)
                 cache.Items[item.Id] = item;
