@@ -127,9 +127,7 @@ namespace AppMedia.Tests {
         /// </summary>
         internal static DeviceInfo AddMediaDevice(string name, out string container) {
             DeviceSession session = Add(name, new Dictionary<string, object> { { "UniqueDeviceID", name } });
-            var app = new Dictionary<string, object> { { StringTable.Get(1065), new Dictionary<string, object>() } };
-            File.WriteAllText(Path.Combine(Root, name, "apps.plist"), Plist(app));
-            container = Path.Combine(Root, name, "apps", StringTable.Get(1065));
+            container = WriteApps(name, StringTable.Get(1065));
             Directory.CreateDirectory(container);
             return DeviceInfo.FromSession(session);
         }
@@ -143,16 +141,6 @@ namespace AppMedia.Tests {
                 seen = disconnected.Count;
             Directory.Delete(Path.Combine(Root, name), true);
             return WaitFor(disconnected, seen);
-        }
-
-        /// <summary>
-        /// Writes the device's apps.plist: each bundle id with an empty info dictionary.
-        /// </summary>
-        internal static void WriteApps(string name, params string[] bundleIds) {
-            Dictionary<string, object> apps = new Dictionary<string, object>();
-            foreach (string bundleId in bundleIds)
-                apps[bundleId] = new Dictionary<string, object>();
-            File.WriteAllText(Path.Combine(Root, name, "apps.plist"), Plist(apps));
         }
 
         private static DeviceSession WaitFor(List<DeviceSession> sessions, int seen) {
