@@ -1,5 +1,5 @@
 /* Stand-in for Apple's iTunesMobileDevice.dll: simulated devices, one per subfolder of the folder named in
-   MOBILEDEVICE_STANDIN (lockdown.plist, afc/, apps.plist, apps/<bundle id>/, notifications/). */
+   MOBILEDEVICE_STANDIN (lockdown.plist, afc/, apps.plist, apps/<bundle id>/, notifications/, sync/). */
 #define _GNU_SOURCE
 #include "CFStandIn.h"
 #include <plist/plist.h>
