@@ -1,8 +1,6 @@
 namespace App.Media {
     public enum LogLevel {
         Debug,
-        Info,
-        Warning,
-        Error
+        Info
     }
 }
