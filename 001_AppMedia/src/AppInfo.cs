@@ -12,13 +12,5 @@ namespace App.Media {
             this.bundleId = bundleId;
             this.info = info;
         }
-
-        public string BundleId {
-            get { return this.bundleId; }
-        }
-
-        public Dictionary<object, object> Info {
-            get { return this.info; }
-        }
     }
 }

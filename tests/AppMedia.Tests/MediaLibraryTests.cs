@@ -2,32 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using App.Media;
-using WelteVio.Media;
 using Xunit;
 
 namespace AppMedia.Tests {
     public class MediaLibraryTests {
-        private sealed class Track : IMediaItem {
-            internal string Title, Artist;
-            public long GetFileSize() { return 0; }
-            public string GetTitle() { return Title; }
-            public string GetArtist() { return Artist; }
-            public string GetAlbum() { return null; }
-            public string GetGenre() { return null; }
-            public string GetComment() { return null; }
-            public string GetCodec() { return null; }
-            public string GetFormat() { return null; }
-            public string GetPath() { return null; }
-            public string GetFileName() { return null; }
-            public string GetCopyright() { return null; }
-            public string GetLyrics() { return null; }
-            public int GetTrackNumber() { return 0; }
-            public TracksSectionType GetTracksSection() { return TracksSectionType.Unknown; }
-            public string GetUrl() { return null; }
-            public long GetDuration() { return 0; }
-            public DateTime GetModifiedTime() { return new DateTime(2001, 1, 1); }
-        }
-
         private sealed class Source : ICacheSource {
             internal Dictionary<long, IMediaItem> Items = new Dictionary<long, IMediaItem>();
             internal long SourceId = -1;
@@ -55,7 +33,7 @@ namespace AppMedia.Tests {
 
         [Fact]
         public void CompositeResolverWrapsItemsThatSourcesShare() {
-            Track first = new Track { Title = "One" }, second = new Track { Title = "Uno", Artist = "Band" }, only = new Track { Title = "Two" };
+            TrackLibraryTests.Item first = new TrackLibraryTests.Item { Title = "One" }, second = new TrackLibraryTests.Item { Title = "Uno", Artist = "Band" }, only = new TrackLibraryTests.Item { Title = "Two" };
             Source a = new Source(), b = new Source { SourceId = 8 };
             a.Items[1] = first;
             b.Items[1] = second;
