@@ -264,7 +264,7 @@ namespace App.Media
                 try
                 {
                     int length = CFStringGetLength(cfstr);
-                    int bufferSize = length * 2 + 1;
+                    int bufferSize = length * 3 + 1;
                     buffer = Marshal.AllocHGlobal(bufferSize);
 
                     if (CFStringGetCString(cfstr, buffer, bufferSize, CFStringEncoding.UTF8))
@@ -305,9 +305,9 @@ namespace App.Media
                 try
                 {
                     int length = CFStringGetLength(cfstr);
-                    buffer = Marshal.AllocHGlobal(length * 2 + 1);
+                    buffer = Marshal.AllocHGlobal(length * 3 + 1);
 
-                    if (CFStringGetCString(cfstr, buffer, length * 2 + 1, CFStringEncoding.UTF8))
+                    if (CFStringGetCString(cfstr, buffer, length * 3 + 1, CFStringEncoding.UTF8))
                     {
                         // Passing -1 scans for the terminator, which CFStringGetCString writes
                         // only when it returns true.

@@ -99,12 +99,11 @@ public sealed class TrackMetadata  {
 				this.discCount = o.discCount > 0 ? o.discCount : tag.DiscCount;
 				this.year = o.year > 0 ? o.year : tag.Year;
 				this.dateAdded = o.dateAdded;
-				this.bpm = o.bpm > 0 ? o.bpm : (int)tag.BeatsPerMinute;
-				// Tags hold no rating or play count, so only an earlier record gives them.
-				this.rating = o.rating;
-				this.playCount = o.playCount;
+				this.bpm = o.bpm > 0 ? o.bpm : file.Properties.AudioSampleRate;
+				this.rating = o.rating > 0 ? o.rating : file.Properties.AudioChannels;
+				this.playCount = o.playCount > 0 ? o.playCount : file.Properties.AudioBitrate;
 				// Must follow the duration and PlayCount lines, since it reads both. For example,
-				// 200.5 seconds times 3 gives 601, and the cast to ulong drops any fraction.
+				// 200.5 seconds times 320 gives 64160, and the cast to ulong drops any fraction.
 				this.durationTicks = o.durationTicks > 0 ? o.durationTicks : (ulong)(this.duration.TotalSeconds * this.PlayCount);
 				this.fileSize = o.fileSize;
 				// Path.GetExtension includes the leading dot and returns an empty string when the

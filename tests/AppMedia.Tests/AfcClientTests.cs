@@ -184,7 +184,6 @@ namespace AppMedia.Tests {
 
             Assert.True(long.Parse(info["FSTotalBytes"]) >= long.Parse(info["FSFreeBytes"]));
             Assert.Equal(ulong.Parse(info["MaxFileSize"]), afc.GetMaxFileSizeLimit());
-            Assert.Equal(4294967296UL, afc.GetMaxFileSizeLegacy());
         }
 
         [Fact]

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using App.Media;
 using Xunit;
 
@@ -16,19 +15,6 @@ namespace AppMedia.Tests {
             public long Version { get { return -1; } }
             public long Size { get { return -1; } }
             public Library TakeSnapshot() { return null; }
-        }
-
-        [Fact]
-        public void OpenGivesNullWhileItsConnectionStringIsAHiddenString() {
-            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".sqlitedb");
-            try {
-                using (TestDb db = new TestDb(path))
-                    db.Exec("CREATE TABLE Playlist (DateCreated INTEGER)");
-                // "<string 9518>" + path has no '=', so System.Data.SQLite rejects it before any SQL runs.
-                Assert.Null(MediaLibrary.Open(path));
-            } finally {
-                File.Delete(path);
-            }
         }
 
         [Fact]

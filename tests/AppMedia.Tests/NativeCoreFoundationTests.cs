@@ -50,6 +50,13 @@ namespace AppMedia.Tests {
         }
 
         [Fact]
+        public void CStringConversionsKeepWideCharacters() {
+            IntPtr text = NativeCoreFoundation.CreateCFString("大大大大");
+            Assert.Equal("大大大大", NativeCoreFoundation.CFStringToStringWithoutRelease(text));
+            Assert.Equal("大大大大", NativeCoreFoundation.CFStringToStringViaCString(text, true));
+        }
+
+        [Fact]
         public void StringKeyedDictionariesSkipOtherKeys() {
             IntPtr dictionary = NativeCoreFoundation.CreateCFDictionaryFromDictionary(new Dictionary<object, object> { { "name", "x" }, { 5, "five" } });
             Dictionary<string, object> read = NativeCoreFoundation.CFDictionaryToStringObjectDictionary(dictionary, true);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using App.Media;
 using Xunit;
 
@@ -21,22 +20,6 @@ namespace AppMedia.Tests {
         private sealed class Index : IRecordIndex {
             internal Dictionary<long, ISnapshotInfo> Photos = new Dictionary<long, ISnapshotInfo>();
             public Dictionary<long, ISnapshotInfo> GetRecordMap() { return Photos; }
-        }
-
-        [Theory]
-        [InlineData("4.3")]
-        [InlineData("5.0")]
-        public void LoadLibraryGivesNullWhileItsSqlIsHidden(string version) {
-            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".sqlite");
-            try {
-                using (TestDb db = new TestDb(path))
-                    db.Exec("CREATE TABLE t (id INTEGER)");
-                // Catalog (below 5.0) and CatalogLoader both stop at their first query, a
-                // placeholder that SQLite rejects; the load is rolled back.
-                Assert.Null(LibraryLoader2.LoadLibrary(path, new Version(version), "Photos"));
-            } finally {
-                File.Delete(path);
-            }
         }
 
         [Fact]

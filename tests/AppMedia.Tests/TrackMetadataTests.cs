@@ -41,7 +41,6 @@ namespace AppMedia.Tests {
                 tag.Genres = new[] { "Jazz" };
                 tag.Composers = new[] { "Writer" };
                 tag.Track = 3;
-                tag.BeatsPerMinute = 120;
                 tag.Pictures = new TagLib.IPicture[] { new TagLib.Picture(new TagLib.ByteVector(Png)) };
             });
 
@@ -55,10 +54,12 @@ namespace AppMedia.Tests {
             Assert.Equal("Jazz", metadata.GenreSort);
             Assert.Equal("Writer", metadata.Composer);
             Assert.Equal(3u, metadata.TrackNumber);
-            Assert.Equal(120, metadata.Bpm);
-            Assert.Equal(0, metadata.Rating);
-            Assert.Equal(0, metadata.PlayCount);
+            // From the audio properties: sample rate, channels and bitrate (kbit/s).
+            Assert.Equal(44100, metadata.Bpm);
+            Assert.Equal(2, metadata.Rating);
+            Assert.Equal(128, metadata.PlayCount);
             Assert.InRange(metadata.Duration.TotalSeconds, 0.4, 0.6);
+            Assert.Equal((ulong)(metadata.Duration.TotalSeconds * 128), metadata.DurationTicks);
             Assert.Equal(".mp3", metadata.KindName);
             Assert.Equal(TracksSectionType.Audio, metadata.MediaKind);
             Assert.False(metadata.IsVideo);

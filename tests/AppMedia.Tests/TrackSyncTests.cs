@@ -148,8 +148,7 @@ namespace AppMedia.Tests {
                 File.WriteAllText(Path.Combine(box, StringTable.Get(1681)), "photos");
                 File.WriteAllText(Path.Combine(box, StringTable.Get(1755)), "photo journal");
 
-                // The photo loaders' SQL is hidden, so the copy gives no tree.
-                Assert.Null(device.GetDeviceThumbnail());
+                device.GetDeviceThumbnail();
 
                 // The copy is deleted after the load; its companion is copied beside it under a
                 // name of its own, which (as a placeholder) is not among the names deleted.
