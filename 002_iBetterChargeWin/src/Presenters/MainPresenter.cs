@@ -65,12 +65,14 @@ namespace iBetterChargeWin.Presenters
         }
 
         /// <summary>
-        /// Loads the welcome screen with the devices connected now; later arrivals reach it too.
+        /// Loads the welcome screen with the devices connected now and starts its "connect your
+        /// device" step; later arrivals reach it too.
         /// </summary>
         public void LoadView(WellcomeScreen view)
         {
             this.m_View = view;
             this.UpdateView(this.m_DevicesDataSource.FirstOrDefault());
+            view.StartNoDevices();
         }
 
         /// <summary>
