@@ -424,6 +424,8 @@ namespace App.Media
                   }
                }
             }
+
+            NativeCoreFoundation.ReleaseCFObject(op);
          }
 
          return dict;
@@ -471,6 +473,7 @@ namespace App.Media
                }
             }
 
+            NativeCoreFoundation.ReleaseCFObject(op);
             NativeCoreFoundation.ReleaseCFObject(cfStr);
          }
 
@@ -530,6 +533,7 @@ namespace App.Media
                }
             }
 
+            NativeCoreFoundation.ReleaseCFObject(op);
             NativeCoreFoundation.ReleaseCFObject(cfStr);
          }
 

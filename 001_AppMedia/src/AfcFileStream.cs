@@ -220,6 +220,7 @@ namespace App.Media {
                                 stream = factory(client, path, fileHandle, (access & FileAccess.Read) != 0, (access & FileAccess.Write) != 0, share);
                             }
                         }
+                        NativeCoreFoundation.ReleaseCFObject(operation);
                     }
                     // The path string is released whether or not the open succeeded.
                     NativeCoreFoundation.ReleaseCFObject(cfPath);
@@ -261,9 +262,11 @@ namespace App.Media {
             long result = -1;
 
             IntPtr operation = CreateGetPositionOperation(this.handle, IntPtr.Zero);
-            if (operation != IntPtr.Zero)
+            if (operation != IntPtr.Zero) {
                 if (client.IsOperationSuccessful(operation))
                     result = Shared22.Invoke(NativeCoreFoundation.CFNumberToManagedNumber(client.GetOperationResult(operation), true));
+                NativeCoreFoundation.ReleaseCFObject(operation);
+            }
 
             return result;
         }
@@ -355,6 +358,7 @@ namespace App.Media {
                         if (operation != IntPtr.Zero) {
                             if (client.IsOperationSuccessful(operation))
                                 result = NativeCoreFoundation.CFDataToByteArray(client.GetOperationResult(operation), true);
+                            NativeCoreFoundation.ReleaseCFObject(operation);
                         }
 
                         // The buffer is freed whether or not the read succeeded. The returned

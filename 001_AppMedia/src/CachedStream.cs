@@ -700,36 +700,35 @@ namespace App.Media
 				if (!section.Intersects (invalid))
 					continue;
 
-				lock (backing)
+				// No lock is held here: AddToCache takes the one on backing itself, and a flush it
+				// starts waits for the copy thread, which needs that lock.
+				long start = Math.Max (section.Start,
+				                      invalid.Start);
+
+				if (start > current)
 				{
-					long start = Math.Max (section.Start,
-					                      invalid.Start);
-
-					if (start > current)
+					byte[] dependancy;
+					if (base.ReadAt(
+						current, (uint)(start - current),
+						out dependancy))
 					{
-						byte[] dependancy;
-						if (base.ReadAt(
-							current, (uint)(start - current),
-							out dependancy))
-						{
 
-							AddToCache (
-								new CachedStream.CacheChunk(
-									current,
-									dependancy,
-									dependancy.Length));
-						}
-
-						current = start;
+						AddToCache (
+							new CachedStream.CacheChunk(
+								current,
+								dependancy,
+								dependancy.Length));
 					}
 
-					long abcissa = start - invalid.Start,
-					     length = Math.Min(
-					                  section.End - invalid.Start - abcissa,
-					                  invalid.Length - abcissa);
-
-					current += length;
+					current = start;
 				}
+
+				long abcissa = start - invalid.Start,
+				     length = Math.Min(
+				                  section.End - invalid.Start - abcissa,
+				                  invalid.Length - abcissa);
+
+				current += length;
 			}
 
 			// Read the tail between the last cached section and the end of the file.

@@ -78,12 +78,12 @@ namespace App.Media
 					{
 						for (int k = 4; k < argumentCount; k++)
 						{
-							il.Emit(OpCodes.Ldarg_S, k);
+							il.Emit(OpCodes.Ldarg_S, (byte)k);
 						}
 					}
 					il.Emit(OpCodes.Newobj, constructor);
 					il.Emit(OpCodes.Ret);
-					boundDelegate = dynamicMethod.CreateDelegate(targetType);
+					boundDelegate = dynamicMethod.CreateDelegate(field.FieldType);
 					field.SetValue(null, boundDelegate);
 				}
 				catch (Exception) { }

@@ -325,8 +325,8 @@ namespace App.Media
                                 string primaryPath = StringTable.Get(2067);
                                 string secondaryPath = StringTable.Get(2122);
                                 // Both files are created with no sharing and locked. They are kept
-                                // only when both lock, and primary is always locked before
-                                // secondary.
+                                // only when both lock, else the ones opened are closed again; primary
+                                // is always locked before secondary.
                                 AfcFileStream primaryFile = client.OpenFile(primaryPath, System.IO.FileAccess.ReadWrite, System.IO.FileShare.None, System.IO.FileMode.Create);
                                 result = primaryFile != null && primaryFile.Lock(true);
                                 if (result)
@@ -338,6 +338,16 @@ namespace App.Media
                                         this.primaryLock = primaryFile;
                                         this.secondaryLock = secondaryFile;
                                     }
+                                    else
+                                    {
+                                        if (secondaryFile != null)
+                                            client.CloseFile(secondaryFile);
+                                        client.CloseFile(primaryFile);
+                                    }
+                                }
+                                else if (primaryFile != null)
+                                {
+                                    client.CloseFile(primaryFile);
                                 }
                             }
                             // This is posted whether or not the locks were taken.

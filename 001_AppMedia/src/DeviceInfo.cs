@@ -237,7 +237,8 @@ namespace App.Media {
 
         /// <summary>
         /// The typed overloads below pack their arguments into an array for Invoke and cast the
-        /// result back. InvokeVoid discards the result.
+        /// result back; the null that Invoke gives after Shutdown comes back as the default value.
+        /// InvokeVoid discards the result.
         /// </summary>
         public void InvokeVoid(ActionDelegate method) {
             object result = Invoke((Delegate)method, new object[0]);
@@ -248,27 +249,27 @@ namespace App.Media {
         }
 
         public TResult InvokeFunc<TResult>(ResultCallback<TResult> method) {
-            return (TResult)Invoke((Delegate)method, new object[0]);
+            return Invoke((Delegate)method, new object[0]) is TResult result ? result : default(TResult);
         }
 
         public TResult Invoke<TResult, TArg>(DelegateThunk<TResult, TArg> method, TArg arg) {
-            return (TResult)Invoke((Delegate)method, new object[] { arg });
+            return Invoke((Delegate)method, new object[] { arg }) is TResult result ? result : default(TResult);
         }
 
         public TResult Invoke<TResult, TArg1, TArg2>(TryReadCallback<TResult, TArg1, TArg2> method, TArg1 arg1, TArg2 arg2) {
-            return (TResult)Invoke((Delegate)method, new object[] { arg1, arg2 });
+            return Invoke((Delegate)method, new object[] { arg1, arg2 }) is TResult result ? result : default(TResult);
         }
 
         public TResult Invoke<TResult, TArg1, TArg2, TArg3>(ReadCallback<TResult, TArg1, TArg2, TArg3> method, TArg1 arg1, TArg2 arg2, TArg3 arg3) {
-            return (TResult)Invoke((Delegate)method, new object[] { arg1, arg2, arg3 });
+            return Invoke((Delegate)method, new object[] { arg1, arg2, arg3 }) is TResult result ? result : default(TResult);
         }
 
         public TResult Invoke<TResult, TArg1, TArg2, TArg3, TArg4>(InvokeFunc5<TResult, TArg1, TArg2, TArg3, TArg4> method, TArg1 arg1, TArg2 arg2, TArg3 arg3, TArg4 arg4) {
-            return (TResult)Invoke((Delegate)method, new object[] { arg1, arg2, arg3, arg4 });
+            return Invoke((Delegate)method, new object[] { arg1, arg2, arg3, arg4 }) is TResult result ? result : default(TResult);
         }
 
         public TResult Invoke<TResult, TArg1, TArg2, TArg3, TArg4, TArg5>(InvokeFunc6<TResult, TArg1, TArg2, TArg3, TArg4, TArg5> method, TArg1 arg1, TArg2 arg2, TArg3 arg3, TArg4 arg4, TArg5 arg5) {
-            return (TResult)Invoke((Delegate)method, new object[] { arg1, arg2, arg3, arg4, arg5 });
+            return Invoke((Delegate)method, new object[] { arg1, arg2, arg3, arg4, arg5 }) is TResult result ? result : default(TResult);
         }
 
         /// <summary>

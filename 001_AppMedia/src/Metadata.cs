@@ -147,9 +147,9 @@ namespace App.Media {
         }
 
         public override string BoxType { get { return "mlcl"; } }
-        public int Rate { get { return m_year; } set { m_year = value; } }
+        public int Rate { get { return m_bitrate; } set { m_bitrate = value; } }
         public DateTime CreationTime { get { return m_lastUpdate; } set { m_lastUpdate = value; } }
-        public long Duration { get { return m_size; } set { m_size = value; } }
+        public long Duration { get { return m_timeLength; } set { m_timeLength = value; } }
         internal List<DataAtom> Children { get { return m_metaboxs; } }
         protected override void ReadHeader(BinaryReader reader) {
             base.ReadHeader(reader);

@@ -88,12 +88,12 @@ namespace App.Media
 						{
 							for (int k = 4; k < argumentCount; k++)
 							{
-								il.Emit(OpCodes.Ldarg_S, k);
+								il.Emit(OpCodes.Ldarg_S, (byte)k);
 							}
 						}
 						il.Emit(field.IsFamilyOrAssembly ? OpCodes.Callvirt : OpCodes.Call, method);
 						il.Emit(OpCodes.Ret);
-						boundDelegate = dynamicMethod.CreateDelegate(targetType);
+						boundDelegate = dynamicMethod.CreateDelegate(field.FieldType);
 					}
 					field.SetValue(null, boundDelegate);
 				}

@@ -844,7 +844,7 @@ namespace App.Media
         {
             if (cfData != IntPtr.Zero)
             {
-                byte[] outBytes = CFDataToByteArray(CFPropertyListCreateData(IntPtr.Zero, cfData, PropertyListFormat.Xml, 0, IntPtr.Zero), true);
+                byte[] outBytes = CFDataToByteArray(CFPropertyListCreateData(IntPtr.Zero, cfData, PropertyListFormat.Binary, 0, IntPtr.Zero), true);
                 if(release)
                     ReleaseCFObject(cfData);
                 return outBytes;

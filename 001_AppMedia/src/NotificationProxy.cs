@@ -182,10 +182,14 @@ namespace App.Media
             {
                 proxy = new NotificationProxy (hw, npc);
 
-                // If listening cannot be set up, the caller gets null rather than a proxy that
-                // would never raise DeviceEvent. Callers of Create must handle null.
+                // If listening cannot be set up, the service is shut down again and the caller
+                // gets null rather than a proxy that would never raise DeviceEvent. Callers of
+                // Create must handle null.
                 if (AMDSecureListenForNotifications (npc, proxy.callbackForwarder, IntPtr.Zero) != 0) // returns 0 on success
+                {
+                    AMDSecureShutdownNotificationProxy (npc);
                     proxy = null;
+                }
             }
             else
             {

@@ -39,7 +39,7 @@ namespace App.Media {
             }
 
             var observeCommandRegex =
-                 new System.Text.RegularExpressions.Regex( @"([^\[]+)\[(\d+)\]" );
+                 new System.Text.RegularExpressions.Regex( @"([^:\[]+)(?::([^\[]+))?\[(\d+)\]" );
             var match = observeCommandRegex.Match( notificationName );
             if ( match.Success ) {
                 if ( match.Groups[1].Success ) {

@@ -320,7 +320,9 @@ namespace App.Media
                                 else
                                 {
                                     track.NotifyState(true);
-                                    RemoveChild(track);
+                                    // Step back so the track shifted into index i is scanned too.
+                                    if (RemoveChild(track))
+                                        i--;
                                 }
                             }
                         }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Threading.Tasks;
 using App.Media;
 using Xunit;
 
@@ -60,6 +61,22 @@ namespace AppMedia.Tests {
                 Assert.Equal("01234567ijklmnopqrstwxyz89", new StreamReader(file).ReadToEnd());
                 client.CloseFile(stream);
                 Assert.False(File.Exists(file.Name));
+            });
+        }
+
+        [Fact]
+        public void ACommitWhoseGapOutgrowsTheMemoryLimitMovesTheCacheToAFile() {
+            StandInDevices.WithContainer(App, (device, root) => {
+                CachedStream stream = Open(device, root, "0123456789ABCDEFGHIJKLMNOPQRSTUV", true, out AfcClient client);
+                Assert.Equal("OPQR", Read(stream, 24, 4));
+                stream.MaxMemory = 16;
+
+                Task<Stream> commit = Task.Run(() => stream.GetUnderlyingStream());
+                Assert.True(commit.Wait(10000));
+                FileStream file = Assert.IsType<FileStream>(commit.Result);
+                file.Position = 0;
+                Assert.Equal("0123456789ABCDEFGHIJKLMNOPQRSTUV", new StreamReader(file).ReadToEnd());
+                client.CloseFile(stream);
             });
         }
 

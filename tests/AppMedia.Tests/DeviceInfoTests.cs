@@ -64,6 +64,8 @@ namespace AppMedia.Tests {
                 Assert.Equal("Ånna's 电话", device.AppName);
                 Assert.True(device.IsPrimary);
                 Assert.True(device.IsValid);
+                device.Shutdown();
+                Assert.False(device.IsPrimary);
             } finally {
                 device.Shutdown();
                 StandInDevices.Remove(name);
@@ -121,7 +123,7 @@ namespace AppMedia.Tests {
                 Assert.Equal(-1, DeviceInfo.ReadAvailableSize(device.GetDeviceSettings()));
 
                 string token = Encoding.UTF8.GetString(device.GetWakeupToken());
-                Assert.Contains("<plist", token);
+                Assert.StartsWith("bplist00", token);
                 Assert.Contains(name, token);
             } finally {
                 device.Shutdown();

@@ -84,6 +84,12 @@ namespace AppMedia.Tests {
 
                 other.Disconnect();
                 Assert.True(device.Info.Initialize());
+                device.Info.Disconnect();
+
+                // Only the second file held elsewhere: the first is let go again.
+                using (new FileStream(LockFile(2122), FileMode.Create, FileAccess.ReadWrite, FileShare.None))
+                    Assert.False(device.Info.Initialize());
+                Assert.True(device.Info.Initialize());
             } finally {
                 other.Shutdown();
             }

@@ -65,6 +65,10 @@ namespace AppMedia.Tests {
 
             AssertBuiltTree(read);
             Assert.Equal(bytes, Write(read));
+            // The item's rate and duration stand in its bit rate and time length fields.
+            int item = Encoding.ASCII.GetString(bytes).IndexOf("mlcl");
+            Assert.Equal(7, BitConverter.ToInt32(bytes, item + 32));
+            Assert.Equal(123456789L, BitConverter.ToInt64(bytes, item + 36));
         }
 
         [Fact]

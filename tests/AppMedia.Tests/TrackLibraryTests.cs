@@ -129,6 +129,13 @@ namespace AppMedia.Tests {
         }
 
         [Fact]
+        public void AGroupNameIsParsedBackIntoItsParts() {
+            ParsedValue parsed = new ParsedValue(new ParsedValue("Blue", "A", 2).Name);
+
+            Assert.Equal(new object[] { "Blue", "A", 2u }, new object[] { parsed.Key, parsed.Value, parsed.Number });
+        }
+
+        [Fact]
         public void TrackMovesBetweenAlbumsAndSections() {
             TrackLibrary library = Blue();
             TracksSection audio = Section(library, TracksSectionType.Audio);

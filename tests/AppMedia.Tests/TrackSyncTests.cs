@@ -69,9 +69,12 @@ namespace AppMedia.Tests {
                 Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), "AppMedia", name, StringTable.Get(1303))));
 
                 string song;
+                // A new file removed before it was sent is dropped; the one after it is still sent.
+                AddFile(library, name, "Dropped", out song).MarkLoaded();
                 MediaTrack track = AddFile(library, name, "New Song", out song);
                 Assert.True(library.ScanTracks(device.ReadPage(Media), new SyncGate()));
 
+                Assert.Equal(new[] { track }, library.Children);
                 Assert.False(track.HasNoSource);
                 Assert.Equal("New Song", track.SortTitle);
                 Assert.Equal(File.ReadAllBytes(song), File.ReadAllBytes(Path.Combine(box, track.Path)));
