@@ -317,10 +317,9 @@ namespace iBetterChargeWin
                     {
                         _currentIconHandle = bmp.GetHicon();
 
-                        using (var icon = System.Drawing.Icon.FromHandle(_currentIconHandle))
-                        {
-                            _mNotifyIcon.Icon = icon;
-                        }
+                        // The tray icon reads this Icon's handle on every later update, so it is
+                        // not disposed here; the handle itself is freed by DestroyIcon above.
+                        _mNotifyIcon.Icon = System.Drawing.Icon.FromHandle(_currentIconHandle);
                     }
                 }
             }
@@ -353,7 +352,7 @@ namespace iBetterChargeWin
                                                                                         // next refresh removes it with the device rows.
                                                                                         _wpfMenu.Items.Insert(0, new MenuItem()
                                                                                         {
-                                                                                            Header = "Available Devices:",
+                                                                                            Header = "No devices connected",
                                                                                             Style = (Style)(Application.Current.Resources["MenuHeaderStyle"])
                                                                                         });
                                                                                         return;
