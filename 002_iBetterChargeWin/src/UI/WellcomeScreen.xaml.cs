@@ -59,7 +59,7 @@ namespace iBetterChargeWin.UI
 
         /// <summary>
         /// Lets callers force an immediate check without waiting for the next tick. It does nothing
-        /// until StartNoDevices has enabled the timer.
+        /// until StartNoDevices has enabled the timer, nor once a connected device has stopped it.
         /// </summary>
         public void RequireTimerUpdate()
         {
@@ -71,8 +71,8 @@ namespace iBetterChargeWin.UI
 
         /// <summary>
         /// Runs on a System.Timers thread or the calling thread. The work is moved to the pool so
-        /// the 3000 ms pause before the final step never blocks the caller. While the flag stays
-        /// true, every tick queues another navigation.
+        /// the 3000 ms pause before the final step never blocks the caller. The first check that
+        /// finds a device connected stops the timer, so the final step is queued once.
         /// </summary>
         private void UpdateTimerAsync(Object sender, ElapsedEventArgs args) 
         {
@@ -80,6 +80,7 @@ namespace iBetterChargeWin.UI
             {
                 if (WellcomeScreen.AnyDeviceConnected)
                 {
+                    _timer.Enabled = false;
                     Thread.Sleep(3000);
                     NavigateToFinalWsStep();
                 }
@@ -151,7 +152,7 @@ namespace iBetterChargeWin.UI
             {
                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new DispatcherOperationCallback(delegate
                 {
-                    // Slide offsets go in steps of 434: -434, -868, -1302, -1736, -2170, -2606.
+                    // Slide offsets go in steps of 434: -434, -868, -1302, -1736, -2170, -2604.
                     // Each step moves startScreen up by one slide height. Changing the slide
                     // height means changing all of these values.
                     startScreen.CreateStoryboard(this).AddTranslateYAnimation(1200, 0, -434, 0, 0, new CubicEaseFactory(), FillBehavior.HoldEnd).OnCompleted(null);
@@ -241,7 +242,7 @@ namespace iBetterChargeWin.UI
                     return;
                 }
                 // From here the timer fires every 5000 ms and calls UpdateTimerAsync. That only
-                // navigates once AnyDeviceConnected becomes true.
+                // navigates once AnyDeviceConnected becomes true, and then stops the timer.
                 _timer.Enabled = true;
             });
         }
@@ -252,9 +253,9 @@ namespace iBetterChargeWin.UI
             {
                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new DispatcherOperationCallback(delegate
                 {
-                    // The final step scrolls to -2606, one slide past the "connect your device"
+                    // The final step scrolls to -2604, one slide past the "connect your device"
                     // step at -2170.
-                    startScreen.CreateStoryboard(this).AddTranslateYAnimation(1200, 0, -2606, 0, 0, new CubicEaseFactory(), FillBehavior.HoldEnd).OnCompleted(null);
+                    startScreen.CreateStoryboard(this).AddTranslateYAnimation(1200, 0, -2604, 0, 0, new CubicEaseFactory(), FillBehavior.HoldEnd).OnCompleted(null);
                     scr7text1.CreateStoryboard(this)
                 .BeginTime(200, FillBehavior.HoldEnd)
                 .AddTranslateYAnimation(1200, 0, 80, 0, 0, new CubicEaseFactory(), FillBehavior.HoldEnd)
