@@ -100,9 +100,9 @@ namespace iBetterChargeWin.UserControls
             }
 
 
-            // The underline's offset and width come from the tab borders' rendered widths, so a
-            // border that has not been laid out would give a zero-width or misplaced underline;
-            // measuring first gives it a size.
+            // The underline's offset and width come from the tab borders' desired widths. A
+            // border that has not been laid out has a zero rendered width, so it is measured
+            // first; Measure sets only its desired size.
             if (devicesBorder.RenderSize.Width == 0) // since they were temporarily removed from the visual tree, measure again
             {
                 devicesBorder.Measure(new Size(Double.PositiveInfinity, Double.PositiveInfinity));
@@ -127,19 +127,19 @@ namespace iBetterChargeWin.UserControls
 
                 case TabsEnum.General:
 
-                    MoveTab(newValue, oldValue, 0, devicesBorder.RenderSize.Width);
+                    MoveTab(newValue, oldValue, 0, devicesBorder.DesiredSize.Width);
                     break;
 
                 case TabsEnum.Settings:
 
-                    MoveTab(newValue, oldValue, devicesBorder.RenderSize.Width, settingsBorder.RenderSize.Width);
+                    MoveTab(newValue, oldValue, devicesBorder.DesiredSize.Width, settingsBorder.DesiredSize.Width);
                     break;
 
                 case TabsEnum.Ignored:
 
                     // Offsets are cumulative: with General 80 wide and Settings 90 wide, the
                     // Ignored underline starts at 170.
-                    MoveTab(newValue, oldValue, devicesBorder.RenderSize.Width + settingsBorder.RenderSize.Width, aboutBorder.RenderSize.Width);
+                    MoveTab(newValue, oldValue, devicesBorder.DesiredSize.Width + settingsBorder.DesiredSize.Width, aboutBorder.DesiredSize.Width);
                     break;
             }
         }
@@ -163,12 +163,15 @@ namespace iBetterChargeWin.UserControls
             ColorAnimation firstAnim = new ColorAnimation() { Duration = new Duration(TimeSpan.FromMilliseconds(DURATION)) };
             ColorAnimation firstDownAnim = new ColorAnimation() { Duration = new Duration(TimeSpan.FromMilliseconds(DURATION)) };
 
-            firstDownAnim.To = Color.FromArgb(255, 51, 51, 51);
+            firstDownAnim.To = Color.FromArgb(255, 153, 153, 153);
 
-            // Only the General label is darkened here when leaving it; labels of other old tabs
-            // are never reset by this method.
+            // The old tab's label goes back to the unselected grey it has in the XAML.
             if (oldTab == TabsEnum.General)
                 (deviceText.Foreground as System.Windows.Media.SolidColorBrush).BeginAnimation(System.Windows.Media.SolidColorBrush.ColorProperty, firstDownAnim);
+            else if (oldTab == TabsEnum.Settings)
+                (settingsText.Foreground as System.Windows.Media.SolidColorBrush).BeginAnimation(System.Windows.Media.SolidColorBrush.ColorProperty, firstDownAnim);
+            else if (oldTab == TabsEnum.Ignored)
+                (aboutText.Foreground as System.Windows.Media.SolidColorBrush).BeginAnimation(System.Windows.Media.SolidColorBrush.ColorProperty, firstDownAnim);
 
             // animateColor is never passed as true by the callers shown, so the else branch is the
             // one that runs.
