@@ -27,13 +27,14 @@ namespace iBetterChargeWin.Model
             bool wasErr = false;
             try
             {
-                var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\dratedex\\Istick", false);
-
-                if (key == null)
-                    QueueRegistryUpdate();
-                else
+                using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\dratedex\\Istick", false))
                 {
-                    wasErr = Convert.ToBoolean(Convert.ToString(key.GetValue("HasDsConnected",null,Microsoft.Win32.RegistryValueOptions.None)));
+                    if (key == null)
+                        QueueRegistryUpdate();
+                    else
+                    {
+                        wasErr = Convert.ToBoolean(Convert.ToString(key.GetValue("HasDsConnected",null,Microsoft.Win32.RegistryValueOptions.None)));
+                    }
                 }
             }catch(Exception ex)
             {
@@ -194,9 +195,10 @@ namespace iBetterChargeWin.Model
                 if (keyStand == null)
                     keyStand = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\dratedex\\Istick");
 
-                var key = keyStand;
-
-                key.SetValue("HasDsConnected", true);
+                using (var key = keyStand)
+                {
+                    key.SetValue("HasDsConnected", true);
+                }
             }
             catch (Exception ex)
             {
