@@ -60,7 +60,7 @@ namespace App.Media {
             System.Collections.Generic.Dictionary<long, BatchRecord> batches = DefaultHolder143.Create();
             System.Data.Common.DbCommand command = database.CreateCommand(StringTable.Get(20344), connection, transaction);
             try {
-                System.Data.Common.DbDataReader reader = SharedHolder48.Invoke(command);
+                using System.Data.Common.DbDataReader reader = SharedHolder48.Invoke(command);
                 int idOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(19848));
                 int revisionOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(20395));
                 int checkpointOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(20416));

@@ -36,7 +36,7 @@ namespace App.Media {
             // tables' strings.
             DbCommand command = database.CreateCommand(StringTable.Get(18200), connection, transaction);
             try {
-                DbDataReader reader = command.ExecuteReader();
+                using DbDataReader reader = command.ExecuteReader();
                 int entryIdOrdinal = reader.GetOrdinal(StringTable.Get(17339));
                 int nullableLong8Ordinal = reader.GetOrdinal(StringTable.Get(18300));
                 int authorOrdinal = reader.GetOrdinal(StringTable.Get(18320));

@@ -26,7 +26,7 @@ namespace App.Media {
             // DetailedRecord2 and NamedRecord. The other ids are not known: these sit, in read
             // order, in the unused range between NamedRecord's and PageEntry's strings.
             using (DbCommand command = factory.CreateCommand(StringTable.Get(12800), connection, transaction)) {
-                DbDataReader reader = command.ExecuteReader();
+                using DbDataReader reader = command.ExecuteReader();
                 int idOrdinal = reader.GetOrdinal(StringTable.Get(10648));
                 int nameOrdinal = reader.GetOrdinal(StringTable.Get(12820));
                 int titleOrdinal = reader.GetOrdinal(StringTable.Get(12840));

@@ -80,7 +80,7 @@ namespace App.Media
 			DbCommand dbCommand = CommandFactory.CreateCommand("SELECT DateCreated, Name, SearchCriteria, ImageData, SecondsPerUpdate, NodeID, RefreshSignMode FROM SmartPlaylist", connection, transaction);
 			try
 			{
-				DbDataReader dbDataReader = dbCommand.ExecuteReader();
+				using DbDataReader dbDataReader = dbCommand.ExecuteReader();
 				int num = dbDataReader.GetOrdinal("DateCreated");
 				int num2 = dbDataReader.GetOrdinal("Name");
 				int num3 = dbDataReader.GetOrdinal("SearchCriteria");

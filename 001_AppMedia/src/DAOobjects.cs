@@ -43,7 +43,7 @@ namespace App.Media
             var res = new Dictionary<long, ExtendedRecord2>();
             using (var dbCmd = CommandFactory.CreateCommand(StringTable.Get(12234), cnn, trans))
             {
-                var resReader = dbCmd.ExecuteReader();
+                using var resReader = dbCmd.ExecuteReader();
                 // All ordinals are looked up once before the loop, so each row only reads by
                 // index.
                 var idIdx = resReader.GetOrdinal(StringTable.Get(12293));
@@ -122,7 +122,7 @@ namespace App.Media
             var res = new Dictionary<long, BinaryRecord2>();
             using (var dbCmd = CommandFactory.CreateCommand(StringTable.Get(12341), cnn, trans))
             {
-                var resReader = dbCmd.ExecuteReader();
+                using var resReader = dbCmd.ExecuteReader();
                 var idIdx = resReader.GetOrdinal(StringTable.Get(12293));
                 var payloadIdx = resReader.GetOrdinal(StringTable.Get(9688));
 
@@ -179,7 +179,7 @@ namespace App.Media
             var res = new Dictionary<long, DetailedRecord2>();
             using (var dbCmd = CommandFactory.CreateCommand(StringTable.Get(12408), cnn, trans))
             {
-                var resReader = dbCmd.ExecuteReader();
+                using var resReader = dbCmd.ExecuteReader();
                 // This type reads its key and payload from different column names than the other
                 // record types, so the same Id lookup cannot be shared with them.
                 var idIdx = resReader.GetOrdinal(StringTable.Get(11383));
@@ -257,7 +257,7 @@ namespace App.Media
             var res = new Dictionary<long, ContentRecord>();
             using (var dbCmd = CommandFactory.CreateCommand(StringTable.Get(12458), cnn, trans))
             {
-                var resReader = dbCmd.ExecuteReader();
+                using var resReader = dbCmd.ExecuteReader();
                 // The key column name here is specific to this record kind.
                 var idIdx = resReader.GetOrdinal(StringTable.Get(12517));
                 var payloadIdx = resReader.GetOrdinal(StringTable.Get(12544));
@@ -309,7 +309,7 @@ namespace App.Media
             var res = new Dictionary<long, NamedRecord>();
             using (var dbCmd = CommandFactory.CreateCommand(StringTable.Get(12571), cnn, trans))
             {
-                var resReader = dbCmd.ExecuteReader();
+                using var resReader = dbCmd.ExecuteReader();
                 var idIdx = resReader.GetOrdinal(StringTable.Get(11591));
                 var titleIdx = resReader.GetOrdinal(StringTable.Get(12626));
 

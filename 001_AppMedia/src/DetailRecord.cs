@@ -87,7 +87,7 @@ namespace App.Media
                 connection, transaction);
             try
             {
-                DbDataReader reader =
+                using DbDataReader reader =
                     command.ExecuteReader();
                 int idOrdinal = reader.GetOrdinal("rowid");
                 int parentIdOrdinal = reader.GetOrdinal("ID");

@@ -67,7 +67,7 @@ namespace App.Media {
 			Dictionary<long, DocumentRecord> result = SingletonHolder153.Create();
 			DbCommand command = commandFactory.CreateCommand(StringTable.Get(9697), connection, transaction);
 			try {
-				DbDataReader reader = SharedHolder48.Invoke(command);
+				using DbDataReader reader = SharedHolder48.Invoke(command);
 				int idIndex = OrdinalLookup.Invoke(reader, StringTable.Get(9748));
 				int titleIndex = OrdinalLookup.Invoke(reader, StringTable.Get(9779));
 				int authorIndex = OrdinalLookup.Invoke(reader, StringTable.Get(9802));

@@ -121,7 +121,7 @@ namespace App.Media
 			// partway through the rows.
 			try
 			{
-				DbDataReader reader = SharedHolder48.Invoke(command);
+				using DbDataReader reader = SharedHolder48.Invoke(command);
 				// Ordinals are looked up once, before the loop, and reused for every row. A
 				// negative ordinal means the column is absent, and the matching field then keeps
 				// its initial value.
@@ -277,7 +277,7 @@ namespace App.Media
 			DbCommand command = commandFactory.CreateCommand(StringTable.Get(11998), connection, transaction);
 			try
 			{
-				DbDataReader reader = SharedHolder48.Invoke(command);
+				using DbDataReader reader = SharedHolder48.Invoke(command);
 				int recordKeyOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(10029));
 				int payloadOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(12041));
 				while (SharedHolder05.Invoke(reader))
@@ -338,7 +338,7 @@ namespace App.Media
 			DbCommand command = commandFactory.CreateCommand(StringTable.Get(12066), connection, transaction);
 			try
 			{
-				DbDataReader reader = SharedHolder48.Invoke(command);
+				using DbDataReader reader = SharedHolder48.Invoke(command);
 				int identifierOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(11568));
 				int textOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(12111));
 				while (SharedHolder05.Invoke(reader))
@@ -415,7 +415,7 @@ namespace App.Media
 			DbCommand command = commandFactory.CreateCommand(StringTable.Get(12128), connection, transaction);
 			try
 			{
-				DbDataReader reader = SharedHolder48.Invoke(command);
+				using DbDataReader reader = SharedHolder48.Invoke(command);
 				int firstMetricOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(6524));
 				int secondMetricOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(12187));
 				int thirdMetricOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(12208));

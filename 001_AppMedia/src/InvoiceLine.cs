@@ -19,7 +19,7 @@ namespace App.Media {
             List<InvoiceLine> lines = new List<InvoiceLine>();
             // The ids are not known: these sit in the unused range before PageEntry's strings.
             using (DbCommand command = factory.CreateCommand(StringTable.Get(12900), connection, transaction)) {
-                DbDataReader reader = command.ExecuteReader();
+                using DbDataReader reader = command.ExecuteReader();
                 int titleOrdinal = reader.GetOrdinal(StringTable.Get(12920));
                 while (reader.Read()) {
                     InvoiceLine line = new InvoiceLine();

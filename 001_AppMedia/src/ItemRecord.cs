@@ -36,7 +36,7 @@ namespace App.Media
             System.Data.Common.DbCommand command = factory.CreateCommand(@"SELECT [Id], [AlbumId], [Title], [SampleData], [BasicModeModelId], [SerializedModelId], [FullyConvertedModelId], [AdvancedModeModelId] FROM [ToneLibraryItem]", connection, transaction);
             try
             {
-                System.Data.Common.DbDataReader reader = command.ExecuteReader();
+                using System.Data.Common.DbDataReader reader = command.ExecuteReader();
                 // Ordinals are looked up once so each row is read by index. Fields take columns as
                 // follows: name from Title, title from SampleData, content from BasicModeModelId,
                 // and size, version and revision from the other three model ids.

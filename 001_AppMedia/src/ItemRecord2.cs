@@ -50,7 +50,7 @@ namespace App.Media {
 			Dictionary<long, ItemRecord2> result = DefaultHolder40.Create();
 			DbCommand command = commandFactory.CreateCommand(StringTable.Get(9543), connection, transaction);
 			try {
-				DbDataReader reader = SharedHolder48.Invoke(command);
+				using DbDataReader reader = SharedHolder48.Invoke(command);
 				int idIndex = OrdinalLookup.Invoke(reader, StringTable.Get(9598));
 				int parentIdIndex = OrdinalLookup.Invoke(reader, StringTable.Get(9603));
 				int linkedIdIndex = OrdinalLookup.Invoke(reader, StringTable.Get(9618));

@@ -133,7 +133,7 @@ namespace App.Media {
             System.Collections.Generic.Dictionary<long, ItemRecord3> items = DefaultHolder103.Create();
             System.Data.Common.DbCommand command = database.CreateCommand(StringTable.Get(20098), connection, transaction);
             try {
-                System.Data.Common.DbDataReader reader = SharedHolder48.Invoke(command);
+                using System.Data.Common.DbDataReader reader = SharedHolder48.Invoke(command);
                 // Ordinals are resolved once, before the first row. A negative ordinal means the
                 // column is absent from the result, and its field then keeps its default for every
                 // row.

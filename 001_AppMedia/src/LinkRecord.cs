@@ -37,7 +37,7 @@ namespace App.Media {
 			Dictionary<long, LinkRecord> result = LinkMapFactory.Create();
 			DbCommand command = commandFactory.CreateCommand(StringTable.Get(9988), connection, transaction);
 			try {
-				DbDataReader reader = SharedHolder48.Invoke(command);
+				using DbDataReader reader = SharedHolder48.Invoke(command);
 				int idIndex = OrdinalLookup.Invoke(reader, StringTable.Get(10029));
 				int timestampIndex = OrdinalLookup.Invoke(reader, StringTable.Get(10046));
 				int labelIndex = OrdinalLookup.Invoke(reader, StringTable.Get(10063));

@@ -36,7 +36,7 @@ namespace App.Media
 			DbCommand dbCommand = CommandFactory.CreateCommand("SELECT DateCreated, PlaylistPosition FROM PlaylistItem", connection, transaction);
 			try
 			{
-				DbDataReader dbDataReader = dbCommand.ExecuteReader();
+				using DbDataReader dbDataReader = dbCommand.ExecuteReader();
 				int num = dbDataReader.GetOrdinal("DateCreated");
 				int num2 = dbDataReader.GetOrdinal("PlaylistPosition");
 				while (dbDataReader.Read())

@@ -292,7 +292,7 @@ namespace App.Media
             Dictionary<long, MediaItem2> dictionary = InstanceHolder082.Call();
             using (DbCommand command = connectionFactory.CreateCommand(StringTable.Get(10865), connection, transaction))
             {
-                DbDataReader reader = SharedHolder48.Invoke(command);
+                using DbDataReader reader = SharedHolder48.Invoke(command);
                 // Ordinals are resolved once per query and reused for every row. A negative
                 // ordinal is taken to mean the column is absent, and the matching field is then
                 // skipped for every row.

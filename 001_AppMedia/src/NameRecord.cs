@@ -35,7 +35,7 @@ namespace App.Media {
             System.Collections.Generic.Dictionary<long, NameRecord> names = Shared27.Create();
             System.Data.Common.DbCommand command = database.CreateCommand(StringTable.Get(20454), connection, transaction);
             try {
-                System.Data.Common.DbDataReader reader = SharedHolder48.Invoke(command);
+                using System.Data.Common.DbDataReader reader = SharedHolder48.Invoke(command);
                 int idOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(19848));
                 int nameOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(14306));
                 while (SharedHolder05.Invoke(reader)) {

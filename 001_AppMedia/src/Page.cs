@@ -105,7 +105,7 @@ namespace App.Media
 
             try
             {
-                var reader = cmd.ExecuteReader();
+                using var reader = cmd.ExecuteReader();
                 // Ordinals are resolved once, before the loop. A negative ordinal leaves that
                 // field at its default for every row.
                 var idOrder = reader.GetOrdinal(StringTable.Get(17339));

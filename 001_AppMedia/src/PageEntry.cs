@@ -11,7 +11,8 @@ namespace App.Media {
 		/// <summary>
 		/// Runs the query stored in the string table over the given connection, inside the
 		/// transaction when one is passed, and returns one entry per row keyed by id. The caller
-		/// owns the connection and transaction. This method disposes only the command it creates.
+		/// owns the connection and transaction. This method disposes only the command and reader it
+		/// creates.
 		/// </summary>
 		internal static Dictionary<long, PageEntry> LoadAll(ConnectionFactory commandFactory, DbConnection connection, DbTransaction transaction = null)
 		{
@@ -19,7 +20,7 @@ namespace App.Media {
 			DbCommand command = commandFactory.CreateCommand(StringTable.Get(13074), connection, transaction);
 			try
 			{
-				DbDataReader reader = SharedHolder48.Invoke(command);
+				using DbDataReader reader = SharedHolder48.Invoke(command);
 				// Ordinals are looked up once, before the loop, so each row reads by position. A
 				// negative ordinal marks a column the query does not return. That field then keeps
 				// its initializer: 0 for numbers, "" for text01 and text03, null for text02 and

@@ -444,7 +444,7 @@ namespace App.Media {
             try {
                 // The reader is obtained inside the try block, so the command is still disposed if
                 // executing it fails.
-                System.Data.Common.DbDataReader rdr = SharedHolder48.Invoke(cmd);
+                using System.Data.Common.DbDataReader rdr = SharedHolder48.Invoke(cmd);
                 // Ordinals are resolved once, before the first row, and reused for every row. A
                 // negative result is taken to mean the column is not in the result set. Every read
                 // below is guarded by the matching check, so a missing column leaves that field at

@@ -68,7 +68,7 @@ namespace App.Media
 
             try
             {
-                var reader = cmd.ExecuteReader();
+                using var reader = cmd.ExecuteReader();
                 var idOrder = reader.GetOrdinal(StringTable.Get(17339));
                 var parentIdOrder = reader.GetOrdinal(StringTable.Get(17348));
                 var revisionIdOrder = reader.GetOrdinal(StringTable.Get(17359));

@@ -106,7 +106,7 @@ namespace App.Media
             // partly filled dictionary is dropped along with the exception.
             try
             {
-                DbDataReader reader = command.ExecuteReader();
+                using DbDataReader reader = command.ExecuteReader();
                 // Ordinals are looked up once, before the loop, and reused for every row. A
                 // negative ordinal leaves that field at its default: 0 for the id, null for
                 // everything else.
@@ -205,7 +205,7 @@ namespace App.Media
             DbCommand command = database.CreateCommand("c5a7dcc9b5111f39488c3f6af89b87b5baf2bd68c27cfd268fa2719f31eac6232b06e965cba12dad2eab90dfb2882017c3ab2b986bc5510034f2", connection, transaction);
             try
             {
-                DbDataReader reader = command.ExecuteReader();
+                using DbDataReader reader = command.ExecuteReader();
                 int startKeyOrdinal = reader.GetOrdinal("c8e7805f09af3320bde34c20d746aad6b");
                 int endKeyOrdinal = reader.GetOrdinal("c87539d1b9c75240a08ec607879be3e27");
                 int sortOrderOrdinal = reader.GetOrdinal("c8b87cd237ef027bf61a3ee64cf31424c");
@@ -263,7 +263,7 @@ namespace App.Media
             DbCommand command = database.CreateCommand("c22385b1570d38f67201c95d2ec2020b0d5427af555ae3069cf95b652c03fde9c", connection, transaction);
             try
             {
-                DbDataReader reader = command.ExecuteReader();
+                using DbDataReader reader = command.ExecuteReader();
                 int leftValueOrdinal = reader.GetOrdinal("c37d020fbd2bcce374aeb36256197c584");
                 int rightValueOrdinal = reader.GetOrdinal("c7ef83f9422b4bca994100db2845b22b6");
                 int weightOrdinal = reader.GetOrdinal("c1ddf57ccccaeb48aef53307ad4684fda");

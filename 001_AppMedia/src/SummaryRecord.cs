@@ -47,7 +47,7 @@ namespace App.Media
                 connection, transaction);
             try
             {
-                DbDataReader reader =
+                using DbDataReader reader =
                     command.ExecuteReader();
                 int idOrdinal = reader.GetOrdinal("ID");
                 int startValueOrdinal = reader.GetOrdinal("PreviousID");

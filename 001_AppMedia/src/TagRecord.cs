@@ -28,7 +28,7 @@ namespace App.Media {
 			Dictionary<long, TagRecord> result = TagMapFactory.Create();
 			DbCommand command = commandFactory.CreateCommand(StringTable.Get(10076), connection, transaction);
 			try {
-				DbDataReader reader = SharedHolder48.Invoke(command);
+				using DbDataReader reader = SharedHolder48.Invoke(command);
 				int idIndex = OrdinalLookup.Invoke(reader, StringTable.Get(10131));
 				int nameIndex = OrdinalLookup.Invoke(reader, StringTable.Get(10164));
 				while (SharedHolder05.Invoke(reader)) {

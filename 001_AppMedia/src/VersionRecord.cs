@@ -100,7 +100,7 @@ namespace App.Media
 			DbCommand dbCommand = CommandFactory.CreateCommand("SELECT DateCreated, DateLastAccessed, Name, DateLastOutput, DateLastManualUpdate, FileName, ImageData, SearchCriteria FROM Playlist", connection, transaction);
 			try
 			{
-				DbDataReader dbDataReader = dbCommand.ExecuteReader();
+				using DbDataReader dbDataReader = dbCommand.ExecuteReader();
 				int num = dbDataReader.GetOrdinal("DateCreated");
 				int num2 = dbDataReader.GetOrdinal("DateLastAccessed");
 				int num3 = dbDataReader.GetOrdinal("Name");

@@ -15,7 +15,7 @@ namespace App.Media
             var result = new Dictionary<string, CodeLabel>();
             var command = commandFactory.CreateCommand(@"SELECT * FROM [file_tableft]", connection, transaction);
             try {
-                var reader = command.ExecuteReader();
+                using var reader = command.ExecuteReader();
                 var codeOrdinal = reader.GetOrdinal(@"dbpath");
                 var labelOrdinal = reader.GetOrdinal(@"artpath");
                 while (reader.Read()) {
@@ -44,7 +44,7 @@ namespace App.Media
             var result = new Dictionary<long, IdText>();
             var command = commandFactory.CreateCommand(@"SELECT * FROM [album]", connection, transaction);
             try {
-                var reader = command.ExecuteReader();
+                using var reader = command.ExecuteReader();
                 var idOrdinal = reader.GetOrdinal(@"id");
                 var textOrdinal = reader.GetOrdinal(@"text");
                 while (reader.Read()) {

@@ -85,6 +85,8 @@ namespace AppMedia.Tests {
 
                 db.Exec("INSERT INTO PlaylistItem VALUES (@p0, @p1)", 5L, 3L);
                 Assert.Throws<ArgumentException>(() => LinkRecord2.LoadAll(db.Factory, db.Connection));
+                // The failed load leaves no reader behind that keeps the table locked.
+                db.Exec("DROP TABLE PlaylistItem");
             }
         }
 

@@ -70,7 +70,7 @@ namespace App
 				DbCommand cmd = daoSupport.CreateCommand(StringTable.Get(17258), conn, trans);
 				try
 				{
-					DbDataReader reader = cmd.ExecuteReader();
+					using DbDataReader reader = cmd.ExecuteReader();
 					// Ordinals are looked up once, because they stay the same for every row of
 					// this reader. A field whose ordinal is negative is skipped and keeps its
 					// default: null, or 0 for the id.
