@@ -6,14 +6,14 @@ using System.Data.SQLite;
 namespace App.Media
 {
     /// <summary>
-    /// Holds one MED row: eight nullable numbers and three strings. Only LoadAll fills it.
+    /// Holds one MED row: eleven nullable numbers. Only LoadAll fills it.
     /// </summary>
     internal sealed class DetailRecord
     {
         private long id;
-        private string title;
-        private string description;
-        private string notes;
+        private long? title;
+        private long? description;
+        private long? notes;
 
         private long? parentId = null;
 
@@ -58,13 +58,13 @@ namespace App.Media
         internal long? Limit
         { get { return limit; } }
 
-        internal string Title
+        internal long? Title
         { get { return title; } }
 
-        internal string Description
+        internal long? Description
         { get { return description; } }
 
-        internal string Notes
+        internal long? Notes
         { get { return notes; } }
 
         /// <summary>
@@ -146,20 +146,18 @@ namespace App.Media
                         record.limit =
                             reader.GetValue(
                                 limitOrdinal) as long?;
-                    // "as string" works the same way: a NULL or non-text cell leaves the property
-                    // null.
                     if (titleOrdinal >= 0)
                         record.title =
                             reader.GetValue(
-                                titleOrdinal) as string;
+                                titleOrdinal) as long?;
                     if (descriptionOrdinal >= 0)
                         record.description =
                             reader.GetValue(
-                                descriptionOrdinal) as string;
+                                descriptionOrdinal) as long?;
                     if (notesOrdinal >= 0)
                         record.notes =
                             reader.GetValue(
-                                notesOrdinal) as string;
+                                notesOrdinal) as long?;
                     // _rowid_ is unique within an SQLite rowid table, so each row gets its own key
                     // here.
                     records.Add(record.id,

@@ -38,12 +38,12 @@ namespace App.Media
             {
                 using System.Data.Common.DbDataReader reader = command.ExecuteReader();
                 // Ordinals are looked up once so each row is read by index. Fields take columns as
-                // follows: name from Title, title from SampleData, content from BasicModeModelId,
-                // and size, version and revision from the other three model ids.
+                // follows: name from Title, title (text) and content (bytes) from SampleData, and
+                // size, version and revision from the last three model ids.
                 int idOrdinal = reader.GetOrdinal(@"Id");
                 int nameOrdinal = reader.GetOrdinal(@"Title");
                 int titleOrdinal = reader.GetOrdinal(@"SampleData");
-                int contentOrdinal = reader.GetOrdinal(@"BasicModeModelId");
+                int contentOrdinal = reader.GetOrdinal(@"SampleData");
                 int sizeOrdinal = reader.GetOrdinal(@"SerializedModelId");
                 int versionOrdinal = reader.GetOrdinal(@"FullyConvertedModelId");
                 int revisionOrdinal = reader.GetOrdinal(@"AdvancedModeModelId");

@@ -93,17 +93,17 @@ namespace AppMedia.Tests {
         [Fact]
         public void ItemRecordReadsToneLibraryItems() {
             using (TestDb db = new TestDb()) {
-                db.Exec("CREATE TABLE ToneLibraryItem (Id INTEGER, AlbumId INTEGER, Title TEXT, SampleData TEXT, BasicModeModelId BLOB, SerializedModelId INTEGER, FullyConvertedModelId INTEGER, AdvancedModeModelId INTEGER)")
-                  .Exec("INSERT INTO ToneLibraryItem VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7)", 3L, 1L, "Clean", "clean.wav", new byte[] { 4 }, 10L, 11L, 12L)
-                  .Exec("INSERT INTO ToneLibraryItem VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7)", 4L, 1L, null, null, null, 0L, 0L, 0L);
+                db.Exec("CREATE TABLE ToneLibraryItem (Id INTEGER, AlbumId INTEGER, Title TEXT, SampleData, BasicModeModelId INTEGER, SerializedModelId INTEGER, FullyConvertedModelId INTEGER, AdvancedModeModelId INTEGER)")
+                  .Exec("INSERT INTO ToneLibraryItem VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7)", 3L, 1L, "Clean", "clean.wav", 9L, 10L, 11L, 12L)
+                  .Exec("INSERT INTO ToneLibraryItem VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7)", 4L, 1L, null, new byte[] { 4 }, 9L, 0L, 0L, 0L);
 
                 Dictionary<long, ItemRecord> items = ItemRecord.LoadAll(db.Factory, db.Connection);
 
                 Assert.Equal("Clean", items[3].Name);
                 Assert.Equal("clean.wav", items[3].Title);
-                Assert.Equal(new byte[] { 4 }, items[3].Content);
                 Assert.Equal(new long[] { 10, 11, 12 }, new long[] { items[3].Size, items[3].Version, items[3].Revision });
                 Assert.Null(items[4].Name);
+                Assert.Equal(new byte[] { 4 }, items[4].Content);
             }
         }
 
@@ -114,7 +114,7 @@ namespace AppMedia.Tests {
                   .Exec("CREATE TABLE ALB (ID INTEGER, PreviousID INTEGER, NextID INTEGER, AlbumArtBlob BLOB)");
                 for (int i = 0; i < 2; i++) {
                     // The same ID twice: only the rowid tells the rows apart.
-                    db.Exec("INSERT INTO MED (ID, PreviousID, Size, YearInt) VALUES (@p0, @p1, @p2, @p3)", 40L, null, 1000L + i, 1999L);
+                    db.Exec("INSERT INTO MED (ID, PreviousID, Size, YearInt, TrackNameTagID) VALUES (@p0, @p1, @p2, @p3, @p4)", 40L, null, 1000L + i, 1999L, 7L);
                     db.Exec("INSERT INTO ALB (ID, PreviousID) VALUES (@p0, @p1)", 50L, 49L);
                 }
 
@@ -126,6 +126,7 @@ namespace AppMedia.Tests {
                 Assert.Null(details[2].OwnerId);
                 Assert.Equal(1001L, details[2].StartDay);
                 Assert.Equal(1999L, details[2].Weight);
+                Assert.Equal(7L, details[2].Notes);
                 Assert.Equal(new long[] { 1, 2 }, albums.Keys);
                 Assert.Equal(50L, albums[1].ParentId);
                 Assert.Equal(49L, albums[1].OwnerId);
