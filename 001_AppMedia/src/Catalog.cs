@@ -50,7 +50,7 @@ namespace App.Media
         {
             bool result = false;
             // A null connection also makes Load return false without touching the dictionaries.
-            System.Data.Common.DbConnection dbConnection = database.OpenConnection();
+            using System.Data.Common.DbConnection dbConnection = database.OpenConnection();
             if (dbConnection != null)
             {
                 // All four tables are read inside one transaction so that they reflect the same

@@ -38,7 +38,7 @@ namespace App.Media {
         /// </summary>
         private bool Load() {
             bool isLoaded = false;
-            DbConnection dbConn = database.OpenConnection();
+            using DbConnection dbConn = database.OpenConnection();
             if(dbConn == null) {
                 return false;
             }

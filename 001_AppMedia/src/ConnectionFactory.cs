@@ -13,11 +13,13 @@ namespace App.Media {
         /// exception, so callers must check the result.
         /// </summary>
         internal System.Data.Common.DbConnection OpenConnection() {
-            System.Data.SQLite.SQLiteConnection connection;
+            System.Data.SQLite.SQLiteConnection connection = null;
             try {
                 connection = DefaultHolder28.Create(Shared42.Call(StringTable.Get(9518), dataSource));
                 ConnectionOpener.Invoke(connection);
             } catch {
+                if (connection != null)
+                    connection.Dispose();
                 connection = null;
             }
             return connection;

@@ -52,7 +52,7 @@ namespace App.Media
         private bool Load()
         {
             bool loaded = false;
-            DbConnection connection = connectionFactory.OpenConnection();
+            using DbConnection connection = connectionFactory.OpenConnection();
             if (connection != null)
             {
                 DbTransaction transaction = connection.BeginTransaction();

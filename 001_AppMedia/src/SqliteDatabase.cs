@@ -18,14 +18,17 @@ namespace App.Media
         /// </summary>
         internal DbConnection OpenConnection()
         {
+            SQLiteConnection connection = null;
             try
             {
-                SQLiteConnection connection = new SQLiteConnection("Data Source=" + this.fullPath);
+                connection = new SQLiteConnection("Data Source=" + this.fullPath);
                 connection.Open();
                 return connection;
             }
             catch
             {
+                if (connection != null)
+                    connection.Dispose();
             }
             return null;
         }
