@@ -11,7 +11,7 @@ namespace App.Media
     internal sealed class PrimaryRecord
     {
         private long id;
-        private string name;
+        private long? name;
 
         private long? parentId = null;
 
@@ -26,7 +26,7 @@ namespace App.Media
         internal long? OwnerId
         { get { return ownerId; } }
 
-        internal string Name
+        internal long? Name
         { get { return name; } }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace App.Media
                     if (nameOrdinal >= 0)
                         record.name =
                             reader.GetValue(
-                                nameOrdinal) as string;
+                                nameOrdinal) as long?;
                     // Add throws on a repeated key, which aborts the whole load.
                     records.Add(record.id,
                         record);

@@ -115,7 +115,7 @@ namespace AppMedia.Tests {
                 for (int i = 0; i < 2; i++) {
                     // The same ID twice: only the rowid tells the rows apart.
                     db.Exec("INSERT INTO MED (ID, PreviousID, Size, YearInt, TrackNameTagID) VALUES (@p0, @p1, @p2, @p3, @p4)", 40L, null, 1000L + i, 1999L, 7L);
-                    db.Exec("INSERT INTO ALB (ID, PreviousID) VALUES (@p0, @p1)", 50L, 49L);
+                    db.Exec("INSERT INTO ALB (ID, PreviousID, NextID) VALUES (@p0, @p1, @p2)", 50L, 49L, 51L);
                 }
 
                 Dictionary<long, DetailRecord> details = DetailRecord.LoadAll(db.Database, db.Connection);
@@ -130,6 +130,7 @@ namespace AppMedia.Tests {
                 Assert.Equal(new long[] { 1, 2 }, albums.Keys);
                 Assert.Equal(50L, albums[1].ParentId);
                 Assert.Equal(49L, albums[1].OwnerId);
+                Assert.Equal(51L, albums[1].Name);
             }
         }
 
