@@ -247,7 +247,7 @@ namespace App.Media {
         /// Never returns normally; the call always ends in a throw.
         /// </summary>
         public virtual Stream GetUnderlyingStream() {
-            throw Shared46.Invoke();
+            throw new NotSupportedException();
         }
 
         public virtual Int64 GetLength() {
@@ -264,7 +264,7 @@ namespace App.Media {
             IntPtr operation = CreateGetPositionOperation(this.handle, IntPtr.Zero);
             if (operation != IntPtr.Zero) {
                 if (client.IsOperationSuccessful(operation))
-                    result = Shared22.Invoke(NativeCoreFoundation.CFNumberToManagedNumber(client.GetOperationResult(operation), true));
+                    result = Convert.ToInt64(NativeCoreFoundation.CFNumberToManagedNumber(client.GetOperationResult(operation), true));
                 NativeCoreFoundation.ReleaseCFObject(operation);
             }
 
@@ -351,7 +351,7 @@ namespace App.Media {
                 // 4096 needs no seek.
                 if (((GetPosition() == offset) || SeekCore(offset, SeekOrigin.Begin))) {
                     int length = (Int32)count;
-                    IntPtr buffer = SingletonHolder115.Invoke(length);
+                    IntPtr buffer = Marshal.AllocHGlobal(length);
                     if (buffer != IntPtr.Zero) {
                         IntPtr operation = CreateReadOperation(this.handle, buffer, NativeCoreFoundation.GetCFStringDefaultConstant(), count, IntPtr.Zero);
 
@@ -363,7 +363,7 @@ namespace App.Media {
 
                         // The buffer is freed whether or not the read succeeded. The returned
                         // bytes come from the operation result, not from this buffer.
-                        Shared29.Invoke(buffer);
+                        Marshal.FreeHGlobal(buffer);
                     }
                 }
             }

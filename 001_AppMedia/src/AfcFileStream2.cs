@@ -38,7 +38,7 @@ namespace App.Media {
         /// </summary>
         public override long GetLength() {
             try {
-                return StreamLengthReader.Call(this.stream);
+                return this.stream.Position;
             }
             catch {
                 return -1;
@@ -46,12 +46,12 @@ namespace App.Media {
         }
 
         /// <summary>
-        /// Returns false both when SharedHolder80 rejects the stream and when seeking throws.
+        /// Returns false both when the stream cannot seek and when seeking throws.
         /// </summary>
         public override bool SeekTo(long offset, System.IO.SeekOrigin origin) {
             try {
-                if (SharedHolder80.Call(this.stream)) {
-                    StreamSeeker.Call(this.stream, offset, origin);
+                if (this.stream.CanSeek) {
+                    this.stream.Seek(offset, origin);
                     return true;
                 }
                 return false;
@@ -63,7 +63,7 @@ namespace App.Media {
 
         public override bool SetSize(ulong size) {
             try {
-                Singleton29.Call(this.stream, (long)size);
+                this.stream.SetLength((long)size);
                 return true;
             }
             catch {
@@ -73,7 +73,7 @@ namespace App.Media {
 
         public override long GetPathHash() {
             try {
-                return Singleton62.Call(this.stream);
+                return this.stream.Length;
             }
             catch {
                 return -1;
@@ -94,7 +94,7 @@ namespace App.Media {
                     data = null;
                     return false;
                 }
-                System.Int32 bytesRead = Singleton87.Call(this.stream, buffer, 0, buffer.Length);
+                System.Int32 bytesRead = this.stream.Read(buffer, 0, buffer.Length);
                 data = new byte[bytesRead];
                 System.Array.Copy(buffer, data, bytesRead);
                 return true;
@@ -114,7 +114,7 @@ namespace App.Media {
                             && (this.SeekTo(offset, System.IO.SeekOrigin.Begin) == false)))) {
                     return false;
                 }
-                SharedHolder150.Call(this.stream, data, 0, (int)count);
+                this.stream.Write(data, 0, (int)count);
                 return true;
             }
             catch {
@@ -124,7 +124,7 @@ namespace App.Media {
 
         public override bool SupportsSeeking() {
             try {
-                StreamFlusher.Call(this.stream);
+                this.stream.Flush();
                 return true;
             }
             catch {
@@ -142,7 +142,7 @@ namespace App.Media {
 
         /// <summary>
         /// closed is set before the leaveOpen check, so a second call always returns early, whether
-        /// or not the inner stream was handed to InstanceHolder024.
+        /// or not the inner stream was disposed.
         /// </summary>
         internal override void ReleaseHandle() {
             if (this.closed) {
@@ -153,7 +153,7 @@ namespace App.Media {
                 if (this.leaveOpen) {
                     return;
                 }
-                InstanceHolder024.Call(this.stream);
+                this.stream.Dispose();
             }
             catch {
             }

@@ -26,13 +26,10 @@ namespace App.Media {
         /// </summary>
         internal static ApplicationUninstaller Open(DeviceInfo connectedDevice) {
             if (DeviceInfo.AreEqual(connectedDevice, null)) {
-                throw InstanceHolder064.Apply(
-                        StringTable.Get(20540));
+                throw new ArgumentNullException(StringTable.Get(20540));
             }
             if (connectedDevice.IsBusy) {
-                throw ArgumentExceptionBuilder.Apply(
-                        StringTable.Get(20553),
-                        StringTable.Get(20540));
+                throw new ArgumentException(StringTable.Get(20553), StringTable.Get(20540));
             }
             return connectedDevice.Invoke<ApplicationUninstaller, DeviceInfo>(
                     new DelegateThunk<ApplicationUninstaller, DeviceInfo>(Connect), connectedDevice);
@@ -74,9 +71,8 @@ namespace App.Media {
         }
 
         private void ClearHandle() {
-            // The handle is reset to zero only when SingletonHolder134 reports true for it against
-            // zero.
-            if (SingletonHolder134.Apply(this.Handle, IntPtr.Zero)) {
+            // The handle is reset to zero only when it is not zero already.
+            if (this.Handle != IntPtr.Zero) {
                 this.Handle = IntPtr.Zero;
             }
         }

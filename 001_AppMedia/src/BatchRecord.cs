@@ -57,43 +57,43 @@ namespace App.Media {
         /// keyed by id, a transaction that may be null, and the command disposed on every path.
         /// </summary>
         internal static System.Collections.Generic.Dictionary<long, BatchRecord> LoadBatches(SqliteDatabase database, System.Data.Common.DbConnection connection, System.Data.Common.DbTransaction transaction = null) {
-            System.Collections.Generic.Dictionary<long, BatchRecord> batches = DefaultHolder143.Create();
+            System.Collections.Generic.Dictionary<long, BatchRecord> batches = new Dictionary<long, BatchRecord>();
             System.Data.Common.DbCommand command = database.CreateCommand(StringTable.Get(20344), connection, transaction);
             try {
-                using System.Data.Common.DbDataReader reader = SharedHolder48.Invoke(command);
-                int idOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(19848));
-                int revisionOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(20395));
-                int checkpointOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(20416));
-                int sequenceOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(20437));
-                int payloadOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(17041));
-                while (SharedHolder05.Invoke(reader)) {
+                using System.Data.Common.DbDataReader reader = command.ExecuteReader();
+                int idOrdinal = reader.GetOrdinal(StringTable.Get(19848));
+                int revisionOrdinal = reader.GetOrdinal(StringTable.Get(20395));
+                int checkpointOrdinal = reader.GetOrdinal(StringTable.Get(20416));
+                int sequenceOrdinal = reader.GetOrdinal(StringTable.Get(20437));
+                int payloadOrdinal = reader.GetOrdinal(StringTable.Get(17041));
+                while (reader.Read()) {
                     BatchRecord batch = new BatchRecord();
                     if (idOrdinal >= 0) {
                         // A missing id column leaves id 0 for every row. A NULL id, or one boxed
                         // as a type other than long, throws and ends the load.
-                        batch.id = (long)InstanceHolder071.Invoke(reader, idOrdinal);
+                        batch.id = (long)reader.GetValue(idOrdinal);
                     }
                     if (revisionOrdinal >= 0) {
-                        batch.revision = NullChecker.Invoke(reader, revisionOrdinal) ? default(System.Nullable<long>) : InstanceHolder071.Invoke(reader, revisionOrdinal) as System.Nullable<long>;
+                        batch.revision = reader.IsDBNull(revisionOrdinal) ? default(System.Nullable<long>) : reader.GetValue(revisionOrdinal) as System.Nullable<long>;
                     }
                     if (checkpointOrdinal >= 0) {
-                        batch.checkpoint = NullChecker.Invoke(reader, checkpointOrdinal) ? default(System.Nullable<long>) : InstanceHolder071.Invoke(reader, checkpointOrdinal) as System.Nullable<long>;
+                        batch.checkpoint = reader.IsDBNull(checkpointOrdinal) ? default(System.Nullable<long>) : reader.GetValue(checkpointOrdinal) as System.Nullable<long>;
                     }
                     if (sequenceOrdinal >= 0) {
-                        batch.sequence = NullChecker.Invoke(reader, sequenceOrdinal) ? default(System.Nullable<long>) : InstanceHolder071.Invoke(reader, sequenceOrdinal) as System.Nullable<long>;
+                        batch.sequence = reader.IsDBNull(sequenceOrdinal) ? default(System.Nullable<long>) : reader.GetValue(sequenceOrdinal) as System.Nullable<long>;
                     }
                     if (payloadOrdinal >= 0) {
                         // The payload keeps whatever object the reader returns, with no type
                         // check, so callers must deal with its runtime type. NULL becomes null.
-                        batch.payload = NullChecker.Invoke(reader, payloadOrdinal) ? null : InstanceHolder071.Invoke(reader, payloadOrdinal);
+                        batch.payload = reader.IsDBNull(payloadOrdinal) ? null : reader.GetValue(payloadOrdinal);
                     }
                     // Rows with equal ids meet at the same key here.
-                    Singleton34.Invoke(batches, batch.id, batch);
+                    batches.Add(batch.id, batch);
                 }
             }
             finally {
                 if (command != null) {
-                    CommandDisposer.Invoke(command);
+                    command.Dispose();
                 }
             }
             return batches;

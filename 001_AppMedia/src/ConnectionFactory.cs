@@ -1,3 +1,4 @@
+using System.Data.SQLite;
 using System.IO;
 
 using TagLib;
@@ -15,8 +16,8 @@ namespace App.Media {
         internal System.Data.Common.DbConnection OpenConnection() {
             System.Data.SQLite.SQLiteConnection connection = null;
             try {
-                connection = DefaultHolder28.Create(Shared42.Call(StringTable.Get(9518), dataSource));
-                ConnectionOpener.Invoke(connection);
+                connection = new SQLiteConnection(string.Concat(StringTable.Get(9518), dataSource));
+                connection.Open();
             } catch {
                 if (connection != null)
                     connection.Dispose();
@@ -30,7 +31,7 @@ namespace App.Media {
         /// null transaction still passes the cast.
         /// </summary>
         internal System.Data.Common.DbCommand CreateCommand(string sql, System.Data.Common.DbConnection connection, System.Data.Common.DbTransaction transaction = null) {
-            System.Data.SQLite.SQLiteCommand command = SingletonHolder116.Create(sql, (System.Data.SQLite.SQLiteConnection)connection, (System.Data.SQLite.SQLiteTransaction)transaction);
+            System.Data.SQLite.SQLiteCommand command = new SQLiteCommand(sql, (System.Data.SQLite.SQLiteConnection)connection, (System.Data.SQLite.SQLiteTransaction)transaction);
             return command;
         }
     }

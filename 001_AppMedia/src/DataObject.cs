@@ -76,17 +76,17 @@ namespace App.Media
 		/// </summary>
 		internal static byte[] Serialize(DataObject dataObject)
 		{
-			BinaryWriter writer = DefaultHolder53.Call(DefaultHolder115.Call());
+			BinaryWriter writer = new BinaryWriter(new MemoryStream());
 			try
 			{
 				dataObject.WriteFields(writer);
-				return InstanceHolder048.Invoke((MemoryStream)SingletonHolder060.Invoke(writer));
+				return ((MemoryStream)writer.BaseStream).ToArray();
 			}
 			finally
 			{
 				if (writer != null)
 				{
-					CommandDisposer.Invoke(writer);
+					writer.Dispose();
 				}
 			}
 		}

@@ -21,7 +21,7 @@ namespace App.Media {
                 } catch { }
                 // An empty string is treated like null and not cached, so the field is only ever
                 // null or non-empty.
-                if (!SingletonHolder133.IsNullOrEmpty(value)) {
+                if (!string.IsNullOrEmpty(value)) {
                     deviceValue00 = value;
                 }
                 // The session is closed only after the value is stored. Every TryConnect that
@@ -52,7 +52,7 @@ namespace App.Media {
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(3990))), true);
                 } catch { }
-                if (!SingletonHolder133.IsNullOrEmpty(value)) {
+                if (!string.IsNullOrEmpty(value)) {
                     deviceValue01 = value;
                 }
                 EndConnection();
@@ -72,7 +72,7 @@ namespace App.Media {
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4021))), true);
                 } catch { }
-                if (!SingletonHolder133.IsNullOrEmpty(value)) {
+                if (!string.IsNullOrEmpty(value)) {
                     deviceValue02 = value;
                 }
                 EndConnection();
@@ -98,7 +98,7 @@ namespace App.Media {
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4048))), true);
                 } catch { }
-                if (!SingletonHolder133.IsNullOrEmpty(value)) {
+                if (!string.IsNullOrEmpty(value)) {
                     deviceValue03 = value;
                 }
                 EndConnection();
@@ -122,7 +122,7 @@ namespace App.Media {
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4081))), true);
                 } catch { }
-                if (!SingletonHolder133.IsNullOrEmpty(value)) {
+                if (!string.IsNullOrEmpty(value)) {
                     deviceValue04 = value;
                 }
                 EndConnection();
@@ -142,7 +142,7 @@ namespace App.Media {
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4140))), true);
                 } catch { }
-                if (!SingletonHolder133.IsNullOrEmpty(value)) {
+                if (!string.IsNullOrEmpty(value)) {
                     deviceValue05 = value;
                 }
                 EndConnection();
@@ -166,7 +166,7 @@ namespace App.Media {
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4213))), true);
                 } catch { }
-                if (!SingletonHolder133.IsNullOrEmpty(value)) {
+                if (!string.IsNullOrEmpty(value)) {
                     deviceValue06 = value;
                 }
                 EndConnection();
@@ -186,7 +186,7 @@ namespace App.Media {
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4288))), true);
                 } catch { }
-                if (!SingletonHolder133.IsNullOrEmpty(value)) {
+                if (!string.IsNullOrEmpty(value)) {
                     deviceValue07 = value;
                 }
                 EndConnection();
@@ -206,7 +206,7 @@ namespace App.Media {
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4319))), true);
                 } catch { }
-                if (!SingletonHolder133.IsNullOrEmpty(value)) {
+                if (!string.IsNullOrEmpty(value)) {
                     deviceValue08 = value;
                 }
                 EndConnection();
@@ -232,7 +232,7 @@ namespace App.Media {
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4374))), true);
                 } catch { }
-                if (!SingletonHolder133.IsNullOrEmpty(value)) {
+                if (!string.IsNullOrEmpty(value)) {
                     deviceValue09 = value;
                 }
                 EndConnection();
@@ -254,7 +254,7 @@ namespace App.Media {
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4429))), true);
                 } catch { }
-                if (!SingletonHolder133.IsNullOrEmpty(value)) {
+                if (!string.IsNullOrEmpty(value)) {
                     deviceValue10 = value;
                 }
                 EndConnection();
@@ -274,7 +274,7 @@ namespace App.Media {
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4452))), true);
                 } catch { }
-                if (!SingletonHolder133.IsNullOrEmpty(value)) {
+                if (!string.IsNullOrEmpty(value)) {
                     deviceValue11 = value;
                 }
                 EndConnection();
@@ -298,7 +298,7 @@ namespace App.Media {
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4479))), true);
                 } catch { }
-                if (!SingletonHolder133.IsNullOrEmpty(value)) {
+                if (!string.IsNullOrEmpty(value)) {
                     deviceValue12 = value;
                 }
                 EndConnection();
@@ -318,7 +318,7 @@ namespace App.Media {
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4502))), true);
                 } catch { }
-                if (!SingletonHolder133.IsNullOrEmpty(value)) {
+                if (!string.IsNullOrEmpty(value)) {
                     deviceValue13 = value;
                 }
                 EndConnection();
@@ -338,7 +338,7 @@ namespace App.Media {
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4525))), true);
                 } catch { }
-                if (!SingletonHolder133.IsNullOrEmpty(value)) {
+                if (!string.IsNullOrEmpty(value)) {
                     deviceValue14 = value;
                 }
                 EndConnection();
@@ -358,7 +358,7 @@ namespace App.Media {
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4554))), true);
                 } catch { }
-                if (!SingletonHolder133.IsNullOrEmpty(value)) {
+                if (!string.IsNullOrEmpty(value)) {
                     deviceValue15 = value;
                 }
                 EndConnection();
@@ -378,7 +378,7 @@ namespace App.Media {
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4575))), true);
                 } catch { }
-                if (!SingletonHolder133.IsNullOrEmpty(value)) {
+                if (!string.IsNullOrEmpty(value)) {
                     deviceValue16 = value;
                 }
                 EndConnection();
@@ -398,7 +398,7 @@ namespace App.Media {
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4600))), true);
                 } catch { }
-                if (!SingletonHolder133.IsNullOrEmpty(value)) {
+                if (!string.IsNullOrEmpty(value)) {
                     deviceValue17 = value;
                 }
                 EndConnection();
@@ -418,7 +418,7 @@ namespace App.Media {
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4619))), true);
                 } catch { }
-                if (!SingletonHolder133.IsNullOrEmpty(value)) {
+                if (!string.IsNullOrEmpty(value)) {
                     deviceValue18 = value;
                 }
                 EndConnection();
@@ -440,7 +440,7 @@ namespace App.Media {
                     // Cached reads never reach this line.
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4662))), true);
                 } catch { }
-                if (!SingletonHolder133.IsNullOrEmpty(value)) {
+                if (!string.IsNullOrEmpty(value)) {
                     deviceValue19 = value;
                 }
                 EndConnection();
@@ -465,7 +465,7 @@ namespace App.Media {
                 try {
                     value = NativeCoreFoundation.CFStringToString(AMDeviceCopyValue(Handle, System.IntPtr.Zero, NativeCoreFoundation.CreateCFString(StringTable.GetString(4679))), true);
                 } catch { }
-                if (!SingletonHolder133.IsNullOrEmpty(value)) {
+                if (!string.IsNullOrEmpty(value)) {
                     deviceValue20 = value;
                 }
                 EndConnection();

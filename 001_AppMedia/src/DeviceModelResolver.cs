@@ -23,7 +23,7 @@ namespace App.Media
             int num;
             // A null or empty model code skips this stage entirely and falls through to the
             // product-type stage.
-            if (!SingletonHolder133.IsNullOrEmpty(modelCode) && (modelCode != null))
+            if (!string.IsNullOrEmpty(modelCode) && (modelCode != null))
             {
                 // The lookup table is built on first use and then kept in a static field for later
                 // calls. Callers racing here may each build a table and one assignment replaces
@@ -35,178 +35,178 @@ namespace App.Media
                     // through 0xa4 (164). Adding a key means raising this figure, giving the key
                     // the next index and adding that index to a case group in the switch. The
                     // index, not the string, decides the model.
-                    Dictionary<string, int> dictionary = DictionaryFactory2.Create(0xa5);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7167), 0);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7178), 1);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7189), 2);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7200), 3);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7211), 4);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7222), 5);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7233), 6);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7244), 7);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7255), 8);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7266), 9);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7277), 10);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7288), 11);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7299), 12);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7310), 13);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7321), 14);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7332), 15);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7343), 0x10);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7354), 0x11);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7365), 0x12);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7376), 0x13);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7387), 20);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7398), 0x15);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7409), 0x16);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7420), 0x17);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7431), 0x18);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7442), 0x19);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7453), 0x1a);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7464), 0x1b);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7475), 0x1c);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7486), 0x1d);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7497), 30);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7508), 0x1f);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7519), 0x20);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7530), 0x21);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7541), 0x22);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7552), 0x23);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7563), 0x24);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7574), 0x25);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7585), 0x26);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7596), 0x27);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7607), 40);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7618), 0x29);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7629), 0x2a);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7640), 0x2b);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7651), 0x2c);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7662), 0x2d);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7673), 0x2e);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7684), 0x2f);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7695), 0x30);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7706), 0x31);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7717), 50);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7728), 0x33);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7739), 0x34);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7750), 0x35);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7761), 0x36);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7772), 0x37);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7783), 0x38);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7794), 0x39);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7805), 0x3a);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7816), 0x3b);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7827), 60);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7838), 0x3d);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7849), 0x3e);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7860), 0x3f);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7871), 0x40);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7882), 0x41);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7893), 0x42);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7904), 0x43);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7915), 0x44);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7926), 0x45);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7937), 70);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7948), 0x47);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7959), 0x48);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7970), 0x49);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7981), 0x4a);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(7992), 0x4b);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8003), 0x4c);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8014), 0x4d);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8025), 0x4e);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8036), 0x4f);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8047), 80);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8058), 0x51);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8069), 0x52);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8080), 0x53);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8091), 0x54);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8102), 0x55);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8113), 0x56);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8124), 0x57);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8135), 0x58);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8146), 0x59);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8157), 90);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8168), 0x5b);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8179), 0x5c);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8190), 0x5d);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8201), 0x5e);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8212), 0x5f);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8223), 0x60);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8234), 0x61);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8245), 0x62);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8256), 0x63);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8267), 100);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8278), 0x65);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8289), 0x66);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8300), 0x67);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8311), 0x68);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8322), 0x69);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8333), 0x6a);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8344), 0x6b);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8355), 0x6c);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8366), 0x6d);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8377), 110);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8388), 0x6f);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8399), 0x70);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8410), 0x71);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8421), 0x72);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8432), 0x73);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8443), 0x74);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8454), 0x75);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8465), 0x76);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8476), 0x77);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8487), 120);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8498), 0x79);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8509), 0x7a);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8520), 0x7b);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8531), 0x7c);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8542), 0x7d);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8553), 0x7e);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8564), 0x7f);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8575), 0x80);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8586), 0x81);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8597), 130);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8608), 0x83);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8619), 0x84);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8630), 0x85);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8641), 0x86);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8652), 0x87);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8663), 0x88);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8674), 0x89);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8685), 0x8a);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8696), 0x8b);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8707), 140);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8718), 0x8d);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8729), 0x8e);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8740), 0x8f);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8751), 0x90);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8762), 0x91);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8773), 0x92);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8784), 0x93);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8795), 0x94);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8806), 0x95);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8817), 150);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8828), 0x97);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8839), 0x98);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8850), 0x99);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8861), 0x9a);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8872), 0x9b);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8883), 0x9c);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8894), 0x9d);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8905), 0x9e);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8916), 0x9f);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8927), 160);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8938), 0xa1);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8949), 0xa2);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8960), 0xa3);
-                    SingletonHolder019.Add(dictionary, StringTable.Get(8971), 0xa4);
+                    Dictionary<string, int> dictionary = new Dictionary<string, int>(0xa5);
+                    dictionary.Add(StringTable.Get(7167), 0);
+                    dictionary.Add(StringTable.Get(7178), 1);
+                    dictionary.Add(StringTable.Get(7189), 2);
+                    dictionary.Add(StringTable.Get(7200), 3);
+                    dictionary.Add(StringTable.Get(7211), 4);
+                    dictionary.Add(StringTable.Get(7222), 5);
+                    dictionary.Add(StringTable.Get(7233), 6);
+                    dictionary.Add(StringTable.Get(7244), 7);
+                    dictionary.Add(StringTable.Get(7255), 8);
+                    dictionary.Add(StringTable.Get(7266), 9);
+                    dictionary.Add(StringTable.Get(7277), 10);
+                    dictionary.Add(StringTable.Get(7288), 11);
+                    dictionary.Add(StringTable.Get(7299), 12);
+                    dictionary.Add(StringTable.Get(7310), 13);
+                    dictionary.Add(StringTable.Get(7321), 14);
+                    dictionary.Add(StringTable.Get(7332), 15);
+                    dictionary.Add(StringTable.Get(7343), 0x10);
+                    dictionary.Add(StringTable.Get(7354), 0x11);
+                    dictionary.Add(StringTable.Get(7365), 0x12);
+                    dictionary.Add(StringTable.Get(7376), 0x13);
+                    dictionary.Add(StringTable.Get(7387), 20);
+                    dictionary.Add(StringTable.Get(7398), 0x15);
+                    dictionary.Add(StringTable.Get(7409), 0x16);
+                    dictionary.Add(StringTable.Get(7420), 0x17);
+                    dictionary.Add(StringTable.Get(7431), 0x18);
+                    dictionary.Add(StringTable.Get(7442), 0x19);
+                    dictionary.Add(StringTable.Get(7453), 0x1a);
+                    dictionary.Add(StringTable.Get(7464), 0x1b);
+                    dictionary.Add(StringTable.Get(7475), 0x1c);
+                    dictionary.Add(StringTable.Get(7486), 0x1d);
+                    dictionary.Add(StringTable.Get(7497), 30);
+                    dictionary.Add(StringTable.Get(7508), 0x1f);
+                    dictionary.Add(StringTable.Get(7519), 0x20);
+                    dictionary.Add(StringTable.Get(7530), 0x21);
+                    dictionary.Add(StringTable.Get(7541), 0x22);
+                    dictionary.Add(StringTable.Get(7552), 0x23);
+                    dictionary.Add(StringTable.Get(7563), 0x24);
+                    dictionary.Add(StringTable.Get(7574), 0x25);
+                    dictionary.Add(StringTable.Get(7585), 0x26);
+                    dictionary.Add(StringTable.Get(7596), 0x27);
+                    dictionary.Add(StringTable.Get(7607), 40);
+                    dictionary.Add(StringTable.Get(7618), 0x29);
+                    dictionary.Add(StringTable.Get(7629), 0x2a);
+                    dictionary.Add(StringTable.Get(7640), 0x2b);
+                    dictionary.Add(StringTable.Get(7651), 0x2c);
+                    dictionary.Add(StringTable.Get(7662), 0x2d);
+                    dictionary.Add(StringTable.Get(7673), 0x2e);
+                    dictionary.Add(StringTable.Get(7684), 0x2f);
+                    dictionary.Add(StringTable.Get(7695), 0x30);
+                    dictionary.Add(StringTable.Get(7706), 0x31);
+                    dictionary.Add(StringTable.Get(7717), 50);
+                    dictionary.Add(StringTable.Get(7728), 0x33);
+                    dictionary.Add(StringTable.Get(7739), 0x34);
+                    dictionary.Add(StringTable.Get(7750), 0x35);
+                    dictionary.Add(StringTable.Get(7761), 0x36);
+                    dictionary.Add(StringTable.Get(7772), 0x37);
+                    dictionary.Add(StringTable.Get(7783), 0x38);
+                    dictionary.Add(StringTable.Get(7794), 0x39);
+                    dictionary.Add(StringTable.Get(7805), 0x3a);
+                    dictionary.Add(StringTable.Get(7816), 0x3b);
+                    dictionary.Add(StringTable.Get(7827), 60);
+                    dictionary.Add(StringTable.Get(7838), 0x3d);
+                    dictionary.Add(StringTable.Get(7849), 0x3e);
+                    dictionary.Add(StringTable.Get(7860), 0x3f);
+                    dictionary.Add(StringTable.Get(7871), 0x40);
+                    dictionary.Add(StringTable.Get(7882), 0x41);
+                    dictionary.Add(StringTable.Get(7893), 0x42);
+                    dictionary.Add(StringTable.Get(7904), 0x43);
+                    dictionary.Add(StringTable.Get(7915), 0x44);
+                    dictionary.Add(StringTable.Get(7926), 0x45);
+                    dictionary.Add(StringTable.Get(7937), 70);
+                    dictionary.Add(StringTable.Get(7948), 0x47);
+                    dictionary.Add(StringTable.Get(7959), 0x48);
+                    dictionary.Add(StringTable.Get(7970), 0x49);
+                    dictionary.Add(StringTable.Get(7981), 0x4a);
+                    dictionary.Add(StringTable.Get(7992), 0x4b);
+                    dictionary.Add(StringTable.Get(8003), 0x4c);
+                    dictionary.Add(StringTable.Get(8014), 0x4d);
+                    dictionary.Add(StringTable.Get(8025), 0x4e);
+                    dictionary.Add(StringTable.Get(8036), 0x4f);
+                    dictionary.Add(StringTable.Get(8047), 80);
+                    dictionary.Add(StringTable.Get(8058), 0x51);
+                    dictionary.Add(StringTable.Get(8069), 0x52);
+                    dictionary.Add(StringTable.Get(8080), 0x53);
+                    dictionary.Add(StringTable.Get(8091), 0x54);
+                    dictionary.Add(StringTable.Get(8102), 0x55);
+                    dictionary.Add(StringTable.Get(8113), 0x56);
+                    dictionary.Add(StringTable.Get(8124), 0x57);
+                    dictionary.Add(StringTable.Get(8135), 0x58);
+                    dictionary.Add(StringTable.Get(8146), 0x59);
+                    dictionary.Add(StringTable.Get(8157), 90);
+                    dictionary.Add(StringTable.Get(8168), 0x5b);
+                    dictionary.Add(StringTable.Get(8179), 0x5c);
+                    dictionary.Add(StringTable.Get(8190), 0x5d);
+                    dictionary.Add(StringTable.Get(8201), 0x5e);
+                    dictionary.Add(StringTable.Get(8212), 0x5f);
+                    dictionary.Add(StringTable.Get(8223), 0x60);
+                    dictionary.Add(StringTable.Get(8234), 0x61);
+                    dictionary.Add(StringTable.Get(8245), 0x62);
+                    dictionary.Add(StringTable.Get(8256), 0x63);
+                    dictionary.Add(StringTable.Get(8267), 100);
+                    dictionary.Add(StringTable.Get(8278), 0x65);
+                    dictionary.Add(StringTable.Get(8289), 0x66);
+                    dictionary.Add(StringTable.Get(8300), 0x67);
+                    dictionary.Add(StringTable.Get(8311), 0x68);
+                    dictionary.Add(StringTable.Get(8322), 0x69);
+                    dictionary.Add(StringTable.Get(8333), 0x6a);
+                    dictionary.Add(StringTable.Get(8344), 0x6b);
+                    dictionary.Add(StringTable.Get(8355), 0x6c);
+                    dictionary.Add(StringTable.Get(8366), 0x6d);
+                    dictionary.Add(StringTable.Get(8377), 110);
+                    dictionary.Add(StringTable.Get(8388), 0x6f);
+                    dictionary.Add(StringTable.Get(8399), 0x70);
+                    dictionary.Add(StringTable.Get(8410), 0x71);
+                    dictionary.Add(StringTable.Get(8421), 0x72);
+                    dictionary.Add(StringTable.Get(8432), 0x73);
+                    dictionary.Add(StringTable.Get(8443), 0x74);
+                    dictionary.Add(StringTable.Get(8454), 0x75);
+                    dictionary.Add(StringTable.Get(8465), 0x76);
+                    dictionary.Add(StringTable.Get(8476), 0x77);
+                    dictionary.Add(StringTable.Get(8487), 120);
+                    dictionary.Add(StringTable.Get(8498), 0x79);
+                    dictionary.Add(StringTable.Get(8509), 0x7a);
+                    dictionary.Add(StringTable.Get(8520), 0x7b);
+                    dictionary.Add(StringTable.Get(8531), 0x7c);
+                    dictionary.Add(StringTable.Get(8542), 0x7d);
+                    dictionary.Add(StringTable.Get(8553), 0x7e);
+                    dictionary.Add(StringTable.Get(8564), 0x7f);
+                    dictionary.Add(StringTable.Get(8575), 0x80);
+                    dictionary.Add(StringTable.Get(8586), 0x81);
+                    dictionary.Add(StringTable.Get(8597), 130);
+                    dictionary.Add(StringTable.Get(8608), 0x83);
+                    dictionary.Add(StringTable.Get(8619), 0x84);
+                    dictionary.Add(StringTable.Get(8630), 0x85);
+                    dictionary.Add(StringTable.Get(8641), 0x86);
+                    dictionary.Add(StringTable.Get(8652), 0x87);
+                    dictionary.Add(StringTable.Get(8663), 0x88);
+                    dictionary.Add(StringTable.Get(8674), 0x89);
+                    dictionary.Add(StringTable.Get(8685), 0x8a);
+                    dictionary.Add(StringTable.Get(8696), 0x8b);
+                    dictionary.Add(StringTable.Get(8707), 140);
+                    dictionary.Add(StringTable.Get(8718), 0x8d);
+                    dictionary.Add(StringTable.Get(8729), 0x8e);
+                    dictionary.Add(StringTable.Get(8740), 0x8f);
+                    dictionary.Add(StringTable.Get(8751), 0x90);
+                    dictionary.Add(StringTable.Get(8762), 0x91);
+                    dictionary.Add(StringTable.Get(8773), 0x92);
+                    dictionary.Add(StringTable.Get(8784), 0x93);
+                    dictionary.Add(StringTable.Get(8795), 0x94);
+                    dictionary.Add(StringTable.Get(8806), 0x95);
+                    dictionary.Add(StringTable.Get(8817), 150);
+                    dictionary.Add(StringTable.Get(8828), 0x97);
+                    dictionary.Add(StringTable.Get(8839), 0x98);
+                    dictionary.Add(StringTable.Get(8850), 0x99);
+                    dictionary.Add(StringTable.Get(8861), 0x9a);
+                    dictionary.Add(StringTable.Get(8872), 0x9b);
+                    dictionary.Add(StringTable.Get(8883), 0x9c);
+                    dictionary.Add(StringTable.Get(8894), 0x9d);
+                    dictionary.Add(StringTable.Get(8905), 0x9e);
+                    dictionary.Add(StringTable.Get(8916), 0x9f);
+                    dictionary.Add(StringTable.Get(8927), 160);
+                    dictionary.Add(StringTable.Get(8938), 0xa1);
+                    dictionary.Add(StringTable.Get(8949), 0xa2);
+                    dictionary.Add(StringTable.Get(8960), 0xa3);
+                    dictionary.Add(StringTable.Get(8971), 0xa4);
                     // Published only after all 165 entries are in place.
                     KeyIndexMaps.KeyIndexMap = dictionary;
                 }
                 // An unknown model code is not an error here. It drops to the product-type stage
                 // with num holding no meaning.
-                if (InstanceHolder124.TryGetValue(KeyIndexMaps.KeyIndexMap, modelCode, out num))
+                if (KeyIndexMaps.KeyIndexMap.TryGetValue(modelCode, out num))
                 {
                     // Every index from 0 to 0xa4 is listed in some case group, so a model code
                     // found in the table always returns here. Adjacent groups that return the same
@@ -432,7 +432,7 @@ namespace App.Media
             // whole stage is skipped, even for product types whose result does not depend on
             // colour, such as the one at index 10. Such calls can only be resolved by the
             // substring stage below or end as None.
-            if ((!SingletonHolder133.IsNullOrEmpty(productType) && !SingletonHolder133.IsNullOrEmpty(deviceColor)) && (productType != null))
+            if ((!string.IsNullOrEmpty(productType) && !string.IsNullOrEmpty(deviceColor)) && (productType != null))
             {
                 // Built on first use in the same way as the model-code table, and with the same
                 // publish-after-fill order.
@@ -440,33 +440,33 @@ namespace App.Media
                 {
                     // 0x15 (21) matches the 21 entries, indices 0 through 20. Keep this capacity,
                     // the indices and the switch cases in step.
-                    Dictionary<string, int> dictionary2 = DictionaryFactory2.Create(0x15);
-                    SingletonHolder019.Add(dictionary2, StringTable.Get(8982), 0);
-                    SingletonHolder019.Add(dictionary2, StringTable.Get(8997), 1);
-                    SingletonHolder019.Add(dictionary2, StringTable.Get(9012), 2);
-                    SingletonHolder019.Add(dictionary2, StringTable.Get(9027), 3);
-                    SingletonHolder019.Add(dictionary2, StringTable.Get(9042), 4);
-                    SingletonHolder019.Add(dictionary2, StringTable.Get(9057), 5);
-                    SingletonHolder019.Add(dictionary2, StringTable.Get(9072), 6);
-                    SingletonHolder019.Add(dictionary2, StringTable.Get(9087), 7);
-                    SingletonHolder019.Add(dictionary2, StringTable.Get(9102), 8);
-                    SingletonHolder019.Add(dictionary2, StringTable.Get(9117), 9);
-                    SingletonHolder019.Add(dictionary2, StringTable.Get(9132), 10);
-                    SingletonHolder019.Add(dictionary2, StringTable.Get(9151), 11);
-                    SingletonHolder019.Add(dictionary2, StringTable.Get(9170), 12);
-                    SingletonHolder019.Add(dictionary2, StringTable.Get(9189), 13);
-                    SingletonHolder019.Add(dictionary2, StringTable.Get(9208), 14);
-                    SingletonHolder019.Add(dictionary2, StringTable.Get(9227), 15);
-                    SingletonHolder019.Add(dictionary2, StringTable.Get(9246), 0x10);
-                    SingletonHolder019.Add(dictionary2, StringTable.Get(9265), 0x11);
-                    SingletonHolder019.Add(dictionary2, StringTable.Get(9284), 0x12);
-                    SingletonHolder019.Add(dictionary2, StringTable.Get(9299), 0x13);
-                    SingletonHolder019.Add(dictionary2, StringTable.Get(9314), 20);
+                    Dictionary<string, int> dictionary2 = new Dictionary<string, int>(0x15);
+                    dictionary2.Add(StringTable.Get(8982), 0);
+                    dictionary2.Add(StringTable.Get(8997), 1);
+                    dictionary2.Add(StringTable.Get(9012), 2);
+                    dictionary2.Add(StringTable.Get(9027), 3);
+                    dictionary2.Add(StringTable.Get(9042), 4);
+                    dictionary2.Add(StringTable.Get(9057), 5);
+                    dictionary2.Add(StringTable.Get(9072), 6);
+                    dictionary2.Add(StringTable.Get(9087), 7);
+                    dictionary2.Add(StringTable.Get(9102), 8);
+                    dictionary2.Add(StringTable.Get(9117), 9);
+                    dictionary2.Add(StringTable.Get(9132), 10);
+                    dictionary2.Add(StringTable.Get(9151), 11);
+                    dictionary2.Add(StringTable.Get(9170), 12);
+                    dictionary2.Add(StringTable.Get(9189), 13);
+                    dictionary2.Add(StringTable.Get(9208), 14);
+                    dictionary2.Add(StringTable.Get(9227), 15);
+                    dictionary2.Add(StringTable.Get(9246), 0x10);
+                    dictionary2.Add(StringTable.Get(9265), 0x11);
+                    dictionary2.Add(StringTable.Get(9284), 0x12);
+                    dictionary2.Add(StringTable.Get(9299), 0x13);
+                    dictionary2.Add(StringTable.Get(9314), 20);
                     // Published only after all 21 entries are in place.
                     KeyIndexMaps.KeyOrdinalMap = dictionary2;
                 }
                 // An unknown product type falls through to the substring checks.
-                if (InstanceHolder124.TryGetValue(KeyIndexMaps.KeyOrdinalMap, productType, out num))
+                if (KeyIndexMaps.KeyOrdinalMap.TryGetValue(productType, out num))
                 {
                     // Indices 0 through 20 are all covered, so a product type found in the table
                     // always returns from this switch. For the colour-dependent groups, the branch
@@ -489,7 +489,7 @@ namespace App.Media
                             // StringTable.Get(9329), without the Normalize step used at index 9.
                             // So the same colour text can match here and not there, or the
                             // reverse.
-                            if (InstanceHolder140.Contains(deviceColor, StringTable.Get(9329)))
+                            if (deviceColor.Contains(StringTable.Get(9329)))
                             {
                                 return DeviceModelType.iPad2Black;
                             }
@@ -501,7 +501,7 @@ namespace App.Media
                             // and only a hit gives black. The test is written the other way round
                             // from the Contains checks above, so mind the branch order when
                             // editing.
-                            if (SharedHolder24.IndexOf(Singleton72.Normalize(deviceColor), StringTable.Get(9329)) <= -1)
+                            if (deviceColor.ToLowerInvariant().IndexOf(StringTable.Get(9329)) <= -1)
                             {
                                 return DeviceModelType.iPadMiniWhite;
                             }
@@ -519,21 +519,21 @@ namespace App.Media
                         case 13:
                             // Indices 13 and 14 give identical results. They are kept as separate
                             // cases, so either can be changed alone.
-                            if (InstanceHolder140.Contains(deviceColor, StringTable.Get(9329)))
+                            if (deviceColor.Contains(StringTable.Get(9329)))
                             {
                                 return DeviceModelType.iPhone4Black;
                             }
                             return DeviceModelType.iPhone4White;
 
                         case 14:
-                            if (InstanceHolder140.Contains(deviceColor, StringTable.Get(9329)))
+                            if (deviceColor.Contains(StringTable.Get(9329)))
                             {
                                 return DeviceModelType.iPhone4Black;
                             }
                             return DeviceModelType.iPhone4White;
 
                         case 15:
-                            if (InstanceHolder140.Contains(deviceColor, StringTable.Get(9329)))
+                            if (deviceColor.Contains(StringTable.Get(9329)))
                             {
                                 return DeviceModelType.iPhone4SBlack;
                             }
@@ -543,7 +543,7 @@ namespace App.Media
                         case 0x11:
                             // The same normalized search as at index 9. A miss returns
                             // iPhone5White, a hit returns iPhone5Black.
-                            if (SharedHolder24.IndexOf(Singleton72.Normalize(deviceColor), StringTable.Get(9329)) <= -1)
+                            if (deviceColor.ToLowerInvariant().IndexOf(StringTable.Get(9329)) <= -1)
                             {
                                 return DeviceModelType.iPhone5White;
                             }
@@ -565,17 +565,17 @@ namespace App.Media
             // If a product type could contain more than one marker, moving these checks changes
             // the model returned. Each check guards against null on its own, since this point is
             // reached with no earlier guarantee about productType.
-            if ((productType != null) && (SharedHolder24.IndexOf(Singleton72.Normalize(productType), StringTable.Get(9340)) > -1))
+            if ((productType != null) && (productType.ToLowerInvariant().IndexOf(StringTable.Get(9340)) > -1))
             {
                 // A substring hit here always reports the black variant, because no colour is
                 // consulted at this stage.
                 return DeviceModelType.iPad4Black;
             }
-            if ((productType != null) && (SharedHolder24.IndexOf(Singleton72.Normalize(productType), StringTable.Get(9349)) > -1))
+            if ((productType != null) && (productType.ToLowerInvariant().IndexOf(StringTable.Get(9349)) > -1))
             {
                 return DeviceModelType.iPhone5Black;
             }
-            if ((productType != null) && (SharedHolder24.IndexOf(Singleton72.Normalize(productType), StringTable.Get(9362)) > -1))
+            if ((productType != null) && (productType.ToLowerInvariant().IndexOf(StringTable.Get(9362)) > -1))
             {
                 return DeviceModelType.iPod5Black;
             }

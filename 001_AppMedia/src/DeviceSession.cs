@@ -5,12 +5,12 @@ namespace App.Media {
         private UInt32 state;
 
         /// <summary>
-        /// Both fields are assigned through helpers. The private setters leave later changes to
-        /// this class alone.
+        /// Both fields are assigned through the properties. The private setters leave later
+        /// changes to this class alone.
         /// </summary>
         public DeviceSession(DeviceHandle deviceHandle, UInt32 state) {
-            Shared26.Apply(this, deviceHandle);
-            StateArgumentCheck.Apply(this, state);
+            this.AMDeviceHandle = deviceHandle;
+            this.State = state;
         }
 
         public DeviceHandle AMDeviceHandle {

@@ -64,66 +64,66 @@ namespace App.Media {
 		/// Absent columns keep their defaults. NULL values and values of another type become null.
 		/// </summary>
 		internal static Dictionary<long, DocumentRecord> LoadAll(ConnectionFactory commandFactory, DbConnection connection, DbTransaction transaction = null) {
-			Dictionary<long, DocumentRecord> result = SingletonHolder153.Create();
+			Dictionary<long, DocumentRecord> result = new Dictionary<long, DocumentRecord>();
 			DbCommand command = commandFactory.CreateCommand(StringTable.Get(9697), connection, transaction);
 			try {
-				using DbDataReader reader = SharedHolder48.Invoke(command);
-				int idIndex = OrdinalLookup.Invoke(reader, StringTable.Get(9748));
-				int titleIndex = OrdinalLookup.Invoke(reader, StringTable.Get(9779));
-				int authorIndex = OrdinalLookup.Invoke(reader, StringTable.Get(9802));
-				int summaryIndex = OrdinalLookup.Invoke(reader, StringTable.Get(9835));
-				int locationIndex = OrdinalLookup.Invoke(reader, StringTable.Get(9858));
-				int contentIndex = OrdinalLookup.Invoke(reader, StringTable.Get(9891));
-				int sizeBytesIndex = OrdinalLookup.Invoke(reader, StringTable.Get(9916));
-				int revisionIndex = OrdinalLookup.Invoke(reader, StringTable.Get(9941));
-				while (SharedHolder05.Invoke(reader)) {
+				using DbDataReader reader = command.ExecuteReader();
+				int idIndex = reader.GetOrdinal(StringTable.Get(9748));
+				int titleIndex = reader.GetOrdinal(StringTable.Get(9779));
+				int authorIndex = reader.GetOrdinal(StringTable.Get(9802));
+				int summaryIndex = reader.GetOrdinal(StringTable.Get(9835));
+				int locationIndex = reader.GetOrdinal(StringTable.Get(9858));
+				int contentIndex = reader.GetOrdinal(StringTable.Get(9891));
+				int sizeBytesIndex = reader.GetOrdinal(StringTable.Get(9916));
+				int revisionIndex = reader.GetOrdinal(StringTable.Get(9941));
+				while (reader.Read()) {
 					DocumentRecord document = new DocumentRecord();
 					if (idIndex >= 0) {
 						// Unboxed directly, so the id must be a non-null integer. Without an id
 						// column, every row is keyed 0.
-						document.id = (long)InstanceHolder071.Invoke(reader, idIndex);
+						document.id = (long)reader.GetValue(idIndex);
 					}
 					if (titleIndex >= 0) {
 						DocumentRecord target = document;
 						// A value that is not text reads as null through the as-cast.
-						string value = !NullChecker.Invoke(reader, titleIndex) ? InstanceHolder071.Invoke(reader, titleIndex) as string : null;
+						string value = !reader.IsDBNull(titleIndex) ? reader.GetValue(titleIndex) as string : null;
 						target.title = value;
 					}
 					if (authorIndex >= 0) {
 						DocumentRecord target = document;
-						string value = !NullChecker.Invoke(reader, authorIndex) ? InstanceHolder071.Invoke(reader, authorIndex) as string : null;
+						string value = !reader.IsDBNull(authorIndex) ? reader.GetValue(authorIndex) as string : null;
 						target.author = value;
 					}
 					if (summaryIndex >= 0) {
 						DocumentRecord target = document;
-						string value = !NullChecker.Invoke(reader, summaryIndex) ? InstanceHolder071.Invoke(reader, summaryIndex) as string : null;
+						string value = !reader.IsDBNull(summaryIndex) ? reader.GetValue(summaryIndex) as string : null;
 						target.summary = value;
 					}
 					if (locationIndex >= 0) {
 						DocumentRecord target = document;
-						string value = !NullChecker.Invoke(reader, locationIndex) ? InstanceHolder071.Invoke(reader, locationIndex) as string : null;
+						string value = !reader.IsDBNull(locationIndex) ? reader.GetValue(locationIndex) as string : null;
 						target.location = value;
 					}
 					// Content and sizeBytes are read separately; nothing here ties sizeBytes to
 					// the blob's length.
 					if (contentIndex >= 0) {
 						DocumentRecord target = document;
-						byte[] value = !NullChecker.Invoke(reader, contentIndex) ? InstanceHolder071.Invoke(reader, contentIndex) as byte[] : null;
+						byte[] value = !reader.IsDBNull(contentIndex) ? reader.GetValue(contentIndex) as byte[] : null;
 						target.content = value;
 					}
 					if (sizeBytesIndex >= 0) {
 						// sizeBytes and revision are unboxed without a null check. When present,
 						// these columns must hold non-null integers.
-						document.sizeBytes = (long)InstanceHolder071.Invoke(reader, sizeBytesIndex);
+						document.sizeBytes = (long)reader.GetValue(sizeBytesIndex);
 					}
 					if (revisionIndex >= 0) {
-						document.revision = (long)InstanceHolder071.Invoke(reader, revisionIndex);
+						document.revision = (long)reader.GetValue(revisionIndex);
 					}
-					SharedHolder147.Invoke(result, document.id, document);
+					result.Add(document.id, document);
 				}
 			} finally {
 				if (command != null) {
-					CommandDisposer.Invoke(command);
+					command.Dispose();
 				}
 			}
 			return result;

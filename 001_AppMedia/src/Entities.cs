@@ -115,101 +115,101 @@ namespace App.Media
 		/// </summary>
 		internal static Dictionary<long, DetailedRecord> LoadAll(ConnectionFactory commandFactory, DbConnection connection, DbTransaction transaction = null)
 		{
-			Dictionary<long, DetailedRecord> records = InstanceHolder008.Create();
+			Dictionary<long, DetailedRecord> records = new Dictionary<long, DetailedRecord>();
 			DbCommand command = commandFactory.CreateCommand(StringTable.Get(11624), connection, transaction);
 			// The command is released in the finally block even when a read or a cast throws
 			// partway through the rows.
 			try
 			{
-				using DbDataReader reader = SharedHolder48.Invoke(command);
+				using DbDataReader reader = command.ExecuteReader();
 				// Ordinals are looked up once, before the loop, and reused for every row. A
 				// negative ordinal means the column is absent, and the matching field then keeps
 				// its initial value.
-				int recordKeyOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(10029));
-				int firstValueOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(11673));
-				int secondValueOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(11704));
-				int thirdValueOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(11727));
-				int fourthValueOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(11758));
-				int fifthValueOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(11793));
-				int sixthValueOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(11818));
-				int seventhValueOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(11849));
-				int ratioOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(11884));
-				int eighthValueOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(10765));
-				int ninthValueOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(11917));
-				int parentKeyOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(11930));
-				int labelOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(11959));
-				while (SharedHolder05.Invoke(reader))
+				int recordKeyOrdinal = reader.GetOrdinal(StringTable.Get(10029));
+				int firstValueOrdinal = reader.GetOrdinal(StringTable.Get(11673));
+				int secondValueOrdinal = reader.GetOrdinal(StringTable.Get(11704));
+				int thirdValueOrdinal = reader.GetOrdinal(StringTable.Get(11727));
+				int fourthValueOrdinal = reader.GetOrdinal(StringTable.Get(11758));
+				int fifthValueOrdinal = reader.GetOrdinal(StringTable.Get(11793));
+				int sixthValueOrdinal = reader.GetOrdinal(StringTable.Get(11818));
+				int seventhValueOrdinal = reader.GetOrdinal(StringTable.Get(11849));
+				int ratioOrdinal = reader.GetOrdinal(StringTable.Get(11884));
+				int eighthValueOrdinal = reader.GetOrdinal(StringTable.Get(10765));
+				int ninthValueOrdinal = reader.GetOrdinal(StringTable.Get(11917));
+				int parentKeyOrdinal = reader.GetOrdinal(StringTable.Get(11930));
+				int labelOrdinal = reader.GetOrdinal(StringTable.Get(11959));
+				while (reader.Read())
 				{
 					DetailedRecord record = new DetailedRecord();
 					if (recordKeyOrdinal >= 0)
 					{
 						// This is a direct unboxing cast, so a NULL or a value that is not a boxed
 						// long throws and ends the whole load.
-						record.recordKey = (long)InstanceHolder071.Invoke(reader, recordKeyOrdinal);
+						record.recordKey = (long)reader.GetValue(recordKeyOrdinal);
 					}
 					if (firstValueOrdinal >= 0)
 					{
 						// With "as", a value of another boxed type, such as an Int32, becomes null
 						// instead of throwing. A NULL column also gives null, while an absent
 						// column leaves the initial 0.
-						record.firstValue = ((!NullChecker.Invoke(reader, firstValueOrdinal)) ? (InstanceHolder071.Invoke(reader, firstValueOrdinal) as long?) : ((long?)null));
+						record.firstValue = ((!reader.IsDBNull(firstValueOrdinal)) ? (reader.GetValue(firstValueOrdinal) as long?) : ((long?)null));
 					}
 					if (secondValueOrdinal >= 0)
 					{
-						record.secondValue = ((!NullChecker.Invoke(reader, secondValueOrdinal)) ? (InstanceHolder071.Invoke(reader, secondValueOrdinal) as long?) : ((long?)null));
+						record.secondValue = ((!reader.IsDBNull(secondValueOrdinal)) ? (reader.GetValue(secondValueOrdinal) as long?) : ((long?)null));
 					}
 					if (thirdValueOrdinal >= 0)
 					{
-						record.thirdValue = ((!NullChecker.Invoke(reader, thirdValueOrdinal)) ? (InstanceHolder071.Invoke(reader, thirdValueOrdinal) as long?) : ((long?)null));
+						record.thirdValue = ((!reader.IsDBNull(thirdValueOrdinal)) ? (reader.GetValue(thirdValueOrdinal) as long?) : ((long?)null));
 					}
 					if (fourthValueOrdinal >= 0)
 					{
-						record.fourthValue = ((!NullChecker.Invoke(reader, fourthValueOrdinal)) ? (InstanceHolder071.Invoke(reader, fourthValueOrdinal) as long?) : ((long?)null));
+						record.fourthValue = ((!reader.IsDBNull(fourthValueOrdinal)) ? (reader.GetValue(fourthValueOrdinal) as long?) : ((long?)null));
 					}
 					if (fifthValueOrdinal >= 0)
 					{
-						record.fifthValue = ((!NullChecker.Invoke(reader, fifthValueOrdinal)) ? (InstanceHolder071.Invoke(reader, fifthValueOrdinal) as long?) : ((long?)null));
+						record.fifthValue = ((!reader.IsDBNull(fifthValueOrdinal)) ? (reader.GetValue(fifthValueOrdinal) as long?) : ((long?)null));
 					}
 					if (sixthValueOrdinal >= 0)
 					{
-						record.sixthValue = ((!NullChecker.Invoke(reader, sixthValueOrdinal)) ? (InstanceHolder071.Invoke(reader, sixthValueOrdinal) as long?) : ((long?)null));
+						record.sixthValue = ((!reader.IsDBNull(sixthValueOrdinal)) ? (reader.GetValue(sixthValueOrdinal) as long?) : ((long?)null));
 					}
 					if (seventhValueOrdinal >= 0)
 					{
-						record.seventhValue = ((!NullChecker.Invoke(reader, seventhValueOrdinal)) ? (InstanceHolder071.Invoke(reader, seventhValueOrdinal) as long?) : ((long?)null));
+						record.seventhValue = ((!reader.IsDBNull(seventhValueOrdinal)) ? (reader.GetValue(seventhValueOrdinal) as long?) : ((long?)null));
 					}
 					if (ratioOrdinal >= 0)
 					{
 						// A stored value that is not a boxed double, such as a boxed long 3,
 						// becomes null here instead of 3.0.
-						record.ratio = ((!NullChecker.Invoke(reader, ratioOrdinal)) ? (InstanceHolder071.Invoke(reader, ratioOrdinal) as double?) : ((double?)null));
+						record.ratio = ((!reader.IsDBNull(ratioOrdinal)) ? (reader.GetValue(ratioOrdinal) as double?) : ((double?)null));
 					}
 					if (eighthValueOrdinal >= 0)
 					{
-						record.eighthValue = ((!NullChecker.Invoke(reader, eighthValueOrdinal)) ? (InstanceHolder071.Invoke(reader, eighthValueOrdinal) as long?) : ((long?)null));
+						record.eighthValue = ((!reader.IsDBNull(eighthValueOrdinal)) ? (reader.GetValue(eighthValueOrdinal) as long?) : ((long?)null));
 					}
 					if (ninthValueOrdinal >= 0)
 					{
-						record.ninthValue = ((!NullChecker.Invoke(reader, ninthValueOrdinal)) ? (InstanceHolder071.Invoke(reader, ninthValueOrdinal) as long?) : ((long?)null));
+						record.ninthValue = ((!reader.IsDBNull(ninthValueOrdinal)) ? (reader.GetValue(ninthValueOrdinal) as long?) : ((long?)null));
 					}
 					if (parentKeyOrdinal >= 0)
 					{
-						record.parentKey = (long)InstanceHolder071.Invoke(reader, parentKeyOrdinal);
+						record.parentKey = (long)reader.GetValue(parentKeyOrdinal);
 					}
 					if (labelOrdinal >= 0)
 					{
-						record.label = ((!NullChecker.Invoke(reader, labelOrdinal)) ? (InstanceHolder071.Invoke(reader, labelOrdinal) as string) : null);
+						record.label = ((!reader.IsDBNull(labelOrdinal)) ? (reader.GetValue(labelOrdinal) as string) : null);
 					}
 					// The record is added under its key after all fields are filled. If the key
 					// column is absent, every row is added under key 0.
-					InstanceHolder073.Invoke(records, record.recordKey, record);
+					records.Add(record.recordKey, record);
 				}
 			}
 			finally
 			{
 				if (command != null)
 				{
-					CommandDisposer.Invoke(command);
+					command.Dispose();
 				}
 			}
 			return records;
@@ -273,33 +273,33 @@ namespace App.Media
 		/// </summary>
 		internal static Dictionary<long, BinaryRecord> LoadAll(ConnectionFactory commandFactory, DbConnection connection, DbTransaction transaction = null)
 		{
-			Dictionary<long, BinaryRecord> records = SingletonHolder041.Create();
+			Dictionary<long, BinaryRecord> records = new Dictionary<long, BinaryRecord>();
 			DbCommand command = commandFactory.CreateCommand(StringTable.Get(11998), connection, transaction);
 			try
 			{
-				using DbDataReader reader = SharedHolder48.Invoke(command);
-				int recordKeyOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(10029));
-				int payloadOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(12041));
-				while (SharedHolder05.Invoke(reader))
+				using DbDataReader reader = command.ExecuteReader();
+				int recordKeyOrdinal = reader.GetOrdinal(StringTable.Get(10029));
+				int payloadOrdinal = reader.GetOrdinal(StringTable.Get(12041));
+				while (reader.Read())
 				{
 					BinaryRecord record = new BinaryRecord();
 					if (recordKeyOrdinal >= 0)
 					{
-						record.recordKey = (long)InstanceHolder071.Invoke(reader, recordKeyOrdinal);
+						record.recordKey = (long)reader.GetValue(recordKeyOrdinal);
 					}
 					if (payloadOrdinal >= 0)
 					{
 						// A NULL payload, or a value that is not a byte array, is stored as null.
-						record.payload = ((!NullChecker.Invoke(reader, payloadOrdinal)) ? (InstanceHolder071.Invoke(reader, payloadOrdinal) as byte[]) : null);
+						record.payload = ((!reader.IsDBNull(payloadOrdinal)) ? (reader.GetValue(payloadOrdinal) as byte[]) : null);
 					}
-					BinaryRecordAdder.Invoke(records, record.recordKey, record);
+					records.Add(record.recordKey, record);
 				}
 			}
 			finally
 			{
 				if (command != null)
 				{
-					CommandDisposer.Invoke(command);
+					command.Dispose();
 				}
 			}
 			return records;
@@ -334,33 +334,33 @@ namespace App.Media
 		/// </summary>
 		internal static Dictionary<long, TextRecord> LoadAll(ConnectionFactory commandFactory, DbConnection connection, DbTransaction transaction = null)
 		{
-			Dictionary<long, TextRecord> records = Shared15.Create();
+			Dictionary<long, TextRecord> records = new Dictionary<long, TextRecord>();
 			DbCommand command = commandFactory.CreateCommand(StringTable.Get(12066), connection, transaction);
 			try
 			{
-				using DbDataReader reader = SharedHolder48.Invoke(command);
-				int identifierOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(11568));
-				int textOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(12111));
-				while (SharedHolder05.Invoke(reader))
+				using DbDataReader reader = command.ExecuteReader();
+				int identifierOrdinal = reader.GetOrdinal(StringTable.Get(11568));
+				int textOrdinal = reader.GetOrdinal(StringTable.Get(12111));
+				while (reader.Read())
 				{
 					TextRecord record = new TextRecord();
 					if (identifierOrdinal >= 0)
 					{
-						record.identifier = (long)InstanceHolder071.Invoke(reader, identifierOrdinal);
+						record.identifier = (long)reader.GetValue(identifierOrdinal);
 					}
 					if (textOrdinal >= 0)
 					{
 						// A NULL, or a value that is not a string, gives null text.
-						record.text = ((!NullChecker.Invoke(reader, textOrdinal)) ? (InstanceHolder071.Invoke(reader, textOrdinal) as string) : null);
+						record.text = ((!reader.IsDBNull(textOrdinal)) ? (reader.GetValue(textOrdinal) as string) : null);
 					}
-					SingletonHolder101.Invoke(records, record.identifier, record);
+					records.Add(record.identifier, record);
 				}
 			}
 			finally
 			{
 				if (command != null)
 				{
-					CommandDisposer.Invoke(command);
+					command.Dispose();
 				}
 			}
 			return records;
@@ -411,44 +411,44 @@ namespace App.Media
 		/// </summary>
 		internal static Dictionary<long, MetricRecord> LoadAll(ConnectionFactory commandFactory, DbConnection connection, DbTransaction transaction = null)
 		{
-			Dictionary<long, MetricRecord> records = SingletonHolder064.Create();
+			Dictionary<long, MetricRecord> records = new Dictionary<long, MetricRecord>();
 			DbCommand command = commandFactory.CreateCommand(StringTable.Get(12128), connection, transaction);
 			try
 			{
-				using DbDataReader reader = SharedHolder48.Invoke(command);
-				int firstMetricOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(6524));
-				int secondMetricOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(12187));
-				int thirdMetricOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(12208));
-				int fourthMetricOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(12223));
-				while (SharedHolder05.Invoke(reader))
+				using DbDataReader reader = command.ExecuteReader();
+				int firstMetricOrdinal = reader.GetOrdinal(StringTable.Get(6524));
+				int secondMetricOrdinal = reader.GetOrdinal(StringTable.Get(12187));
+				int thirdMetricOrdinal = reader.GetOrdinal(StringTable.Get(12208));
+				int fourthMetricOrdinal = reader.GetOrdinal(StringTable.Get(12223));
+				while (reader.Read())
 				{
 					MetricRecord record = new MetricRecord();
 					if (firstMetricOrdinal >= 0)
 					{
 						// All four metrics use unboxing casts, so a NULL or non-long value in any
 						// of these columns throws. An absent column leaves that metric at 0.
-						record.firstMetric = (long)InstanceHolder071.Invoke(reader, firstMetricOrdinal);
+						record.firstMetric = (long)reader.GetValue(firstMetricOrdinal);
 					}
 					if (secondMetricOrdinal >= 0)
 					{
-						record.secondMetric = (long)InstanceHolder071.Invoke(reader, secondMetricOrdinal);
+						record.secondMetric = (long)reader.GetValue(secondMetricOrdinal);
 					}
 					if (thirdMetricOrdinal >= 0)
 					{
-						record.thirdMetric = (long)InstanceHolder071.Invoke(reader, thirdMetricOrdinal);
+						record.thirdMetric = (long)reader.GetValue(thirdMetricOrdinal);
 					}
 					if (fourthMetricOrdinal >= 0)
 					{
-						record.fourthMetric = (long)InstanceHolder071.Invoke(reader, fourthMetricOrdinal);
+						record.fourthMetric = (long)reader.GetValue(fourthMetricOrdinal);
 					}
-					MetricRecordAdder.Invoke(records, record.firstMetric, record);
+					records.Add(record.firstMetric, record);
 				}
 			}
 			finally
 			{
 				if (command != null)
 				{
-					CommandDisposer.Invoke(command);
+					command.Dispose();
 				}
 			}
 			return records;

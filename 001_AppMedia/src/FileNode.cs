@@ -32,7 +32,7 @@ namespace App.Media {
 			Name = name;
 		}
 
-		private static char[] invalidChars = SingletonHolder131.Call();
+		private static char[] invalidChars = System.IO.Path.GetInvalidFileNameChars();
 
 		internal virtual FileNode Parent {
 			get {
@@ -80,7 +80,7 @@ namespace App.Media {
 
 		public IList<MediaTrack> Children {
 			get {
-				return SingletonHolder124.Invoke(children);
+				return children.AsReadOnly();
 			}
 		}
 

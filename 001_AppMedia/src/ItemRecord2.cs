@@ -47,49 +47,49 @@ namespace App.Media {
 		/// and that field keeps its default.
 		/// </summary>
 		internal static Dictionary<long, ItemRecord2> LoadAll(ConnectionFactory commandFactory, DbConnection connection, DbTransaction transaction = null) {
-			Dictionary<long, ItemRecord2> result = DefaultHolder40.Create();
+			Dictionary<long, ItemRecord2> result = new Dictionary<long, ItemRecord2>();
 			DbCommand command = commandFactory.CreateCommand(StringTable.Get(9543), connection, transaction);
 			try {
-				using DbDataReader reader = SharedHolder48.Invoke(command);
-				int idIndex = OrdinalLookup.Invoke(reader, StringTable.Get(9598));
-				int parentIdIndex = OrdinalLookup.Invoke(reader, StringTable.Get(9603));
-				int linkedIdIndex = OrdinalLookup.Invoke(reader, StringTable.Get(9618));
-				int ownerIdIndex = OrdinalLookup.Invoke(reader, StringTable.Get(9657));
-				int payloadIndex = OrdinalLookup.Invoke(reader, StringTable.Get(9688));
-				while (SharedHolder05.Invoke(reader)) {
+				using DbDataReader reader = command.ExecuteReader();
+				int idIndex = reader.GetOrdinal(StringTable.Get(9598));
+				int parentIdIndex = reader.GetOrdinal(StringTable.Get(9603));
+				int linkedIdIndex = reader.GetOrdinal(StringTable.Get(9618));
+				int ownerIdIndex = reader.GetOrdinal(StringTable.Get(9657));
+				int payloadIndex = reader.GetOrdinal(StringTable.Get(9688));
+				while (reader.Read()) {
 					ItemRecord2 item = new ItemRecord2();
 					if (idIndex >= 0) {
 						// Unboxed directly, so the id must be a non-null 64-bit integer. Without
 						// an id column, every row is keyed 0.
-						item.id = (long)InstanceHolder071.Invoke(reader, idIndex);
+						item.id = (long)reader.GetValue(idIndex);
 					}
 					if (parentIdIndex >= 0) {
 						ItemRecord2 target = item;
 						// The as-cast turns a value of any other storage type into null, the same
 						// as a NULL.
-						long? value = !NullChecker.Invoke(reader, parentIdIndex) ? InstanceHolder071.Invoke(reader, parentIdIndex) as long? : null;
+						long? value = !reader.IsDBNull(parentIdIndex) ? reader.GetValue(parentIdIndex) as long? : null;
 						target.parentId = value;
 					}
 					if (linkedIdIndex >= 0) {
 						ItemRecord2 target = item;
-						long? value = !NullChecker.Invoke(reader, linkedIdIndex) ? InstanceHolder071.Invoke(reader, linkedIdIndex) as long? : null;
+						long? value = !reader.IsDBNull(linkedIdIndex) ? reader.GetValue(linkedIdIndex) as long? : null;
 						target.linkedId = value;
 					}
 					if (ownerIdIndex >= 0) {
 						ItemRecord2 target = item;
-						long? value = !NullChecker.Invoke(reader, ownerIdIndex) ? InstanceHolder071.Invoke(reader, ownerIdIndex) as long? : null;
+						long? value = !reader.IsDBNull(ownerIdIndex) ? reader.GetValue(ownerIdIndex) as long? : null;
 						target.ownerId = value;
 					}
 					if (payloadIndex >= 0) {
 						ItemRecord2 target = item;
-						byte[] value = !NullChecker.Invoke(reader, payloadIndex) ? InstanceHolder071.Invoke(reader, payloadIndex) as byte[] : null;
+						byte[] value = !reader.IsDBNull(payloadIndex) ? reader.GetValue(payloadIndex) as byte[] : null;
 						target.payload = value;
 					}
-					InstanceHolder049.Invoke(result, item.id, item);
+					result.Add(item.id, item);
 				}
 			} finally {
 				if (command != null) {
-					CommandDisposer.Invoke(command);
+					command.Dispose();
 				}
 			}
 			return result;

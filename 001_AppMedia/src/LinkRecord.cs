@@ -34,35 +34,35 @@ namespace App.Media {
 		/// null. The id is unboxed directly and must be a non-null integer.
 		/// </summary>
 		internal static Dictionary<long, LinkRecord> LoadAll(ConnectionFactory commandFactory, DbConnection connection, DbTransaction transaction = null) {
-			Dictionary<long, LinkRecord> result = LinkMapFactory.Create();
+			Dictionary<long, LinkRecord> result = new Dictionary<long, LinkRecord>();
 			DbCommand command = commandFactory.CreateCommand(StringTable.Get(9988), connection, transaction);
 			try {
-				using DbDataReader reader = SharedHolder48.Invoke(command);
-				int idIndex = OrdinalLookup.Invoke(reader, StringTable.Get(10029));
-				int timestampIndex = OrdinalLookup.Invoke(reader, StringTable.Get(10046));
-				int labelIndex = OrdinalLookup.Invoke(reader, StringTable.Get(10063));
-				while (SharedHolder05.Invoke(reader)) {
+				using DbDataReader reader = command.ExecuteReader();
+				int idIndex = reader.GetOrdinal(StringTable.Get(10029));
+				int timestampIndex = reader.GetOrdinal(StringTable.Get(10046));
+				int labelIndex = reader.GetOrdinal(StringTable.Get(10063));
+				while (reader.Read()) {
 					LinkRecord link = new LinkRecord();
 					if (idIndex >= 0) {
-						link.id = (long)InstanceHolder071.Invoke(reader, idIndex);
+						link.id = (long)reader.GetValue(idIndex);
 					}
 					if (timestampIndex >= 0) {
 						LinkRecord target = link;
 						// A timestamp stored as text or real reads as null rather than raising an
 						// error.
-						long? value = !NullChecker.Invoke(reader, timestampIndex) ? InstanceHolder071.Invoke(reader, timestampIndex) as long? : null;
+						long? value = !reader.IsDBNull(timestampIndex) ? reader.GetValue(timestampIndex) as long? : null;
 						target.timestamp = value;
 					}
 					if (labelIndex >= 0) {
 						LinkRecord target = link;
-						string value = !NullChecker.Invoke(reader, labelIndex) ? InstanceHolder071.Invoke(reader, labelIndex) as string : null;
+						string value = !reader.IsDBNull(labelIndex) ? reader.GetValue(labelIndex) as string : null;
 						target.label = value;
 					}
-					SharedHolder127.Invoke(result, link.id, link);
+					result.Add(link.id, link);
 				}
 			} finally {
 				if (command != null) {
-					CommandDisposer.Invoke(command);
+					command.Dispose();
 				}
 			}
 			return result;

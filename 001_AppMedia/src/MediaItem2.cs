@@ -1,5 +1,6 @@
 namespace App.Media
 {
+    using System;
     using System.Collections.Generic;
     using System.Data.Common;
 
@@ -52,7 +53,7 @@ namespace App.Media
             {
                 // The cast to ItemType is taken only when this check passes for rawKind. Otherwise
                 // the result is Unknown, whatever number was stored.
-                if (TypeEquality.Call(Shared50.Call(typeof(ItemType).TypeHandle), (object) this.rawKind))
+                if (Enum.IsDefined(typeof(ItemType), (object) this.rawKind))
                 {
                     return (ItemType) this.rawKind;
                 }
@@ -289,43 +290,43 @@ namespace App.Media
         /// </summary>
         internal static Dictionary<long, MediaItem2> LoadItems(ConnectionFactory connectionFactory, DbConnection connection, DbTransaction transaction = null)
         {
-            Dictionary<long, MediaItem2> dictionary = InstanceHolder082.Call();
+            Dictionary<long, MediaItem2> dictionary = new Dictionary<long, MediaItem2>();
             using (DbCommand command = connectionFactory.CreateCommand(StringTable.Get(10865), connection, transaction))
             {
-                using DbDataReader reader = SharedHolder48.Invoke(command);
+                using DbDataReader reader = command.ExecuteReader();
                 // Ordinals are resolved once per query and reused for every row. A negative
                 // ordinal is taken to mean the column is absent, and the matching field is then
                 // skipped for every row.
-                int idOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(10029));
-                int kindOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(10902));
-                int value3Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(10923));
-                int value4Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(10946));
-                int value5Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(9748));
-                int value6Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(10985));
-                int value7Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(11020));
-                int value8Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(11071));
-                int value9Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(11106));
-                int value10Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(10648));
-                int value11Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(11157));
-                int value12Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(11180));
-                int value13Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(10699));
-                int value14Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(11219));
-                int value15Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(11256));
-                int value16Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(10218));
-                int value17Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(11309));
-                int value18Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(11338));
-                int value19Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(11383));
-                int value20Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(11400));
-                int value21Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(11423));
-                int optional1Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(11462));
-                int optional2Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(11485));
-                int value22Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(10131));
-                int optional3Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(11510));
-                int value23Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(11541));
-                int optional4Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(11568));
-                int optional5Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(11591));
+                int idOrdinal = reader.GetOrdinal(StringTable.Get(10029));
+                int kindOrdinal = reader.GetOrdinal(StringTable.Get(10902));
+                int value3Ordinal = reader.GetOrdinal(StringTable.Get(10923));
+                int value4Ordinal = reader.GetOrdinal(StringTable.Get(10946));
+                int value5Ordinal = reader.GetOrdinal(StringTable.Get(9748));
+                int value6Ordinal = reader.GetOrdinal(StringTable.Get(10985));
+                int value7Ordinal = reader.GetOrdinal(StringTable.Get(11020));
+                int value8Ordinal = reader.GetOrdinal(StringTable.Get(11071));
+                int value9Ordinal = reader.GetOrdinal(StringTable.Get(11106));
+                int value10Ordinal = reader.GetOrdinal(StringTable.Get(10648));
+                int value11Ordinal = reader.GetOrdinal(StringTable.Get(11157));
+                int value12Ordinal = reader.GetOrdinal(StringTable.Get(11180));
+                int value13Ordinal = reader.GetOrdinal(StringTable.Get(10699));
+                int value14Ordinal = reader.GetOrdinal(StringTable.Get(11219));
+                int value15Ordinal = reader.GetOrdinal(StringTable.Get(11256));
+                int value16Ordinal = reader.GetOrdinal(StringTable.Get(10218));
+                int value17Ordinal = reader.GetOrdinal(StringTable.Get(11309));
+                int value18Ordinal = reader.GetOrdinal(StringTable.Get(11338));
+                int value19Ordinal = reader.GetOrdinal(StringTable.Get(11383));
+                int value20Ordinal = reader.GetOrdinal(StringTable.Get(11400));
+                int value21Ordinal = reader.GetOrdinal(StringTable.Get(11423));
+                int optional1Ordinal = reader.GetOrdinal(StringTable.Get(11462));
+                int optional2Ordinal = reader.GetOrdinal(StringTable.Get(11485));
+                int value22Ordinal = reader.GetOrdinal(StringTable.Get(10131));
+                int optional3Ordinal = reader.GetOrdinal(StringTable.Get(11510));
+                int value23Ordinal = reader.GetOrdinal(StringTable.Get(11541));
+                int optional4Ordinal = reader.GetOrdinal(StringTable.Get(11568));
+                int optional5Ordinal = reader.GetOrdinal(StringTable.Get(11591));
                 // An empty result gives an empty dictionary, not null.
-                while (SharedHolder05.Invoke(reader))
+                while (reader.Read())
                 {
                     // A new instance per row, so no value carries over from the previous row.
                     MediaItem2 item = new MediaItem2();
@@ -336,122 +337,122 @@ namespace App.Media
                         // This is an unboxing cast, so the value must be boxed exactly as a long.
                         // A NULL cell, or an integer boxed as another type, throws
                         // InvalidCastException, and no dictionary is returned.
-                        item.persistentId = (long) InstanceHolder071.Invoke(reader, idOrdinal);
+                        item.persistentId = (long) reader.GetValue(idOrdinal);
                     }
                     if (kindOrdinal >= 0)
                     {
-                        item.rawKind = (long) InstanceHolder071.Invoke(reader, kindOrdinal);
+                        item.rawKind = (long) reader.GetValue(kindOrdinal);
                     }
                     if (value3Ordinal >= 0)
                     {
-                        item.value3 = (long) InstanceHolder071.Invoke(reader, value3Ordinal);
+                        item.value3 = (long) reader.GetValue(value3Ordinal);
                     }
                     if (value4Ordinal >= 0)
                     {
-                        item.value4 = (long) InstanceHolder071.Invoke(reader, value4Ordinal);
+                        item.value4 = (long) reader.GetValue(value4Ordinal);
                     }
                     if (value5Ordinal >= 0)
                     {
-                        item.value5 = (long) InstanceHolder071.Invoke(reader, value5Ordinal);
+                        item.value5 = (long) reader.GetValue(value5Ordinal);
                     }
                     if (value6Ordinal >= 0)
                     {
-                        item.value6 = (long) InstanceHolder071.Invoke(reader, value6Ordinal);
+                        item.value6 = (long) reader.GetValue(value6Ordinal);
                     }
                     if (value7Ordinal >= 0)
                     {
-                        item.value7 = (long) InstanceHolder071.Invoke(reader, value7Ordinal);
+                        item.value7 = (long) reader.GetValue(value7Ordinal);
                     }
                     if (value8Ordinal >= 0)
                     {
-                        item.value8 = (long) InstanceHolder071.Invoke(reader, value8Ordinal);
+                        item.value8 = (long) reader.GetValue(value8Ordinal);
                     }
                     if (value9Ordinal >= 0)
                     {
-                        item.value9 = (long) InstanceHolder071.Invoke(reader, value9Ordinal);
+                        item.value9 = (long) reader.GetValue(value9Ordinal);
                     }
                     if (value10Ordinal >= 0)
                     {
-                        item.value10 = (long) InstanceHolder071.Invoke(reader, value10Ordinal);
+                        item.value10 = (long) reader.GetValue(value10Ordinal);
                     }
                     if (value11Ordinal >= 0)
                     {
-                        item.value11 = (long) InstanceHolder071.Invoke(reader, value11Ordinal);
+                        item.value11 = (long) reader.GetValue(value11Ordinal);
                     }
                     if (value12Ordinal >= 0)
                     {
-                        item.value12 = (long) InstanceHolder071.Invoke(reader, value12Ordinal);
+                        item.value12 = (long) reader.GetValue(value12Ordinal);
                     }
                     if (value13Ordinal >= 0)
                     {
-                        item.value13 = (long) InstanceHolder071.Invoke(reader, value13Ordinal);
+                        item.value13 = (long) reader.GetValue(value13Ordinal);
                     }
                     if (value14Ordinal >= 0)
                     {
-                        item.value14 = (long) InstanceHolder071.Invoke(reader, value14Ordinal);
+                        item.value14 = (long) reader.GetValue(value14Ordinal);
                     }
                     if (value15Ordinal >= 0)
                     {
-                        item.value15 = (long) InstanceHolder071.Invoke(reader, value15Ordinal);
+                        item.value15 = (long) reader.GetValue(value15Ordinal);
                     }
                     if (value16Ordinal >= 0)
                     {
-                        item.value16 = (long) InstanceHolder071.Invoke(reader, value16Ordinal);
+                        item.value16 = (long) reader.GetValue(value16Ordinal);
                     }
                     if (value17Ordinal >= 0)
                     {
-                        item.value17 = (long) InstanceHolder071.Invoke(reader, value17Ordinal);
+                        item.value17 = (long) reader.GetValue(value17Ordinal);
                     }
                     if (value18Ordinal >= 0)
                     {
-                        item.value18 = (long) InstanceHolder071.Invoke(reader, value18Ordinal);
+                        item.value18 = (long) reader.GetValue(value18Ordinal);
                     }
                     if (value19Ordinal >= 0)
                     {
-                        item.value19 = (long) InstanceHolder071.Invoke(reader, value19Ordinal);
+                        item.value19 = (long) reader.GetValue(value19Ordinal);
                     }
                     if (value20Ordinal >= 0)
                     {
-                        item.value20 = (long) InstanceHolder071.Invoke(reader, value20Ordinal);
+                        item.value20 = (long) reader.GetValue(value20Ordinal);
                     }
                     if (value21Ordinal >= 0)
                     {
-                        item.value21 = (long) InstanceHolder071.Invoke(reader, value21Ordinal);
+                        item.value21 = (long) reader.GetValue(value21Ordinal);
                     }
                     if (optional1Ordinal >= 0)
                     {
                         // NULL is tested first, so a NULL cell becomes null rather than a failed
                         // cast. The 'as long?' also yields null for any non-null value not boxed
                         // as a long, so a type mismatch here reads as null instead of throwing.
-                        item.optionalValue1 = !NullChecker.Invoke(reader, optional1Ordinal) ? (InstanceHolder071.Invoke(reader, optional1Ordinal) as long?) : null;
+                        item.optionalValue1 = !reader.IsDBNull(optional1Ordinal) ? (reader.GetValue(optional1Ordinal) as long?) : null;
                     }
                     if (optional2Ordinal >= 0)
                     {
-                        item.optionalValue2 = !NullChecker.Invoke(reader, optional2Ordinal) ? (InstanceHolder071.Invoke(reader, optional2Ordinal) as long?) : null;
+                        item.optionalValue2 = !reader.IsDBNull(optional2Ordinal) ? (reader.GetValue(optional2Ordinal) as long?) : null;
                     }
                     if (value22Ordinal >= 0)
                     {
-                        item.value22 = (long) InstanceHolder071.Invoke(reader, value22Ordinal);
+                        item.value22 = (long) reader.GetValue(value22Ordinal);
                     }
                     if (optional3Ordinal >= 0)
                     {
-                        item.optionalValue3 = !NullChecker.Invoke(reader, optional3Ordinal) ? (InstanceHolder071.Invoke(reader, optional3Ordinal) as long?) : null;
+                        item.optionalValue3 = !reader.IsDBNull(optional3Ordinal) ? (reader.GetValue(optional3Ordinal) as long?) : null;
                     }
                     if (value23Ordinal >= 0)
                     {
-                        item.value23 = (long) InstanceHolder071.Invoke(reader, value23Ordinal);
+                        item.value23 = (long) reader.GetValue(value23Ordinal);
                     }
                     if (optional4Ordinal >= 0)
                     {
-                        item.optionalValue4 = !NullChecker.Invoke(reader, optional4Ordinal) ? (InstanceHolder071.Invoke(reader, optional4Ordinal) as long?) : null;
+                        item.optionalValue4 = !reader.IsDBNull(optional4Ordinal) ? (reader.GetValue(optional4Ordinal) as long?) : null;
                     }
                     if (optional5Ordinal >= 0)
                     {
-                        item.optionalValue5 = !NullChecker.Invoke(reader, optional5Ordinal) ? (InstanceHolder071.Invoke(reader, optional5Ordinal) as long?) : null;
+                        item.optionalValue5 = !reader.IsDBNull(optional5Ordinal) ? (reader.GetValue(optional5Ordinal) as long?) : null;
                     }
                     // The key is taken from the item after all fields are set, so it is 0 when the
                     // id column is absent. What happens on a repeated id is left to this call.
-                    Singleton27.Invoke(dictionary, item.persistentId, item);
+                    dictionary.Add(item.persistentId, item);
                 }
             }
             return dictionary;

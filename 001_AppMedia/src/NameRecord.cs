@@ -32,28 +32,28 @@ namespace App.Media {
         /// column keys every row at 0.
         /// </summary>
         internal static System.Collections.Generic.Dictionary<long, NameRecord> LoadNames(SqliteDatabase database, System.Data.Common.DbConnection connection, System.Data.Common.DbTransaction transaction = null) {
-            System.Collections.Generic.Dictionary<long, NameRecord> names = Shared27.Create();
+            System.Collections.Generic.Dictionary<long, NameRecord> names = new Dictionary<long, NameRecord>();
             System.Data.Common.DbCommand command = database.CreateCommand(StringTable.Get(20454), connection, transaction);
             try {
-                using System.Data.Common.DbDataReader reader = SharedHolder48.Invoke(command);
-                int idOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(19848));
-                int nameOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(14306));
-                while (SharedHolder05.Invoke(reader)) {
+                using System.Data.Common.DbDataReader reader = command.ExecuteReader();
+                int idOrdinal = reader.GetOrdinal(StringTable.Get(19848));
+                int nameOrdinal = reader.GetOrdinal(StringTable.Get(14306));
+                while (reader.Read()) {
                     NameRecord record = new NameRecord();
                     if (idOrdinal >= 0) {
                         // The unboxing cast needs a non-null 64-bit id. Anything else throws, and
                         // the load stops with the command disposed.
-                        record.id = (long)InstanceHolder071.Invoke(reader, idOrdinal);
+                        record.id = (long)reader.GetValue(idOrdinal);
                     }
                     if (nameOrdinal >= 0) {
-                        record.name = NullChecker.Invoke(reader, nameOrdinal) ? null : InstanceHolder071.Invoke(reader, nameOrdinal) as string;
+                        record.name = reader.IsDBNull(nameOrdinal) ? null : reader.GetValue(nameOrdinal) as string;
                     }
-                    NameMapAdder.Invoke(names, record.id, record);
+                    names.Add(record.id, record);
                 }
             }
             finally {
                 if (command != null) {
-                    CommandDisposer.Invoke(command);
+                    command.Dispose();
                 }
             }
             return names;

@@ -16,54 +16,54 @@ namespace App.Media {
 		/// </summary>
 		internal static Dictionary<long, PageEntry> LoadAll(ConnectionFactory commandFactory, DbConnection connection, DbTransaction transaction = null)
 		{
-			Dictionary<long, PageEntry> result = EntryCache.Create();
+			Dictionary<long, PageEntry> result = new Dictionary<long, PageEntry>();
 			DbCommand command = commandFactory.CreateCommand(StringTable.Get(13074), connection, transaction);
 			try
 			{
-				using DbDataReader reader = SharedHolder48.Invoke(command);
+				using DbDataReader reader = command.ExecuteReader();
 				// Ordinals are looked up once, before the loop, so each row reads by position. A
 				// negative ordinal marks a column the query does not return. That field then keeps
 				// its initializer: 0 for numbers, "" for text01 and text03, null for text02 and
 				// data.
-				int idOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(12517));
-				int value02Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13121));
-				int value03Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13158));
-				int value04Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13183));
-				int text01Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(12680));
-				int value05Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(12689));
-				int value06Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13210));
-				int value07Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13231));
-				int value08Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13254));
-				int value09Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13293));
-				int text02Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13312));
-				int value10Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13335));
-				int value11Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13366));
-				int value12Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13399));
-				int value13Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13434));
-				int value14Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13465));
-				int value15Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13502));
-				int value16Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13535));
-				int value17Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13568));
-				int value18Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13603));
-				int value19Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13638));
-				int dataOrdinal = OrdinalLookup.Invoke(reader, StringTable.Get(13689));
-				int value20Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13718));
-				int value21Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13739));
-				int value22Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13762));
-				int value23Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13797));
-				int value24Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13820));
-				int value25Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13847));
-				int text03Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13882));
-				int value26Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13899));
-				int value27Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13922));
-				int value28Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13949));
-				int value29Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(13986));
-				int value30Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(14015));
-				int value31Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(14078));
-				int value32Ordinal = OrdinalLookup.Invoke(reader, StringTable.Get(14115));
+				int idOrdinal = reader.GetOrdinal(StringTable.Get(12517));
+				int value02Ordinal = reader.GetOrdinal(StringTable.Get(13121));
+				int value03Ordinal = reader.GetOrdinal(StringTable.Get(13158));
+				int value04Ordinal = reader.GetOrdinal(StringTable.Get(13183));
+				int text01Ordinal = reader.GetOrdinal(StringTable.Get(12680));
+				int value05Ordinal = reader.GetOrdinal(StringTable.Get(12689));
+				int value06Ordinal = reader.GetOrdinal(StringTable.Get(13210));
+				int value07Ordinal = reader.GetOrdinal(StringTable.Get(13231));
+				int value08Ordinal = reader.GetOrdinal(StringTable.Get(13254));
+				int value09Ordinal = reader.GetOrdinal(StringTable.Get(13293));
+				int text02Ordinal = reader.GetOrdinal(StringTable.Get(13312));
+				int value10Ordinal = reader.GetOrdinal(StringTable.Get(13335));
+				int value11Ordinal = reader.GetOrdinal(StringTable.Get(13366));
+				int value12Ordinal = reader.GetOrdinal(StringTable.Get(13399));
+				int value13Ordinal = reader.GetOrdinal(StringTable.Get(13434));
+				int value14Ordinal = reader.GetOrdinal(StringTable.Get(13465));
+				int value15Ordinal = reader.GetOrdinal(StringTable.Get(13502));
+				int value16Ordinal = reader.GetOrdinal(StringTable.Get(13535));
+				int value17Ordinal = reader.GetOrdinal(StringTable.Get(13568));
+				int value18Ordinal = reader.GetOrdinal(StringTable.Get(13603));
+				int value19Ordinal = reader.GetOrdinal(StringTable.Get(13638));
+				int dataOrdinal = reader.GetOrdinal(StringTable.Get(13689));
+				int value20Ordinal = reader.GetOrdinal(StringTable.Get(13718));
+				int value21Ordinal = reader.GetOrdinal(StringTable.Get(13739));
+				int value22Ordinal = reader.GetOrdinal(StringTable.Get(13762));
+				int value23Ordinal = reader.GetOrdinal(StringTable.Get(13797));
+				int value24Ordinal = reader.GetOrdinal(StringTable.Get(13820));
+				int value25Ordinal = reader.GetOrdinal(StringTable.Get(13847));
+				int text03Ordinal = reader.GetOrdinal(StringTable.Get(13882));
+				int value26Ordinal = reader.GetOrdinal(StringTable.Get(13899));
+				int value27Ordinal = reader.GetOrdinal(StringTable.Get(13922));
+				int value28Ordinal = reader.GetOrdinal(StringTable.Get(13949));
+				int value29Ordinal = reader.GetOrdinal(StringTable.Get(13986));
+				int value30Ordinal = reader.GetOrdinal(StringTable.Get(14015));
+				int value31Ordinal = reader.GetOrdinal(StringTable.Get(14078));
+				int value32Ordinal = reader.GetOrdinal(StringTable.Get(14115));
 				// Each pass creates a fresh entry, so fields from one row never carry over into
 				// the next.
-				while (SharedHolder05.Invoke(reader))
+				while (reader.Read())
 				{
 					PageEntry entry = new PageEntry();
 					if (idOrdinal >= 0)
@@ -71,157 +71,157 @@ namespace App.Media {
 						// Numeric columns get no null check, unlike the text and blob columns. The
 						// cast to long needs a boxed 64-bit integer, so a NULL or any other type
 						// in one of these columns throws and ends the load.
-						entry.id = (long)InstanceHolder071.Invoke(reader, idOrdinal);
+						entry.id = (long)reader.GetValue(idOrdinal);
 					}
 					if (value02Ordinal >= 0)
 					{
-						entry.value02 = (long)InstanceHolder071.Invoke(reader, value02Ordinal);
+						entry.value02 = (long)reader.GetValue(value02Ordinal);
 					}
 					if (value03Ordinal >= 0)
 					{
-						entry.value03 = (long)InstanceHolder071.Invoke(reader, value03Ordinal);
+						entry.value03 = (long)reader.GetValue(value03Ordinal);
 					}
 					if (value04Ordinal >= 0)
 					{
-						entry.value04 = (long)InstanceHolder071.Invoke(reader, value04Ordinal);
+						entry.value04 = (long)reader.GetValue(value04Ordinal);
 					}
 					if (text01Ordinal >= 0)
 					{
 						// A NULL in this column sets text01 to null, replacing the "" default, so
 						// "" survives only when the column is absent. The "as string" cast also
 						// gives null for a non-text value instead of throwing.
-						entry.text01 = (NullChecker.Invoke(reader, text01Ordinal) ? null : (InstanceHolder071.Invoke(reader, text01Ordinal) as string));
+						entry.text01 = (reader.IsDBNull(text01Ordinal) ? null : (reader.GetValue(text01Ordinal) as string));
 					}
 					if (value05Ordinal >= 0)
 					{
-						entry.value05 = (long)InstanceHolder071.Invoke(reader, value05Ordinal);
+						entry.value05 = (long)reader.GetValue(value05Ordinal);
 					}
 					if (value06Ordinal >= 0)
 					{
-						entry.value06 = (long)InstanceHolder071.Invoke(reader, value06Ordinal);
+						entry.value06 = (long)reader.GetValue(value06Ordinal);
 					}
 					if (value07Ordinal >= 0)
 					{
-						entry.value07 = (long)InstanceHolder071.Invoke(reader, value07Ordinal);
+						entry.value07 = (long)reader.GetValue(value07Ordinal);
 					}
 					if (value08Ordinal >= 0)
 					{
-						entry.value08 = (long)InstanceHolder071.Invoke(reader, value08Ordinal);
+						entry.value08 = (long)reader.GetValue(value08Ordinal);
 					}
 					if (value09Ordinal >= 0)
 					{
-						entry.value09 = (long)InstanceHolder071.Invoke(reader, value09Ordinal);
+						entry.value09 = (long)reader.GetValue(value09Ordinal);
 					}
 					if (text02Ordinal >= 0)
 					{
-						entry.text02 = (NullChecker.Invoke(reader, text02Ordinal) ? null : (InstanceHolder071.Invoke(reader, text02Ordinal) as string));
+						entry.text02 = (reader.IsDBNull(text02Ordinal) ? null : (reader.GetValue(text02Ordinal) as string));
 					}
 					if (value10Ordinal >= 0)
 					{
-						entry.value10 = (long)InstanceHolder071.Invoke(reader, value10Ordinal);
+						entry.value10 = (long)reader.GetValue(value10Ordinal);
 					}
 					if (value11Ordinal >= 0)
 					{
-						entry.value11 = (long)InstanceHolder071.Invoke(reader, value11Ordinal);
+						entry.value11 = (long)reader.GetValue(value11Ordinal);
 					}
 					if (value12Ordinal >= 0)
 					{
-						entry.value12 = (long)InstanceHolder071.Invoke(reader, value12Ordinal);
+						entry.value12 = (long)reader.GetValue(value12Ordinal);
 					}
 					if (value13Ordinal >= 0)
 					{
-						entry.value13 = (long)InstanceHolder071.Invoke(reader, value13Ordinal);
+						entry.value13 = (long)reader.GetValue(value13Ordinal);
 					}
 					if (value14Ordinal >= 0)
 					{
-						entry.value14 = (long)InstanceHolder071.Invoke(reader, value14Ordinal);
+						entry.value14 = (long)reader.GetValue(value14Ordinal);
 					}
 					if (value15Ordinal >= 0)
 					{
-						entry.value15 = (long)InstanceHolder071.Invoke(reader, value15Ordinal);
+						entry.value15 = (long)reader.GetValue(value15Ordinal);
 					}
 					if (value16Ordinal >= 0)
 					{
-						entry.value16 = (long)InstanceHolder071.Invoke(reader, value16Ordinal);
+						entry.value16 = (long)reader.GetValue(value16Ordinal);
 					}
 					if (value17Ordinal >= 0)
 					{
-						entry.value17 = (long)InstanceHolder071.Invoke(reader, value17Ordinal);
+						entry.value17 = (long)reader.GetValue(value17Ordinal);
 					}
 					if (value18Ordinal >= 0)
 					{
-						entry.value18 = (long)InstanceHolder071.Invoke(reader, value18Ordinal);
+						entry.value18 = (long)reader.GetValue(value18Ordinal);
 					}
 					if (value19Ordinal >= 0)
 					{
-						entry.value19 = (long)InstanceHolder071.Invoke(reader, value19Ordinal);
+						entry.value19 = (long)reader.GetValue(value19Ordinal);
 					}
 					if (dataOrdinal >= 0)
 					{
 						// A NULL blob becomes null rather than DBNull, and a non-binary value also
 						// ends up as null.
-						entry.data = (NullChecker.Invoke(reader, dataOrdinal) ? null : (InstanceHolder071.Invoke(reader, dataOrdinal) as byte[]));
+						entry.data = (reader.IsDBNull(dataOrdinal) ? null : (reader.GetValue(dataOrdinal) as byte[]));
 					}
 					if (value20Ordinal >= 0)
 					{
-						entry.value20 = (long)InstanceHolder071.Invoke(reader, value20Ordinal);
+						entry.value20 = (long)reader.GetValue(value20Ordinal);
 					}
 					if (value21Ordinal >= 0)
 					{
-						entry.value21 = (long)InstanceHolder071.Invoke(reader, value21Ordinal);
+						entry.value21 = (long)reader.GetValue(value21Ordinal);
 					}
 					if (value22Ordinal >= 0)
 					{
-						entry.value22 = (long)InstanceHolder071.Invoke(reader, value22Ordinal);
+						entry.value22 = (long)reader.GetValue(value22Ordinal);
 					}
 					if (value23Ordinal >= 0)
 					{
-						entry.value23 = (long)InstanceHolder071.Invoke(reader, value23Ordinal);
+						entry.value23 = (long)reader.GetValue(value23Ordinal);
 					}
 					if (value24Ordinal >= 0)
 					{
-						entry.value24 = (long)InstanceHolder071.Invoke(reader, value24Ordinal);
+						entry.value24 = (long)reader.GetValue(value24Ordinal);
 					}
 					if (value25Ordinal >= 0)
 					{
-						entry.value25 = (long)InstanceHolder071.Invoke(reader, value25Ordinal);
+						entry.value25 = (long)reader.GetValue(value25Ordinal);
 					}
 					if (text03Ordinal >= 0)
 					{
-						entry.text03 = (NullChecker.Invoke(reader, text03Ordinal) ? null : (InstanceHolder071.Invoke(reader, text03Ordinal) as string));
+						entry.text03 = (reader.IsDBNull(text03Ordinal) ? null : (reader.GetValue(text03Ordinal) as string));
 					}
 					if (value26Ordinal >= 0)
 					{
-						entry.value26 = (long)InstanceHolder071.Invoke(reader, value26Ordinal);
+						entry.value26 = (long)reader.GetValue(value26Ordinal);
 					}
 					if (value27Ordinal >= 0)
 					{
-						entry.value27 = (long)InstanceHolder071.Invoke(reader, value27Ordinal);
+						entry.value27 = (long)reader.GetValue(value27Ordinal);
 					}
 					if (value28Ordinal >= 0)
 					{
-						entry.value28 = (long)InstanceHolder071.Invoke(reader, value28Ordinal);
+						entry.value28 = (long)reader.GetValue(value28Ordinal);
 					}
 					if (value29Ordinal >= 0)
 					{
-						entry.value29 = (long)InstanceHolder071.Invoke(reader, value29Ordinal);
+						entry.value29 = (long)reader.GetValue(value29Ordinal);
 					}
 					if (value30Ordinal >= 0)
 					{
-						entry.value30 = (long)InstanceHolder071.Invoke(reader, value30Ordinal);
+						entry.value30 = (long)reader.GetValue(value30Ordinal);
 					}
 					if (value31Ordinal >= 0)
 					{
-						entry.value31 = (long)InstanceHolder071.Invoke(reader, value31Ordinal);
+						entry.value31 = (long)reader.GetValue(value31Ordinal);
 					}
 					if (value32Ordinal >= 0)
 					{
-						entry.value32 = (long)InstanceHolder071.Invoke(reader, value32Ordinal);
+						entry.value32 = (long)reader.GetValue(value32Ordinal);
 					}
 					// The key is entry.id, so it is stored only after every column has been read.
 					// If the query has no id column, every entry keeps id 0 and all rows share
 					// that one key.
-					SingletonHolder114.Invoke(result, entry.id, entry);
+					result.Add(entry.id, entry);
 				}
 			}
 			finally
@@ -230,10 +230,10 @@ namespace App.Media {
 				// released on failure as well as on success.
 				if (command != null)
 				{
-					CommandDisposer.Invoke(command);
+					command.Dispose();
 				}
 			}
-			// If the table has no rows, the dictionary comes back exactly as EntryCache.Create
+			// If the table has no rows, the dictionary comes back exactly as it was
 			// produced it.
 			return result;
 		}

@@ -436,7 +436,7 @@ namespace App.Media {
         /// propagates after the command is disposed.
         /// </summary>
         internal static Dictionary<long, PageRecord> LoadAll(ConnectionFactory CommandFactory, System.Data.Common.DbConnection connection, System.Data.Common.DbTransaction transaction = null) {
-            // Filled only through EntryCollector, once per row.
+            // Filled only by the Add below, once per row.
             Dictionary<long, PageRecord> ret = new Dictionary<long, PageRecord>();
             // The command is created before the try block, so if CreateCommand throws there is
             // nothing to dispose and the exception propagates directly.
@@ -444,130 +444,130 @@ namespace App.Media {
             try {
                 // The reader is obtained inside the try block, so the command is still disposed if
                 // executing it fails.
-                using System.Data.Common.DbDataReader rdr = SharedHolder48.Invoke(cmd);
+                using System.Data.Common.DbDataReader rdr = cmd.ExecuteReader();
                 // Ordinals are resolved once, before the first row, and reused for every row. A
                 // negative result is taken to mean the column is not in the result set. Every read
                 // below is guarded by the matching check, so a missing column leaves that field at
                 // its initializer or type default.
-                int ordinalOfId = OrdinalLookup.Invoke(rdr, StringTable.Get(10029));
-                int ordinalOfText89 = OrdinalLookup.Invoke(rdr, StringTable.Get(14306));
-                int ordinalOfText02 = OrdinalLookup.Invoke(rdr, StringTable.Get(14317));
-                int ordinalOfOptional90 = OrdinalLookup.Invoke(rdr, StringTable.Get(14338));
-                int ordinalOfOptional91 = OrdinalLookup.Invoke(rdr, StringTable.Get(14359));
-                int ordinalOfNumber03 = OrdinalLookup.Invoke(rdr, StringTable.Get(10732));
-                int ordinalOfNumber04 = OrdinalLookup.Invoke(rdr, StringTable.Get(14382));
-                int ordinalOfText92 = OrdinalLookup.Invoke(rdr, StringTable.Get(14409));
-                int ordinalOfNumber05 = OrdinalLookup.Invoke(rdr, StringTable.Get(14426));
-                int ordinalOfNumber06 = OrdinalLookup.Invoke(rdr, StringTable.Get(13158));
-                int ordinalOfNumber07 = OrdinalLookup.Invoke(rdr, StringTable.Get(14445));
-                int ordinalOfNumber08 = OrdinalLookup.Invoke(rdr, StringTable.Get(14464));
-                int ordinalOfNumber09 = OrdinalLookup.Invoke(rdr, StringTable.Get(14489));
-                int ordinalOfNumber10 = OrdinalLookup.Invoke(rdr, StringTable.Get(14508));
-                int ordinalOfNumber11 = OrdinalLookup.Invoke(rdr, StringTable.Get(14547));
-                int ordinalOfBlob12 = OrdinalLookup.Invoke(rdr, StringTable.Get(14584));
-                int ordinalOfNumber13 = OrdinalLookup.Invoke(rdr, StringTable.Get(14603));
-                int ordinalOfNumber14 = OrdinalLookup.Invoke(rdr, StringTable.Get(13183));
-                int ordinalOfOptional93 = OrdinalLookup.Invoke(rdr, StringTable.Get(14624));
-                int ordinalOfNumber15 = OrdinalLookup.Invoke(rdr, StringTable.Get(14633));
-                int ordinalOfNumber16 = OrdinalLookup.Invoke(rdr, StringTable.Get(14662));
-                int ordinalOfNumber17 = OrdinalLookup.Invoke(rdr, StringTable.Get(14703));
-                int ordinalOfNumber18 = OrdinalLookup.Invoke(rdr, StringTable.Get(14736));
-                int ordinalOfNumber19 = OrdinalLookup.Invoke(rdr, StringTable.Get(14771));
-                int ordinalOfMeasure20 = OrdinalLookup.Invoke(rdr, StringTable.Get(14812));
-                int ordinalOfMeasure21 = OrdinalLookup.Invoke(rdr, StringTable.Get(14839));
-                int ordinalOfMeasure22 = OrdinalLookup.Invoke(rdr, StringTable.Get(14864));
-                int ordinalOfMeasure23 = OrdinalLookup.Invoke(rdr, StringTable.Get(14891));
-                int ordinalOfOptional94 = OrdinalLookup.Invoke(rdr, StringTable.Get(14928));
-                int ordinalOfOptional95 = OrdinalLookup.Invoke(rdr, StringTable.Get(14935));
-                int ordinalOfText24 = OrdinalLookup.Invoke(rdr, StringTable.Get(14966));
-                int ordinalOfNumber25 = OrdinalLookup.Invoke(rdr, StringTable.Get(12293));
-                int ordinalOfText26 = OrdinalLookup.Invoke(rdr, StringTable.Get(14985));
-                int ordinalOfText27 = OrdinalLookup.Invoke(rdr, StringTable.Get(15000));
-                int ordinalOfText28 = OrdinalLookup.Invoke(rdr, StringTable.Get(13312));
-                int ordinalOfText29 = OrdinalLookup.Invoke(rdr, StringTable.Get(15017));
-                int ordinalOfText30 = OrdinalLookup.Invoke(rdr, StringTable.Get(15050));
-                int ordinalOfNumber31 = OrdinalLookup.Invoke(rdr, StringTable.Get(15095));
-                int ordinalOfNumber32 = OrdinalLookup.Invoke(rdr, StringTable.Get(15128));
-                int ordinalOfNumber33 = OrdinalLookup.Invoke(rdr, StringTable.Get(15157));
-                int ordinalOfNumber34 = OrdinalLookup.Invoke(rdr, StringTable.Get(15180));
-                int ordinalOfText35 = OrdinalLookup.Invoke(rdr, StringTable.Get(15223));
-                int ordinalOfNumber36 = OrdinalLookup.Invoke(rdr, StringTable.Get(15242));
-                int ordinalOfNumber37 = OrdinalLookup.Invoke(rdr, StringTable.Get(15281));
-                int ordinalOfNumber38 = OrdinalLookup.Invoke(rdr, StringTable.Get(15336));
-                int ordinalOfText39 = OrdinalLookup.Invoke(rdr, StringTable.Get(15357));
-                int ordinalOfText40 = OrdinalLookup.Invoke(rdr, StringTable.Get(10821));
-                int ordinalOfNumber41 = OrdinalLookup.Invoke(rdr, StringTable.Get(15384));
-                int ordinalOfNumber42 = OrdinalLookup.Invoke(rdr, StringTable.Get(15405));
-                int ordinalOfNumber43 = OrdinalLookup.Invoke(rdr, StringTable.Get(15434));
-                int ordinalOfNumber44 = OrdinalLookup.Invoke(rdr, StringTable.Get(15461));
-                int ordinalOfNumber45 = OrdinalLookup.Invoke(rdr, StringTable.Get(15482));
-                int ordinalOfNumber46 = OrdinalLookup.Invoke(rdr, StringTable.Get(15507));
-                int ordinalOfNumber47 = OrdinalLookup.Invoke(rdr, StringTable.Get(15538));
-                int ordinalOfNumber48 = OrdinalLookup.Invoke(rdr, StringTable.Get(15551));
-                int ordinalOfNumber49 = OrdinalLookup.Invoke(rdr, StringTable.Get(15578));
-                int ordinalOfNumber50 = OrdinalLookup.Invoke(rdr, StringTable.Get(15609));
-                int ordinalOfNumber51 = OrdinalLookup.Invoke(rdr, StringTable.Get(15644));
-                int ordinalOfNumber52 = OrdinalLookup.Invoke(rdr, StringTable.Get(15673));
-                int ordinalOfNumber53 = OrdinalLookup.Invoke(rdr, StringTable.Get(15708));
-                int ordinalOfText54 = OrdinalLookup.Invoke(rdr, StringTable.Get(15735));
-                int ordinalOfText55 = OrdinalLookup.Invoke(rdr, StringTable.Get(15784));
-                int ordinalOfText56 = OrdinalLookup.Invoke(rdr, StringTable.Get(15807));
-                int ordinalOfText57 = OrdinalLookup.Invoke(rdr, StringTable.Get(15826));
-                int ordinalOfNumber58 = OrdinalLookup.Invoke(rdr, StringTable.Get(15851));
-                int ordinalOfNumber59 = OrdinalLookup.Invoke(rdr, StringTable.Get(15878));
-                int ordinalOfNumber60 = OrdinalLookup.Invoke(rdr, StringTable.Get(15919));
-                int ordinalOfNumber61 = OrdinalLookup.Invoke(rdr, StringTable.Get(15970));
-                int ordinalOfMeasure62 = OrdinalLookup.Invoke(rdr, StringTable.Get(15995));
-                int ordinalOfNumber63 = OrdinalLookup.Invoke(rdr, StringTable.Get(16018));
-                int ordinalOfNumber64 = OrdinalLookup.Invoke(rdr, StringTable.Get(16035));
-                int ordinalOfNumber65 = OrdinalLookup.Invoke(rdr, StringTable.Get(16080));
-                int ordinalOfNumber66 = OrdinalLookup.Invoke(rdr, StringTable.Get(16125));
-                int ordinalOfNumber67 = OrdinalLookup.Invoke(rdr, StringTable.Get(16170));
-                int ordinalOfNumber68 = OrdinalLookup.Invoke(rdr, StringTable.Get(16223));
-                int ordinalOfNumber69 = OrdinalLookup.Invoke(rdr, StringTable.Get(16268));
-                int ordinalOfNumber70 = OrdinalLookup.Invoke(rdr, StringTable.Get(16303));
-                int ordinalOfNumber71 = OrdinalLookup.Invoke(rdr, StringTable.Get(16358));
-                int ordinalOfNumber72 = OrdinalLookup.Invoke(rdr, StringTable.Get(16377));
-                int ordinalOfNumber73 = OrdinalLookup.Invoke(rdr, StringTable.Get(16392));
-                int ordinalOfNumber74 = OrdinalLookup.Invoke(rdr, StringTable.Get(16423));
-                int ordinalOfNumber75 = OrdinalLookup.Invoke(rdr, StringTable.Get(16472));
-                int ordinalOfNumber76 = OrdinalLookup.Invoke(rdr, StringTable.Get(16529));
-                int ordinalOfNumber77 = OrdinalLookup.Invoke(rdr, StringTable.Get(16568));
-                int ordinalOfNumber78 = OrdinalLookup.Invoke(rdr, StringTable.Get(16607));
-                int ordinalOfNumber79 = OrdinalLookup.Invoke(rdr, StringTable.Get(16634));
-                int ordinalOfNumber80 = OrdinalLookup.Invoke(rdr, StringTable.Get(10838));
-                int ordinalOfNumber81 = OrdinalLookup.Invoke(rdr, StringTable.Get(10419));
-                int ordinalOfNumber82 = OrdinalLookup.Invoke(rdr, StringTable.Get(16645));
-                int ordinalOfNumber83 = OrdinalLookup.Invoke(rdr, StringTable.Get(16680));
-                int ordinalOfNumber84 = OrdinalLookup.Invoke(rdr, StringTable.Get(10448));
-                int ordinalOfNumber85 = OrdinalLookup.Invoke(rdr, StringTable.Get(16709));
-                int ordinalOfNumber86 = OrdinalLookup.Invoke(rdr, StringTable.Get(16750));
-                int ordinalOfText96 = OrdinalLookup.Invoke(rdr, StringTable.Get(16785));
-                int ordinalOfText97 = OrdinalLookup.Invoke(rdr, StringTable.Get(16806));
-                int ordinalOfText98 = OrdinalLookup.Invoke(rdr, StringTable.Get(16831));
-                int ordinalOfText99 = OrdinalLookup.Invoke(rdr, StringTable.Get(16878));
-                int ordinalOfNumber87 = OrdinalLookup.Invoke(rdr, StringTable.Get(16899));
-                int ordinalOfNumber88 = OrdinalLookup.Invoke(rdr, StringTable.Get(16916));
-                // Reads until SharedHolder05.Invoke returns false. An empty result set skips the
+                int ordinalOfId = rdr.GetOrdinal(StringTable.Get(10029));
+                int ordinalOfText89 = rdr.GetOrdinal(StringTable.Get(14306));
+                int ordinalOfText02 = rdr.GetOrdinal(StringTable.Get(14317));
+                int ordinalOfOptional90 = rdr.GetOrdinal(StringTable.Get(14338));
+                int ordinalOfOptional91 = rdr.GetOrdinal(StringTable.Get(14359));
+                int ordinalOfNumber03 = rdr.GetOrdinal(StringTable.Get(10732));
+                int ordinalOfNumber04 = rdr.GetOrdinal(StringTable.Get(14382));
+                int ordinalOfText92 = rdr.GetOrdinal(StringTable.Get(14409));
+                int ordinalOfNumber05 = rdr.GetOrdinal(StringTable.Get(14426));
+                int ordinalOfNumber06 = rdr.GetOrdinal(StringTable.Get(13158));
+                int ordinalOfNumber07 = rdr.GetOrdinal(StringTable.Get(14445));
+                int ordinalOfNumber08 = rdr.GetOrdinal(StringTable.Get(14464));
+                int ordinalOfNumber09 = rdr.GetOrdinal(StringTable.Get(14489));
+                int ordinalOfNumber10 = rdr.GetOrdinal(StringTable.Get(14508));
+                int ordinalOfNumber11 = rdr.GetOrdinal(StringTable.Get(14547));
+                int ordinalOfBlob12 = rdr.GetOrdinal(StringTable.Get(14584));
+                int ordinalOfNumber13 = rdr.GetOrdinal(StringTable.Get(14603));
+                int ordinalOfNumber14 = rdr.GetOrdinal(StringTable.Get(13183));
+                int ordinalOfOptional93 = rdr.GetOrdinal(StringTable.Get(14624));
+                int ordinalOfNumber15 = rdr.GetOrdinal(StringTable.Get(14633));
+                int ordinalOfNumber16 = rdr.GetOrdinal(StringTable.Get(14662));
+                int ordinalOfNumber17 = rdr.GetOrdinal(StringTable.Get(14703));
+                int ordinalOfNumber18 = rdr.GetOrdinal(StringTable.Get(14736));
+                int ordinalOfNumber19 = rdr.GetOrdinal(StringTable.Get(14771));
+                int ordinalOfMeasure20 = rdr.GetOrdinal(StringTable.Get(14812));
+                int ordinalOfMeasure21 = rdr.GetOrdinal(StringTable.Get(14839));
+                int ordinalOfMeasure22 = rdr.GetOrdinal(StringTable.Get(14864));
+                int ordinalOfMeasure23 = rdr.GetOrdinal(StringTable.Get(14891));
+                int ordinalOfOptional94 = rdr.GetOrdinal(StringTable.Get(14928));
+                int ordinalOfOptional95 = rdr.GetOrdinal(StringTable.Get(14935));
+                int ordinalOfText24 = rdr.GetOrdinal(StringTable.Get(14966));
+                int ordinalOfNumber25 = rdr.GetOrdinal(StringTable.Get(12293));
+                int ordinalOfText26 = rdr.GetOrdinal(StringTable.Get(14985));
+                int ordinalOfText27 = rdr.GetOrdinal(StringTable.Get(15000));
+                int ordinalOfText28 = rdr.GetOrdinal(StringTable.Get(13312));
+                int ordinalOfText29 = rdr.GetOrdinal(StringTable.Get(15017));
+                int ordinalOfText30 = rdr.GetOrdinal(StringTable.Get(15050));
+                int ordinalOfNumber31 = rdr.GetOrdinal(StringTable.Get(15095));
+                int ordinalOfNumber32 = rdr.GetOrdinal(StringTable.Get(15128));
+                int ordinalOfNumber33 = rdr.GetOrdinal(StringTable.Get(15157));
+                int ordinalOfNumber34 = rdr.GetOrdinal(StringTable.Get(15180));
+                int ordinalOfText35 = rdr.GetOrdinal(StringTable.Get(15223));
+                int ordinalOfNumber36 = rdr.GetOrdinal(StringTable.Get(15242));
+                int ordinalOfNumber37 = rdr.GetOrdinal(StringTable.Get(15281));
+                int ordinalOfNumber38 = rdr.GetOrdinal(StringTable.Get(15336));
+                int ordinalOfText39 = rdr.GetOrdinal(StringTable.Get(15357));
+                int ordinalOfText40 = rdr.GetOrdinal(StringTable.Get(10821));
+                int ordinalOfNumber41 = rdr.GetOrdinal(StringTable.Get(15384));
+                int ordinalOfNumber42 = rdr.GetOrdinal(StringTable.Get(15405));
+                int ordinalOfNumber43 = rdr.GetOrdinal(StringTable.Get(15434));
+                int ordinalOfNumber44 = rdr.GetOrdinal(StringTable.Get(15461));
+                int ordinalOfNumber45 = rdr.GetOrdinal(StringTable.Get(15482));
+                int ordinalOfNumber46 = rdr.GetOrdinal(StringTable.Get(15507));
+                int ordinalOfNumber47 = rdr.GetOrdinal(StringTable.Get(15538));
+                int ordinalOfNumber48 = rdr.GetOrdinal(StringTable.Get(15551));
+                int ordinalOfNumber49 = rdr.GetOrdinal(StringTable.Get(15578));
+                int ordinalOfNumber50 = rdr.GetOrdinal(StringTable.Get(15609));
+                int ordinalOfNumber51 = rdr.GetOrdinal(StringTable.Get(15644));
+                int ordinalOfNumber52 = rdr.GetOrdinal(StringTable.Get(15673));
+                int ordinalOfNumber53 = rdr.GetOrdinal(StringTable.Get(15708));
+                int ordinalOfText54 = rdr.GetOrdinal(StringTable.Get(15735));
+                int ordinalOfText55 = rdr.GetOrdinal(StringTable.Get(15784));
+                int ordinalOfText56 = rdr.GetOrdinal(StringTable.Get(15807));
+                int ordinalOfText57 = rdr.GetOrdinal(StringTable.Get(15826));
+                int ordinalOfNumber58 = rdr.GetOrdinal(StringTable.Get(15851));
+                int ordinalOfNumber59 = rdr.GetOrdinal(StringTable.Get(15878));
+                int ordinalOfNumber60 = rdr.GetOrdinal(StringTable.Get(15919));
+                int ordinalOfNumber61 = rdr.GetOrdinal(StringTable.Get(15970));
+                int ordinalOfMeasure62 = rdr.GetOrdinal(StringTable.Get(15995));
+                int ordinalOfNumber63 = rdr.GetOrdinal(StringTable.Get(16018));
+                int ordinalOfNumber64 = rdr.GetOrdinal(StringTable.Get(16035));
+                int ordinalOfNumber65 = rdr.GetOrdinal(StringTable.Get(16080));
+                int ordinalOfNumber66 = rdr.GetOrdinal(StringTable.Get(16125));
+                int ordinalOfNumber67 = rdr.GetOrdinal(StringTable.Get(16170));
+                int ordinalOfNumber68 = rdr.GetOrdinal(StringTable.Get(16223));
+                int ordinalOfNumber69 = rdr.GetOrdinal(StringTable.Get(16268));
+                int ordinalOfNumber70 = rdr.GetOrdinal(StringTable.Get(16303));
+                int ordinalOfNumber71 = rdr.GetOrdinal(StringTable.Get(16358));
+                int ordinalOfNumber72 = rdr.GetOrdinal(StringTable.Get(16377));
+                int ordinalOfNumber73 = rdr.GetOrdinal(StringTable.Get(16392));
+                int ordinalOfNumber74 = rdr.GetOrdinal(StringTable.Get(16423));
+                int ordinalOfNumber75 = rdr.GetOrdinal(StringTable.Get(16472));
+                int ordinalOfNumber76 = rdr.GetOrdinal(StringTable.Get(16529));
+                int ordinalOfNumber77 = rdr.GetOrdinal(StringTable.Get(16568));
+                int ordinalOfNumber78 = rdr.GetOrdinal(StringTable.Get(16607));
+                int ordinalOfNumber79 = rdr.GetOrdinal(StringTable.Get(16634));
+                int ordinalOfNumber80 = rdr.GetOrdinal(StringTable.Get(10838));
+                int ordinalOfNumber81 = rdr.GetOrdinal(StringTable.Get(10419));
+                int ordinalOfNumber82 = rdr.GetOrdinal(StringTable.Get(16645));
+                int ordinalOfNumber83 = rdr.GetOrdinal(StringTable.Get(16680));
+                int ordinalOfNumber84 = rdr.GetOrdinal(StringTable.Get(10448));
+                int ordinalOfNumber85 = rdr.GetOrdinal(StringTable.Get(16709));
+                int ordinalOfNumber86 = rdr.GetOrdinal(StringTable.Get(16750));
+                int ordinalOfText96 = rdr.GetOrdinal(StringTable.Get(16785));
+                int ordinalOfText97 = rdr.GetOrdinal(StringTable.Get(16806));
+                int ordinalOfText98 = rdr.GetOrdinal(StringTable.Get(16831));
+                int ordinalOfText99 = rdr.GetOrdinal(StringTable.Get(16878));
+                int ordinalOfNumber87 = rdr.GetOrdinal(StringTable.Get(16899));
+                int ordinalOfNumber88 = rdr.GetOrdinal(StringTable.Get(16916));
+                // Reads until Read returns false. An empty result set skips the
                 // body entirely.
-                while (SharedHolder05.Invoke(rdr)) {
+                while (rdr.Read()) {
                     // A fresh instance is made per row, so a field whose column is absent keeps
                     // its declared starting value and never carries anything over from the
                     // previous row.
                     PageRecord value = new PageRecord();
                     // If the id column is missing, every record keeps _id at 0, and every row is
-                    // passed to EntryCollector under the same key 0.
+                    // added under the same key 0.
                     if (ordinalOfId >= 0)
-                        value._id = (long)InstanceHolder071.Invoke(rdr, ordinalOfId);
+                        value._id = (long)rdr.GetValue(ordinalOfId);
                     // The empty-string initializer survives only when this column is missing from
                     // the result. When the column is present and the row holds NULL, the field is
                     // set to null. Callers of Text89, Text92 and Text96 through Text99 must
                     // therefore handle both null and "".
                     if (ordinalOfText89 >= 0)
-                        value._text89 = !NullChecker.Invoke(rdr, ordinalOfText89) ? InstanceHolder071.Invoke(rdr, ordinalOfText89) as string
+                        value._text89 = !rdr.IsDBNull(ordinalOfText89) ? rdr.GetValue(ordinalOfText89) as string
                         : null;
                     if (ordinalOfText02 >= 0)
-                        value._text02 = !NullChecker.Invoke(rdr, ordinalOfText02) ? InstanceHolder071.Invoke(rdr, ordinalOfText02) as string
+                        value._text02 = !rdr.IsDBNull(ordinalOfText02) ? rdr.GetValue(ordinalOfText02) as string
                         : null;
                     // A missing column leaves the initializer's 0, while a NULL in a present
                     // column gives null. The "as long?" conversion also yields null, without
@@ -575,10 +575,10 @@ namespace App.Media {
                     // example). A type mismatch therefore reads the same as NULL. The other
                     // Optional fields behave the same way.
                     if (ordinalOfOptional90 >= 0)
-                        value._optional90 = !NullChecker.Invoke(rdr, ordinalOfOptional90) ? InstanceHolder071.Invoke(rdr, ordinalOfOptional90) as long?
+                        value._optional90 = !rdr.IsDBNull(ordinalOfOptional90) ? rdr.GetValue(ordinalOfOptional90) as long?
                         : null;
                     if (ordinalOfOptional91 >= 0)
-                        value._optional91 = !NullChecker.Invoke(rdr, ordinalOfOptional91) ? InstanceHolder071.Invoke(rdr, ordinalOfOptional91) as long?
+                        value._optional91 = !rdr.IsDBNull(ordinalOfOptional91) ? rdr.GetValue(ordinalOfOptional91) as long?
                         : null;
                     // This is a direct unboxing cast, so the value must be exactly a boxed long. A
                     // boxed int, a string or DBNull makes it throw InvalidCastException, and a
@@ -586,232 +586,232 @@ namespace App.Media {
                     // load, and no partially filled dictionary is returned. Every non-nullable
                     // long field below follows the same rule.
                     if (ordinalOfNumber03 >= 0)
-                        value._number03 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber03);
+                        value._number03 = (long)rdr.GetValue(ordinalOfNumber03);
                     if (ordinalOfNumber04 >= 0)
-                        value._number04 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber04);
+                        value._number04 = (long)rdr.GetValue(ordinalOfNumber04);
                     if (ordinalOfText92 >= 0)
-                        value._text92 = !NullChecker.Invoke(rdr, ordinalOfText92) ? InstanceHolder071.Invoke(rdr, ordinalOfText92) as string
+                        value._text92 = !rdr.IsDBNull(ordinalOfText92) ? rdr.GetValue(ordinalOfText92) as string
                         : null;
                     if (ordinalOfNumber05 >= 0)
-                        value._number05 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber05);
+                        value._number05 = (long)rdr.GetValue(ordinalOfNumber05);
                     if (ordinalOfNumber06 >= 0)
-                        value._number06 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber06);
+                        value._number06 = (long)rdr.GetValue(ordinalOfNumber06);
                     if (ordinalOfNumber07 >= 0)
-                        value._number07 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber07);
+                        value._number07 = (long)rdr.GetValue(ordinalOfNumber07);
                     if (ordinalOfNumber08 >= 0)
-                        value._number08 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber08);
+                        value._number08 = (long)rdr.GetValue(ordinalOfNumber08);
                     if (ordinalOfNumber09 >= 0)
-                        value._number09 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber09);
+                        value._number09 = (long)rdr.GetValue(ordinalOfNumber09);
                     if (ordinalOfNumber10 >= 0)
-                        value._number10 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber10);
+                        value._number10 = (long)rdr.GetValue(ordinalOfNumber10);
                     if (ordinalOfNumber11 >= 0)
-                        value._number11 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber11);
+                        value._number11 = (long)rdr.GetValue(ordinalOfNumber11);
                     // "as byte[]" yields null for NULL and also for any value that is not a byte
                     // array, such as a string, instead of throwing.
                     if (ordinalOfBlob12 >= 0)
-                        value._blob12 = !NullChecker.Invoke(rdr, ordinalOfBlob12) ? InstanceHolder071.Invoke(rdr, ordinalOfBlob12) as byte[]
+                        value._blob12 = !rdr.IsDBNull(ordinalOfBlob12) ? rdr.GetValue(ordinalOfBlob12) as byte[]
                         : null;
                     if (ordinalOfNumber13 >= 0)
-                        value._number13 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber13);
+                        value._number13 = (long)rdr.GetValue(ordinalOfNumber13);
                     if (ordinalOfNumber14 >= 0)
-                        value._number14 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber14);
+                        value._number14 = (long)rdr.GetValue(ordinalOfNumber14);
                     if (ordinalOfOptional93 >= 0)
-                        value._optional93 = !NullChecker.Invoke(rdr, ordinalOfOptional93) ? InstanceHolder071.Invoke(rdr, ordinalOfOptional93) as long?
+                        value._optional93 = !rdr.IsDBNull(ordinalOfOptional93) ? rdr.GetValue(ordinalOfOptional93) as long?
                         : null;
                     if (ordinalOfNumber15 >= 0)
-                        value._number15 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber15);
+                        value._number15 = (long)rdr.GetValue(ordinalOfNumber15);
                     if (ordinalOfNumber16 >= 0)
-                        value._number16 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber16);
+                        value._number16 = (long)rdr.GetValue(ordinalOfNumber16);
                     if (ordinalOfNumber17 >= 0)
-                        value._number17 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber17);
+                        value._number17 = (long)rdr.GetValue(ordinalOfNumber17);
                     if (ordinalOfNumber18 >= 0)
-                        value._number18 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber18);
+                        value._number18 = (long)rdr.GetValue(ordinalOfNumber18);
                     if (ordinalOfNumber19 >= 0)
-                        value._number19 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber19);
+                        value._number19 = (long)rdr.GetValue(ordinalOfNumber19);
                     // The same unboxing rule applies to doubles: the value must be a boxed double.
                     // A whole number handed back as a boxed long throws instead of widening to
                     // double. The same holds for Measure21 to Measure23 and Measure62.
                     if (ordinalOfMeasure20 >= 0)
-                        value._measure20 = (double)InstanceHolder071.Invoke(rdr, ordinalOfMeasure20);
+                        value._measure20 = (double)rdr.GetValue(ordinalOfMeasure20);
                     if (ordinalOfMeasure21 >= 0)
-                        value._measure21 = (double)InstanceHolder071.Invoke(rdr, ordinalOfMeasure21);
+                        value._measure21 = (double)rdr.GetValue(ordinalOfMeasure21);
                     if (ordinalOfMeasure22 >= 0)
-                        value._measure22 = (double)InstanceHolder071.Invoke(rdr, ordinalOfMeasure22);
+                        value._measure22 = (double)rdr.GetValue(ordinalOfMeasure22);
                     if (ordinalOfMeasure23 >= 0)
-                        value._measure23 = (double)InstanceHolder071.Invoke(rdr, ordinalOfMeasure23);
+                        value._measure23 = (double)rdr.GetValue(ordinalOfMeasure23);
                     if (ordinalOfOptional94 >= 0)
-                        value._optional94 = !NullChecker.Invoke(rdr, ordinalOfOptional94) ? InstanceHolder071.Invoke(rdr, ordinalOfOptional94) as long?
+                        value._optional94 = !rdr.IsDBNull(ordinalOfOptional94) ? rdr.GetValue(ordinalOfOptional94) as long?
                         : null;
                     // Unlike the other optional fields, this one starts as null. A missing column
                     // and a NULL value therefore look the same to callers.
                     if (ordinalOfOptional95 >= 0)
-                        value._optional95 = !NullChecker.Invoke(rdr, ordinalOfOptional95) ? InstanceHolder071.Invoke(rdr, ordinalOfOptional95) as long?
+                        value._optional95 = !rdr.IsDBNull(ordinalOfOptional95) ? rdr.GetValue(ordinalOfOptional95) as long?
                         : null;
                     if (ordinalOfText24 >= 0)
-                        value._text24 = !NullChecker.Invoke(rdr, ordinalOfText24) ? InstanceHolder071.Invoke(rdr, ordinalOfText24) as string
+                        value._text24 = !rdr.IsDBNull(ordinalOfText24) ? rdr.GetValue(ordinalOfText24) as string
                         : null;
                     if (ordinalOfNumber25 >= 0)
-                        value._number25 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber25);
+                        value._number25 = (long)rdr.GetValue(ordinalOfNumber25);
                     if (ordinalOfText26 >= 0)
-                        value._text26 = !NullChecker.Invoke(rdr, ordinalOfText26) ? InstanceHolder071.Invoke(rdr, ordinalOfText26) as string
+                        value._text26 = !rdr.IsDBNull(ordinalOfText26) ? rdr.GetValue(ordinalOfText26) as string
                         : null;
                     if (ordinalOfText27 >= 0)
-                        value._text27 = !NullChecker.Invoke(rdr, ordinalOfText27) ? InstanceHolder071.Invoke(rdr, ordinalOfText27) as string
+                        value._text27 = !rdr.IsDBNull(ordinalOfText27) ? rdr.GetValue(ordinalOfText27) as string
                         : null;
                     if (ordinalOfText28 >= 0)
-                        value._text28 = !NullChecker.Invoke(rdr, ordinalOfText28) ? InstanceHolder071.Invoke(rdr, ordinalOfText28) as string
+                        value._text28 = !rdr.IsDBNull(ordinalOfText28) ? rdr.GetValue(ordinalOfText28) as string
                         : null;
                     if (ordinalOfText29 >= 0)
-                        value._text29 = !NullChecker.Invoke(rdr, ordinalOfText29) ? InstanceHolder071.Invoke(rdr, ordinalOfText29) as string
+                        value._text29 = !rdr.IsDBNull(ordinalOfText29) ? rdr.GetValue(ordinalOfText29) as string
                         : null;
                     if (ordinalOfText30 >= 0)
-                        value._text30 = !NullChecker.Invoke(rdr, ordinalOfText30) ? InstanceHolder071.Invoke(rdr, ordinalOfText30) as string
+                        value._text30 = !rdr.IsDBNull(ordinalOfText30) ? rdr.GetValue(ordinalOfText30) as string
                         : null;
                     if (ordinalOfNumber31 >= 0)
-                        value._number31 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber31);
+                        value._number31 = (long)rdr.GetValue(ordinalOfNumber31);
                     if (ordinalOfNumber32 >= 0)
-                        value._number32 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber32);
+                        value._number32 = (long)rdr.GetValue(ordinalOfNumber32);
                     if (ordinalOfNumber33 >= 0)
-                        value._number33 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber33);
+                        value._number33 = (long)rdr.GetValue(ordinalOfNumber33);
                     if (ordinalOfNumber34 >= 0)
-                        value._number34 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber34);
+                        value._number34 = (long)rdr.GetValue(ordinalOfNumber34);
                     if (ordinalOfText35 >= 0)
-                        value._text35 = !NullChecker.Invoke(rdr, ordinalOfText35) ? InstanceHolder071.Invoke(rdr, ordinalOfText35) as string
+                        value._text35 = !rdr.IsDBNull(ordinalOfText35) ? rdr.GetValue(ordinalOfText35) as string
                         : null;
                     if (ordinalOfNumber36 >= 0)
-                        value._number36 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber36);
+                        value._number36 = (long)rdr.GetValue(ordinalOfNumber36);
                     if (ordinalOfNumber37 >= 0)
-                        value._number37 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber37);
+                        value._number37 = (long)rdr.GetValue(ordinalOfNumber37);
                     if (ordinalOfNumber38 >= 0)
-                        value._number38 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber38);
+                        value._number38 = (long)rdr.GetValue(ordinalOfNumber38);
                     if (ordinalOfText39 >= 0)
-                        value._text39 = !NullChecker.Invoke(rdr, ordinalOfText39) ? InstanceHolder071.Invoke(rdr, ordinalOfText39) as string
+                        value._text39 = !rdr.IsDBNull(ordinalOfText39) ? rdr.GetValue(ordinalOfText39) as string
                         : null;
                     if (ordinalOfText40 >= 0)
-                        value._text40 = !NullChecker.Invoke(rdr, ordinalOfText40) ? InstanceHolder071.Invoke(rdr, ordinalOfText40) as string
+                        value._text40 = !rdr.IsDBNull(ordinalOfText40) ? rdr.GetValue(ordinalOfText40) as string
                         : null;
                     if (ordinalOfNumber41 >= 0)
-                        value._number41 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber41);
+                        value._number41 = (long)rdr.GetValue(ordinalOfNumber41);
                     if (ordinalOfNumber42 >= 0)
-                        value._number42 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber42);
+                        value._number42 = (long)rdr.GetValue(ordinalOfNumber42);
                     if (ordinalOfNumber43 >= 0)
-                        value._number43 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber43);
+                        value._number43 = (long)rdr.GetValue(ordinalOfNumber43);
                     if (ordinalOfNumber44 >= 0)
-                        value._number44 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber44);
+                        value._number44 = (long)rdr.GetValue(ordinalOfNumber44);
                     if (ordinalOfNumber45 >= 0)
-                        value._number45 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber45);
+                        value._number45 = (long)rdr.GetValue(ordinalOfNumber45);
                     if (ordinalOfNumber46 >= 0)
-                        value._number46 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber46);
+                        value._number46 = (long)rdr.GetValue(ordinalOfNumber46);
                     if (ordinalOfNumber47 >= 0)
-                        value._number47 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber47);
+                        value._number47 = (long)rdr.GetValue(ordinalOfNumber47);
                     if (ordinalOfNumber48 >= 0)
-                        value._number48 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber48);
+                        value._number48 = (long)rdr.GetValue(ordinalOfNumber48);
                     if (ordinalOfNumber49 >= 0)
-                        value._number49 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber49);
+                        value._number49 = (long)rdr.GetValue(ordinalOfNumber49);
                     if (ordinalOfNumber50 >= 0)
-                        value._number50 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber50);
+                        value._number50 = (long)rdr.GetValue(ordinalOfNumber50);
                     if (ordinalOfNumber51 >= 0)
-                        value._number51 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber51);
+                        value._number51 = (long)rdr.GetValue(ordinalOfNumber51);
                     if (ordinalOfNumber52 >= 0)
-                        value._number52 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber52);
+                        value._number52 = (long)rdr.GetValue(ordinalOfNumber52);
                     if (ordinalOfNumber53 >= 0)
-                        value._number53 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber53);
+                        value._number53 = (long)rdr.GetValue(ordinalOfNumber53);
                     if (ordinalOfText54 >= 0)
-                        value._text54 = !NullChecker.Invoke(rdr, ordinalOfText54) ? InstanceHolder071.Invoke(rdr, ordinalOfText54) as string
+                        value._text54 = !rdr.IsDBNull(ordinalOfText54) ? rdr.GetValue(ordinalOfText54) as string
                         : null;
                     if (ordinalOfText55 >= 0)
-                        value._text55 = !NullChecker.Invoke(rdr, ordinalOfText55) ? InstanceHolder071.Invoke(rdr, ordinalOfText55) as string
+                        value._text55 = !rdr.IsDBNull(ordinalOfText55) ? rdr.GetValue(ordinalOfText55) as string
                         : null;
                     if (ordinalOfText56 >= 0)
-                        value._text56 = !NullChecker.Invoke(rdr, ordinalOfText56) ? InstanceHolder071.Invoke(rdr, ordinalOfText56) as string
+                        value._text56 = !rdr.IsDBNull(ordinalOfText56) ? rdr.GetValue(ordinalOfText56) as string
                         : null;
                     if (ordinalOfText57 >= 0)
-                        value._text57 = !NullChecker.Invoke(rdr, ordinalOfText57) ? InstanceHolder071.Invoke(rdr, ordinalOfText57) as string
+                        value._text57 = !rdr.IsDBNull(ordinalOfText57) ? rdr.GetValue(ordinalOfText57) as string
                         : null;
                     if (ordinalOfNumber58 >= 0)
-                        value._number58 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber58);
+                        value._number58 = (long)rdr.GetValue(ordinalOfNumber58);
                     if (ordinalOfNumber59 >= 0)
-                        value._number59 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber59);
+                        value._number59 = (long)rdr.GetValue(ordinalOfNumber59);
                     if (ordinalOfNumber60 >= 0)
-                        value._number60 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber60);
+                        value._number60 = (long)rdr.GetValue(ordinalOfNumber60);
                     if (ordinalOfNumber61 >= 0)
-                        value._number61 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber61);
+                        value._number61 = (long)rdr.GetValue(ordinalOfNumber61);
                     if (ordinalOfMeasure62 >= 0)
-                        value._measure62 = (double)InstanceHolder071.Invoke(rdr, ordinalOfMeasure62);
+                        value._measure62 = (double)rdr.GetValue(ordinalOfMeasure62);
                     if (ordinalOfNumber63 >= 0)
-                        value._number63 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber63);
+                        value._number63 = (long)rdr.GetValue(ordinalOfNumber63);
                     if (ordinalOfNumber64 >= 0)
-                        value._number64 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber64);
+                        value._number64 = (long)rdr.GetValue(ordinalOfNumber64);
                     if (ordinalOfNumber65 >= 0)
-                        value._number65 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber65);
+                        value._number65 = (long)rdr.GetValue(ordinalOfNumber65);
                     if (ordinalOfNumber66 >= 0)
-                        value._number66 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber66);
+                        value._number66 = (long)rdr.GetValue(ordinalOfNumber66);
                     if (ordinalOfNumber67 >= 0)
-                        value._number67 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber67);
+                        value._number67 = (long)rdr.GetValue(ordinalOfNumber67);
                     if (ordinalOfNumber68 >= 0)
-                        value._number68 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber68);
+                        value._number68 = (long)rdr.GetValue(ordinalOfNumber68);
                     if (ordinalOfNumber69 >= 0)
-                        value._number69 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber69);
+                        value._number69 = (long)rdr.GetValue(ordinalOfNumber69);
                     if (ordinalOfNumber70 >= 0)
-                        value._number70 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber70);
+                        value._number70 = (long)rdr.GetValue(ordinalOfNumber70);
                     if (ordinalOfNumber71 >= 0)
-                        value._number71 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber71);
+                        value._number71 = (long)rdr.GetValue(ordinalOfNumber71);
                     if (ordinalOfNumber72 >= 0)
-                        value._number72 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber72);
+                        value._number72 = (long)rdr.GetValue(ordinalOfNumber72);
                     if (ordinalOfNumber73 >= 0)
-                        value._number73 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber73);
+                        value._number73 = (long)rdr.GetValue(ordinalOfNumber73);
                     if (ordinalOfNumber74 >= 0)
-                        value._number74 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber74);
+                        value._number74 = (long)rdr.GetValue(ordinalOfNumber74);
                     if (ordinalOfNumber75 >= 0)
-                        value._number75 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber75);
+                        value._number75 = (long)rdr.GetValue(ordinalOfNumber75);
                     if (ordinalOfNumber76 >= 0)
-                        value._number76 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber76);
+                        value._number76 = (long)rdr.GetValue(ordinalOfNumber76);
                     if (ordinalOfNumber77 >= 0)
-                        value._number77 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber77);
+                        value._number77 = (long)rdr.GetValue(ordinalOfNumber77);
                     if (ordinalOfNumber78 >= 0)
-                        value._number78 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber78);
+                        value._number78 = (long)rdr.GetValue(ordinalOfNumber78);
                     if (ordinalOfNumber79 >= 0)
-                        value._number79 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber79);
+                        value._number79 = (long)rdr.GetValue(ordinalOfNumber79);
                     if (ordinalOfNumber80 >= 0)
-                        value._number80 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber80);
+                        value._number80 = (long)rdr.GetValue(ordinalOfNumber80);
                     if (ordinalOfNumber81 >= 0)
-                        value._number81 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber81);
+                        value._number81 = (long)rdr.GetValue(ordinalOfNumber81);
                     if (ordinalOfNumber82 >= 0)
-                        value._number82 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber82);
+                        value._number82 = (long)rdr.GetValue(ordinalOfNumber82);
                     if (ordinalOfNumber83 >= 0)
-                        value._number83 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber83);
+                        value._number83 = (long)rdr.GetValue(ordinalOfNumber83);
                     if (ordinalOfNumber84 >= 0)
-                        value._number84 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber84);
+                        value._number84 = (long)rdr.GetValue(ordinalOfNumber84);
                     if (ordinalOfNumber85 >= 0)
-                        value._number85 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber85);
+                        value._number85 = (long)rdr.GetValue(ordinalOfNumber85);
                     if (ordinalOfNumber86 >= 0)
-                        value._number86 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber86);
+                        value._number86 = (long)rdr.GetValue(ordinalOfNumber86);
                     if (ordinalOfText96 >= 0)
-                        value._text96 = !NullChecker.Invoke(rdr, ordinalOfText96) ? InstanceHolder071.Invoke(rdr, ordinalOfText96) as string
+                        value._text96 = !rdr.IsDBNull(ordinalOfText96) ? rdr.GetValue(ordinalOfText96) as string
                         : null;
                     if (ordinalOfText97 >= 0)
-                        value._text97 = !NullChecker.Invoke(rdr, ordinalOfText97) ? InstanceHolder071.Invoke(rdr, ordinalOfText97) as string
+                        value._text97 = !rdr.IsDBNull(ordinalOfText97) ? rdr.GetValue(ordinalOfText97) as string
                         : null;
                     if (ordinalOfText98 >= 0)
-                        value._text98 = !NullChecker.Invoke(rdr, ordinalOfText98) ? InstanceHolder071.Invoke(rdr, ordinalOfText98) as string
+                        value._text98 = !rdr.IsDBNull(ordinalOfText98) ? rdr.GetValue(ordinalOfText98) as string
                         : null;
                     if (ordinalOfText99 >= 0)
-                        value._text99 = !NullChecker.Invoke(rdr, ordinalOfText99) ? InstanceHolder071.Invoke(rdr, ordinalOfText99) as string
+                        value._text99 = !rdr.IsDBNull(ordinalOfText99) ? rdr.GetValue(ordinalOfText99) as string
                         : null;
                     if (ordinalOfNumber87 >= 0)
-                        value._number87 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber87);
+                        value._number87 = (long)rdr.GetValue(ordinalOfNumber87);
                     if (ordinalOfNumber88 >= 0)
-                        value._number88 = (long)InstanceHolder071.Invoke(rdr, ordinalOfNumber88);
+                        value._number88 = (long)rdr.GetValue(ordinalOfNumber88);
                     // The key is the id read from this row, or 0 when that column is absent. Rows
                     // are handed over in the order the reader returns them.
-                    EntryCollector.Invoke(ret, value._id, value);
+                    ret.Add(value._id, value);
                 }
             }
             finally {
-                // This runs even when a cast or read above throws, so the command reaches
-                // CommandDisposer on every path out of the try block.
+                // This runs even when a cast or read above throws, so the command is
+                // disposed on every path out of the try block.
                 if (cmd != null)
-                    CommandDisposer.Invoke(cmd);
+                    cmd.Dispose();
             }
             // With zero rows the loop body never runs and an empty dictionary is returned. The
             // result is never null.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 namespace App.Media {
     /// <summary>
     /// Keeps TotalSize and LastModified as running totals over the children. Change children only
@@ -28,7 +29,7 @@ namespace App.Media {
             }
             this.Name = name;
         }
-        private static char[] invalidNameChars = SingletonHolder131.Call();
+        private static char[] invalidNameChars = Path.GetInvalidFileNameChars();
         internal virtual LibraryNode Parent {
             get { return this.parent; }
             set { this.parent = value; }

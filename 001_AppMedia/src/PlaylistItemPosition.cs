@@ -26,8 +26,8 @@ namespace App.Media
 		/// </summary>
 		protected override void ReadFields(BinaryReader reader)
 		{
-			position = SingletonHolder090.Invoke(reader);
-			reserved = InstanceHolder007.Invoke(reader, 16);
+			position = reader.ReadInt32();
+			reserved = reader.ReadBytes(16);
 		}
 
 		protected override void WriteFields(BinaryWriter writer)
@@ -38,8 +38,8 @@ namespace App.Media
 			{
 				reserved = new byte[16];
 			}
-			InstanceHolder110.Invoke(writer, position);
-			SingletonHolder077.Invoke(writer, reserved);
+			writer.Write(position);
+			writer.Write(reserved);
 		}
 
 		private int position;

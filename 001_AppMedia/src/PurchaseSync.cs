@@ -393,9 +393,9 @@ namespace App.Media
                                 MemoryStream buffer = new MemoryStream();
                                 try
                                 {
-                                    StreamCopier.Copy(archive.OpenEntry(entry), buffer, 4096);
+                                    archive.OpenEntry(entry).CopyTo(buffer, 4096);
                                     buffer.Position = 0L;
-                                    metadata = StreamText.Read(buffer);
+                                    metadata = new StreamReader(buffer).ReadToEnd();
                                     metadataRead = true;
                                     // Cancellation is checked after each write, so at most one
                                     // more file is written once the gate is cancelled.
@@ -446,7 +446,7 @@ namespace App.Media
                 if (afc.DownloadFile(path, buffer, 4096, false, gate.CreateChild()))
                 {
                     buffer.Position = 0L;
-                    text = StreamText.Read(buffer);
+                    text = new StreamReader(buffer).ReadToEnd();
                 }
                 else
                 {

@@ -1,6 +1,7 @@
 namespace App.Media {
     using System;
     using System.Collections.Generic;
+    using System.IO;
     
     public sealed class StorageItem {
         
@@ -31,16 +32,16 @@ namespace App.Media {
                 this.length = owner.GetOffset();
                 this.modified = owner.GetTimestamp();
                 this.RelativePath = owner.GetName();
-                InstanceHolder138.Invoke(this.aliases, owner.GetTags());
+                this.aliases.AddRange(owner.GetTags());
                 return;
             }
             // Without an owner RelativePath stays null, so LocalPath is null as well.
             this.length = 0L;
-            this.modified = DefaultHolder69.Call();
+            this.modified = DateTime.Now;
             this.RelativePath = null;
         }
 
-        private static char[] invalidChars = SingletonHolder131.Call();
+        private static char[] invalidChars = Path.GetInvalidFileNameChars();
 
         internal ISnapshotInfo Owner {
             get {
@@ -82,7 +83,7 @@ namespace App.Media {
 
         public IList<GroupNode> Children {
             get {
-                return SingletonHolder136.Invoke(this.children);
+                return this.children.AsReadOnly();
             }
         }
 
@@ -91,27 +92,27 @@ namespace App.Media {
             // before group.AddChild runs, so a call back into this method for the same group adds
             // nothing.
             if (((group != null) 
-                        && (MembershipCheck.Invoke(this.children, group) == false))) {
-                Singleton32.Invoke(this.children, group);
+                        && (this.children.Contains(group) == false))) {
+                this.children.Add(group);
                 group.AddChild(this);
             }
         }
 
         internal void RemoveChild(GroupNode group) {
             if (((group != null) 
-                        && (MembershipCheck.Invoke(this.children, group) == true))) {
+                        && (this.children.Contains(group) == true))) {
                 bool removedFromGroup = group.RemoveChild(this);
-                bool removedFromItem = ListRemover.Invoke(this.children, group);
+                bool removedFromItem = this.children.Remove(group);
             }
         }
 
         internal void ClearChildren() {
-            SingletonHolder053.Invoke(this.children);
+            this.children.Clear();
         }
 
         public IList<string> Aliases {
             get {
-                return SingletonHolder145.Invoke(this.aliases);
+                return this.aliases.AsReadOnly();
             }
         }
 
@@ -149,9 +150,9 @@ namespace App.Media {
                 // Every entry of invalidChars is swapped for '_' in the relative path only. Name
                 // is passed through PathPartFormatter separately.
                 for (int index = 0; (index < invalidChars.Length); index = (index + 1)) {
-                    path = StringReplacer.Invoke(path, invalidChars[index], '_');
+                    path = path.Replace(invalidChars[index], '_');
                 }
-                this.localPath = Shared42.Call(path, PathPartFormatter.Call(this.name));
+                this.localPath = string.Concat(path, PathPartFormatter.Format(this.name));
             }
             else {
                 this.localPath = null;

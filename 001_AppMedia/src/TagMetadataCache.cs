@@ -36,7 +36,7 @@ namespace App.Media {
 
         private string FirstValid(DelegateThunk<string, IMediaItem> selector) {
             // Null and empty strings are skipped. The result is null when no item has text.
-            return this.FirstValid<string>(selector, null, value => !SingletonHolder133.IsNullOrEmpty(value));
+            return this.FirstValid<string>(selector, null, value => !string.IsNullOrEmpty(value));
         }
 
         public string GetTitle() {
@@ -107,7 +107,7 @@ namespace App.Media {
             // Dates in 2001 or earlier count as unset. For example, a 2001-12-31 value is skipped
             // and the next item is tried.
             System.DateTime defaultValue = new System.DateTime(2001, 1, 1);
-            return this.FirstValid<System.DateTime>(item => item.GetModifiedTime(), defaultValue, value => DateTimeProxy.GetYear(ref value) > 2001);
+            return this.FirstValid<System.DateTime>(item => item.GetModifiedTime(), defaultValue, value => value.Year > 2001);
         }
     }
 }

@@ -25,29 +25,29 @@ namespace App.Media {
 		/// id column keys every row 0.
 		/// </summary>
 		internal static Dictionary<long, TagRecord> LoadAll(ConnectionFactory commandFactory, DbConnection connection, DbTransaction transaction = null) {
-			Dictionary<long, TagRecord> result = TagMapFactory.Create();
+			Dictionary<long, TagRecord> result = new Dictionary<long, TagRecord>();
 			DbCommand command = commandFactory.CreateCommand(StringTable.Get(10076), connection, transaction);
 			try {
-				using DbDataReader reader = SharedHolder48.Invoke(command);
-				int idIndex = OrdinalLookup.Invoke(reader, StringTable.Get(10131));
-				int nameIndex = OrdinalLookup.Invoke(reader, StringTable.Get(10164));
-				while (SharedHolder05.Invoke(reader)) {
+				using DbDataReader reader = command.ExecuteReader();
+				int idIndex = reader.GetOrdinal(StringTable.Get(10131));
+				int nameIndex = reader.GetOrdinal(StringTable.Get(10164));
+				while (reader.Read()) {
 					TagRecord tag = new TagRecord();
 					if (idIndex >= 0) {
 						// Unboxed directly, so the id must be a non-null integer.
-						tag.id = (long)InstanceHolder071.Invoke(reader, idIndex);
+						tag.id = (long)reader.GetValue(idIndex);
 					}
 					if (nameIndex >= 0) {
 						TagRecord target = tag;
 						// NULL values and values that are not text both give null.
-						string value = !NullChecker.Invoke(reader, nameIndex) ? InstanceHolder071.Invoke(reader, nameIndex) as string : null;
+						string value = !reader.IsDBNull(nameIndex) ? reader.GetValue(nameIndex) as string : null;
 						target.name = value;
 					}
-					SharedHolder101.Invoke(result, tag.id, tag);
+					result.Add(tag.id, tag);
 				}
 			} finally {
 				if (command != null) {
-					CommandDisposer.Invoke(command);
+					command.Dispose();
 				}
 			}
 			return result;

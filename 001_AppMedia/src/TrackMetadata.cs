@@ -399,7 +399,7 @@ public sealed class TrackMetadata  {
 		private string CleanTagValue(string value, StringType stringType) {
 			// Empty values and values scoring below 5 become null, so later fallbacks treat them
 			// as missing.
-			return string.IsNullOrEmpty(value) ? null : (Shared12.Score(value, false) < 5) ? null : value;
+			return string.IsNullOrEmpty(value) ? null : (TextQuality.Score(value, false) < 5) ? null : value;
 		}
 		/// <summary>
 		/// The section type decides first. Otherwise TagLib's media types decide when any are set,

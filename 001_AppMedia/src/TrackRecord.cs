@@ -416,7 +416,7 @@ namespace App.Media {
                 // recounted from the list.
                 DataAtom atom = (Box.ReadBox(reader) as DataAtom);
                 if ((atom != null)) {
-                    SharedHolder11.Invoke(this.children, atom);
+                    this.children.Add(atom);
                 }
                 index++;
             }
@@ -424,84 +424,84 @@ namespace App.Media {
         
         protected override void ReadSizeFields(System.IO.BinaryReader reader) {
             base.ReadSizeFields(reader);
-            this.childCount = SingletonHolder090.Invoke(reader);
-            this.trackId = SingletonHolder090.Invoke(reader);
-            this.version = SingletonHolder090.Invoke(reader);
+            this.childCount = reader.ReadInt32();
+            this.trackId = reader.ReadInt32();
+            this.version = reader.ReadInt32();
             // The signature is four characters. The write path applies the same call to its
             // characters before writing, so both directions stay symmetric.
-            char[] signatureChars = Singleton58.Invoke(reader, 4);
-            SingletonHolder042.Call(signatureChars);
-            this.signature = InstanceHolder092.Call(signatureChars);
-            this.flagOne = SingletonHolder097.Invoke(reader);
-            this.flagTwo = SingletonHolder097.Invoke(reader);
-            this.flagThree = SingletonHolder097.Invoke(reader);
-            this.flagFour = SingletonHolder097.Invoke(reader);
-            uint modifiedSeconds = SingletonHolder045.Invoke(reader);
+            char[] signatureChars = reader.ReadChars(4);
+            Array.Reverse(signatureChars);
+            this.signature = new string(signatureChars);
+            this.flagOne = reader.ReadByte();
+            this.flagTwo = reader.ReadByte();
+            this.flagThree = reader.ReadByte();
+            this.flagFour = reader.ReadByte();
+            uint modifiedSeconds = reader.ReadUInt32();
             uint lastPlayedSeconds;
             // Dates are stored as unsigned seconds since 1904-01-01, so 86400 reads as 1904-01-02.
             System.DateTime modifiedEpoch = new System.DateTime(1904, 1, 1);
-            this.modifiedDate = DateTimeAdder.Call(ref modifiedEpoch, modifiedSeconds);
-            this.headerLength = SingletonHolder045.Invoke(reader);
-            this.totalLength = SingletonHolder045.Invoke(reader);
-            this.sampleRate = SingletonHolder045.Invoke(reader);
-            this.bitRate = SingletonHolder045.Invoke(reader);
-            this.volume = SingletonHolder045.Invoke(reader);
-            this.startTime = SingletonHolder045.Invoke(reader);
+            this.modifiedDate = modifiedEpoch.AddSeconds(modifiedSeconds);
+            this.headerLength = reader.ReadUInt32();
+            this.totalLength = reader.ReadUInt32();
+            this.sampleRate = reader.ReadUInt32();
+            this.bitRate = reader.ReadUInt32();
+            this.volume = reader.ReadUInt32();
+            this.startTime = reader.ReadUInt32();
             // Rating sits in the upper 16 bits of its 32-bit word. A stored 0x00640000 reads as
             // 100, and the lower 16 bits are dropped.
-            this.rating = (SingletonHolder045.Invoke(reader) >> 16);
+            this.rating = (reader.ReadUInt32() >> 16);
             // Opaque block kept only so it can be written back unchanged. Its length must match
             // the 28 bytes written on save.
-            this.headerPayload = InstanceHolder007.Invoke(reader, 28);
-            this.bookmarkTime = SingletonHolder045.Invoke(reader);
-            this.trackLength = SingletonHolder045.Invoke(reader);
-            this.discNumber = SingletonHolder090.Invoke(reader);
-            lastPlayedSeconds = SingletonHolder045.Invoke(reader);
+            this.headerPayload = reader.ReadBytes(28);
+            this.bookmarkTime = reader.ReadUInt32();
+            this.trackLength = reader.ReadUInt32();
+            this.discNumber = reader.ReadInt32();
+            lastPlayedSeconds = reader.ReadUInt32();
             System.DateTime lastPlayedEpoch = new System.DateTime(1904, 1, 1);
-            this.lastPlayed = DateTimeAdder.Call(ref lastPlayedEpoch, lastPlayedSeconds);
-            this.dataSize = SingletonHolder045.Invoke(reader);
-            this.fileOffset = Int64Io.Invoke(reader);
-            this.compilationFlag = SingletonHolder097.Invoke(reader);
+            this.lastPlayed = lastPlayedEpoch.AddSeconds(lastPlayedSeconds);
+            this.dataSize = reader.ReadUInt32();
+            this.fileOffset = reader.ReadInt64();
+            this.compilationFlag = reader.ReadByte();
             // Not exposed, but stored so the save writes back the byte that was read.
-            this.reservedByte = SingletonHolder097.Invoke(reader);
-            this.trackIndex = SharedHolder67.Invoke(reader);
-            this.trackCount = SharedHolder67.Invoke(reader);
+            this.reservedByte = reader.ReadByte();
+            this.trackIndex = reader.ReadUInt16();
+            this.trackCount = reader.ReadUInt16();
             // Kept opaque for round-tripping. The length must stay at 38.
-            this.sortData = InstanceHolder007.Invoke(reader, 38);
-            this.hasArtwork = SingletonHolder097.Invoke(reader);
-            this.isDisabled = SingletonHolder097.Invoke(reader);
-            this.isPodcast = SingletonHolder097.Invoke(reader);
-            this.isMuted = SingletonHolder097.Invoke(reader);
-            this.bookmarkOffset = Int64Io.Invoke(reader);
-            this.isExplicit = SingletonHolder097.Invoke(reader);
-            this.contentRating = SingletonHolder097.Invoke(reader);
+            this.sortData = reader.ReadBytes(38);
+            this.hasArtwork = reader.ReadByte();
+            this.isDisabled = reader.ReadByte();
+            this.isPodcast = reader.ReadByte();
+            this.isMuted = reader.ReadByte();
+            this.bookmarkOffset = reader.ReadInt64();
+            this.isExplicit = reader.ReadByte();
+            this.contentRating = reader.ReadByte();
             // Kept opaque for round-tripping. The length must stay at 30.
-            this.extraData = InstanceHolder007.Invoke(reader, 30);
-            this.kindValue = SingletonHolder090.Invoke(reader);
+            this.extraData = reader.ReadBytes(30);
+            this.kindValue = reader.ReadInt32();
             // An unrecognised raw value leaves Kind as Unknown, but kindValue still keeps the raw
             // number, so a read of 3 writes back 3 on save.
-            if (TypeEquality.Call(Shared50.Call(typeof(TrackRecord.TrackType).TypeHandle), this.kindValue)) {
+            if (Enum.IsDefined(typeof(TrackRecord.TrackType), this.kindValue)) {
                 this.kind = (TrackRecord.TrackType)this.kindValue;
             }
             else {
                 this.kind = TrackRecord.TrackType.Unknown;
             }
             // Kept opaque for round-tripping. The length must stay at 76.
-            this.optionalData = InstanceHolder007.Invoke(reader, 76);
-            this.sequenceNumber = SingletonHolder090.Invoke(reader);
+            this.optionalData = reader.ReadBytes(76);
+            this.sequenceNumber = reader.ReadInt32();
             // Not exposed, but stored so the save writes back the value that was read.
-            this.reservedValue = SingletonHolder090.Invoke(reader);
-            this.groupId = SingletonHolder090.Invoke(reader);
+            this.reservedValue = reader.ReadInt32();
+            this.groupId = reader.ReadInt32();
         }
         
         protected override void Write(System.IO.BinaryWriter writer) {
             // Children are serialised into this separate buffer first, because their total length
             // must be known before the header, which carries endPosition, is written.
-            System.IO.BinaryWriter payloadWriter = DefaultHolder53.Call(DefaultHolder115.Call());
+            System.IO.BinaryWriter payloadWriter = new BinaryWriter(new MemoryStream());
             try {
                 int index = 0;
-                while ((index < SharedHolder145.Invoke(this.children))) {
-                    SingletonHolder077.Invoke(payloadWriter, Box.Serialize((Box)SharedHolder76.Invoke(this.children, index)));
+                while ((index < this.children.Count)) {
+                    payloadWriter.Write(Box.Serialize((Box)this.children[index]));
                     index++;
                 }
                 // A record that was never read has no size, so the fixed header length 584 is
@@ -511,15 +511,15 @@ namespace App.Media {
                 }
                 // endPosition is the header size plus the buffered child bytes, e.g. 584 + 120 =
                 // 704.
-                this.endPosition = (int)Singleton62.Call(SingletonHolder060.Invoke(payloadWriter)) + this.size;
+                this.endPosition = (int)payloadWriter.BaseStream.Length + this.size;
                 base.Write(writer);
                 // Child bytes follow the header, matching ReadHeader, which reads the base header
                 // fields before the children.
-                SingletonHolder077.Invoke(writer, InstanceHolder048.Invoke((System.IO.MemoryStream)SingletonHolder060.Invoke(payloadWriter)));
+                writer.Write(((System.IO.MemoryStream)payloadWriter.BaseStream).ToArray());
             }
             finally {
                 if ((payloadWriter != null)) {
-                    CommandDisposer.Invoke(payloadWriter);
+                    payloadWriter.Dispose();
                 }
             }
         }
@@ -528,29 +528,29 @@ namespace App.Media {
             base.WriteSizeFields(writer);
             // childCount always comes from the live list, never from the value read, so edits to
             // Children are reflected on save.
-            this.childCount = SharedHolder145.Invoke(this.children);
+            this.childCount = this.children.Count;
             // A null signature is treated as empty before it is fitted to four characters.
             if ((this.signature == null)) {
                 this.signature = "";
             }
             // Signature is replaced in place with its normalised four-character form, so reading
             // it after a save returns what was stored.
-            this.signature = AsciiEncoder.Invoke(SingletonHolder039.Invoke(this.signature, 4), 0, 4);
-            char[] signatureChars = Singleton12.Invoke(this.signature);
-            SingletonHolder042.Call(signatureChars);
+            this.signature = this.signature.PadRight(4).Substring(0, 4);
+            char[] signatureChars = this.signature.ToCharArray();
+            Array.Reverse(signatureChars);
             uint modifiedSeconds;
             uint lastPlayedSeconds;
             // This is the inverse of the read, seconds since 1904-01-01 cast to a 32-bit unsigned
             // count.
-            System.TimeSpan modifiedSpan = InstanceHolder072.Call(this.modifiedDate, new System.DateTime(1904, 1, 1));
-            modifiedSeconds = (uint)DefaultHolder30.Call(ref modifiedSpan);
+            System.TimeSpan modifiedSpan = this.modifiedDate - new System.DateTime(1904, 1, 1);
+            modifiedSeconds = (uint)modifiedSpan.TotalSeconds;
             // Blocks that were never read are zero-filled at the exact lengths the reader consumes
             // (28, 38, 30, 76), so later fields keep their offsets.
             if ((this.headerPayload == null)) {
                 this.headerPayload = new byte[28];
             }
-            System.TimeSpan lastPlayedSpan = InstanceHolder072.Call(this.lastPlayed, new System.DateTime(1904, 1, 1));
-            lastPlayedSeconds = (uint)DefaultHolder30.Call(ref lastPlayedSpan);
+            System.TimeSpan lastPlayedSpan = this.lastPlayed - new System.DateTime(1904, 1, 1);
+            lastPlayedSeconds = (uint)lastPlayedSpan.TotalSeconds;
             if ((this.sortData == null)) {
                 this.sortData = new byte[38];
             }
@@ -565,49 +565,49 @@ namespace App.Media {
             if ((this.optionalData == null)) {
                 this.optionalData = new byte[76];
             }
-            InstanceHolder110.Invoke(writer, this.childCount);
-            InstanceHolder110.Invoke(writer, this.trackId);
-            InstanceHolder110.Invoke(writer, this.version);
-            CharArrayWriter.Invoke(writer, signatureChars);
-            SingletonHolder089.Invoke(writer, this.flagOne);
-            SingletonHolder089.Invoke(writer, this.flagTwo);
-            SingletonHolder089.Invoke(writer, this.flagThree);
-            SingletonHolder089.Invoke(writer, this.flagFour);
-            InstanceHolder037.Invoke(writer, modifiedSeconds);
-            InstanceHolder037.Invoke(writer, this.headerLength);
-            InstanceHolder037.Invoke(writer, this.totalLength);
-            InstanceHolder037.Invoke(writer, this.sampleRate);
-            InstanceHolder037.Invoke(writer, this.bitRate);
-            InstanceHolder037.Invoke(writer, this.volume);
-            InstanceHolder037.Invoke(writer, this.startTime);
+            writer.Write(this.childCount);
+            writer.Write(this.trackId);
+            writer.Write(this.version);
+            writer.Write(signatureChars);
+            writer.Write(this.flagOne);
+            writer.Write(this.flagTwo);
+            writer.Write(this.flagThree);
+            writer.Write(this.flagFour);
+            writer.Write(modifiedSeconds);
+            writer.Write(this.headerLength);
+            writer.Write(this.totalLength);
+            writer.Write(this.sampleRate);
+            writer.Write(this.bitRate);
+            writer.Write(this.volume);
+            writer.Write(this.startTime);
             // This mirrors the read shift, so 100 is written as 0x00640000. Bits of rating above
             // 16 are shifted out and lost.
-            InstanceHolder037.Invoke(writer, this.rating << 16);
-            SingletonHolder077.Invoke(writer, this.headerPayload);
-            InstanceHolder037.Invoke(writer, this.bookmarkTime);
-            InstanceHolder037.Invoke(writer, this.trackLength);
-            InstanceHolder110.Invoke(writer, this.discNumber);
-            InstanceHolder037.Invoke(writer, lastPlayedSeconds);
-            InstanceHolder037.Invoke(writer, this.dataSize);
-            Int64Writer.Invoke(writer, this.fileOffset);
-            SingletonHolder089.Invoke(writer, this.compilationFlag);
-            SingletonHolder089.Invoke(writer, this.reservedByte);
-            UInt16Writer.Invoke(writer, this.trackIndex);
-            UInt16Writer.Invoke(writer, this.trackCount);
-            SingletonHolder077.Invoke(writer, this.sortData);
-            SingletonHolder089.Invoke(writer, this.hasArtwork);
-            SingletonHolder089.Invoke(writer, this.isDisabled);
-            SingletonHolder089.Invoke(writer, this.isPodcast);
-            SingletonHolder089.Invoke(writer, this.isMuted);
-            Int64Writer.Invoke(writer, this.bookmarkOffset);
-            SingletonHolder089.Invoke(writer, this.isExplicit);
-            SingletonHolder089.Invoke(writer, this.contentRating);
-            SingletonHolder077.Invoke(writer, this.extraData);
-            InstanceHolder110.Invoke(writer, this.kindValue);
-            SingletonHolder077.Invoke(writer, this.optionalData);
-            InstanceHolder110.Invoke(writer, this.sequenceNumber);
-            InstanceHolder110.Invoke(writer, this.reservedValue);
-            InstanceHolder110.Invoke(writer, this.groupId);
+            writer.Write(this.rating << 16);
+            writer.Write(this.headerPayload);
+            writer.Write(this.bookmarkTime);
+            writer.Write(this.trackLength);
+            writer.Write(this.discNumber);
+            writer.Write(lastPlayedSeconds);
+            writer.Write(this.dataSize);
+            writer.Write(this.fileOffset);
+            writer.Write(this.compilationFlag);
+            writer.Write(this.reservedByte);
+            writer.Write(this.trackIndex);
+            writer.Write(this.trackCount);
+            writer.Write(this.sortData);
+            writer.Write(this.hasArtwork);
+            writer.Write(this.isDisabled);
+            writer.Write(this.isPodcast);
+            writer.Write(this.isMuted);
+            writer.Write(this.bookmarkOffset);
+            writer.Write(this.isExplicit);
+            writer.Write(this.contentRating);
+            writer.Write(this.extraData);
+            writer.Write(this.kindValue);
+            writer.Write(this.optionalData);
+            writer.Write(this.sequenceNumber);
+            writer.Write(this.reservedValue);
+            writer.Write(this.groupId);
         }
         
         /// <summary>

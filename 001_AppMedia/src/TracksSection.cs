@@ -99,7 +99,7 @@ namespace App.Media {
 			if(isNew) {
 				selected=new T();
 			}
-			if(candidate==null||InstanceHolder105.Invoke(collection.Comparer, candidate.Path, selected.Path)) {
+			if(candidate==null||collection.Comparer.Equals(candidate.Path, selected.Path)) {
 				result=selected;
 			} else if(collection.TryGetItem(candidate.Path, ref result)) {
 				isNew=false;
@@ -125,9 +125,9 @@ namespace App.Media {
 				// Children are updated and Parent is cleared only after the collection actually
 				// dropped the item; a null item returns false without touching anything.
 				if(removed) {
-					for(var i=0;i<SingletonHolder014.Invoke(item.Children);i++) {
-						InstanceHolder012.Invoke(item.Children, i).MarkLoaded();
-						InstanceHolder012.Invoke(item.Children, i).IncrementFlag();
+					for(var i=0;i<item.Children.Count;i++) {
+						item.Children[i].MarkLoaded();
+						item.Children[i].IncrementFlag();
 					}
 					item.Parent=null;
 				}

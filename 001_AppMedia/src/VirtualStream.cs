@@ -24,8 +24,8 @@ namespace App.Media
 
         public override Stream GetUnderlyingStream()
         {
-            MemoryStream buffer = MemoryStreamFactory.Allocate((int)GetPathHash());  // Performance Consideration Only: Heap Allocation can be Exepnisve for very very large files
-            Singleton29.Call(buffer, Singleton42.Apply(buffer));
+            MemoryStream buffer = new MemoryStream((int)GetPathHash());  // Performance Consideration Only: Heap Allocation can be Exepnisve for very very large files
+            buffer.SetLength(buffer.Capacity);
             return buffer;
         }
 

@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Text;
 
 namespace App.Media
 {
@@ -10,24 +12,24 @@ namespace App.Media
 
 		protected override void ReadContent(BinaryReader reader)
 		{
-			MemoryStream buffer = DefaultHolder115.Call();
+			MemoryStream buffer = new MemoryStream();
 			ZlibInputStream inputStream;
-			ZlibInputStream newInputStream = new ZlibInputStream(BinaryReaderStream.Invoke(reader));
+			ZlibInputStream newInputStream = new ZlibInputStream(reader.BaseStream);
 			newInputStream.IsStreamOwner = false;
 			inputStream = newInputStream;
 			try
 			{
-				StreamCopier.Copy(inputStream, buffer, 4096);
+				inputStream.CopyTo(buffer, 4096);
 			}
 			finally
 			{
 				if (inputStream != null)
 				{
-					CommandDisposer.Invoke(inputStream);
+					inputStream.Dispose();
 				}
 			}
-			SingletonHolder154.Invoke(buffer, 0L);
-			BinaryReader bufferReader = SingletonHolder119.Call(buffer);
+			buffer.Position = 0L;
+			BinaryReader bufferReader = new BinaryReader(buffer);
 			try
 			{
 				base.ReadContent(bufferReader);
@@ -36,32 +38,32 @@ namespace App.Media
 			{
 				if (bufferReader != null)
 				{
-					CommandDisposer.Invoke(bufferReader);
+					bufferReader.Dispose();
 				}
 			}
 		}
 
 		protected override void WriteContent(BinaryWriter writer)
 		{
-			MemoryStream buffer = DefaultHolder115.Call();
-			BinaryWriter bufferWriter = DefaultHolder53.Call(buffer);
+			MemoryStream buffer = new MemoryStream();
+			BinaryWriter bufferWriter = new BinaryWriter(buffer);
 			try
 			{
 				base.WriteContent(bufferWriter);
 				ZlibOutputStream outputStream;
-				ZlibOutputStream newOutputStream = new ZlibOutputStream(SingletonHolder060.Invoke(writer));
+				ZlibOutputStream newOutputStream = new ZlibOutputStream(writer.BaseStream);
 				newOutputStream.IsStreamOwner = false;
 				outputStream = newOutputStream;
 				try
 				{
-					SingletonHolder154.Invoke(buffer, 0L);
-					StreamCopier.Copy(buffer, outputStream, 4096);
+					buffer.Position = 0L;
+					buffer.CopyTo(outputStream, 4096);
 				}
 				finally
 				{
 					if (outputStream != null)
 					{
-						CommandDisposer.Invoke(outputStream);
+						outputStream.Dispose();
 					}
 				}
 			}
@@ -69,7 +71,7 @@ namespace App.Media
 			{
 				if (bufferWriter != null)
 				{
-					CommandDisposer.Invoke(bufferWriter);
+					bufferWriter.Dispose();
 				}
 			}
 		}
@@ -117,7 +119,7 @@ namespace App.Media
 		{
 			base.ReadHeader(reader);
 			this.value = DataObject.ReadObject(this.dataType, reader);
-			this.trailingData = InstanceHolder007.Invoke(reader, DataAtom.LimitToRemaining(reader, this.endPosition - (int)(StreamLengthReader.Call(BinaryReaderStream.Invoke(reader)) - this.startPosition)));
+			this.trailingData = reader.ReadBytes(DataAtom.LimitToRemaining(reader, this.endPosition - (int)(reader.BaseStream.Position - this.startPosition)));
 		}
 
 		private static int LimitToRemaining(BinaryReader reader, int count)
@@ -137,8 +139,8 @@ namespace App.Media
 		protected override void ReadSizeFields(BinaryReader reader)
 		{
 			base.ReadSizeFields(reader);
-			this.rawDataType = SingletonHolder090.Invoke(reader);
-			if (TypeEquality.Call(Shared50.Call(typeof(DataAtom.DataObjectType).TypeHandle), this.rawDataType))
+			this.rawDataType = reader.ReadInt32();
+			if (Enum.IsDefined(typeof(DataAtom.DataObjectType), this.rawDataType))
 			{
 				this.dataType = (DataAtom.DataObjectType)this.rawDataType;
 			}
@@ -146,7 +148,7 @@ namespace App.Media
 			{
 				this.dataType = DataAtom.DataObjectType.Unknown;
 			}
-			this.reserved = Int64Io.Invoke(reader);
+			this.reserved = reader.ReadInt64();
 		}
 
 		protected override void Write(BinaryWriter writer)
@@ -170,8 +172,8 @@ namespace App.Media
 			}
 			this.endPosition = valueBytes.Length + this.trailingData.Length + this.size;
 			base.Write(writer);
-			SingletonHolder077.Invoke(writer, valueBytes);
-			SingletonHolder077.Invoke(writer, this.trailingData);
+			writer.Write(valueBytes);
+			writer.Write(this.trailingData);
 		}
 
 		protected override void WriteSizeFields(BinaryWriter writer)
@@ -181,8 +183,8 @@ namespace App.Media
 			{
 				this.rawDataType = (int)this.dataType;
 			}
-			InstanceHolder110.Invoke(writer, this.rawDataType);
-			Int64Writer.Invoke(writer, this.reserved);
+			writer.Write(this.rawDataType);
+			writer.Write(this.reserved);
 		}
 
 		private int rawDataType;
@@ -249,10 +251,10 @@ namespace App.Media
 
 		protected override void ReadFields(BinaryReader reader)
 		{
-			this.textType = SingletonHolder090.Invoke(reader);
-			this.length = SingletonHolder090.Invoke(reader);
-			this.reserved = Int64Io.Invoke(reader);
-			this.text = StringDecoder.Invoke(InstanceHolder108.Call(), InstanceHolder007.Invoke(reader, TextAtom.LimitToRemaining(reader, this.length)));
+			this.textType = reader.ReadInt32();
+			this.length = reader.ReadInt32();
+			this.reserved = reader.ReadInt64();
+			this.text = Encoding.Unicode.GetString(reader.ReadBytes(TextAtom.LimitToRemaining(reader, this.length)));
 		}
 
 		private static int LimitToRemaining(BinaryReader reader, int count)
@@ -278,7 +280,7 @@ namespace App.Media
 			byte[] textBytes;
 			if (this.text != null)
 			{
-				textBytes = InstanceHolder047.Invoke(InstanceHolder108.Call(), this.text);
+				textBytes = Encoding.Unicode.GetBytes(this.text);
 			}
 			else
 			{
@@ -289,10 +291,10 @@ namespace App.Media
 			{
 				this.reserved = 1L;
 			}
-			InstanceHolder110.Invoke(writer, this.textType);
-			InstanceHolder110.Invoke(writer, this.length);
-			Int64Writer.Invoke(writer, this.reserved);
-			SingletonHolder077.Invoke(writer, textBytes);
+			writer.Write(this.textType);
+			writer.Write(this.length);
+			writer.Write(this.reserved);
+			writer.Write(textBytes);
 		}
 
 		private int textType;
@@ -319,8 +321,8 @@ namespace App.Media
 			}
 			else if (chars != null && value != null)
 			{
-				string charsText = InstanceHolder092.Call(chars);
-				result = InstanceHolder140.Contains(charsText, value);
+				string charsText = new string(chars);
+				result = charsText.Contains(value);
 			}
 			else
 			{

@@ -183,7 +183,7 @@ namespace AppMedia.Tests {
                   .Exec("INSERT INTO album VALUES (@p0)", "last");
                 using (DbCommand command = db.Factory.CreateCommand("SELECT * FROM album", db.Connection))
                 using (DbDataReader reader = command.ExecuteReader())
-                    Assert.Equal(-1, OrdinalLookup.Invoke(reader, "id"));
+                    Assert.Equal(-1, reader.GetOrdinal("id"));
                 albums = IdText.LoadAll(db.Factory, db.Connection);
                 Assert.Equal("last", Assert.Single(albums).Value.Text);
             }
