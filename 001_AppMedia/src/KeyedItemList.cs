@@ -1,8 +1,11 @@
+using System;
+using System.Collections.ObjectModel;
+
 namespace App.Media {
-    public sealed class KeyedItemList<TItem> : KeyedCollectionBase<string, TItem>
+    public sealed class KeyedItemList<TItem> : KeyedCollection<string, TItem>
         where TItem : FileNode {
         public KeyedItemList()
-            : base(new StringKeyComparer(), 10) {
+            : base(StringComparer.OrdinalIgnoreCase, 10) {
         }
 
         /// <summary>

@@ -1,10 +1,11 @@
 namespace App.Media {
     using System;
+    using System.Collections.ObjectModel;
     
-    public sealed class NamedItemCollection<TItem> : KeyedCollectionBase<string, TItem> where TItem : LibraryNode {
+    public sealed class NamedItemCollection<TItem> : KeyedCollection<string, TItem> where TItem : LibraryNode {
 
         public NamedItemCollection() : 
-                base(new StringKeyComparer(), 10) {
+                base(StringComparer.OrdinalIgnoreCase, 10) {
         }
 
         /// <summary>

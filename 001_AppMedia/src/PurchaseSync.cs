@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using ICSharpCode.SharpZipLib.Zip;
 
 namespace App.Media
 {
@@ -346,38 +347,38 @@ namespace App.Media
             {
                 if (AfcClient.IsDirectoryInfo(afc.GetFileInfo(path)) || afc.CreateDirectory(path))
                 {
-                    // Rewinds in case the caller has already read from the stream; LeaveOpen keeps
-                    // the caller's stream open after disposal.
+                    // Rewinds in case the caller has already read from the stream; IsStreamOwner
+                    // false keeps the caller's stream open after disposal.
                     source.Position = 0L;
-                    using (TrackingStream archive = new TrackingStream(source))
+                    using (ZipFile archive = new ZipFile(source))
                     {
-                        archive.LeaveOpen = true;
+                        archive.IsStreamOwner = false;
                         bool ok = !gate.IsCancelled;
                         bool metadataRead = false;
                         metadata = null;
                         Dictionary<string, uint> sizes = new Dictionary<string, uint>();
-                        for (int i = 0; ok && i < archive.EntryCount; i++)
+                        for (int i = 0; ok && i < archive.Count; i++)
                         {
-                            FileEntry entry = archive.GetEntry(i);
+                            ZipEntry entry = archive[i];
                             if (!entry.IsFile)
                                 continue;
 
                             // An entry that climbs out of the target directory aborts the whole
                             // extraction.
-                            if (HasParentSegment(entry.Path))
+                            if (HasParentSegment(entry.Name))
                             {
                                 ok = false;
                                 continue;
                             }
 
-                            string target = string.Concat(path, StringTable.Get(6595), entry.Path);
+                            string target = string.Concat(path, StringTable.Get(6595), entry.Name);
                             // Round-tripping through native separators lets Path.GetDirectoryName
                             // work, then restores the '/' form the device expects.
                             string nativeTarget = ToNativeSeparators(target);
                             target = ToForwardSlashes(nativeTarget);
                             // Keys drop the target path and its separator. A repeated entry path
                             // throws here and makes the whole call fail.
-                            sizes.Add(target.Remove(0, path.Length + 1), (uint)entry.Length);
+                            sizes.Add(target.Remove(0, path.Length + 1), (uint)entry.Size);
 
                             string targetFolder = ToForwardSlashes(Path.GetDirectoryName(nativeTarget));
                             if (!AfcClient.IsDirectoryInfo(afc.GetFileInfo(targetFolder)))
@@ -393,7 +394,7 @@ namespace App.Media
                                 MemoryStream buffer = new MemoryStream();
                                 try
                                 {
-                                    archive.OpenEntry(entry).CopyTo(buffer, 4096);
+                                    archive.GetInputStream(entry).CopyTo(buffer, 4096);
                                     buffer.Position = 0L;
                                     metadata = new StreamReader(buffer).ReadToEnd();
                                     metadataRead = true;
@@ -409,7 +410,7 @@ namespace App.Media
                             }
                             else
                             {
-                                ok = afc.UploadFile(target, archive.OpenEntry(entry), 4096, true, gate.CreateChild()) && !gate.IsCancelled;
+                                ok = afc.UploadFile(target, archive.GetInputStream(entry), 4096, true, gate.CreateChild()) && !gate.IsCancelled;
                             }
                         }
                         result = ok;

@@ -101,7 +101,7 @@ namespace App.Media {
 			}
 			if(candidate==null||collection.Comparer.Equals(candidate.Path, selected.Path)) {
 				result=selected;
-			} else if(collection.TryGetItem(candidate.Path, ref result)) {
+			} else if(collection.TryGetValue(candidate.Path, out result)) {
 				isNew=false;
 			} else if(existing!=null&&collection.Contains(existing)) {
 				result=existing;

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 
 namespace App.Media
 {
@@ -13,10 +14,8 @@ namespace App.Media
 		protected override void ReadContent(BinaryReader reader)
 		{
 			MemoryStream buffer = new MemoryStream();
-			ZlibInputStream inputStream;
-			ZlibInputStream newInputStream = new ZlibInputStream(reader.BaseStream);
-			newInputStream.IsStreamOwner = false;
-			inputStream = newInputStream;
+			InflaterInputStream inputStream = new InflaterInputStream(reader.BaseStream);
+			inputStream.IsStreamOwner = false;
 			try
 			{
 				inputStream.CopyTo(buffer, 4096);
@@ -50,10 +49,8 @@ namespace App.Media
 			try
 			{
 				base.WriteContent(bufferWriter);
-				ZlibOutputStream outputStream;
-				ZlibOutputStream newOutputStream = new ZlibOutputStream(writer.BaseStream);
-				newOutputStream.IsStreamOwner = false;
-				outputStream = newOutputStream;
+				DeflaterOutputStream outputStream = new DeflaterOutputStream(writer.BaseStream);
+				outputStream.IsStreamOwner = false;
 				try
 				{
 					buffer.Position = 0L;

@@ -195,13 +195,13 @@ namespace AppMedia.Tests {
             SizeIndex index = new SizeIndex(files.ToDictionary(file => file.Key, file => (uint)file.Value.Length), 0);
             index.Reader = (name, offset, length) => files[name].Skip((int)offset).Take((int)length).ToArray();
 
-            using (TrackingStream zip = new TrackingStream(index)) {
-                zip.LeaveOpen = true;
-                Assert.Equal(files.Keys, Enumerable.Range(0, zip.EntryCount).Select(i => zip.GetEntry(i).Path));
-                for (int i = 0; i < zip.EntryCount; i++) {
+            using (ICSharpCode.SharpZipLib.Zip.ZipFile zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(index)) {
+                zip.IsStreamOwner = false;
+                Assert.Equal(files.Keys, Enumerable.Range(0, (int)zip.Count).Select(i => zip[i].Name));
+                for (int i = 0; i < zip.Count; i++) {
                     MemoryStream data = new MemoryStream();
-                    zip.OpenEntry(zip.GetEntry(i)).CopyTo(data);
-                    Assert.Equal(files[zip.GetEntry(i).Path], data.ToArray());
+                    zip.GetInputStream(zip[i]).CopyTo(data);
+                    Assert.Equal(files[zip[i].Name], data.ToArray());
                 }
             }
             // The zip reader checks the headers and the checksums only when asked.
