@@ -904,10 +904,10 @@ namespace App.Media
          {
             if (src != null)
             {
-               // The copy length is whatever GetPathHash returns; the loop stops once that many
+               // The copy length is whatever GetSize returns; the loop stops once that many
                // bytes have been written. For example, with 10000 and bufSize 4096 the reads ask
                // for 4096, 4096 and then 1808 bytes, and the next count is 0.
-               long maxLen = src.GetPathHash();
+               long maxLen = src.GetSize();
                if (seekToZero)
                {
                   if (destStream.CanSeek)

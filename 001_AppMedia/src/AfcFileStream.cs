@@ -229,18 +229,18 @@ namespace App.Media {
             return stream;
         }
 
-        public bool ImportFrom(Stream source, int bufferSize = 4096,
-                bool closeSource = false) {
-            return client.DownloadFile(this, source, bufferSize, closeSource, null);
+        public bool CopyTo(Stream destination, int bufferSize = 4096,
+                bool seekToZero = false) {
+            return client.DownloadFile(this, destination, bufferSize, seekToZero, null);
         }
 
         /// <summary>
-        /// Unlike ImportFrom, this closes the other stream by default.
+        /// Unlike CopyTo, this seeks to zero by default.
         /// </summary>
-        public bool ExportTo(Stream destination, int bufferSize = 4096,
-                bool closeDestination = true) {
-            return client.UploadFile(this, destination, bufferSize,
-                closeDestination, null);
+        public bool CopyFrom(Stream source, int bufferSize = 4096,
+                bool seekToZero = true) {
+            return client.UploadFile(this, source, bufferSize,
+                seekToZero, null);
         }
 
         /// <summary>
@@ -250,15 +250,15 @@ namespace App.Media {
             throw new NotSupportedException();
         }
 
-        public virtual Int64 GetLength() {
-            return client.Device.InvokeFunc<Int64>(new ResultCallback<Int64>(GetPosition));
+        public virtual Int64 GetPosition() {
+            return client.Device.InvokeFunc<Int64>(new ResultCallback<Int64>(GetPositionCore));
         }
 
         /// <summary>
         /// Returns -1 when the operation cannot be created or fails. Callers compare this against a
         /// real offset, and -1 never matches a non-negative one.
         /// </summary>
-        private Int64 GetPosition() {
+        private Int64 GetPositionCore() {
             long result = -1;
 
             IntPtr operation = CreateGetPositionOperation(this.handle, IntPtr.Zero);
@@ -310,7 +310,7 @@ namespace App.Media {
         /// Takes the size from the file info for the path, not from the open handle, and casts it
         /// unchecked to a signed value.
         /// </summary>
-        public virtual Int64 GetPathHash() {
+        public virtual Int64 GetSize() {
             var fileInfo = client.GetFileInfo(this.path);
 
             UInt64 size = AfcClient.GetFileSize(fileInfo);
@@ -324,7 +324,7 @@ namespace App.Media {
         /// </summary>
         private Int64 GetLengthFromEnd() {
             if (SeekCore(0, SeekOrigin.End))
-                return GetPosition();
+                return GetPositionCore();
 
             return -1;
         }
@@ -349,7 +349,7 @@ namespace App.Media {
                 // The seek is skipped when the position already equals offset, which saves a round
                 // trip for sequential reads. Example: after reading 4096 bytes at 0, a read at
                 // 4096 needs no seek.
-                if (((GetPosition() == offset) || SeekCore(offset, SeekOrigin.Begin))) {
+                if (((GetPositionCore() == offset) || SeekCore(offset, SeekOrigin.Begin))) {
                     int length = (Int32)count;
                     IntPtr buffer = Marshal.AllocHGlobal(length);
                     if (buffer != IntPtr.Zero) {
@@ -381,7 +381,7 @@ namespace App.Media {
 
             // Same position shortcut as ReadCore: the write happens at offset only when the
             // position matches or the seek succeeds.
-            if ((GetPosition() == offset) || SeekCore(offset, SeekOrigin.Begin)) {
+            if ((GetPositionCore() == offset) || SeekCore(offset, SeekOrigin.Begin)) {
                 var cfData = NativeCoreFoundation.CreateCFDataFromBytes(data, (Int32)length);
                 if (cfData != IntPtr.Zero) {
                     IntPtr operation = CreateWriteOperation(this.handle, cfData, IntPtr.Zero);
@@ -398,7 +398,7 @@ namespace App.Media {
             return result;
         }
 
-        public virtual bool SupportsSeeking() {
+        public virtual bool Flush() {
             return true;
         }
 

@@ -36,7 +36,7 @@ namespace App.Media {
         /// <summary>
         /// Returns -1 when the call throws, so -1 means "unknown" rather than a real length.
         /// </summary>
-        public override long GetLength() {
+        public override long GetPosition() {
             try {
                 return this.stream.Position;
             }
@@ -71,7 +71,7 @@ namespace App.Media {
             }
         }
 
-        public override long GetPathHash() {
+        public override long GetSize() {
             try {
                 return this.stream.Length;
             }
@@ -81,7 +81,7 @@ namespace App.Media {
         }
 
         /// <summary>
-        /// The seek is skipped when offset equals the value from GetLength. A single read is made,
+        /// The seek is skipped when offset equals the value from GetPosition. A single read is made,
         /// so data may hold fewer than count bytes; a count of 0 gives an empty array.
         /// </summary>
         public override bool ReadAt(long offset, uint count, out byte[] data) {
@@ -89,7 +89,7 @@ namespace App.Media {
                 // Allocating count bytes can fail for large counts; the catch then returns false
                 // with data null.
                 byte[] buffer = new byte[count];
-                if ((((this.GetLength() != offset) 
+                if ((((this.GetPosition() != offset) 
                                 && (this.SeekTo(offset, System.IO.SeekOrigin.Begin) == false)))) {
                     data = null;
                     return false;
@@ -106,11 +106,11 @@ namespace App.Media {
         }
 
         /// <summary>
-        /// Uses the same seek rule as ReadAt: no seek when offset equals the value from GetLength.
+        /// Uses the same seek rule as ReadAt: no seek when offset equals the value from GetPosition.
         /// </summary>
         public override bool WriteAt(byte[] data, long offset, uint count) {
             try {
-                if ((((this.GetLength() != offset)
+                if ((((this.GetPosition() != offset)
                             && (this.SeekTo(offset, System.IO.SeekOrigin.Begin) == false)))) {
                     return false;
                 }
@@ -122,7 +122,7 @@ namespace App.Media {
             }
         }
 
-        public override bool SupportsSeeking() {
+        public override bool Flush() {
             try {
                 this.stream.Flush();
                 return true;

@@ -506,7 +506,7 @@ namespace App.Media
 		/// </summary>
 		/// <returns>A <see cref="bool"/> containing the result of
 		/// the base check.</returns>
-		public override bool SupportsSeeking()
+		public override bool Flush()
 		{
 			return DispatcherHost.Instance.InvokeFunc<bool> (
 				new ResultCallback<bool> (FlushCore));
@@ -517,7 +517,7 @@ namespace App.Media
 		/// </summary>
 		private bool FlushCore()
 		{
-			bool retVal = base.SupportsSeeking ();
+			bool retVal = base.Flush ();
 			// backing is flushed only when the base check succeeds.
 			if (retVal)
 				backing.Flush ();
@@ -543,7 +543,7 @@ namespace App.Media
 		{
 			// current is taken before base.SetSize changes the file and decides whether the cache
 			// grows or is trimmed.
-			long current = GetPathHash();
+			long current = GetSize();
 			long required = (long)newLength;
 			bool retVal = base.SetSize(newLength);
 
@@ -686,7 +686,7 @@ namespace App.Media
 
 			MergeSections (commit);
 
-			long required = GetPathHash();
+			long required = GetSize();
 
 			ByteRange invalid
 			= new ByteRange (0L, required);

@@ -169,14 +169,14 @@ namespace App.Media
 				{
 					bool hasDatabase;
 					var database = client.OpenFile(StringTable.Get(1092), FileAccess.Read, FileShare.ReadWrite, FileMode.Open);
-					if (database != null && database.GetPathHash() != 0L)
+					if (database != null && database.GetSize() != 0L)
 					{
 						hasDatabase = true;
 					}
 					else
 					{
 						database = client.OpenFile(StringTable.Get(1155), FileAccess.Read, FileShare.ReadWrite, FileMode.Open);
-						hasDatabase = database != null && database.GetPathHash() > 0L;
+						hasDatabase = database != null && database.GetSize() > 0L;
 					}
 
 					bool hasCopy;
@@ -194,7 +194,7 @@ namespace App.Media
 								bool copied;
 								using (var output = File.Open(copyPath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
 								{
-									copied = source.ImportFrom(output, 4096, false);
+									copied = source.CopyTo(output, 4096, false);
 								}
 
 								if (copied == true)
@@ -207,7 +207,7 @@ namespace App.Media
 											var secondPath = Path.Combine(directoryPath, StringTable.Get(1441));
 											using (var output = File.Open(secondPath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
 											{
-												secondFile.ImportFrom(output, 4096, false);
+												secondFile.CopyTo(output, 4096, false);
 											}
 										}
 										catch
@@ -227,7 +227,7 @@ namespace App.Media
 											var thirdPath = Path.Combine(directoryPath, StringTable.Get(1587));
 											using (var output = File.Open(thirdPath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
 											{
-												thirdFile.ImportFrom(output, 4096, false);
+												thirdFile.CopyTo(output, 4096, false);
 											}
 										}
 										catch
@@ -410,7 +410,7 @@ namespace App.Media
 								bool copied;
 								using (var output = File.Open(copyPath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
 								{
-									copied = source.ImportFrom(output, 4096, false);
+									copied = source.CopyTo(output, 4096, false);
 								}
 
 								if (copied == true)
@@ -423,7 +423,7 @@ namespace App.Media
 											var secondPath = Path.Combine(directoryPath, StringTable.Get(1810));
 											using (var output = File.Open(secondPath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
 											{
-												secondFile.ImportFrom(output, 4096, false);
+												secondFile.CopyTo(output, 4096, false);
 											}
 										}
 										catch
@@ -443,7 +443,7 @@ namespace App.Media
 											var thirdPath = Path.Combine(directoryPath, StringTable.Get(1900));
 											using (var output = File.Open(thirdPath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
 											{
-												thirdFile.ImportFrom(output, 4096, false);
+												thirdFile.CopyTo(output, 4096, false);
 											}
 										}
 										catch

@@ -876,7 +876,7 @@ namespace App.Media
                 {
                     // Copies the whole file into memory in 4096-byte chunks before parsing. A
                     // failed copy gives null.
-                    if (input.ImportFrom(plist, 4096, false) == true)
+                    if (input.CopyTo(plist, 4096, false) == true)
                     {
                         IntPtr plistPtr = CreateCFDataFromBytes(plist.ToArray(), -1);
                         // ReadPropertyListFromData takes ownership of the data and releases it.
@@ -920,7 +920,7 @@ namespace App.Media
                 // serialization gives null bytes and a false result.
                 Byte[] bytes = CFDataToByteArray(plistPtr, true);
                 if (bytes != null)
-                    return input.ExportTo(new MemoryStream(bytes), 4096, true);
+                    return input.CopyFrom(new MemoryStream(bytes), 4096, true);
             }
             return false;
         }           

@@ -38,7 +38,7 @@ namespace App.Media {
             }
             try {
                 MemoryStream buffer = new MemoryStream();
-                return database.ImportFrom(buffer, 4096, false) ? TrackDatabase.Read(buffer.ToArray()) : null;
+                return database.CopyTo(buffer, 4096, false) ? TrackDatabase.Read(buffer.ToArray()) : null;
             }
             catch {
                 return null;
@@ -120,7 +120,7 @@ namespace App.Media {
             catch {
                 return false;
             }
-            return stream.ExportTo(buffer, 4096, true);
+            return stream.CopyFrom(buffer, 4096, true);
         }
 
         /// <summary>

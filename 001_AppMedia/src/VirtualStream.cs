@@ -24,12 +24,12 @@ namespace App.Media
 
         public override Stream GetUnderlyingStream()
         {
-            MemoryStream buffer = new MemoryStream((int)GetPathHash());  // Performance Consideration Only: Heap Allocation can be Exepnisve for very very large files
+            MemoryStream buffer = new MemoryStream((int)GetSize());  // Performance Consideration Only: Heap Allocation can be Exepnisve for very very large files
             buffer.SetLength(buffer.Capacity);
             return buffer;
         }
 
-        public override long GetLength()
+        public override long GetPosition()
         {
             return _position;
         }
@@ -75,7 +75,7 @@ namespace App.Media
             return true;
         }
 
-        public override long GetPathHash()
+        public override long GetSize()
         {
             return _length;
         }
@@ -151,7 +151,7 @@ namespace App.Media
             }
         }
 
-        public override bool SupportsSeeking()
+        public override bool Flush()
         {
             return true;
         }

@@ -102,11 +102,11 @@ namespace AppMedia.Tests {
             Assert.True(file.ReadAt(11, 10, out data));
             Assert.Empty(data);
             Assert.True(file.WriteAt(Encoding.UTF8.GetBytes("J"), 0, 1));
-            Assert.Equal(1, file.GetLength());
+            Assert.Equal(1, file.GetPosition());
             Assert.True(file.SeekTo(-5, SeekOrigin.End));
-            Assert.Equal(6, file.GetLength());
+            Assert.Equal(6, file.GetPosition());
             Assert.True(file.SetSize(5));
-            Assert.Equal(5, file.GetPathHash());
+            Assert.Equal(5, file.GetSize());
             Assert.Equal(new[] { file }, afc.GetOpenFiles("/a.txt"));
 
             afc.CloseFile(file);

@@ -90,7 +90,7 @@ namespace AppMedia.Tests {
             Assert.Equal(new byte[2], data);
             Assert.False(stream.SeekTo(-8, SeekOrigin.End));
             Assert.True(stream.SetSize(2));
-            Assert.Equal(2, stream.GetLength());
+            Assert.Equal(2, stream.GetPosition());
             Assert.Equal(new byte[2], ((MemoryStream)stream.GetUnderlyingStream()).ToArray());
         }
     }
