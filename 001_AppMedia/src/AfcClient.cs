@@ -564,7 +564,7 @@ namespace App.Media
       /// <summary>
       /// Returns true only when st_ifmt is S_IFREG. A null dictionary gives false.
       /// </summary>
-      public static bool IsSymlinkInfo(Dictionary<string, string> attributes)
+      public static bool IsFileInfo(Dictionary<string, string> attributes)
       {
          string key = "st_ifmt";
          if (attributes != null)
@@ -582,13 +582,13 @@ namespace App.Media
       }
 
       /// <summary>
-      /// A size is returned only when IsSymlinkInfo is true and st_size parses as an unsigned
+      /// A size is returned only when IsFileInfo is true and st_size parses as an unsigned
       /// integer. Every other case gives 0.
       /// </summary>
       public static UInt64 GetFileSize(Dictionary<string, string> attributes)
       {
          string key = "st_size";
-         if (IsSymlinkInfo(attributes))
+         if (IsFileInfo(attributes))
          {
             if (attributes.TryGetValue(key, out string val))
             {
@@ -702,7 +702,7 @@ namespace App.Media
                {
                   vret &= DeleteDirectory_internal(child);
                }
-               else if (IsSymlinkInfo(info))
+               else if (IsFileInfo(info))
                {
                   vret &= RemovePath_internal(child);
                }

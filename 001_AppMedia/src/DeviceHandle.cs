@@ -14,7 +14,7 @@ namespace App.Media {
         /// <summary>
         /// True while the handle points at a device.
         /// </summary>
-        public bool IsUnusable {
+        public bool IsValid {
             get { return pointer != IntPtr.Zero; }
         }
     }

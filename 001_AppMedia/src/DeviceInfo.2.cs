@@ -147,12 +147,12 @@ namespace App.Media
 			return -1;
 		}
 
-		public TrackLibrary GetDeviceImage()
+		public TrackLibrary GetTrackLibrary()
 		{
-			return InvokeFunc<TrackLibrary>(new ResultCallback<TrackLibrary>(ReadDeviceImage));
+			return InvokeFunc<TrackLibrary>(new ResultCallback<TrackLibrary>(ReadTrackLibrary));
 		}
 
-		private TrackLibrary ReadDeviceImage()
+		private TrackLibrary ReadTrackLibrary()
 		{
 			TrackLibrary result = null;
 			try
@@ -283,7 +283,7 @@ namespace App.Media
 							}
 
 							legacyMode = false;
-							result = TrackConverter.CreateArtworkEntry(hasDatabase ? database : null, hasCopy ? copyPath : null, AppName);
+							result = TrackConverter.CreateArtworkEntry(hasDatabase ? database : null, hasCopy ? copyPath : null, DeviceName);
 						}
 						finally
 						{
@@ -335,12 +335,12 @@ namespace App.Media
 			return result;
 		}
 
-		public DeviceFolder GetDeviceIcon()
+		public DeviceFolder GetPurchases()
 		{
-			return InvokeFunc<DeviceFolder>(new ResultCallback<DeviceFolder>(ReadDeviceIcon));
+			return InvokeFunc<DeviceFolder>(new ResultCallback<DeviceFolder>(ReadPurchases));
 		}
 
-		private DeviceFolder ReadDeviceIcon()
+		private DeviceFolder ReadPurchases()
 		{
 			DeviceFolder result;
 			try
@@ -355,7 +355,7 @@ namespace App.Media
 
 				if (client != null)
 				{
-					result = PurchaseSync.ReadPurchases(client, ReadDeviceImage());
+					result = PurchaseSync.ReadPurchases(client, ReadTrackLibrary());
 				}
 				else
 				{
@@ -375,12 +375,12 @@ namespace App.Media
 			return result;
 		}
 
-		public SourceRoot GetDeviceThumbnail()
+		public SourceRoot GetPhotoLibrary()
 		{
-			return InvokeFunc<SourceRoot>(new ResultCallback<SourceRoot>(ReadDeviceThumbnail));
+			return InvokeFunc<SourceRoot>(new ResultCallback<SourceRoot>(ReadPhotoLibrary));
 		}
 
-		private SourceRoot ReadDeviceThumbnail()
+		private SourceRoot ReadPhotoLibrary()
 		{
 			SourceRoot result = null;
 			try
@@ -498,7 +498,7 @@ namespace App.Media
 							{
 							}
 
-							result = LibraryLoader2.LoadLibrary(hasCopy ? copyPath : null, version, AppName);
+							result = LibraryLoader2.LoadLibrary(hasCopy ? copyPath : null, version, DeviceName);
 						}
 						finally
 						{
@@ -539,9 +539,9 @@ namespace App.Media
 			return result;
 		}
 
-		public bool CheckCondition(string pairLocation, bool useCRMessenger)
+		public bool CheckCondition(string path, bool reload)
 		{
-			return Invoke<bool, string, bool>(new TryReadCallback<bool, string, bool>(IsCached), pairLocation, useCRMessenger);
+			return Invoke<bool, string, bool>(new TryReadCallback<bool, string, bool>(IsCached), path, reload);
 		}
 	}
 }

@@ -448,7 +448,7 @@ namespace App.Media {
             return deviceValue19;
         }
 
-        public string AppName {
+        public string DeviceName {
             get {
                 // Served by FetchDeviceValue20, the last of the numbered fetch methods.
                 return InvokeFunc(new ResultCallback<string>(FetchDeviceValue20));
@@ -473,7 +473,7 @@ namespace App.Media {
             return deviceValue20;
         }
 
-        public string DeviceValue21 {
+        public string SerialNumber {
             get {
                 // This property is served by ReadSerialNumber rather than a FetchDeviceValue
                 // method, so its caching and session rules are those of that method.

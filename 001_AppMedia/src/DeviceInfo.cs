@@ -26,15 +26,15 @@ namespace App.Media {
 
         private AppEventHandler<DeviceInfo, AppInfo> Settings;
         private AppEventHandler<DeviceInfo, AppInfo> uninstalledHandler;
-        private SyncSession notifier;
+        private SyncSession syncSession;
         private bool? cachedState;
         private Action<Exception> errorHandler;
         private int cachedNumber;
 
-        private string cachedProperty00;
-        private string cachedProperty01;
-        private string cachedProperty02;
-        private string cachedProperty03;
+        private string cachedIdentifier;
+        private string cachedProductType;
+        private string cachedModelNumber;
+        private string cachedDeviceColor;
         private string cachedProperty04;
         private string cachedProperty05;
         private string cachedProperty06;
@@ -116,7 +116,7 @@ namespace App.Media {
         private static extern int AMDeviceStopSession(DeviceHandle device);
 
         [DllImport("iTunesMobileDevice.dll", CallingConvention = CallingConvention.Cdecl)]
-        private static extern DeviceState AMDeviceGetInterfaceType(DeviceHandle device);
+        private static extern DeviceInterfaceType AMDeviceGetInterfaceType(DeviceHandle device);
 
         /// <summary>
         /// Domain and key are passed as raw pointers. The result is an unmanaged pointer that
@@ -174,7 +174,7 @@ namespace App.Media {
         /// after that thread has signalled.
         /// </summary>
         private DeviceInfo(DeviceHandle deviceHandle) {
-            this.notifier = new SyncSession(this);
+            this.syncSession = new SyncSession(this);
             AttachDevice(deviceHandle);
             StartWorkerThread();
         }
@@ -273,11 +273,11 @@ namespace App.Media {
         }
 
         /// <summary>
-        /// Returns device only while its IsUnusable is true, otherwise fallbackDevice.
+        /// Returns device only while its IsValid is true, otherwise fallbackDevice.
         /// </summary>
         internal DeviceHandle Handle {
             get {
-                if (device.IsUnusable)
+                if (device.IsValid)
                     return device;
 
                 return fallbackDevice;
@@ -290,13 +290,13 @@ namespace App.Media {
         public bool IsPrimary { get { return this.InvokeFunc<bool>(new ResultCallback<bool>(ComputeReady)); } }
 
         private bool ComputeReady() {
-            return device.IsUnusable;
+            return device.IsValid;
         }
 
         /// <summary>
         /// The interface the device is connected through (USB or Wi-Fi), read on the worker thread.
         /// </summary>
-        public DeviceState InterfaceType { get { return this.InvokeFunc<DeviceState>(new ResultCallback<DeviceState>(() => AMDeviceGetInterfaceType(Handle))); } }
+        public DeviceInterfaceType InterfaceType { get { return this.InvokeFunc<DeviceInterfaceType>(new ResultCallback<DeviceInterfaceType>(() => AMDeviceGetInterfaceType(Handle))); } }
 
         /// <summary>
         /// Carries the owner and the signal into the worker thread, which becomes the device
@@ -359,7 +359,7 @@ namespace App.Media {
         /// False once the device handle is gone or the worker has stopped.
         /// </summary>
         public bool IsValid {
-            get { return !shutdownComplete && device.IsUnusable; }
+            get { return !shutdownComplete && device.IsValid; }
         }
 
         /// <summary>
@@ -374,7 +374,7 @@ namespace App.Media {
         }
 
         public SyncSession SyncSession {
-            get { return notifier; }
+            get { return syncSession; }
         }
 
         /// <summary>
@@ -411,7 +411,7 @@ namespace App.Media {
         }
 
         private string ReadIdentifier() {
-            return ReadCachedValue(ref cachedProperty00, "UniqueDeviceID");
+            return ReadCachedValue(ref cachedIdentifier, "UniqueDeviceID");
         }
 
         /// <summary>
@@ -424,8 +424,8 @@ namespace App.Media {
 
         private WelteVio.DeviceModelType ReadModelType() {
             if (modelType == WelteVio.DeviceModelType.None) {
-                modelType = DeviceModelResolver.ResolveModel(ReadCachedValue(ref cachedProperty01, "ProductType"),
-                    ReadCachedValue(ref cachedProperty02, "ModelNumber"), ReadCachedValue(ref cachedProperty03, "DeviceColor"));
+                modelType = DeviceModelResolver.ResolveModel(ReadCachedValue(ref cachedProductType, "ProductType"),
+                    ReadCachedValue(ref cachedModelNumber, "ModelNumber"), ReadCachedValue(ref cachedDeviceColor, "DeviceColor"));
             }
             return modelType;
         }

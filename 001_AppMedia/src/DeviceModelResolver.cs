@@ -29,7 +29,7 @@ namespace App.Media
                 // calls. Callers racing here may each build a table and one assignment replaces
                 // the other. Both hold the same entries, and the field is only set after the table
                 // is filled, so a reader sees either null or a full table.
-                if (KeyIndexMaps.KeyIndexMap == null)
+                if (KeyIndexMaps.ModelCodeMap == null)
                 {
                     // The capacity of 0xa5 (165) equals the number of entries below, indices 0
                     // through 0xa4 (164). Adding a key means raising this figure, giving the key
@@ -202,11 +202,11 @@ namespace App.Media
                     dictionary.Add(StringTable.Get(8960), 0xa3);
                     dictionary.Add(StringTable.Get(8971), 0xa4);
                     // Published only after all 165 entries are in place.
-                    KeyIndexMaps.KeyIndexMap = dictionary;
+                    KeyIndexMaps.ModelCodeMap = dictionary;
                 }
                 // An unknown model code is not an error here. It drops to the product-type stage
                 // with num holding no meaning.
-                if (KeyIndexMaps.KeyIndexMap.TryGetValue(modelCode, out num))
+                if (KeyIndexMaps.ModelCodeMap.TryGetValue(modelCode, out num))
                 {
                     // Every index from 0 to 0xa4 is listed in some case group, so a model code
                     // found in the table always returns here. Adjacent groups that return the same
@@ -436,7 +436,7 @@ namespace App.Media
             {
                 // Built on first use in the same way as the model-code table, and with the same
                 // publish-after-fill order.
-                if (KeyIndexMaps.KeyOrdinalMap == null)
+                if (KeyIndexMaps.ProductTypeMap == null)
                 {
                     // 0x15 (21) matches the 21 entries, indices 0 through 20. Keep this capacity,
                     // the indices and the switch cases in step.
@@ -463,10 +463,10 @@ namespace App.Media
                     dictionary2.Add(StringTable.Get(9299), 0x13);
                     dictionary2.Add(StringTable.Get(9314), 20);
                     // Published only after all 21 entries are in place.
-                    KeyIndexMaps.KeyOrdinalMap = dictionary2;
+                    KeyIndexMaps.ProductTypeMap = dictionary2;
                 }
                 // An unknown product type falls through to the substring checks.
-                if (KeyIndexMaps.KeyOrdinalMap.TryGetValue(productType, out num))
+                if (KeyIndexMaps.ProductTypeMap.TryGetValue(productType, out num))
                 {
                     // Indices 0 through 20 are all covered, so a product type found in the table
                     // always returns from this switch. For the colour-dependent groups, the branch

@@ -5,7 +5,7 @@ namespace App.Media {
     /// Lookup tables that DeviceModelResolver builds on first use.
     /// </summary>
     internal static class KeyIndexMaps {
-        internal static Dictionary<string, int> KeyIndexMap;
-        internal static Dictionary<string, int> KeyOrdinalMap;
+        internal static Dictionary<string, int> ModelCodeMap;
+        internal static Dictionary<string, int> ProductTypeMap;
     }
 }

@@ -240,7 +240,7 @@ namespace App.Media
                         Dictionary<string, string> info = afc.GetFileInfo(child);
                         if (AfcClient.IsDirectoryInfo(info))
                             pending.Enqueue(child);
-                        else if (AfcClient.IsSymlinkInfo(info))
+                        else if (AfcClient.IsFileInfo(info))
                             sizes.Add(string.Concat(prefix, names[i]), (uint)AfcClient.GetFileSize(info));
                         else
                             valid = false;
@@ -263,7 +263,7 @@ namespace App.Media
             kind = CacheItem.GetKind(Path.GetFileName(ToNativeSeparators(path)));
             Dictionary<string, string> info = afc.GetFileInfo(path);
             if (kind != CacheState.Closed)
-                return AfcClient.IsSymlinkInfo(info);
+                return AfcClient.IsFileInfo(info);
             return AfcClient.IsDirectoryInfo(info);
         }
 
@@ -321,7 +321,7 @@ namespace App.Media
             try
             {
                 Dictionary<string, string> info = afc.GetFileInfo(path);
-                if (AfcClient.IsSymlinkInfo(info))
+                if (AfcClient.IsFileInfo(info))
                     deleted = afc.RemovePath(path);
                 else if (AfcClient.IsDirectoryInfo(info))
                     deleted = afc.DeleteDirectory(path);

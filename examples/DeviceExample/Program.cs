@@ -40,12 +40,12 @@ static class Program {
         List<string> root = afc == null ? null : afc.ListDirectory("/");
         lock (Console.Out) {
             Console.WriteLine("Arrived: " + device.Identifier);
-            Console.WriteLine("  Name:          " + device.AppName);
+            Console.WriteLine("  Name:          " + device.DeviceName);
             Console.WriteLine("  Build:         " + device.BuildVersion);
             Console.WriteLine("  Codename:      " + device.Codename);
             Console.WriteLine("  Bluetooth:     " + device.BluetoothAddress);
             Console.WriteLine("  Chip id:       " + device.ChipId);
-            Console.WriteLine("  Serial number: " + device.DeviceValue21);
+            Console.WriteLine("  Serial number: " + device.SerialNumber);
             Console.WriteLine("  Model:         " + device.ModelType);
             Console.WriteLine("  Disk size:     " + DeviceInfo.ReadTotalSize(info));
             Console.WriteLine("  Disk free:     " + DeviceInfo.ReadAvailableSize(info));

@@ -58,7 +58,7 @@ namespace AppMedia.Tests {
                 object[] purchases = { Purchase("a.mp3", "key a", "Title A"), Purchase("b.mp4"), Purchase("gone.mp3", "key g") };
                 File.WriteAllText(Path.Combine(root, S(23573)), StandInDevices.Plist(new Dictionary<string, object> { { S(23638), purchases } }));
 
-                DeviceFolder folder = device.GetDeviceIcon();
+                DeviceFolder folder = device.GetPurchases();
 
                 CacheItem a = folder.Find(item => item.FileName == S(23649) + "a.mp3");
                 Assert.Equal(new object[] { "Title A", "key a", 5L, CacheState.Active, false },

@@ -30,7 +30,7 @@ namespace AppMedia.Tests {
             DeviceSession arrived = StandInDevices.Add(name, Lockdown(name));
             DeviceSession left = StandInDevices.Remove(name);
 
-            Assert.True(arrived.AMDeviceHandle.IsUnusable);
+            Assert.True(arrived.AMDeviceHandle.IsValid);
             Assert.Equal(arrived.AMDeviceHandle, left.AMDeviceHandle);
         }
 
@@ -56,12 +56,12 @@ namespace AppMedia.Tests {
             DeviceInfo device = DeviceInfo.FromSession(StandInDevices.Add(name, Lockdown(name)));
             try {
                 Assert.Equal(name, device.Identifier);
-                Assert.Equal("SN-" + name, device.DeviceValue21);
+                Assert.Equal("SN-" + name, device.SerialNumber);
                 Assert.Equal("10B329", device.BuildVersion);
                 Assert.Equal("N41AP", device.Codename);
                 Assert.Equal("aa:bb:cc:dd:ee:ff", device.BluetoothAddress);
                 Assert.Equal("8950", device.ChipId);
-                Assert.Equal("Ånna's 电话", device.AppName);
+                Assert.Equal("Ånna's 电话", device.DeviceName);
                 Assert.True(device.IsPrimary);
                 Assert.True(device.IsValid);
                 device.Shutdown();

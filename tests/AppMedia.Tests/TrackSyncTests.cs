@@ -62,7 +62,7 @@ namespace AppMedia.Tests {
                 File.WriteAllBytes(Path.Combine(box, StringTable.Get(1092)), TrackDatabaseTests.Write(database));
                 File.WriteAllText(Path.Combine(box, StringTable.Get(1216)), "media library");
 
-                TrackLibrary library = device.GetDeviceImage();
+                TrackLibrary library = device.GetTrackLibrary();
 
                 Assert.Empty(library.Children);
                 Assert.True(Directory.Exists(Path.Combine(box, StringTable.Get(1638))));
@@ -151,7 +151,7 @@ namespace AppMedia.Tests {
                 File.WriteAllText(Path.Combine(box, StringTable.Get(1681)), "photos");
                 File.WriteAllText(Path.Combine(box, StringTable.Get(1755)), "photo journal");
 
-                device.GetDeviceThumbnail();
+                device.GetPhotoLibrary();
 
                 // The copy is deleted after the load; its companion is copied beside it under a
                 // name of its own, which (as a placeholder) is not among the names deleted.

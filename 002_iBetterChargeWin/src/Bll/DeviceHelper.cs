@@ -69,7 +69,7 @@ namespace iBetterCharge.Bll
 
         public static bool IsWireless(DeviceInfo device)
         {
-            return device.InterfaceType == DeviceState.WiFi;
+            return device.InterfaceType == DeviceInterfaceType.WiFi;
         }
 
         /// <summary>

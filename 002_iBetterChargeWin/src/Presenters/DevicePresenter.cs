@@ -78,7 +78,7 @@ namespace iBetterChargeWin.Presenters
 
             Dictionary<string, object> values = DeviceHelper.ReadValues(this.m_Device);
             this.m_Connection = new DeviceConnection(values != null, DeviceHelper.IsWireless(this.m_Device));
-            this.m_DeviceName = this.m_Device.AppName;
+            this.m_DeviceName = this.m_Device.DeviceName;
             this.m_ProductModelName = DeviceHelper.GetModelName(this.m_Device);
             this.m_BatteryLevel = DeviceHelper.GetBatteryLevel(values);
             this.m_IsCharging = DeviceHelper.IsCharging(values);
