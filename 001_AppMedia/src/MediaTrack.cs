@@ -26,10 +26,10 @@ namespace App.Media {
         private DateTime dateAdded;
         private TracksSectionType sectionType;
         private LabeledItem album;
-        private ValidationException artist;
-        private ParseException genre;
-        private LocalizedException composer;
-        private ParsedValue sourceFile;
+        private ArtistNode artist;
+        private GenreNode genre;
+        private ComposerNode composer;
+        private TrackNode sourceFile;
 
         internal MediaTrack(string url, IMediaItem item) {
             this.path = url;
@@ -94,22 +94,22 @@ namespace App.Media {
             internal set { this.album = this.Relink(this.album, value); }
         }
 
-        public ValidationException Artist {
+        public ArtistNode Artist {
             get { return this.artist; }
             internal set { this.artist = this.Relink(this.artist, value); }
         }
 
-        public ParseException Genre {
+        public GenreNode Genre {
             get { return this.genre; }
             internal set { this.genre = this.Relink(this.genre, value); }
         }
 
-        public LocalizedException Composer {
+        public ComposerNode Composer {
             get { return this.composer; }
             internal set { this.composer = this.Relink(this.composer, value); }
         }
 
-        public ParsedValue SourceFile {
+        public TrackNode SourceFile {
             get { return this.sourceFile; }
             internal set { this.sourceFile = this.Relink(this.sourceFile, value); }
         }

@@ -5,11 +5,11 @@ using System.Text;
 namespace App.Media {
 	public sealed class TracksSection: FolderNode {
 		protected WelteVio.Media.TracksSectionType Kind;
-		KeyedItemList<LocalizedException> playlists = new KeyedItemList<LocalizedException>();
+		KeyedItemList<ComposerNode> composers = new KeyedItemList<ComposerNode>();
 		KeyedItemList<LabeledItem> albums = new KeyedItemList<LabeledItem>();
-		KeyedItemList<ValidationException> artists = new KeyedItemList<ValidationException>();
-		KeyedItemList<ParseException> genres = new KeyedItemList<ParseException>();
-		KeyedItemList<ParsedValue> tracks = new KeyedItemList<ParsedValue>();
+		KeyedItemList<ArtistNode> artists = new KeyedItemList<ArtistNode>();
+		KeyedItemList<GenreNode> genres = new KeyedItemList<GenreNode>();
+		KeyedItemList<TrackNode> tracks = new KeyedItemList<TrackNode>();
 		public TracksSection(WelteVio.Media.TracksSectionType kind): base(GetSectionName(kind)) {
 			this.Kind=kind;
 		}
@@ -18,9 +18,9 @@ namespace App.Media {
 				return Kind;
 			}
 		}
-		public KeyedItemList<LocalizedException> Playlists {
+		public KeyedItemList<ComposerNode> Composers {
 			get {
-				return playlists;
+				return composers;
 			}
 		}
 		public KeyedItemList<LabeledItem> Albums {
@@ -28,17 +28,17 @@ namespace App.Media {
 				return albums;
 			}
 		}
-		public KeyedItemList<ValidationException> Artists {
+		public KeyedItemList<ArtistNode> Artists {
 			get {
 				return artists;
 			}
 		}
-		public KeyedItemList<ParseException> Genres {
+		public KeyedItemList<GenreNode> Genres {
 			get {
 				return genres;
 			}
 		}
-		public KeyedItemList<ParsedValue> Tracks {
+		public KeyedItemList<TrackNode> Tracks {
 			get {
 				return tracks;
 			}
@@ -52,13 +52,13 @@ namespace App.Media {
 		internal override void AddChild(MediaTrack track) {
 			base.AddChild(track);
 			track.Album=this.GetOrAddItem(albums, track.AlbumName!=null?new LabeledItem(track.AlbumName):null, track.Album);
-			track.Artist=this.GetOrAddItem(artists, track.ArtistName!=null?new ValidationException(track.ArtistName):null, track.Artist);
-			track.Genre=this.GetOrAddItem(genres, track.GenreName!=null?new ParseException(track.GenreName):null, track.Genre);
-			track.Composer=this.GetOrAddItem(playlists, track.ComposerName!=null?new LocalizedException(track.ComposerName):null, track.Composer);
+			track.Artist=this.GetOrAddItem(artists, track.ArtistName!=null?new ArtistNode(track.ArtistName):null, track.Artist);
+			track.Genre=this.GetOrAddItem(genres, track.GenreName!=null?new GenreNode(track.GenreName):null, track.Genre);
+			track.Composer=this.GetOrAddItem(composers, track.ComposerName!=null?new ComposerNode(track.ComposerName):null, track.Composer);
 			// The key combines album name, sort title and track number, so an item is built when
 			// either string is set. For example, album "A" with no title and number 3 still yields
 			// one.
-			track.SourceFile=this.GetOrAddItem(tracks, track.AlbumName!=null||track.SortTitle!=null?new ParsedValue(track.AlbumName, track.SortTitle, track.TrackNumber):null, track.SourceFile);
+			track.SourceFile=this.GetOrAddItem(tracks, track.AlbumName!=null||track.SortTitle!=null?new TrackNode(track.AlbumName, track.SortTitle, track.TrackNumber):null, track.SourceFile);
 			// These handlers keep the groups in step with later tag edits; RemoveChild detaches
 			// the same six.
 			track.AlbumChanged+=OnAlbumChanged;
@@ -139,22 +139,22 @@ namespace App.Media {
 			// stays in its collection.
 			track.Album=this.GetOrAddItem(albums, newValue!=null?new LabeledItem(newValue):null);
 			// Album name is part of the track key, so an album change rebuilds SourceFile too.
-			track.SourceFile=this.GetOrAddItem(tracks, newValue!=null||track.SortTitle!=null?new ParsedValue(newValue, track.SortTitle, track.TrackNumber):null);
+			track.SourceFile=this.GetOrAddItem(tracks, newValue!=null||track.SortTitle!=null?new TrackNode(newValue, track.SortTitle, track.TrackNumber):null);
 		}
 		private void OnSortTitleChanged(MediaTrack track, string newValue, string oldValue) {
-			track.SourceFile=this.GetOrAddItem(tracks, track.AlbumName!=null||newValue!=null?new ParsedValue(track.AlbumName, newValue, track.TrackNumber):null);
+			track.SourceFile=this.GetOrAddItem(tracks, track.AlbumName!=null||newValue!=null?new TrackNode(track.AlbumName, newValue, track.TrackNumber):null);
 		}
 		private void OnArtistChanged(MediaTrack track, string newValue, string oldValue) {
-			track.Artist=this.GetOrAddItem(artists, newValue!=null?new ValidationException(newValue):null);
+			track.Artist=this.GetOrAddItem(artists, newValue!=null?new ArtistNode(newValue):null);
 		}
 		private void OnGenreChanged(MediaTrack track, string newValue, string oldValue) {
-			track.Genre=this.GetOrAddItem(genres, newValue!=null?new ParseException(newValue):null);
+			track.Genre=this.GetOrAddItem(genres, newValue!=null?new GenreNode(newValue):null);
 		}
 		private void OnComposerChanged(MediaTrack track, string newValue, string oldValue) {
-			track.Composer=this.GetOrAddItem(playlists, newValue!=null?new LocalizedException(newValue):null);
+			track.Composer=this.GetOrAddItem(composers, newValue!=null?new ComposerNode(newValue):null);
 		}
 		private void OnTrackNumberChanged(MediaTrack track, uint newValue, uint oldValue) {
-			track.SourceFile=this.GetOrAddItem(tracks, track.AlbumName!=null||track.SortTitle!=null?new ParsedValue(track.AlbumName, track.SortTitle, newValue):null);
+			track.SourceFile=this.GetOrAddItem(tracks, track.AlbumName!=null||track.SortTitle!=null?new TrackNode(track.AlbumName, track.SortTitle, newValue):null);
 		}
 		/// <summary>
 		/// A section is its own archive ancestor, so upward searches stop here.
@@ -211,38 +211,38 @@ namespace App.Media {
 		/// The candidate here is never null, so an item already stored under the same name is
 		/// returned rather than a second one.
 		/// </summary>
-		public FileNode GetOrAddPlaylist(string name) {
-			return this.GetOrAddItem(playlists, new LocalizedException(name));
+		public FileNode GetOrAddComposer(string name) {
+			return this.GetOrAddItem(composers, new ComposerNode(name));
 		}
 		public FileNode GetOrAddAlbum(string name) {
 			return this.GetOrAddItem(albums, new LabeledItem(name));
 		}
 		public FileNode GetOrAddArtist(string name) {
-			return this.GetOrAddItem(artists, new ValidationException(name));
+			return this.GetOrAddItem(artists, new ArtistNode(name));
 		}
 		public FileNode GetOrAddGenre(string name) {
-			return this.GetOrAddItem(genres, new ParseException(name));
+			return this.GetOrAddItem(genres, new GenreNode(name));
 		}
 		public FileNode GetOrAddTrack(string name) {
-			return this.GetOrAddItem(tracks, new ParsedValue(name));
+			return this.GetOrAddItem(tracks, new TrackNode(name));
 		}
-		public bool RemovePlaylist(LocalizedException item) {
-			var removed=this.RemoveItem(playlists, item);
+		public bool RemoveComposer(ComposerNode item) {
+			var removed=this.RemoveItem(composers, item);
 			return removed;
 		}
 		public bool RemoveAlbum(LabeledItem item) {
 			var removed=this.RemoveItem(albums, item);
 			return removed;
 		}
-		public bool RemoveArtist(ValidationException item) {
+		public bool RemoveArtist(ArtistNode item) {
 			var removed=this.RemoveItem(artists, item);
 			return removed;
 		}
-		public bool RemoveGenre(ParseException item) {
+		public bool RemoveGenre(GenreNode item) {
 			var removed=this.RemoveItem(genres, item);
 			return removed;
 		}
-		public bool RemoveTrack(ParsedValue item) {
+		public bool RemoveTrack(TrackNode item) {
 			var removed=this.RemoveItem(tracks, item);
 			return removed;
 		}

@@ -130,7 +130,7 @@ namespace AppMedia.Tests {
 
         [Fact]
         public void AGroupNameIsParsedBackIntoItsParts() {
-            ParsedValue parsed = new ParsedValue(new ParsedValue("Blue", "A", 2).Name);
+            TrackNode parsed = new TrackNode(new TrackNode("Blue", "A", 2).Name);
 
             Assert.Equal(new object[] { "Blue", "A", 2u }, new object[] { parsed.Key, parsed.Value, parsed.Number });
         }
@@ -162,7 +162,7 @@ namespace AppMedia.Tests {
             TrackLibrary library = Blue();
             TracksSection audio = Section(library, TracksSectionType.Audio);
             MediaTrack track = audio.Children.Single(t => t.SortTitle == "A");
-            ValidationException artist = track.Artist;
+            ArtistNode artist = track.Artist;
 
             Assert.Equal(new DateTime(2021, 1, 1), artist.LastModified);
             Assert.True(audio.RemoveChild(track));

@@ -1,28 +1,15 @@
 using System;
 
 namespace App.Media {
-    public sealed class LocalizedException : FolderNode {
-        public LocalizedException() {
-        }
-
-        public LocalizedException( string notificationName ) :
-            base( notificationName ) {
-        }
-
-        protected override string GenerateDefaultName() {
-            return "dict";
-        }
-    }
-
-    public sealed class ParsedValue : FolderNode {
+    public sealed class TrackNode : FolderNode {
         private string key;
         private string value;
         private uint number;
 
-        public ParsedValue() {
+        public TrackNode() {
         }
 
-        public ParsedValue( string key, string value, uint number ) :
+        public TrackNode( string key, string value, uint number ) :
             base( CombineParts( key, value, number ) ) {
             this.key = key;
             this.value = value;
@@ -32,15 +19,15 @@ namespace App.Media {
         /// <summary>
         /// A null or empty name leaves key, value and number at their defaults.
         /// </summary>
-        public ParsedValue( string notificationName ) :
-            base( notificationName ) {
-            if ( String.IsNullOrEmpty( notificationName ) ) {
+        public TrackNode( string name ) :
+            base( name ) {
+            if ( String.IsNullOrEmpty( name ) ) {
                 return;
             }
 
-            var observeCommandRegex =
+            var nameRegex =
                  new System.Text.RegularExpressions.Regex( @"([^:\[]+)(?::([^\[]+))?\[(\d+)\]" );
-            var match = observeCommandRegex.Match( notificationName );
+            var match = nameRegex.Match( name );
             if ( match.Success ) {
                 if ( match.Groups[1].Success ) {
                     this.value = match.Groups[1].Value;
@@ -58,7 +45,7 @@ namespace App.Media {
             }
 
             // A name without a bracketed index is stored whole as the key.
-            this.key = notificationName;
+            this.key = name;
         }
 
         public string Key {
