@@ -192,7 +192,7 @@ namespace App.Media
                 extendedById = dictionary;
             }
 
-            public long GetSize()
+            public long GetId()
             {
                 return item.Id;
             }
@@ -221,7 +221,7 @@ namespace App.Media
                 return result;
             }
 
-            public long GetOffset()
+            public long GetLength()
             {
                 BatchRecord batch;
                 long result;

@@ -122,7 +122,7 @@ namespace App.Media {
                 dicLinkedProducts = dicFound;
             }
 
-            public long GetSize() {
+            public long GetId() {
                 return entry.EntryId;
             }
 
@@ -140,7 +140,7 @@ namespace App.Media {
                 return entry.Author + StringTable.Get(17207) + entry.EntryId;
             }
 
-            public long GetOffset() {
+            public long GetLength() {
                 if(record == null || record.Weight.HasValue == false) {
                     return 0L;
                 }

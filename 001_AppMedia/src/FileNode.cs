@@ -102,8 +102,8 @@ namespace App.Media {
 
 		internal virtual void AddChild(MediaTrack track) {
 			children.Add(track);
-			totalSize = totalSize + track.Duration;
-			track.DurationChanged += OnDurationChanged;
+			totalSize = totalSize + track.Size;
+			track.SizeChanged += OnSizeChanged;
 			// LastModified only moves forward when adding.
 			if (lastModified >= track.DateAdded) {
 				return;
@@ -116,8 +116,8 @@ namespace App.Media {
 			bool removed = children.Remove(track);
 			// Totals and subscriptions change only if the track was present.
 			if (removed) {
-				totalSize = totalSize - track.Duration;
-				track.DurationChanged -= OnDurationChanged;
+				totalSize = totalSize - track.Size;
+				track.SizeChanged -= OnSizeChanged;
 				// A rescan is needed only when the removed track held the newest date. An emptied
 				// node falls back to 1904.
 				if (lastModified == track.DateAdded) {
@@ -133,9 +133,9 @@ namespace App.Media {
 			return removed;
 		}
 
-		private void OnDurationChanged(MediaTrack track, long newDuration, long oldDuration) {
+		private void OnSizeChanged(MediaTrack track, long newSize, long oldSize) {
 			// A change from 300 to 240 lowers the total by 60.
-			totalSize = totalSize + newDuration - oldDuration;
+			totalSize = totalSize + newSize - oldSize;
 		}
 
 		public virtual MediaTrack FindChild(Predicate<MediaTrack> match) {

@@ -9,7 +9,7 @@ namespace App.Media
     /// </summary>
     internal interface IMediaItem
     {
-        long GetFileSize();
+        long GetPersistentId();
         string GetTitle();
         string GetArtist();
         string GetAlbum();
@@ -24,7 +24,7 @@ namespace App.Media
         int GetTrackNumber();
         TracksSectionType GetTracksSection();
         string GetUrl();
-        long GetDuration();
+        long GetSize();
         DateTime GetModifiedTime();
     }
 }

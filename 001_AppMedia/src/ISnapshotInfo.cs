@@ -3,11 +3,11 @@ namespace App.Media {
     /// Shared shape for stored device items, so callers handle them alike.
     /// </summary>
     internal interface ISnapshotInfo {
-        long GetSize();
+        long GetId();
         string GetName();
         System.Collections.Generic.List<string> GetTags();
         string GetPath();
-        long GetOffset();
+        long GetLength();
         System.DateTime GetTimestamp();
     }
 }

@@ -288,7 +288,7 @@ namespace App.Media
                     contentRecord = null;
                 }
             }
-            public long GetFileSize()
+            public long GetPersistentId()
             {
                 return item.PersistentId;
             }
@@ -470,7 +470,7 @@ namespace App.Media
             /// Number07 is returned unchanged, with no unit conversion. A track without a page
             /// reports 0.
             /// </summary>
-            public long GetDuration()
+            public long GetSize()
             {
                 if (page != null)
                 {

@@ -22,7 +22,7 @@ namespace App.Media {
         private string composerName;
         private string sortTitle;
         private uint trackNumber;
-        private long duration;
+        private long size;
         private DateTime dateAdded;
         private TracksSectionType sectionType;
         private LabeledItem album;
@@ -47,7 +47,7 @@ namespace App.Media {
                     return;
                 }
                 this.Rename(value.GetAlbum(), value.GetArtist(), value.GetGenre(), this.composerName, value.GetTitle(), (uint)value.GetTrackNumber());
-                this.Change(ref this.duration, value.GetDuration(), this.DurationChanged);
+                this.Change(ref this.size, value.GetSize(), this.SizeChanged);
                 this.dateAdded = value.GetModifiedTime();
                 this.Change(ref this.sectionType, value.GetTracksSection(), this.SectionTypeChanged);
             }
@@ -56,8 +56,8 @@ namespace App.Media {
         /// <summary>
         /// The source's id, null without a source.
         /// </summary>
-        public long? SourceLength {
-            get { return this.source != null ? this.source.GetFileSize() : (long?)null; }
+        public long? SourceId {
+            get { return this.source != null ? this.source.GetPersistentId() : (long?)null; }
         }
 
         public bool HasNoSource { get { return this.source == null; } }
@@ -79,7 +79,7 @@ namespace App.Media {
             }
         }
 
-        public long Duration { get { return this.duration; } }
+        public long Size { get { return this.size; } }
         public DateTime DateAdded { get { return this.dateAdded; } }
         public TracksSectionType SectionType { get { return this.sectionType; } }
         public string AlbumName { get { return this.albumName; } }
@@ -263,6 +263,6 @@ namespace App.Media {
         public event PropertyChangedHandler<MediaTrack, string, string> GenreChanged;
         public event PropertyChangedHandler<MediaTrack, string, string> ComposerChanged;
         public event PropertyChangedHandler<MediaTrack, uint, uint> TrackNumberChanged;
-        public event PropertyChangedHandler<MediaTrack, long, long> DurationChanged;
+        public event PropertyChangedHandler<MediaTrack, long, long> SizeChanged;
     }
 }

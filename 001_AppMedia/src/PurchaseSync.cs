@@ -144,7 +144,7 @@ namespace App.Media
                                 if (kind != CacheState.Closed)
                                 {
                                     Dictionary<string, string> info = afc.GetFileInfo(track.Path);
-                                    size = track.Duration;
+                                    size = track.Size;
                                     modified = AfcClient.GetModifiedTime(info);
                                     index = null;
                                 }

@@ -29,7 +29,7 @@ namespace App.Media {
             this.owner = owner;
             this.Name = name;
             if ((owner != null)) {
-                this.length = owner.GetOffset();
+                this.length = owner.GetLength();
                 this.modified = owner.GetTimestamp();
                 this.RelativePath = owner.GetName();
                 this.aliases.AddRange(owner.GetTags());
@@ -56,10 +56,10 @@ namespace App.Media {
         /// Null when there is no owner. Length, by contrast, keeps the value taken when the item
         /// was built.
         /// </summary>
-        public Nullable<long> OwnerLength {
+        public Nullable<long> OwnerId {
             get {
                 if ((this.owner != null)) {
-                    return this.owner.GetSize();
+                    return this.owner.GetId();
                 }
                 return default(Nullable<long>);
             }

@@ -6,19 +6,19 @@ namespace App.Media {
     /// size is never taken from them.
     /// </summary>
     internal sealed class TagMetadataCache : IMediaItem {
-        private long fileSize;
+        private long persistentId;
         private IMediaItem[] items = new IMediaItem[0];
 
-        public TagMetadataCache(long fileSize, params IMediaItem[] items) {
-            this.fileSize = fileSize;
+        public TagMetadataCache(long persistentId, params IMediaItem[] items) {
+            this.persistentId = persistentId;
             // A null params array keeps the empty array, so every getter returns its default.
             if (items != null) {
                 this.items = items;
             }
         }
 
-        public long GetFileSize() {
-            return fileSize;
+        public long GetPersistentId() {
+            return persistentId;
         }
 
         /// <summary>
@@ -99,8 +99,8 @@ namespace App.Media {
             return FirstValid(item => item.GetUrl());
         }
 
-        public long GetDuration() {
-            return this.FirstValid<long>(item => item.GetDuration(), 0L, value => value > 0L);
+        public long GetSize() {
+            return this.FirstValid<long>(item => item.GetSize(), 0L, value => value > 0L);
         }
 
         public System.DateTime GetModifiedTime() {

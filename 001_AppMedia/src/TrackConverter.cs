@@ -51,7 +51,7 @@ namespace App.Media {
         /// </summary>
         internal static bool TryMoveTrackToPlaylist(ICacheSource source, long id) {
             Library library = source.TakeSnapshot();
-            return library != null && TrackDatabase.GetTracks(library, false).RemoveAll(record => record.FileOffset == id) > 0;
+            return library != null && TrackDatabase.GetTracks(library, false).RemoveAll(record => record.PersistentId == id) > 0;
         }
 
         /// <summary>
@@ -61,7 +61,7 @@ namespace App.Media {
         internal static IMediaItem CreateTrackFromItem(ICacheSource source, MediaItem item) {
             TrackMetadata metadata = item.Metadata;
             TrackRecord record = new TrackRecord();
-            record.FileOffset = item.Id;
+            record.PersistentId = item.Id;
             record.Kind = GetTrackType(metadata);
             record.ModifiedDate = metadata.DateAdded;
             record.TotalLength = (uint)metadata.FileSize;

@@ -6,7 +6,7 @@ using WelteVio.Media;
 namespace App.Media {
     /// <summary>
     /// The device's binary track database as a source of track records. Its tracks are the records
-    /// of its tracks block, keyed by their 64-bit id (FileOffset). Every answer is read from the
+    /// of its tracks block, keyed by their 64-bit id (PersistentId). Every answer is read from the
     /// live record tree, so the changes TrackConverter makes to it show at once.
     /// </summary>
     internal sealed class TrackDatabase : ICacheSource {
@@ -31,7 +31,7 @@ namespace App.Media {
         public Dictionary<long, IMediaItem> GetRecordMap() {
             Dictionary<long, IMediaItem> result = new Dictionary<long, IMediaItem>();
             foreach (TrackRecord record in GetTracks(library, false)) {
-                result[record.FileOffset] = new RecordTrack(record);
+                result[record.PersistentId] = new RecordTrack(record);
             }
             return result;
         }
@@ -95,7 +95,7 @@ namespace App.Media {
         }
 
         internal static TrackRecord FindTrack(Library library, long persistentId) {
-            return GetTracks(library, false).Find(record => record.FileOffset == persistentId);
+            return GetTracks(library, false).Find(record => record.PersistentId == persistentId);
         }
 
         internal static string GetText(TrackRecord record, DataAtom.DataObjectType type) {
@@ -136,7 +136,7 @@ namespace App.Media {
                 this.record = record;
             }
 
-            public long GetFileSize() { return record.FileOffset; }
+            public long GetPersistentId() { return record.PersistentId; }
             public string GetTitle() { return GetText(record, DataAtom.DataObjectType.Title); }
             public string GetArtist() { return GetText(record, DataAtom.DataObjectType.Artist); }
             public string GetAlbum() { return GetText(record, DataAtom.DataObjectType.Album); }
@@ -151,7 +151,7 @@ namespace App.Media {
             public int GetTrackNumber() { return record.TrackIndex; }
             public TracksSectionType GetTracksSection() { return TrackConverter.GetSectionType(record.Kind); }
             public string GetUrl() { return GetPath(); }
-            public long GetDuration() { return record.TotalLength; }
+            public long GetSize() { return record.TotalLength; }
             public DateTime GetModifiedTime() { return record.ModifiedDate; }
         }
     }

@@ -71,9 +71,9 @@ namespace App.Media
 
                     var track = new MediaTrack(url, item);
 
-                    // A track whose SourceLength is a key in the cache starts loaded. Its flag is
+                    // A track whose SourceId is a key in the cache starts loaded. Its flag is
                     // bumped so ScanTracks can pick it up through CheckFlag.
-                    if (track.SourceLength.HasValue && cacheSource.ContainsKey(track.SourceLength.Value))
+                    if (track.SourceId.HasValue && cacheSource.ContainsKey(track.SourceId.Value))
                     {
                         track.MarkLoaded();
 
@@ -305,7 +305,7 @@ namespace App.Media
                             // once.
                             if (track.ReleaseSource())
                             {
-                                long? sourceId = track.SourceLength;
+                                long? sourceId = track.SourceId;
                                 if (sourceId.HasValue)
                                 {
                                     var removedItem = new MediaItem();
@@ -355,7 +355,7 @@ namespace App.Media
                             TrackMetadata metadata = track.CreateTitleOnlySnapshot();
                             if (metadata != null)
                             {
-                                long? sourceId = track.SourceLength;
+                                long? sourceId = track.SourceId;
                                 if (sourceId.HasValue)
                                 {
                                     var titledItem = new MediaItem();
@@ -576,7 +576,7 @@ namespace App.Media
                 for (int i = 0; i < children.Count; i++)
                 {
                     MediaTrack track = children[i];
-                    if (track.SourceLength == id
+                    if (track.SourceId == id
                         || (track.Path != null && string.Equals(track.Path.TrimStart('/'), path, StringComparison.OrdinalIgnoreCase)))
                     {
                         taken = true;

@@ -52,7 +52,7 @@ namespace App.Media {
         
         private uint dataSize;
         
-        private long fileOffset;
+        private long persistentId;
         
         private byte compilationFlag;
         
@@ -271,12 +271,12 @@ namespace App.Media {
             }
         }
         
-        public long FileOffset {
+        public long PersistentId {
             get {
-                return this.fileOffset;
+                return this.persistentId;
             }
             set {
-                this.fileOffset = value;
+                this.persistentId = value;
             }
         }
         
@@ -460,7 +460,7 @@ namespace App.Media {
             System.DateTime lastPlayedEpoch = new System.DateTime(1904, 1, 1);
             this.lastPlayed = lastPlayedEpoch.AddSeconds(lastPlayedSeconds);
             this.dataSize = reader.ReadUInt32();
-            this.fileOffset = reader.ReadInt64();
+            this.persistentId = reader.ReadInt64();
             this.compilationFlag = reader.ReadByte();
             // Not exposed, but stored so the save writes back the byte that was read.
             this.reservedByte = reader.ReadByte();
@@ -589,7 +589,7 @@ namespace App.Media {
             writer.Write(this.discNumber);
             writer.Write(lastPlayedSeconds);
             writer.Write(this.dataSize);
-            writer.Write(this.fileOffset);
+            writer.Write(this.persistentId);
             writer.Write(this.compilationFlag);
             writer.Write(this.reservedByte);
             writer.Write(this.trackIndex);

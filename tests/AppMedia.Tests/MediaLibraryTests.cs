@@ -30,7 +30,7 @@ namespace AppMedia.Tests {
 
             Assert.Equal(2, map.Count);
             TagMetadataCache merged = Assert.IsType<TagMetadataCache>(map[1]);
-            Assert.Equal(1L, merged.GetFileSize());
+            Assert.Equal(1L, merged.GetPersistentId());
             Assert.Equal("One", merged.GetTitle());
             Assert.Equal("Band", merged.GetArtist());
             Assert.Same(only, map[2]);

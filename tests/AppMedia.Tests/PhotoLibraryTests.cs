@@ -6,14 +6,14 @@ using Xunit;
 namespace AppMedia.Tests {
     public class PhotoLibraryTests {
         private sealed class Photo : ISnapshotInfo {
-            internal long Id, Offset;
+            internal long Id, Length;
             internal string Path;
             internal List<string> Tags = new List<string>();
-            public long GetSize() { return Id; }
+            public long GetId() { return Id; }
             public string GetName() { return "n" + Id; }
             public List<string> GetTags() { return Tags; }
             public string GetPath() { return Path; }
-            public long GetOffset() { return Offset; }
+            public long GetLength() { return Length; }
             public DateTime GetTimestamp() { return new DateTime(2010, 1, 1).AddDays(Id); }
         }
 
@@ -25,9 +25,9 @@ namespace AppMedia.Tests {
         [Fact]
         public void SourceRootFilesPhotosUnderTheirTagGroups() {
             Index index = new Index();
-            index.Photos[1] = new Photo { Id = 1, Offset = 300, Path = "DCIM/a.jpg", Tags = { "Live", "Live " } };
-            index.Photos[2] = new Photo { Id = 2, Offset = 200, Path = "DCIM/b.jpg" };
-            index.Photos[3] = new Photo { Id = 3, Offset = 50, Path = null, Tags = { "Live" } };
+            index.Photos[1] = new Photo { Id = 1, Length = 300, Path = "DCIM/a.jpg", Tags = { "Live", "Live " } };
+            index.Photos[2] = new Photo { Id = 2, Length = 200, Path = "DCIM/b.jpg" };
+            index.Photos[3] = new Photo { Id = 3, Length = 50, Path = null, Tags = { "Live" } };
 
             SourceRoot root = new SourceRoot("Photos", index);
 

@@ -137,7 +137,7 @@ namespace AppMedia.Tests {
             Assert.Equal(ListBlock.ListBlockType.Tracks, Assert.Single(database.TakeSnapshot().Blocks).Kind);
             IMediaItem read = Assert.Single(database.GetRecordMap()).Value;
             Assert.Equal(new object[] { 42L, "Song", "Album", "Music/a.mp3", 3, 1234L, TracksSectionType.Audio },
-                new object[] { read.GetFileSize(), read.GetTitle(), read.GetAlbum(), read.GetUrl(), read.GetTrackNumber(), read.GetDuration(), read.GetTracksSection() });
+                new object[] { read.GetPersistentId(), read.GetTitle(), read.GetAlbum(), read.GetUrl(), read.GetTrackNumber(), read.GetSize(), read.GetTracksSection() });
             Assert.Equal(1L, database.Size);
 
             TrackMetadata title = new TrackMetadata();

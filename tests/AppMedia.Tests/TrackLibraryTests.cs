@@ -14,7 +14,7 @@ namespace AppMedia.Tests {
             internal long Size = 100;
             internal DateTime Modified = new DateTime(2020, 1, 1);
 
-            public long GetFileSize() { return Id; }
+            public long GetPersistentId() { return Id; }
             public string GetTitle() { return Title; }
             public string GetArtist() { return Artist; }
             public string GetAlbum() { return Album; }
@@ -29,7 +29,7 @@ namespace AppMedia.Tests {
             public int GetTrackNumber() { return 0; }
             public TracksSectionType GetTracksSection() { return Section; }
             public string GetUrl() { return Url; }
-            public long GetDuration() { return Size; }
+            public long GetSize() { return Size; }
             public DateTime GetModifiedTime() { return Modified; }
         }
 
@@ -81,9 +81,9 @@ namespace AppMedia.Tests {
             joined.Items[6] = new Item { Id = 6, Url = "f.mp3", Section = TracksSectionType.Unknown, Title = "F" };
             TrackLibrary other = new TrackLibrary("Other", joined);
 
-            Assert.Equal(new long?[] { 1, 2, 5 }, library.Children.Select(t => t.SourceLength).OrderBy(id => id));
+            Assert.Equal(new long?[] { 1, 2, 5 }, library.Children.Select(t => t.SourceId).OrderBy(id => id));
             Assert.Equal(250, library.TotalSize);
-            Assert.True(library.Children.Single(t => t.SourceLength == 5).IsLoaded);
+            Assert.True(library.Children.Single(t => t.SourceId == 5).IsLoaded);
             TracksSection audio = Section(library, TracksSectionType.Audio);
             Assert.Equal(new[] { "a.mp3", "b.mp3" }, audio.Children.Select(t => t.Path).OrderBy(p => p));
             LabeledItem blue = Assert.Single(audio.Albums);
