@@ -6,12 +6,12 @@ namespace App.Media {
     /// Wraps a Stream for device file access. Every operation catches all exceptions and reports
     /// failure as false, -1 or null instead of throwing.
     /// </summary>
-    public sealed class AfcFileStream2 : AfcFileStream {
+    public sealed class WrappedStream : AfcFileStream {
 
         private Stream stream;
         private bool leaveOpen;
 
-        public AfcFileStream2(AfcClient client, string path, Stream stream, bool leaveOpen)
+        public WrappedStream(AfcClient client, string path, Stream stream, bool leaveOpen)
             : base(client, path, IntPtr.Zero, stream.CanRead, stream.CanWrite, FileShare.ReadWrite) {
             this.stream = stream;
             this.leaveOpen = leaveOpen;

@@ -3,64 +3,6 @@ using System.Data.Common;
 
 namespace App.Media
 {
-    sealed class CodeLabel
-    {
-        string code;
-        string label;
-        internal string Code { get { return code; } }
-        internal string Label { get { return label; } }
-
-        internal static Dictionary<string, CodeLabel> LoadAll(
-            ConnectionFactory commandFactory, DbConnection connection, DbTransaction transaction = null) {
-            var result = new Dictionary<string, CodeLabel>();
-            var command = commandFactory.CreateCommand(@"SELECT * FROM [file_tableft]", connection, transaction);
-            try {
-                using var reader = command.ExecuteReader();
-                var codeOrdinal = reader.GetOrdinal(@"dbpath");
-                var labelOrdinal = reader.GetOrdinal(@"artpath");
-                while (reader.Read()) {
-                    var item = new CodeLabel();
-                    if (codeOrdinal >= 0)
-                        item.code = reader.IsDBNull(codeOrdinal) ? null : reader.GetValue(codeOrdinal) as string;
-                    if (labelOrdinal >= 0)
-                        item.label = reader.IsDBNull(labelOrdinal) ? null : reader.GetValue(labelOrdinal) as string;
-                    // A repeated dbpath overwrites the earlier row, so the last row read wins.
-                    result[item.code] = item;
-                }
-            } finally { if (command != null) command.Dispose(); }
-            return result;
-        }
-    }
-
-    sealed class IdText
-    {
-        long id;
-        string text;
-        internal long Id { get { return id; } }
-        internal string Text { get { return text; } }
-
-        internal static Dictionary<long, IdText> LoadAll(
-            ConnectionFactory commandFactory, DbConnection connection, DbTransaction transaction = null) {
-            var result = new Dictionary<long, IdText>();
-            var command = commandFactory.CreateCommand(@"SELECT * FROM [album]", connection, transaction);
-            try {
-                using var reader = command.ExecuteReader();
-                var idOrdinal = reader.GetOrdinal(@"id");
-                var textOrdinal = reader.GetOrdinal(@"text");
-                while (reader.Read()) {
-                    var item = new IdText();
-                    if (idOrdinal >= 0)
-                        item.id = (long)reader.GetValue(idOrdinal);
-                    if (textOrdinal >= 0)
-                        item.text = reader.IsDBNull(textOrdinal) ? null : reader.GetValue(textOrdinal) as string;
-                    // A repeated id overwrites the earlier row, so the last row read wins.
-                    result[item.id] = item;
-                }
-            } finally { if (command != null) command.Dispose(); }
-            return result;
-        }
-    }
-
     sealed class CompositeResolver : ICacheSource
     {
         ICacheSource[] sources = new ICacheSource[0];
