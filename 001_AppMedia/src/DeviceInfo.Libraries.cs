@@ -498,7 +498,7 @@ namespace App.Media
 							{
 							}
 
-							result = LibraryLoader2.LoadLibrary(hasCopy ? copyPath : null, version, DeviceName);
+							result = LibraryLoader.LoadLibrary(hasCopy ? copyPath : null, version, DeviceName);
 						}
 						finally
 						{

@@ -15,11 +15,11 @@ namespace App.Media
         private Dictionary<long, MediaItem2> items = new Dictionary<long, MediaItem2>();
         private Dictionary<long, PageRecord> pages = new Dictionary<long, PageRecord>();
         private Dictionary<long, NamedRecord> namedRecords = new Dictionary<long, NamedRecord>();
-        private Dictionary<long, CacheEntry2> cacheEntries = new Dictionary<long, CacheEntry2>();
+        private Dictionary<long, AlbumRecord> cacheEntries = new Dictionary<long, AlbumRecord>();
         private Dictionary<long, ItemRecord> itemRecords = new Dictionary<long, ItemRecord>();
         private Dictionary<long, DocumentRecord> documents = new Dictionary<long, DocumentRecord>();
         private Dictionary<long, DetailedRecord2> detailedRecords = new Dictionary<long, DetailedRecord2>();
-        private Dictionary<long, ContentRecord2> contentRecords = new Dictionary<long, ContentRecord2>();
+        private Dictionary<long, SmartPlaylistRecord> contentRecords = new Dictionary<long, SmartPlaylistRecord>();
         private Dictionary<long, PageEntry> pageEntries = new Dictionary<long, PageEntry>();
         private List<InvoiceLine> invoiceLines = new List<InvoiceLine>();
         private Dictionary<long, MetricRecord> metrics = new Dictionary<long, MetricRecord>();
@@ -67,11 +67,11 @@ namespace App.Media
                     items = MediaItem2.LoadItems(connectionFactory, connection, transaction);
                     pages = PageRecord.LoadAll(connectionFactory, connection, transaction);
                     namedRecords = NamedRecord.LoadNamedRecords(connectionFactory, connection, transaction);
-                    cacheEntries = CacheEntry2.LoadEntries(connectionFactory, connection, transaction);
+                    cacheEntries = AlbumRecord.LoadEntries(connectionFactory, connection, transaction);
                     itemRecords = ItemRecord.LoadAll(connectionFactory, connection, transaction);
                     documents = DocumentRecord.LoadAll(connectionFactory, connection, transaction);
                     detailedRecords = DetailedRecord2.LoadDetailedRecords(connectionFactory, connection, transaction);
-                    contentRecords = ContentRecord2.LoadAll(connectionFactory, connection, transaction);
+                    contentRecords = SmartPlaylistRecord.LoadAll(connectionFactory, connection, transaction);
                     pageEntries = PageEntry.LoadAll(connectionFactory, connection, transaction);
                     invoiceLines = InvoiceLine.LoadAll(connectionFactory, connection, transaction);
                     metrics = MetricRecord.LoadAll(connectionFactory, connection, transaction);
@@ -196,11 +196,11 @@ namespace App.Media
             private MediaItem2 item;
             private PageRecord page;
             private NamedRecord namedRecord;
-            private CacheEntry2 cacheEntry;
+            private AlbumRecord cacheEntry;
             private ItemRecord itemRecord;
             private DocumentRecord document;
             private DetailedRecord2 detailedRecord;
-            private ContentRecord2 contentRecord;
+            private SmartPlaylistRecord contentRecord;
             /// <summary>
             /// Every lookup is resolved once, here, so a track reflects the dictionaries as they
             /// stood when it was created. A missing row leaves the matching field null, and the

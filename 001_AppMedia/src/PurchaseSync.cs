@@ -167,7 +167,7 @@ namespace App.Media
                                 }
                                 if (size >= 0L)
                                 {
-                                    CacheItem item = new FileEntry2(displayName, fileName, track.Path, size, modified, track);
+                                    CacheItem item = new BookTrackItem(displayName, fileName, track.Path, size, modified, track);
                                     item.Content = index;
                                     folder.AddFile(item);
                                 }

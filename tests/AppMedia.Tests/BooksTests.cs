@@ -90,7 +90,7 @@ namespace AppMedia.Tests {
 
                 Assert.Equal("key c", folder.Find(item => item.FileName == S(23649) + "c.mp3").Key);
                 CacheItem book = folder.Find(item => item.FileName == "lib.mp3");
-                Assert.True(book is FileEntry2 && book.IsVolatile);
+                Assert.True(book is BookTrackItem && book.IsVolatile);
                 Assert.Equal(new object[] { "lib", 7L }, new object[] { book.Title, book.Size });
                 Assert.False(File.Exists(Path.Combine(root, S(23781))));
             });

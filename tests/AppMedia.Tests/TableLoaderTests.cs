@@ -54,13 +54,13 @@ namespace AppMedia.Tests {
         }
 
         [Fact]
-        public void ContentRecord2ReadsSmartPlaylistRowsAndANullNameReplacesTheEmptyDefault() {
+        public void SmartPlaylistRecordReadsRowsAndANullNameReplacesTheEmptyDefault() {
             using (TestDb db = new TestDb()) {
                 db.Exec("CREATE TABLE SmartPlaylist (DateCreated INTEGER, Name TEXT, SearchCriteria TEXT, ImageData BLOB, SecondsPerUpdate INTEGER, NodeID INTEGER, RefreshSignMode INTEGER)")
                   .Exec("INSERT INTO SmartPlaylist VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)", 1L, "Recent", "added>7", new byte[] { 9 }, 60L, 4L, 0L)
                   .Exec("INSERT INTO SmartPlaylist VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)", 2L, null, null, null, 0L, 0L, 0L);
 
-                Dictionary<long, ContentRecord2> records = ContentRecord2.LoadAll(db.Factory, db.Connection);
+                Dictionary<long, SmartPlaylistRecord> records = SmartPlaylistRecord.LoadAll(db.Factory, db.Connection);
 
                 Assert.Equal("Recent", records[1].Summary);
                 Assert.Equal("added>7", records[1].Title);
@@ -73,18 +73,18 @@ namespace AppMedia.Tests {
         }
 
         [Fact]
-        public void LinkRecord2ReadsPlaylistItemsAndARepeatedKeyFailsTheLoad() {
+        public void PlaylistItemRecordReadsRowsAndARepeatedKeyFailsTheLoad() {
             using (TestDb db = new TestDb()) {
                 db.Exec("CREATE TABLE PlaylistItem (DateCreated INTEGER, PlaylistPosition INTEGER)")
                   .Exec("INSERT INTO PlaylistItem VALUES (@p0, @p1)", 5L, 2L)
                   .Exec("INSERT INTO PlaylistItem VALUES (@p0, @p1)", 6L, null);
 
-                Dictionary<long, LinkRecord2> records = LinkRecord2.LoadAll(db.Factory, db.Connection);
+                Dictionary<long, PlaylistItemRecord> records = PlaylistItemRecord.LoadAll(db.Factory, db.Connection);
                 Assert.Equal(2L, records[5].ExpiresTicks);
                 Assert.Null(records[6].ExpiresTicks);
 
                 db.Exec("INSERT INTO PlaylistItem VALUES (@p0, @p1)", 5L, 3L);
-                Assert.Throws<ArgumentException>(() => LinkRecord2.LoadAll(db.Factory, db.Connection));
+                Assert.Throws<ArgumentException>(() => PlaylistItemRecord.LoadAll(db.Factory, db.Connection));
                 // The failed load leaves no reader behind that keeps the table locked.
                 db.Exec("DROP TABLE PlaylistItem");
             }
@@ -193,7 +193,7 @@ namespace AppMedia.Tests {
         public void HiddenSqlLoadersRunAndFailAsSqliteReports() {
             using (TestDb db = new TestDb()) {
                 List<Action> loaders = new List<Action> {
-                    () => CacheEntry2.LoadEntries(db.Factory, db.Connection),
+                    () => AlbumRecord.LoadEntries(db.Factory, db.Connection),
                     () => InvoiceLine.LoadAll(db.Factory, db.Connection),
                     () => CacheEntry.LoadAll(db.Database, db.Connection),
                 };

@@ -7,7 +7,7 @@ namespace App.Media
 	/// <summary>
 	/// Holds one row of the SmartPlaylist query; fields are set only inside LoadAll.
 	/// </summary>
-	internal sealed class ContentRecord2
+	internal sealed class SmartPlaylistRecord
 	{
 		private long contentId;
 
@@ -74,9 +74,9 @@ namespace App.Media
 		/// table gives an empty dictionary, and two rows with the same key make Add throw, so
 		/// nothing is returned.
 		/// </summary>
-		internal static Dictionary<long, ContentRecord2> LoadAll(ConnectionFactory CommandFactory, DbConnection connection, DbTransaction transaction = null)
+		internal static Dictionary<long, SmartPlaylistRecord> LoadAll(ConnectionFactory CommandFactory, DbConnection connection, DbTransaction transaction = null)
 		{
-			Dictionary<long, ContentRecord2> dictionary = new Dictionary<long, ContentRecord2>();
+			Dictionary<long, SmartPlaylistRecord> dictionary = new Dictionary<long, SmartPlaylistRecord>();
 			DbCommand dbCommand = CommandFactory.CreateCommand("SELECT DateCreated, Name, SearchCriteria, ImageData, SecondsPerUpdate, NodeID, RefreshSignMode FROM SmartPlaylist", connection, transaction);
 			try
 			{
@@ -89,7 +89,7 @@ namespace App.Media
 				int num6 = dbDataReader.GetOrdinal("NodeID");
 				while (dbDataReader.Read())
 				{
-					ContentRecord2 record = new ContentRecord2();
+					SmartPlaylistRecord record = new SmartPlaylistRecord();
 					if (num >= 0)
 					{
 						// Unboxing needs an Int64 here, so a null or a value of another type

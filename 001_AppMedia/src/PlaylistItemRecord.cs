@@ -4,7 +4,7 @@ using System.Data.Common;
 
 namespace App.Media
 {
-	internal sealed class LinkRecord2
+	internal sealed class PlaylistItemRecord
 	{
 		private long sourceId;
 
@@ -30,9 +30,9 @@ namespace App.Media
 		/// Reads every PlaylistItem row into a dictionary keyed by the DateCreated value. Rows that
 		/// share that value make Add throw and end the load.
 		/// </summary>
-		internal static Dictionary<long, LinkRecord2> LoadAll(ConnectionFactory CommandFactory, DbConnection connection, DbTransaction transaction = null)
+		internal static Dictionary<long, PlaylistItemRecord> LoadAll(ConnectionFactory CommandFactory, DbConnection connection, DbTransaction transaction = null)
 		{
-			Dictionary<long, LinkRecord2> dictionary = new Dictionary<long, LinkRecord2>();
+			Dictionary<long, PlaylistItemRecord> dictionary = new Dictionary<long, PlaylistItemRecord>();
 			DbCommand dbCommand = CommandFactory.CreateCommand("SELECT DateCreated, PlaylistPosition FROM PlaylistItem", connection, transaction);
 			try
 			{
@@ -41,7 +41,7 @@ namespace App.Media
 				int num2 = dbDataReader.GetOrdinal("PlaylistPosition");
 				while (dbDataReader.Read())
 				{
-					LinkRecord2 record = new LinkRecord2();
+					PlaylistItemRecord record = new PlaylistItemRecord();
 					if (num >= 0)
 					{
 						record.sourceId = (long)dbDataReader.GetValue(num);

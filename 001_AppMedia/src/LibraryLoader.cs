@@ -1,7 +1,7 @@
 using System;
 namespace App.Media {
-    public sealed class LibraryLoader2 {
-        public LibraryLoader2() {
+    public sealed class LibraryLoader {
+        public LibraryLoader() {
         }
         internal static SourceRoot LoadLibrary(string path, Version version, string name) {
             IRecordIndex index;

@@ -6,7 +6,7 @@ namespace App.Media {
     /// One row of the media library table that a track finds through its Value10. Fields are set
     /// only by LoadEntries.
     /// </summary>
-    internal sealed class CacheEntry2 {
+    internal sealed class AlbumRecord {
         private long id;
         private string name;
         private string title;
@@ -20,8 +20,8 @@ namespace App.Media {
         /// Reads every row keyed by its id, like NamedRecord: an absent column keeps its default,
         /// NULL or non-text gives a null string, and a repeated id makes Add throw.
         /// </summary>
-        internal static Dictionary<long, CacheEntry2> LoadEntries(ConnectionFactory factory, DbConnection connection, DbTransaction transaction = null) {
-            Dictionary<long, CacheEntry2> entries = new Dictionary<long, CacheEntry2>();
+        internal static Dictionary<long, AlbumRecord> LoadEntries(ConnectionFactory factory, DbConnection connection, DbTransaction transaction = null) {
+            Dictionary<long, AlbumRecord> entries = new Dictionary<long, AlbumRecord>();
             // The key column is the track column that points here, as for DocumentRecord,
             // DetailedRecord2 and NamedRecord. The other ids are not known: these sit, in read
             // order, in the unused range between NamedRecord's and PageEntry's strings.
@@ -32,7 +32,7 @@ namespace App.Media {
                 int titleOrdinal = reader.GetOrdinal(StringTable.Get(12840));
                 int sizeOrdinal = reader.GetOrdinal(StringTable.Get(12860));
                 while (reader.Read()) {
-                    CacheEntry2 entry = new CacheEntry2();
+                    AlbumRecord entry = new AlbumRecord();
                     if (idOrdinal >= 0) {
                         entry.id = (long)reader.GetValue(idOrdinal);
                     }
