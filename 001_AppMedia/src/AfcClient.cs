@@ -192,15 +192,15 @@ namespace App.Media
       #region Constructors (1)
 
       /// <summary>
-      /// s is the started service connection and goes to the base class; it is IntPtr.Zero for
-      /// house arrest. i is the AFC connection that all operations use.
+      /// service is the started service connection and goes to the base class; it is IntPtr.Zero
+      /// for house arrest. connection is the AFC connection that all operations use.
       /// </summary>
       private AfcClient(DeviceInfo device,
                         string path,
-                        IntPtr s, IntPtr i) : base(device, s)
+                        IntPtr service, IntPtr connection) : base(device, service)
       {
          this.servicePath = path;
-         intMainConn = i;
+         intMainConn = connection;
       }
 
       #endregion //

@@ -23,8 +23,7 @@ namespace App.Media {
         internal static Dictionary<long, AlbumRecord> LoadEntries(ConnectionFactory factory, DbConnection connection, DbTransaction transaction = null) {
             Dictionary<long, AlbumRecord> entries = new Dictionary<long, AlbumRecord>();
             // The key column is the track column that points here, as for DocumentRecord,
-            // DetailedRecord2 and NamedRecord. The other ids are not known: these sit, in read
-            // order, in the unused range between NamedRecord's and PageEntry's strings.
+            // DetailedRecord2 and NamedRecord.
             using (DbCommand command = factory.CreateCommand(StringTable.Get(12800), connection, transaction)) {
                 using DbDataReader reader = command.ExecuteReader();
                 int idOrdinal = reader.GetOrdinal(StringTable.Get(10648));

@@ -31,9 +31,7 @@ namespace App.Media {
         /// </summary>
         internal static Dictionary<long, CacheEntry> LoadAll(SqliteDatabase database, DbConnection connection, DbTransaction transaction = null) {
             Dictionary<long, CacheEntry> entries = new Dictionary<long, CacheEntry>();
-            // The id column is the one the other iOS 5 tables (StoredRecord, Page) key on. The
-            // other ids are not known: these sit, in read order, in the unused range after those
-            // tables' strings.
+            // The id column is the one the other iOS 5 tables (StoredRecord, Page) key on.
             DbCommand command = database.CreateCommand(StringTable.Get(18200), connection, transaction);
             try {
                 using DbDataReader reader = command.ExecuteReader();

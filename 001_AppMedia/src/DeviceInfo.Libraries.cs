@@ -283,7 +283,7 @@ namespace App.Media
 							}
 
 							legacyMode = false;
-							result = TrackConverter.CreateArtworkEntry(hasDatabase ? database : null, hasCopy ? copyPath : null, DeviceName);
+							result = TrackConverter.CreateTrackLibrary(hasDatabase ? database : null, hasCopy ? copyPath : null, DeviceName);
 						}
 						finally
 						{

@@ -20,7 +20,7 @@ namespace App.Media
         {
             // Shared by both table lookups. Each TryGetValue overwrites it, so no value carries
             // over from the model-code stage to the product-type stage.
-            int num;
+            int index;
             // A null or empty model code skips this stage entirely and falls through to the
             // product-type stage.
             if (!string.IsNullOrEmpty(modelCode) && (modelCode != null))
@@ -205,13 +205,13 @@ namespace App.Media
                     KeyIndexMaps.ModelCodeMap = dictionary;
                 }
                 // An unknown model code is not an error here. It drops to the product-type stage
-                // with num holding no meaning.
-                if (KeyIndexMaps.ModelCodeMap.TryGetValue(modelCode, out num))
+                // with index holding no meaning.
+                if (KeyIndexMaps.ModelCodeMap.TryGetValue(modelCode, out index))
                 {
                     // Every index from 0 to 0xa4 is listed in some case group, so a model code
                     // found in the table always returns here. Adjacent groups that return the same
                     // model can be merged or split without changing the result.
-                    switch (num)
+                    switch (index)
                     {
                         case 0:
                         case 1:
@@ -466,13 +466,13 @@ namespace App.Media
                     KeyIndexMaps.ProductTypeMap = dictionary2;
                 }
                 // An unknown product type falls through to the substring checks.
-                if (KeyIndexMaps.ProductTypeMap.TryGetValue(productType, out num))
+                if (KeyIndexMaps.ProductTypeMap.TryGetValue(productType, out index))
                 {
                     // Indices 0 through 20 are all covered, so a product type found in the table
                     // always returns from this switch. For the colour-dependent groups, the branch
                     // taken when the marker matches gives the black variant, and any other colour
                     // gives the white one.
-                    switch (num)
+                    switch (index)
                     {
                         case 0:
                         case 1:

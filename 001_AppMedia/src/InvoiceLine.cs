@@ -17,7 +17,6 @@ namespace App.Media {
         /// </summary>
         internal static List<InvoiceLine> LoadAll(ConnectionFactory factory, DbConnection connection, DbTransaction transaction = null) {
             List<InvoiceLine> lines = new List<InvoiceLine>();
-            // The ids are not known: these sit in the unused range before PageEntry's strings.
             using (DbCommand command = factory.CreateCommand(StringTable.Get(12900), connection, transaction)) {
                 using DbDataReader reader = command.ExecuteReader();
                 int titleOrdinal = reader.GetOrdinal(StringTable.Get(12920));

@@ -487,7 +487,7 @@ namespace App.Media
                     // Number14 counts seconds from this fixed epoch. For example, 86400 gives one
                     // day after it. A track with no page reports the epoch itself.
                     time = new System.DateTime(2001, 1, 1);
-                    time = time.AddSeconds((double)page.Number14);
+                    time = time.AddSeconds(page.Number14);
                     return time;
                 }
                 time = new System.DateTime(2001, 1, 1);

@@ -13,7 +13,7 @@ namespace App.Media {
         /// The device's tracks from its media library and its binary database, joined in that order,
         /// so the media library's values come first. Null when neither can be read.
         /// </summary>
-        internal static TrackLibrary CreateArtworkEntry(AfcFileStream database, string libraryPath, string name) {
+        internal static TrackLibrary CreateTrackLibrary(AfcFileStream database, string libraryPath, string name) {
             List<ICacheSource> sources = new List<ICacheSource>();
             MediaLibrary mediaLibrary = MediaLibrary.Open(libraryPath);
             if (mediaLibrary != null) {
@@ -49,7 +49,7 @@ namespace App.Media {
         /// Takes the record of a track the device removed out of the database. False when the
         /// database holds no record of the id.
         /// </summary>
-        internal static bool TryMoveTrackToPlaylist(ICacheSource source, long id) {
+        internal static bool TryRemoveTrack(ICacheSource source, long id) {
             Library library = source.TakeSnapshot();
             return library != null && TrackDatabase.GetTracks(library, false).RemoveAll(record => record.PersistentId == id) > 0;
         }
@@ -107,7 +107,7 @@ namespace App.Media {
         /// Writes the source's database to the stream; rewritten tells that it was written deflated.
         /// False when the source has no database, or it cannot be serialized or written.
         /// </summary>
-        internal static bool TryWriteHexPayload(AfcFileStream stream, ICacheSource source, out bool rewritten) {
+        internal static bool TryWriteDatabase(AfcFileStream stream, ICacheSource source, out bool rewritten) {
             Library library = source.TakeSnapshot();
             rewritten = library is CompressedAtom;
             if (library == null) {

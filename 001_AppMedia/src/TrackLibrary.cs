@@ -12,10 +12,10 @@ namespace App.Media
     /// </summary>
     public sealed class TrackLibrary : FileNode
     {
-        private object saveSongsPlaylistObjectLocker = new object();
+        private object syncLock = new object();
 
         private ICacheSource _cacheSource;
-        private long nextTrackId;
+        private long nextArtworkId;
         private KeyedItemList<TracksSection> _sections;
         private List<TracksSectionType> _sectionTypes;
 
@@ -37,7 +37,7 @@ namespace App.Media
 
             // Artwork ids are drawn from this counter, starting above the cache size but never
             // below 101. A cache of size 40 starts at 101, and one of size 500 starts at 501.
-            nextTrackId = Math.Max(101L, cacheSource.Size + 1L);
+            nextArtworkId = Math.Max(101L, cacheSource.Size + 1L);
 
             TracksSectionType[] values = (TracksSectionType[])Enum.GetValues(typeof(TracksSectionType));
 
@@ -339,7 +339,7 @@ namespace App.Media
                                 TrackMetadata itemMetadata = item.Metadata;
                                 // The counter advances for every new track, whether or not it has
                                 // artwork.
-                                long artworkId = nextTrackId++;
+                                long artworkId = nextArtworkId++;
                                 record = CreateInsertRecord(id, itemMetadata, artworkId);
                                 item.SourcePath = track.Path;
                                 if (metadata.Pictures.Count > 0)
@@ -403,7 +403,7 @@ namespace App.Media
                 {
                     // Serialises device sessions between concurrent scans. The children lock is
                     // not held during the sends, so tracks may change state meanwhile.
-                    lock (saveSongsPlaylistObjectLocker)
+                    lock (syncLock)
                     {
                         SyncSession session = client.Device.SyncSession;
                         List<MediaItem> acceptedItems;
@@ -429,7 +429,7 @@ namespace App.Media
                                     // A delete was sent, so the track leaves the library.
                                     if (item.Track.IsLoaded)
                                     {
-                                        TrackConverter.TryMoveTrackToPlaylist(_cacheSource, item.Id);
+                                        TrackConverter.TryRemoveTrack(_cacheSource, item.Id);
                                         item.Track.NotifyState(true);
                                         RemoveChild(item.Track);
                                     }
@@ -458,7 +458,7 @@ namespace App.Media
                                 bool rewritten;
                                 // The cache is updated for every item above before it is passed
                                 // here. The rename happens only when the write succeeds.
-                                if (stream != null && TrackConverter.TryWriteHexPayload(stream, _cacheSource, out rewritten))
+                                if (stream != null && TrackConverter.TryWriteDatabase(stream, _cacheSource, out rewritten))
                                 {
                                     // The middle part of the new name is added only when the
                                     // payload was rewritten.

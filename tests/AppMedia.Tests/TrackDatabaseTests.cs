@@ -146,8 +146,8 @@ namespace AppMedia.Tests {
             Assert.Equal("Renamed", TrackConverter.UpdateTrackTitles(database, item).GetTitle());
             Assert.Equal("Album", database.GetEntry(42).GetAlbum());
 
-            Assert.True(TrackConverter.TryMoveTrackToPlaylist(database, 42));
-            Assert.False(TrackConverter.TryMoveTrackToPlaylist(database, 42));
+            Assert.True(TrackConverter.TryRemoveTrack(database, 42));
+            Assert.False(TrackConverter.TryRemoveTrack(database, 42));
             Assert.Null(database.GetEntry(42));
             item.Track = new MediaTrack("a.mp3", created);
             Assert.Same(created, TrackConverter.UpdateTrackTitles(database, item));
@@ -174,7 +174,7 @@ namespace AppMedia.Tests {
         public void DeflatedDatabaseIsReadAsCompressedAndNoneGivesNoLibrary() {
             Assert.IsType<CompressedAtom>(TrackDatabase.Read(Write(Build<CompressedAtom>())).TakeSnapshot());
             Assert.IsType<Library>(TrackDatabase.Read(Write(Build<Library>())).TakeSnapshot());
-            Assert.Null(TrackConverter.CreateArtworkEntry(null, null, "Device"));
+            Assert.Null(TrackConverter.CreateTrackLibrary(null, null, "Device"));
         }
     }
 }
