@@ -266,7 +266,7 @@ namespace App.Media
          }
 
          return device.Invoke<AfcClient, DeviceInfo, string>(
-            new TryReadCallback<AfcClient, DeviceInfo, string>(Open_internal), device, path);
+            new Func<DeviceInfo, string, AfcClient>(Open_internal), device, path);
       }
 
       private static AfcClient Open_internal(DeviceInfo device, string path)
@@ -326,7 +326,7 @@ namespace App.Media
 
       internal bool IsValid()
       {
-         return ConnectedDevice.InvokeFunc<bool>(new ResultCallback<bool>(IsValid_internal));
+         return ConnectedDevice.InvokeFunc<bool>(new Func<bool>(IsValid_internal));
       }
 
       private bool IsValid_internal()
@@ -337,7 +337,7 @@ namespace App.Media
 
       internal void Close()
       { 
-         ConnectedDevice.InvokeVoid(new ActionDelegate(Close_internal));
+         ConnectedDevice.InvokeVoid(new Action(Close_internal));
       }
 
       private void Close_internal()
@@ -394,7 +394,7 @@ namespace App.Media
       public Dictionary<string, string> GetDeviceInfo()
       {
          return ConnectedDevice.InvokeFunc<Dictionary<string, string>>(
-            new ResultCallback<Dictionary<string, string>>(GetDeviceInfo_internal));
+            new Func<Dictionary<string, string>>(GetDeviceInfo_internal));
       }
 
       private Dictionary<string, string> GetDeviceInfo_internal()
@@ -438,7 +438,7 @@ namespace App.Media
       public List<string> ListDirectory(string path)
       {
          return ConnectedDevice.Invoke<List<string>, string>(
-            new DelegateThunk<List<string>, string>(ListDirectory_internal), path);
+            new Func<string, List<string>>(ListDirectory_internal), path);
       }
 
       private List<string> ListDirectory_internal(string path)
@@ -484,7 +484,7 @@ namespace App.Media
       public Dictionary<string, string> GetFileInfo(string path)
       {
          return ConnectedDevice.Invoke<Dictionary<string, string>, string>(
-            new DelegateThunk<Dictionary<string, string>, string>(GetFileInfo_internal), path);
+            new Func<string, Dictionary<string, string>>(GetFileInfo_internal), path);
       }
 
       private Dictionary<string, string> GetFileInfo_internal(string path)
@@ -637,7 +637,7 @@ namespace App.Media
 
       public bool CreateDirectory(string path)
       {
-         return ConnectedDevice.Invoke<bool, string>(new DelegateThunk<bool, string>(CreateDirectory_internal), path);
+         return ConnectedDevice.Invoke<bool, string>(new Func<string, bool>(CreateDirectory_internal), path);
       }
 
       private bool CreateDirectory_internal(string path)
@@ -658,7 +658,7 @@ namespace App.Media
 
       public bool RemovePath(string path)
       {
-         return ConnectedDevice.Invoke<bool, string>(new DelegateThunk<bool, string>(RemovePath_internal), path);
+         return ConnectedDevice.Invoke<bool, string>(new Func<string, bool>(RemovePath_internal), path);
       }
 
       private bool RemovePath_internal(string path)
@@ -679,7 +679,7 @@ namespace App.Media
 
       public bool DeleteDirectory(string path)
       {
-         return ConnectedDevice.Invoke<bool, string>(new DelegateThunk<bool, string>(DeleteDirectory_internal), path);
+         return ConnectedDevice.Invoke<bool, string>(new Func<string, bool>(DeleteDirectory_internal), path);
       }
 
       private bool DeleteDirectory_internal(string path)
@@ -725,7 +725,7 @@ namespace App.Media
       public bool RenamePath(string path, string to)
       {
          return ConnectedDevice.Invoke<bool, string, string>(
-            new TryReadCallback<bool, string, string>(RenamePath_internal), path, to);
+            new Func<string, string, bool>(RenamePath_internal), path, to);
       }
 
       private bool RenamePath_internal(string path, string to)
@@ -750,7 +750,7 @@ namespace App.Media
       public bool SetModificationTime(string path, DateTime dt)
       {
          return ConnectedDevice.Invoke<bool, string, DateTime>(
-            new TryReadCallback<bool, string, DateTime>(SetModificationTime_internal), path, dt);
+            new Func<string, DateTime, bool>(SetModificationTime_internal), path, dt);
       }
 
       private bool SetModificationTime_internal(string path, DateTime dt)
@@ -783,11 +783,10 @@ namespace App.Media
                                     FileAccess access, FileShare share, FileMode mode)
       {
          return ConnectedDevice.Invoke<AfcFileStream, string, FileAccess, FileShare, FileMode,
-                                       CallSite<AfcFileStream, AfcClient, string, IntPtr, bool, bool, FileShare>>(
-            new InvokeFunc6<AfcFileStream, string, FileAccess, FileShare, FileMode,
-                            CallSite<AfcFileStream, AfcClient, string, IntPtr, bool, bool, FileShare>>(OpenFile_internal),
+                                       Func<AfcClient, string, IntPtr, bool, bool, FileShare, AfcFileStream>>(
+            new Func<string, FileAccess, FileShare, FileMode, Func<AfcClient, string, IntPtr, bool, bool, FileShare, AfcFileStream>, AfcFileStream>(OpenFile_internal),
             path, access, share, mode,
-            (CallSite<AfcFileStream, AfcClient, string, IntPtr, bool, bool, FileShare>)null);
+            (Func<AfcClient, string, IntPtr, bool, bool, FileShare, AfcFileStream>)null);
       }
 
       public AfcFileStream OpenFileWithOptions(string path, 
@@ -796,20 +795,19 @@ namespace App.Media
       {
          // The factory captures buffered, so every stream created through it is a CachedStream
          // with that setting.
-         CallSite<AfcFileStream, AfcClient, string, IntPtr, bool, bool, FileShare> factory =
+         Func<AfcClient, string, IntPtr, bool, bool, FileShare, AfcFileStream> factory =
             (client, filePath, fileHandle, isReadable, isWritable, fileShare) =>
                new CachedStream(client, filePath, fileHandle, isReadable, isWritable, fileShare, buffered);
 
          return ConnectedDevice.Invoke<AfcFileStream, string, FileAccess, FileShare, FileMode,
-                                       CallSite<AfcFileStream, AfcClient, string, IntPtr, bool, bool, FileShare>>(
-            new InvokeFunc6<AfcFileStream, string, FileAccess, FileShare, FileMode,
-                            CallSite<AfcFileStream, AfcClient, string, IntPtr, bool, bool, FileShare>>(OpenFile_internal),
+                                       Func<AfcClient, string, IntPtr, bool, bool, FileShare, AfcFileStream>>(
+            new Func<string, FileAccess, FileShare, FileMode, Func<AfcClient, string, IntPtr, bool, bool, FileShare, AfcFileStream>, AfcFileStream>(OpenFile_internal),
             path, access, share, mode, factory);
       }
 
       private AfcFileStream OpenFile_internal(string path,
                                               FileAccess access, FileShare share, FileMode mode,
-                                              CallSite<AfcFileStream, AfcClient, string, IntPtr, bool, bool, FileShare> factory)
+                                              Func<AfcClient, string, IntPtr, bool, bool, FileShare, AfcFileStream> factory)
       {
          AfcFileStream stream = null;
          try
@@ -848,7 +846,7 @@ namespace App.Media
                                SyncGate callBack = null)
       {
          return ConnectedDevice.Invoke<bool, string, Stream, int, bool, SyncGate>(
-            new InvokeFunc6<bool, string, Stream, int, bool, SyncGate>(DownloadFile_internal),
+            new Func<string, Stream, int, bool, SyncGate, bool>(DownloadFile_internal),
             src, destStream, bufSize, seekToZero, callBack);
       }
 
@@ -886,7 +884,7 @@ namespace App.Media
                                SyncGate callBack = null)
       {
          return ConnectedDevice.Invoke<bool, AfcFileStream, Stream, int, bool, SyncGate>(
-            new InvokeFunc6<bool, AfcFileStream, Stream, int, bool, SyncGate>(DownloadFile_internal),
+            new Func<AfcFileStream, Stream, int, bool, SyncGate, bool>(DownloadFile_internal),
             src, destStream, bufSize, seekToZero, callBack);
       }
 
@@ -1006,7 +1004,7 @@ namespace App.Media
                              SyncGate callBack = null)
       {
          return ConnectedDevice.Invoke<bool, string, Stream, int, bool, SyncGate>(
-            new InvokeFunc6<bool, string, Stream, int, bool, SyncGate>(UploadFile_internal),
+            new Func<string, Stream, int, bool, SyncGate, bool>(UploadFile_internal),
             dest, srcStream, bufSize, seekToZero, callBack);
       }
 
@@ -1042,7 +1040,7 @@ namespace App.Media
                              SyncGate callBack = null)
       {
          return ConnectedDevice.Invoke<bool, AfcFileStream, Stream, int, bool, SyncGate>(
-            new InvokeFunc6<bool, AfcFileStream, Stream, int, bool, SyncGate>(UploadFile_internal),
+            new Func<AfcFileStream, Stream, int, bool, SyncGate, bool>(UploadFile_internal),
             dest, srcStream, bufSize, seekToZero, callBack);
       }
 
@@ -1149,7 +1147,7 @@ namespace App.Media
       public AfcFileStream[] GetOpenFiles(string path)
       {
          return ConnectedDevice.Invoke<AfcFileStream[], string>(
-            new DelegateThunk<AfcFileStream[], string>(GetOpenFiles_internal), path);
+            new Func<string, AfcFileStream[]>(GetOpenFiles_internal), path);
       }
 
       private AfcFileStream[] GetOpenFiles_internal(string path)
@@ -1211,7 +1209,7 @@ namespace App.Media
 
       internal bool IsOperationSuccessful(IntPtr operation)
       {
-         return ConnectedDevice.Invoke<bool, IntPtr>(new DelegateThunk<bool, IntPtr>(IsOperationSuccessful_internal), operation);
+         return ConnectedDevice.Invoke<bool, IntPtr>(new Func<IntPtr, bool>(IsOperationSuccessful_internal), operation);
       }
 
       private bool IsOperationSuccessful_internal(IntPtr operation)
@@ -1231,7 +1229,7 @@ namespace App.Media
 
       internal IntPtr GetOperationResult(IntPtr operation)
       {
-         return ConnectedDevice.Invoke<IntPtr, IntPtr>(new DelegateThunk<IntPtr, IntPtr>(GetOperationResult_internal), operation);
+         return ConnectedDevice.Invoke<IntPtr, IntPtr>(new Func<IntPtr, IntPtr>(GetOperationResult_internal), operation);
       }
 
       private IntPtr GetOperationResult_internal(IntPtr operation)

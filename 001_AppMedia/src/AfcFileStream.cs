@@ -18,7 +18,7 @@ namespace App.Media {
         /// <summary>
         /// Created lazily by Open the first time no factory is passed, then reused.
         /// </summary>
-        private static CallSite<AfcFileStream, AfcClient, String, IntPtr, bool, bool, FileShare> defaultFactory;
+        private static Func<AfcClient, String, IntPtr, bool, bool, FileShare, AfcFileStream> defaultFactory;
 
         protected AfcFileStream(AfcClient client, String path,
             IntPtr handle, bool canRead, bool canWrite, FileShare share) {
@@ -56,7 +56,7 @@ namespace App.Media {
         /// </summary>
         public virtual bool IsClosed {
             get {
-                return client.Device.InvokeFunc<Boolean>(new ResultCallback<Boolean>(GetClosed));
+                return client.Device.InvokeFunc<Boolean>(new Func<Boolean>(GetClosed));
             }
         }
 
@@ -159,21 +159,20 @@ namespace App.Media {
         internal static AfcFileStream Open(AfcClient client,
             String path, FileAccess access, FileShare share,
             FileMode mode,
-            CallSite<AfcFileStream, AfcClient, String, IntPtr, bool, bool, FileShare> factory = null) {
+            Func<AfcClient, String, IntPtr, bool, bool, FileShare, AfcFileStream> factory = null) {
 
             if (factory == null) {
                 if (defaultFactory == null)
-                    defaultFactory = new CallSite<AfcFileStream, AfcClient, String, IntPtr, bool, bool, FileShare>(CreateInstance);
+                    defaultFactory = new Func<AfcClient, String, IntPtr, bool, bool, FileShare, AfcFileStream>(CreateInstance);
                 factory = defaultFactory;
             }
 
-            return (AfcFileStream)client.Device.Invoke(new CallSite<AfcFileStream, AfcClient, String, FileAccess, FileShare, FileMode, CallSite<AfcFileStream, AfcClient,
-                String, IntPtr, bool, bool, FileShare>>(OpenCore),
+            return (AfcFileStream)client.Device.Invoke(new Func<AfcClient, String, FileAccess, FileShare, FileMode, Func<AfcClient, String, IntPtr, bool, bool, FileShare, AfcFileStream>, AfcFileStream>(OpenCore),
                 new object[] { client, path, access, share, mode, factory });
         }
 
         private static AfcFileStream OpenCore(AfcClient client, String path, FileAccess access, FileShare share, FileMode mode,
-            CallSite<AfcFileStream, AfcClient, String, IntPtr, bool, bool, FileShare> factory) {
+            Func<AfcClient, String, IntPtr, bool, bool, FileShare, AfcFileStream> factory) {
             AfcFileStream stream = null;
 
             Nullable<OpenFlags> flags = null;
@@ -251,7 +250,7 @@ namespace App.Media {
         }
 
         public virtual Int64 GetPosition() {
-            return client.Device.InvokeFunc<Int64>(new ResultCallback<Int64>(GetPositionCore));
+            return client.Device.InvokeFunc<Int64>(new Func<Int64>(GetPositionCore));
         }
 
         /// <summary>
@@ -272,7 +271,7 @@ namespace App.Media {
         }
 
         public virtual bool SeekTo(Int64 offset, SeekOrigin origin) {
-            return client.Device.Invoke<Boolean, Int64, SeekOrigin>(new TryReadCallback<Boolean, Int64, SeekOrigin>(SeekCore), offset, origin);
+            return client.Device.Invoke<Boolean, Int64, SeekOrigin>(new Func<Int64, SeekOrigin, Boolean>(SeekCore), offset, origin);
         }
 
         private bool SeekCore(Int64 offset, SeekOrigin origin) {
@@ -290,7 +289,7 @@ namespace App.Media {
 
         public virtual bool SetSize(UInt64 size) {
             return client.Device.Invoke<Boolean, UInt64>(
-                new DelegateThunk<Boolean, UInt64>(SetSizeCore), size);
+                new Func<UInt64, Boolean>(SetSizeCore), size);
         }
 
         private bool SetSizeCore(UInt64 size) {
@@ -335,7 +334,7 @@ namespace App.Media {
         /// </summary>
         public virtual bool ReadAt(Int64 offset, UInt32 count,
                 out byte[] data) {
-            data = client.Device.Invoke<Byte[], Int64, UInt32>(new TryReadCallback<Byte[], Int64, UInt32>(ReadCore), offset, count);
+            data = client.Device.Invoke<Byte[], Int64, UInt32>(new Func<Int64, UInt32, Byte[]>(ReadCore), offset, count);
 
             return (data != null);
         }
@@ -373,7 +372,7 @@ namespace App.Media {
 
         public virtual bool WriteAt(byte[] data, Int64 offset, UInt32 length) {
             return client.Device.Invoke<Boolean, byte[], Int64, UInt32>(
-                new ReadCallback<Boolean, byte[], Int64, UInt32>(WriteCore), data, offset, length);
+                new Func<byte[], Int64, UInt32, Boolean>(WriteCore), data, offset, length);
         }
 
         private bool WriteCore(byte[] data, Int64 offset, UInt32 length) {
@@ -403,7 +402,7 @@ namespace App.Media {
         }
 
         public virtual bool Lock(bool exclusive = true) {
-            return client.Device.Invoke<Boolean, Boolean>(new DelegateThunk<Boolean, Boolean>(LockCore), exclusive);
+            return client.Device.Invoke<Boolean, Boolean>(new Func<Boolean, Boolean>(LockCore), exclusive);
         }
 
         private bool LockCore(bool exclusive) {
@@ -419,7 +418,7 @@ namespace App.Media {
         }
 
         public virtual bool Unlock() {
-            return client.Device.InvokeFunc<Boolean>(new ResultCallback<Boolean>(UnlockCore));
+            return client.Device.InvokeFunc<Boolean>(new Func<Boolean>(UnlockCore));
         }
 
         private bool UnlockCore() {

@@ -32,7 +32,7 @@ namespace App.Media {
                 throw new ArgumentException(StringTable.Get(20553), StringTable.Get(20540));
             }
             return connectedDevice.Invoke<ApplicationUninstaller, DeviceInfo>(
-                    new DelegateThunk<ApplicationUninstaller, DeviceInfo>(Connect), connectedDevice);
+                    new Func<DeviceInfo, ApplicationUninstaller>(Connect), connectedDevice);
         }
 
         private static ApplicationUninstaller Connect(
@@ -48,7 +48,7 @@ namespace App.Media {
 
         internal bool UninstallCurrent() {
             return this.ConnectedDevice.InvokeFunc<bool>(
-                    new ResultCallback<bool>(this.Reconnect));
+                    new Func<bool>(this.Reconnect));
         }
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace App.Media {
 
         internal void Release() {
             this.ConnectedDevice.InvokeVoid(
-                    new ActionDelegate(this.ClearHandle));
+                    new Action(this.ClearHandle));
         }
 
         private void ClearHandle() {

@@ -133,7 +133,7 @@ namespace App.Media {
                     stream = value as SizeIndex;
                     if(stream != null)
                     {
-                        stream.Reader = new ReadCallback<byte[], string, uint, uint>(this.ReadBytes);
+                        stream.Reader = new Func<string, uint, uint, byte[]>(this.ReadBytes);
                     }
                     this.content = value;
                 }
@@ -299,8 +299,8 @@ namespace App.Media {
             return null;
         }
 
-        private ReadCallback<byte[], string, uint, uint> loader;
-        internal ReadCallback<byte[], string, uint, uint> Loader {
+        private Func<string, uint, uint, byte[]> loader;
+        internal Func<string, uint, uint, byte[]> Loader {
             get {
                 return this.loader;
             }
@@ -312,8 +312,8 @@ namespace App.Media {
 
         private int running;
 
-        private List<TryReadCallback<bool, CacheItem, AfcClient>> validators = new List<TryReadCallback<bool, CacheItem, AfcClient>>();
-        internal event TryReadCallback<bool, CacheItem, AfcClient> Validating {
+        private List<Func<CacheItem, AfcClient, bool>> validators = new List<Func<CacheItem, AfcClient, bool>>();
+        internal event Func<CacheItem, AfcClient, bool> Validating {
             add {
                 this.validators.Add(value);
             }

@@ -176,7 +176,7 @@ namespace App.Media
 			{
 				// Committing first makes backing hold the whole file. Any failure returns null.
 				return DispatcherHost.Instance.InvokeFunc<Stream> (
-					new ResultCallback<Stream> (CommitAndGetStream));
+					new Func<Stream> (CommitAndGetStream));
 			}
 			catch
 			{
@@ -208,7 +208,7 @@ namespace App.Media
 		                             uint originalLength)
 		{
 			return DispatcherHost.Instance.InvokeFunc<bool, byte[], long, uint> (
-				new ReadCallback<bool, byte[], long, uint> (WriteCore),
+				new Func<byte[], long, uint, bool> (WriteCore),
 				data, position, originalLength);
 		}
 
@@ -246,7 +246,7 @@ namespace App.Media
 			uint length, out byte [] data)
 		{
 			data = DispatcherHost.Instance.InvokeFunc<byte[], long, uint> (
-				new TryReadCallback<byte[], long, uint> (ReadCore),
+				new Func<long, uint, byte[]> (ReadCore),
 				position, length);
 
 			// A null result means the read failed.
@@ -509,7 +509,7 @@ namespace App.Media
 		public override bool Flush()
 		{
 			return DispatcherHost.Instance.InvokeFunc<bool> (
-				new ResultCallback<bool> (FlushCore));
+				new Func<bool> (FlushCore));
 		}
 
 		/// <summary>
@@ -533,7 +533,7 @@ namespace App.Media
 		public override bool SetSize(ulong newLength)
 		{
 			return DispatcherHost.Instance.InvokeFunc<bool, ulong> (
-				new DelegateThunk<bool, ulong> (SetSizeCore), newLength);
+				new Func<ulong, bool> (SetSizeCore), newLength);
 		}
 
 		/// <summary>
@@ -614,7 +614,7 @@ namespace App.Media
 			try
 			{
 				DispatcherHost.Instance.InvokeVoid (
-					new ActionDelegate (CloseCore));
+					new Action (CloseCore));
 			}
 			catch {}
 		}
@@ -872,7 +872,7 @@ namespace App.Media
 			{
 				// We no longer need the memory data, so free it
 				// up.
-				ActionDelegate waitCallback = new ActionDelegate (ReleaseMemory);
+				Action waitCallback = new Action (ReleaseMemory);
 				// ReleaseMemory runs on the dispatcher, the same thread that runs every other
 				// operation on the section lists.
 				DispatcherHost.Instance.InvokeVoid (waitCallback);

@@ -84,7 +84,7 @@ namespace App.Media
         }
         public AfcClient GetPage(string path)
         {
-            return this.Invoke<AfcClient, string>(new DelegateThunk<AfcClient, string>(this.FindCached), path);
+            return this.Invoke<AfcClient, string>(new Func<string, AfcClient>(this.FindCached), path);
         }
         /// <summary>
         /// pendingCalls is checked first. In primary mode only pendingCalls counts; otherwise
@@ -119,7 +119,7 @@ namespace App.Media
         }
         public AfcClient ReadPage(string path)
         {
-            return this.Invoke<AfcClient, string>(new DelegateThunk<AfcClient, string>(this.LoadPage), path);
+            return this.Invoke<AfcClient, string>(new Func<string, AfcClient>(this.LoadPage), path);
         }
         /// <summary>
         /// Returns a usable client or null. A cached client that fails IsValid is closed and
@@ -284,12 +284,12 @@ namespace App.Media
         {
             get
             {
-                return this.InvokeFunc<bool>(new ResultCallback<bool>(this.HasSubscribers));
+                return this.InvokeFunc<bool>(new Func<bool>(this.HasSubscribers));
             }
         }
         public bool Initialize()
         {
-            return this.InvokeFunc<bool>(new ResultCallback<bool>(this.InitializeSession));
+            return this.InvokeFunc<bool>(new Func<bool>(this.InitializeSession));
         }
         /// <summary>
         /// Nested opens are counted. Only the first successful open touches the device, and later
@@ -374,7 +374,7 @@ namespace App.Media
         }
         public void Disconnect()
         {
-            this.InvokeVoid(new ActionDelegate(this.CloseLocks));
+            this.InvokeVoid(new Action(this.CloseLocks));
         }
         /// <summary>
         /// Undoes one successful Initialize. When openCount is already zero, nothing happens. Only
@@ -427,16 +427,16 @@ namespace App.Media
         /// Lock-free subscribe. When another thread changes the field between the read and the
         /// CompareExchange, the loop retries with the newer delegate, so no handler is lost.
         /// </summary>
-        public event ActionDelegate Invalidated
+        public event Action Invalidated
         {
             add
             {
-                ActionDelegate current = this.invalidated;
+                Action current = this.invalidated;
                 while (true)
                 {
-                    ActionDelegate expected = current;
-                    ActionDelegate combined = (ActionDelegate)System.Delegate.Combine(expected, value);
-                    current = System.Threading.Interlocked.CompareExchange<ActionDelegate>(ref this.invalidated, combined, expected);
+                    Action expected = current;
+                    Action combined = (Action)System.Delegate.Combine(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange<Action>(ref this.invalidated, combined, expected);
                     if ((object)current == (object)expected)
                     {
                         break;
@@ -447,12 +447,12 @@ namespace App.Media
             // leaves the list unchanged.
             remove
             {
-                ActionDelegate current = this.invalidated;
+                Action current = this.invalidated;
                 while (true)
                 {
-                    ActionDelegate expected = current;
-                    ActionDelegate remaining = (ActionDelegate)System.Delegate.Remove(expected, value);
-                    current = System.Threading.Interlocked.CompareExchange<ActionDelegate>(ref this.invalidated, remaining, expected);
+                    Action expected = current;
+                    Action remaining = (Action)System.Delegate.Remove(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange<Action>(ref this.invalidated, remaining, expected);
                     if ((object)current == (object)expected)
                     {
                         break;
@@ -464,7 +464,7 @@ namespace App.Media
         {
             // The handler is copied to a local so that a concurrent unsubscribe between the null
             // check and the call cannot null it.
-            ActionDelegate handler = this.invalidated;
+            Action handler = this.invalidated;
             if ((object)handler != null)
             {
                 handler();
@@ -473,16 +473,16 @@ namespace App.Media
         /// <summary>
         /// Uses the same lock-free pattern as Invalidated.
         /// </summary>
-        public event ActionDelegate Updated
+        public event Action Updated
         {
             add
             {
-                ActionDelegate current = this.updated;
+                Action current = this.updated;
                 while (true)
                 {
-                    ActionDelegate expected = current;
-                    ActionDelegate combined = (ActionDelegate)System.Delegate.Combine(expected, value);
-                    current = System.Threading.Interlocked.CompareExchange<ActionDelegate>(ref this.updated, combined, expected);
+                    Action expected = current;
+                    Action combined = (Action)System.Delegate.Combine(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange<Action>(ref this.updated, combined, expected);
                     if ((object)current == (object)expected)
                     {
                         break;
@@ -491,12 +491,12 @@ namespace App.Media
             }
             remove
             {
-                ActionDelegate current = this.updated;
+                Action current = this.updated;
                 while (true)
                 {
-                    ActionDelegate expected = current;
-                    ActionDelegate remaining = (ActionDelegate)System.Delegate.Remove(expected, value);
-                    current = System.Threading.Interlocked.CompareExchange<ActionDelegate>(ref this.updated, remaining, expected);
+                    Action expected = current;
+                    Action remaining = (Action)System.Delegate.Remove(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange<Action>(ref this.updated, remaining, expected);
                     if ((object)current == (object)expected)
                     {
                         break;
@@ -507,7 +507,7 @@ namespace App.Media
         private void RaiseUpdated()
         {
             // The local copy guards against a concurrent unsubscribe, as in RaiseInvalidated.
-            ActionDelegate handler = this.updated;
+            Action handler = this.updated;
             if ((object)handler != null)
             {
                 handler();

@@ -45,7 +45,7 @@ namespace App.Media
 
 		public byte[] GetWakeupToken()
 		{
-			return InvokeFunc<byte[]>(new ResultCallback<byte[]>(ReadWakeupToken));
+			return InvokeFunc<byte[]>(new Func<byte[]>(ReadWakeupToken));
 		}
 
 		private byte[] ReadWakeupToken()
@@ -65,7 +65,7 @@ namespace App.Media
 
 		public Dictionary<string, object> GetDeviceInfo()
 		{
-			return InvokeFunc<Dictionary<string, object>>(new ResultCallback<Dictionary<string, object>>(ReadDeviceInfo));
+			return InvokeFunc<Dictionary<string, object>>(new Func<Dictionary<string, object>>(ReadDeviceInfo));
 		}
 
 		private Dictionary<string, object> ReadDeviceInfo()
@@ -94,7 +94,7 @@ namespace App.Media
 
 		public Dictionary<string, object> GetDeviceSettings()
 		{
-			return InvokeFunc<Dictionary<string, object>>(new ResultCallback<Dictionary<string, object>>(ReadDeviceSettings));
+			return InvokeFunc<Dictionary<string, object>>(new Func<Dictionary<string, object>>(ReadDeviceSettings));
 		}
 
 		private Dictionary<string, object> ReadDeviceSettings()
@@ -149,7 +149,7 @@ namespace App.Media
 
 		public TrackLibrary GetTrackLibrary()
 		{
-			return InvokeFunc<TrackLibrary>(new ResultCallback<TrackLibrary>(ReadTrackLibrary));
+			return InvokeFunc<TrackLibrary>(new Func<TrackLibrary>(ReadTrackLibrary));
 		}
 
 		private TrackLibrary ReadTrackLibrary()
@@ -337,7 +337,7 @@ namespace App.Media
 
 		public DeviceFolder GetPurchases()
 		{
-			return InvokeFunc<DeviceFolder>(new ResultCallback<DeviceFolder>(ReadPurchases));
+			return InvokeFunc<DeviceFolder>(new Func<DeviceFolder>(ReadPurchases));
 		}
 
 		private DeviceFolder ReadPurchases()
@@ -377,7 +377,7 @@ namespace App.Media
 
 		public SourceRoot GetPhotoLibrary()
 		{
-			return InvokeFunc<SourceRoot>(new ResultCallback<SourceRoot>(ReadPhotoLibrary));
+			return InvokeFunc<SourceRoot>(new Func<SourceRoot>(ReadPhotoLibrary));
 		}
 
 		private SourceRoot ReadPhotoLibrary()
@@ -541,7 +541,7 @@ namespace App.Media
 
 		public bool CheckCondition(string path, bool reload)
 		{
-			return Invoke<bool, string, bool>(new TryReadCallback<bool, string, bool>(IsCached), path, reload);
+			return Invoke<bool, string, bool>(new Func<string, bool, bool>(IsCached), path, reload);
 		}
 	}
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Text;
 
 namespace App.Media {
@@ -38,7 +39,7 @@ namespace App.Media {
                 // The read goes through InvokeFunc instead of calling the fetch method directly,
                 // so the shared dispatcher decides where it runs and all callers see one cached
                 // field.
-                return InvokeFunc(new ResultCallback<string>(FetchDeviceValue01));
+                return InvokeFunc(new Func<string>(FetchDeviceValue01));
             }
         }
 
@@ -62,7 +63,7 @@ namespace App.Media {
 
         public string DeviceValue02 {
             get {
-                return InvokeFunc(new ResultCallback<string>(FetchDeviceValue02));
+                return InvokeFunc(new Func<string>(FetchDeviceValue02));
             }
         }
 
@@ -84,7 +85,7 @@ namespace App.Media {
             get {
                 // The property name differs from its fetch method, FetchDeviceValue03. Renaming
                 // one does not affect the other.
-                return InvokeFunc(new ResultCallback<string>(FetchDeviceValue03));
+                return InvokeFunc(new Func<string>(FetchDeviceValue03));
             }
         }
 
@@ -108,7 +109,7 @@ namespace App.Media {
 
         public string DeviceValue04 {
             get {
-                return InvokeFunc(new ResultCallback<string>(FetchDeviceValue04));
+                return InvokeFunc(new Func<string>(FetchDeviceValue04));
             }
         }
 
@@ -132,7 +133,7 @@ namespace App.Media {
 
         public string DeviceValue05 {
             get {
-                return InvokeFunc(new ResultCallback<string>(FetchDeviceValue05));
+                return InvokeFunc(new Func<string>(FetchDeviceValue05));
             }
         }
 
@@ -152,7 +153,7 @@ namespace App.Media {
 
         public string DeviceValue06 {
             get {
-                return InvokeFunc(new ResultCallback<string>(FetchDeviceValue06));
+                return InvokeFunc(new Func<string>(FetchDeviceValue06));
             }
         }
 
@@ -176,7 +177,7 @@ namespace App.Media {
 
         public string DeviceValue07 {
             get {
-                return InvokeFunc(new ResultCallback<string>(FetchDeviceValue07));
+                return InvokeFunc(new Func<string>(FetchDeviceValue07));
             }
         }
 
@@ -196,7 +197,7 @@ namespace App.Media {
 
         public string DeviceValue08 {
             get {
-                return InvokeFunc(new ResultCallback<string>(FetchDeviceValue08));
+                return InvokeFunc(new Func<string>(FetchDeviceValue08));
             }
         }
 
@@ -218,7 +219,7 @@ namespace App.Media {
             get {
                 // Served by FetchDeviceValue09. As with BuildVersion, the property name and the
                 // fetch index do not match.
-                return InvokeFunc(new ResultCallback<string>(FetchDeviceValue09));
+                return InvokeFunc(new Func<string>(FetchDeviceValue09));
             }
         }
 
@@ -244,7 +245,7 @@ namespace App.Media {
             get {
                 // Cached after the first non-empty read, so later changes on the device are not
                 // seen until this object is replaced.
-                return InvokeFunc(new ResultCallback<string>(FetchDeviceValue10));
+                return InvokeFunc(new Func<string>(FetchDeviceValue10));
             }
         }
 
@@ -264,7 +265,7 @@ namespace App.Media {
 
         public string DeviceValue11 {
             get {
-                return InvokeFunc(new ResultCallback<string>(FetchDeviceValue11));
+                return InvokeFunc(new Func<string>(FetchDeviceValue11));
             }
         }
 
@@ -284,7 +285,7 @@ namespace App.Media {
 
         public string ChipId {
             get {
-                return InvokeFunc(new ResultCallback<string>(FetchDeviceValue12));
+                return InvokeFunc(new Func<string>(FetchDeviceValue12));
             }
         }
 
@@ -308,7 +309,7 @@ namespace App.Media {
 
         public string DeviceValue13 {
             get {
-                return InvokeFunc(new ResultCallback<string>(FetchDeviceValue13));
+                return InvokeFunc(new Func<string>(FetchDeviceValue13));
             }
         }
 
@@ -328,7 +329,7 @@ namespace App.Media {
 
         public string DeviceValue14 {
             get {
-                return InvokeFunc(new ResultCallback<string>(FetchDeviceValue14));
+                return InvokeFunc(new Func<string>(FetchDeviceValue14));
             }
         }
 
@@ -348,7 +349,7 @@ namespace App.Media {
 
         public string DeviceValue15 {
             get {
-                return InvokeFunc(new ResultCallback<string>(FetchDeviceValue15));
+                return InvokeFunc(new Func<string>(FetchDeviceValue15));
             }
         }
 
@@ -368,7 +369,7 @@ namespace App.Media {
 
         public string DeviceValue16 {
             get {
-                return InvokeFunc(new ResultCallback<string>(FetchDeviceValue16));
+                return InvokeFunc(new Func<string>(FetchDeviceValue16));
             }
         }
 
@@ -388,7 +389,7 @@ namespace App.Media {
 
         public string DeviceValue17 {
             get {
-                return InvokeFunc(new ResultCallback<string>(FetchDeviceValue17));
+                return InvokeFunc(new Func<string>(FetchDeviceValue17));
             }
         }
 
@@ -408,7 +409,7 @@ namespace App.Media {
 
         public string DeviceValue18 {
             get {
-                return InvokeFunc(new ResultCallback<string>(FetchDeviceValue18));
+                return InvokeFunc(new Func<string>(FetchDeviceValue18));
             }
         }
 
@@ -428,7 +429,7 @@ namespace App.Media {
 
         public string DeviceValue19 {
             get {
-                return InvokeFunc(new ResultCallback<string>(FetchDeviceValue19));
+                return InvokeFunc(new Func<string>(FetchDeviceValue19));
             }
         }
 
@@ -451,7 +452,7 @@ namespace App.Media {
         public string DeviceName {
             get {
                 // Served by FetchDeviceValue20, the last of the numbered fetch methods.
-                return InvokeFunc(new ResultCallback<string>(FetchDeviceValue20));
+                return InvokeFunc(new Func<string>(FetchDeviceValue20));
             }
         }
 
@@ -477,7 +478,7 @@ namespace App.Media {
             get {
                 // This property is served by ReadSerialNumber rather than a FetchDeviceValue
                 // method, so its caching and session rules are those of that method.
-                return InvokeFunc(new ResultCallback<string>(ReadSerialNumber));
+                return InvokeFunc(new Func<string>(ReadSerialNumber));
             }
         }
     }

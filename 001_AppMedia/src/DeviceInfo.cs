@@ -18,9 +18,9 @@ namespace App.Media {
         private int openCount;
         private AfcFileStream primaryLock;
         private AfcFileStream secondaryLock;
-        private ActionDelegate invalidated;
-        private ActionDelegate updated;
-        private ActionDelegate deviceStateChanged;
+        private Action invalidated;
+        private Action updated;
+        private Action deviceStateChanged;
 
         private Dictionary<string, AppInfo> appCache;
 
@@ -240,7 +240,7 @@ namespace App.Media {
         /// result back; the null that Invoke gives after Shutdown comes back as the default value.
         /// InvokeVoid discards the result.
         /// </summary>
-        public void InvokeVoid(ActionDelegate method) {
+        public void InvokeVoid(Action method) {
             object result = Invoke((Delegate)method, new object[0]);
         }
 
@@ -248,27 +248,27 @@ namespace App.Media {
             object result = Invoke((Delegate)method, new object[] { arg });
         }
 
-        public TResult InvokeFunc<TResult>(ResultCallback<TResult> method) {
+        public TResult InvokeFunc<TResult>(Func<TResult> method) {
             return Invoke((Delegate)method, new object[0]) is TResult result ? result : default(TResult);
         }
 
-        public TResult Invoke<TResult, TArg>(DelegateThunk<TResult, TArg> method, TArg arg) {
+        public TResult Invoke<TResult, TArg>(Func<TArg, TResult> method, TArg arg) {
             return Invoke((Delegate)method, new object[] { arg }) is TResult result ? result : default(TResult);
         }
 
-        public TResult Invoke<TResult, TArg1, TArg2>(TryReadCallback<TResult, TArg1, TArg2> method, TArg1 arg1, TArg2 arg2) {
+        public TResult Invoke<TResult, TArg1, TArg2>(Func<TArg1, TArg2, TResult> method, TArg1 arg1, TArg2 arg2) {
             return Invoke((Delegate)method, new object[] { arg1, arg2 }) is TResult result ? result : default(TResult);
         }
 
-        public TResult Invoke<TResult, TArg1, TArg2, TArg3>(ReadCallback<TResult, TArg1, TArg2, TArg3> method, TArg1 arg1, TArg2 arg2, TArg3 arg3) {
+        public TResult Invoke<TResult, TArg1, TArg2, TArg3>(Func<TArg1, TArg2, TArg3, TResult> method, TArg1 arg1, TArg2 arg2, TArg3 arg3) {
             return Invoke((Delegate)method, new object[] { arg1, arg2, arg3 }) is TResult result ? result : default(TResult);
         }
 
-        public TResult Invoke<TResult, TArg1, TArg2, TArg3, TArg4>(InvokeFunc5<TResult, TArg1, TArg2, TArg3, TArg4> method, TArg1 arg1, TArg2 arg2, TArg3 arg3, TArg4 arg4) {
+        public TResult Invoke<TResult, TArg1, TArg2, TArg3, TArg4>(Func<TArg1, TArg2, TArg3, TArg4, TResult> method, TArg1 arg1, TArg2 arg2, TArg3 arg3, TArg4 arg4) {
             return Invoke((Delegate)method, new object[] { arg1, arg2, arg3, arg4 }) is TResult result ? result : default(TResult);
         }
 
-        public TResult Invoke<TResult, TArg1, TArg2, TArg3, TArg4, TArg5>(InvokeFunc6<TResult, TArg1, TArg2, TArg3, TArg4, TArg5> method, TArg1 arg1, TArg2 arg2, TArg3 arg3, TArg4 arg4, TArg5 arg5) {
+        public TResult Invoke<TResult, TArg1, TArg2, TArg3, TArg4, TArg5>(Func<TArg1, TArg2, TArg3, TArg4, TArg5, TResult> method, TArg1 arg1, TArg2 arg2, TArg3 arg3, TArg4 arg4, TArg5 arg5) {
             return Invoke((Delegate)method, new object[] { arg1, arg2, arg3, arg4, arg5 }) is TResult result ? result : default(TResult);
         }
 
@@ -287,7 +287,7 @@ namespace App.Media {
         /// <summary>
         /// Read through the dispatcher, so the device handle is only touched on the worker thread.
         /// </summary>
-        public bool IsPrimary { get { return this.InvokeFunc<bool>(new ResultCallback<bool>(ComputeReady)); } }
+        public bool IsPrimary { get { return this.InvokeFunc<bool>(new Func<bool>(ComputeReady)); } }
 
         private bool ComputeReady() {
             return device.IsValid;
@@ -296,7 +296,7 @@ namespace App.Media {
         /// <summary>
         /// The interface the device is connected through (USB or Wi-Fi), read on the worker thread.
         /// </summary>
-        public DeviceInterfaceType InterfaceType { get { return this.InvokeFunc<DeviceInterfaceType>(new ResultCallback<DeviceInterfaceType>(() => AMDeviceGetInterfaceType(Handle))); } }
+        public DeviceInterfaceType InterfaceType { get { return this.InvokeFunc<DeviceInterfaceType>(new Func<DeviceInterfaceType>(() => AMDeviceGetInterfaceType(Handle))); } }
 
         /// <summary>
         /// Carries the owner and the signal into the worker thread, which becomes the device
@@ -327,7 +327,7 @@ namespace App.Media {
         public void Shutdown() {
             if (shutdownComplete)
                 return;
-            InvokeVoid(new ActionDelegate(ReleaseAll));
+            InvokeVoid(new Action(ReleaseAll));
             shutdownComplete = true;
             uiDispatcher.InvokeShutdown();
         }
@@ -407,7 +407,7 @@ namespace App.Media {
         /// The device's unique identifier, read once like the other device values.
         /// </summary>
         public string Identifier {
-            get { return InvokeFunc(new ResultCallback<string>(ReadIdentifier)); }
+            get { return InvokeFunc(new Func<string>(ReadIdentifier)); }
         }
 
         private string ReadIdentifier() {
@@ -419,7 +419,7 @@ namespace App.Media {
         /// colour. None when they match no known model.
         /// </summary>
         public WelteVio.DeviceModelType ModelType {
-            get { return InvokeFunc(new ResultCallback<WelteVio.DeviceModelType>(ReadModelType)); }
+            get { return InvokeFunc(new Func<WelteVio.DeviceModelType>(ReadModelType)); }
         }
 
         private WelteVio.DeviceModelType ReadModelType() {

@@ -49,23 +49,23 @@ namespace App.Media {
             return this.dispatcher.Invoke(DispatcherPriority.Normal, method, args[0], rest);
         }
 
-        public void InvokeVoid(ActionDelegate method) {
+        public void InvokeVoid(Action method) {
             this.Invoke(method);
         }
 
-        public TResult InvokeFunc<TResult>(ResultCallback<TResult> method) {
+        public TResult InvokeFunc<TResult>(Func<TResult> method) {
             return (TResult)this.Invoke(method);
         }
 
-        public TResult InvokeFunc<TResult, TArg>(DelegateThunk<TResult, TArg> method, TArg arg) {
+        public TResult InvokeFunc<TResult, TArg>(Func<TArg, TResult> method, TArg arg) {
             return (TResult)this.Invoke(method, arg);
         }
 
-        public TResult InvokeFunc<TResult, TArg1, TArg2>(TryReadCallback<TResult, TArg1, TArg2> method, TArg1 arg1, TArg2 arg2) {
+        public TResult InvokeFunc<TResult, TArg1, TArg2>(Func<TArg1, TArg2, TResult> method, TArg1 arg1, TArg2 arg2) {
             return (TResult)this.Invoke(method, arg1, arg2);
         }
 
-        public TResult InvokeFunc<TResult, TArg1, TArg2, TArg3>(ReadCallback<TResult, TArg1, TArg2, TArg3> method, TArg1 arg1, TArg2 arg2, TArg3 arg3) {
+        public TResult InvokeFunc<TResult, TArg1, TArg2, TArg3>(Func<TArg1, TArg2, TArg3, TResult> method, TArg1 arg1, TArg2 arg2, TArg3 arg3) {
             return (TResult)this.Invoke(method, arg1, arg2, arg3);
         }
 

@@ -168,7 +168,7 @@ namespace App.Media
             // Native work is routed through the device's Invoke methods instead of being called
             // directly. New native calls on this handle should follow the same path.
             return parent.Invoke<NotificationProxy, DeviceInfo>
-                (new DelegateThunk<NotificationProxy, DeviceInfo> (NewProxy), parent);
+                (new Func<DeviceInfo, NotificationProxy> (NewProxy), parent);
         }
 
         private static NotificationProxy NewProxy (DeviceInfo hw)
@@ -200,7 +200,7 @@ namespace App.Media
 
         internal void ScheduleRelease ()
         {
-            ConnectedDevice.InvokeVoid (new ActionDelegate (ReleaseCallback));
+            ConnectedDevice.InvokeVoid (new Action (ReleaseCallback));
         }
 
         void ReleaseCallback ()
@@ -226,7 +226,7 @@ namespace App.Media
             string deviceNotificationName; 
 
             if (DictAMNotificationForName.TryGetValue (notification, out deviceNotificationName))
-                return ConnectedDevice.Invoke<bool, string> (new DelegateThunk<bool, string> (PostNotificationCallback), deviceNotificationName);
+                return ConnectedDevice.Invoke<bool, string> (new Func<string, bool> (PostNotificationCallback), deviceNotificationName);
 
             return false;
         }
@@ -243,7 +243,7 @@ namespace App.Media
             bool rc;
 
             if (DictEventNames.TryGetValue (deviceEvent, out notification))
-                rc = ConnectedDevice.Invoke<bool, string> (new DelegateThunk<bool, string> (ObserveNotificationCallback), notification);
+                rc = ConnectedDevice.Invoke<bool, string> (new Func<string, bool> (ObserveNotificationCallback), notification);
             else
                 rc = false;
 

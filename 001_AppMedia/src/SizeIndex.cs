@@ -23,7 +23,7 @@ namespace App.Media {
         private long centralOffset;
         private long totalSize;
         private long position;
-        private ReadCallback<byte[], string, uint, uint> reader;
+        private Func<string, uint, uint, byte[]> reader;
 
         /// <summary>
         /// For sizes {a: 5, b: 7} the archive holds a's header and bytes at 0, b's at 36, then the
@@ -52,7 +52,7 @@ namespace App.Media {
 
         public long TotalSize { get { return this.totalSize; } }
 
-        internal ReadCallback<byte[], string, uint, uint> Reader {
+        internal Func<string, uint, uint, byte[]> Reader {
             get { return this.reader; }
             set { this.reader = value; }
         }

@@ -139,7 +139,7 @@ namespace App.Media {
         /// </summary>
         private Dictionary<string, object> Exchange(Dictionary<string, object> message) {
             return this.Device.Invoke<Dictionary<string, object>, Dictionary<string, object>>(
-                new DelegateThunk<Dictionary<string, object>, Dictionary<string, object>>(this.ExchangeCore), message);
+                new Func<Dictionary<string, object>, Dictionary<string, object>>(this.ExchangeCore), message);
         }
 
         private Dictionary<string, object> ExchangeCore(Dictionary<string, object> message) {

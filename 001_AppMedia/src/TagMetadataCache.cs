@@ -24,7 +24,7 @@ namespace App.Media {
         /// <summary>
         /// Returns the first selected value that passes isValid, or defaultValue when no item does.
         /// </summary>
-        private T FirstValid<T>(DelegateThunk<T, IMediaItem> selector, T defaultValue, DelegateThunk<bool, T> isValid) {
+        private T FirstValid<T>(Func<IMediaItem, T> selector, T defaultValue, Func<T, bool> isValid) {
             for (int index = 0; index < items.Length; index++) {
                 T value = selector.Invoke(items[index]);
                 if (isValid.Invoke(value)) {
@@ -34,7 +34,7 @@ namespace App.Media {
             return defaultValue;
         }
 
-        private string FirstValid(DelegateThunk<string, IMediaItem> selector) {
+        private string FirstValid(Func<IMediaItem, string> selector) {
             // Null and empty strings are skipped. The result is null when no item has text.
             return this.FirstValid<string>(selector, null, value => !string.IsNullOrEmpty(value));
         }
