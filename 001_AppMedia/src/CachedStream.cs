@@ -98,9 +98,9 @@ namespace App.Media
 		/// to the file on the device.</param>
 		/// <param name="handle">A <see cref="IntPtr" /> containing
 		/// the handle of the opened file.</param>
-		/// <param name="delete">A <see cref="bool" /> passed to the
+		/// <param name="canRead">A <see cref="bool" /> passed to the
 		/// base stream.</param>
-		/// <param name="external">A <see cref="bool" /> passed to the
+		/// <param name="canWrite">A <see cref="bool" /> passed to the
 		/// base stream.</param>
 		/// <param name="share">A <see cref="FileShare" /> specifying how the file is shared.</param>
 		/// <param name="commitOnClose">A <see cref="bool"/> specifying
@@ -108,11 +108,11 @@ namespace App.Media
 		internal CachedStream(AfcClient client,
 		                        string path,
 		                        IntPtr handle,
-		                        bool delete,
-		                        bool external,
+		                        bool canRead,
+		                        bool canWrite,
 		                        FileShare share,
 		                        bool commitOnClose = true) :
-			base (client, path, handle, delete, external, share)
+			base (client, path, handle, canRead, canWrite, share)
 		{
 			this.commitOnClose = commitOnClose;
 			// The cache starts in memory, and sections points to memorySections until a flush.

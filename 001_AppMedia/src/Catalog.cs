@@ -90,10 +90,8 @@ namespace App.Media
             int num = 0;
             while (num < list.Count)
             {
-                long? version = list[num].Version;
                 // A null Version compares unequal to 257, so items without a Version are included.
-                bool flag = version != 257L;
-                if (flag)
+                if (list[num].Version != 257L)
                 {
                     // Add throws ArgumentException if two loaded items share the same Id.
                     dictionary.Add(list[num].Id, new Catalog.ItemView(this, list[num]));
@@ -147,14 +145,13 @@ namespace App.Media
             private void InitBatches()
             {
                 List<BatchRecord> list = new List<BatchRecord>(owner.batches.Values);
-                List<BatchRecord> list2 = list.FindAll(new Predicate<BatchRecord>(IsBatchOfItem));
+                List<BatchRecord> list2 = list.FindAll(IsBatchOfItem);
                 Dictionary<long, BatchRecord> dictionary = new Dictionary<long, BatchRecord>();
                 int num = 0;
                 while (num < list2.Count)
                 {
                     BatchRecord batch = list2[num];
-                    long? num2 = batch.Checkpoint;
-                    if (num2.HasValue)
+                    if (batch.Checkpoint.HasValue)
                     {
                         // Batches without a Checkpoint are skipped; two batches of one item with
                         // the same Checkpoint make Add throw.
@@ -171,15 +168,14 @@ namespace App.Media
             {
                 ExtendedRecord extended;
                 List<TimedRecord> list = new List<TimedRecord>(owner.timedRecords.Values);
-                List<TimedRecord> list2 = list.FindAll(new Predicate<TimedRecord>(IsTimedOfItem));
+                List<TimedRecord> list2 = list.FindAll(IsTimedOfItem);
                 Dictionary<long, ExtendedRecord> dictionary = new Dictionary<long, ExtendedRecord>();
                 int num = 0;
                 while (num < list2.Count)
                 {
-                    long? num2 = list2[num].Created;
                     // Created is used as the key into extendedRecords; timed records with no
                     // Created, or no matching record, contribute nothing.
-                    if (num2.HasValue && owner.extendedRecords.TryGetValue(list2[num].Created.Value, out extended))
+                    if (list2[num].Created.HasValue && owner.extendedRecords.TryGetValue(list2[num].Created.Value, out extended))
                     {
                         // Add throws if two timed records of this item lead to extended records
                         // with the same RecordId.
@@ -217,29 +213,24 @@ namespace App.Media
             public string GetName()
             {
                 // Concat treats a null Name as empty, so the result is never null.
-                string result = string.Concat(item.Name, StringTable.Get(17207), item.Id);
-                return result;
+                return string.Concat(item.Name, StringTable.Get(17207), item.Id);
             }
 
             public long GetLength()
             {
                 BatchRecord batch;
-                long result;
                 if (batchesByCheckpoint.TryGetValue(3L, out batch) && batch != null)
                 {
                     // Only a boxed long yields a value here; a boxed int, a double or null all
                     // fall through to 0.
                     long? num = batch.Payload as long?;
-                    bool flag = num.HasValue;
-                    if (flag)
+                    if (num.HasValue)
                     {
-                        result = num.Value;
-                        return result;
+                        return num.Value;
                     }
                 }
 
-                result = 0L;
-                return result;
+                return 0L;
             }
 
             public DateTime GetTimestamp()
@@ -247,15 +238,13 @@ namespace App.Media
                 // Stored values are seconds from 2001-01-01, for example 86400 gives 2001-01-02;
                 // Ratio wins over Weight, and with neither the base date itself is returned.
                 DateTime result = new DateTime(2001, 1, 1);
-                double? num = item.Ratio;
-                if (num.HasValue)
+                if (item.Ratio.HasValue)
                 {
                     result = result.AddSeconds(item.Ratio.Value);
                 }
                 else
                 {
-                    double? num2 = item.Weight;
-                    if (num2.HasValue)
+                    if (item.Weight.HasValue)
                     {
                         result = result.AddSeconds(item.Weight.Value);
                     }
@@ -275,24 +264,20 @@ namespace App.Media
                     ExtendedRecord extended = list2[num];
                     if (extended != null)
                     {
-                        long? num2 = extended.StartTicks;
                         // Records with a null StartTicks are kept, using their Title, which may
                         // itself be null.
-                        if (!num2.HasValue || !excludedTagIds.Contains(extended.StartTicks.Value))
+                        if (!extended.StartTicks.HasValue || !excludedTagIds.Contains(extended.StartTicks.Value))
                         {
                             string value = extended.Title;
-                            num2 = extended.StartTicks;
-                            if (num2.HasValue)
+                            if (extended.StartTicks.HasValue)
                             {
-                                bool flag = extended.StartTicks.Value == 1000L;
-                                if (flag)
+                                if (extended.StartTicks.Value == 1000L)
                                 {
                                     value = StringTable.Get(17210);
                                 }
                                 else
                                 {
-                                    flag = extended.StartTicks.Value == 1500L;
-                                    if (flag)
+                                    if (extended.StartTicks.Value == 1500L)
                                     {
                                         value = StringTable.Get(17233);
                                     }
@@ -311,28 +296,13 @@ namespace App.Media
 
             private bool IsBatchOfItem(BatchRecord batch)
             {
-                long? num = batch.Revision;
-                long num2 = item.Id;
-                // The HasValue check keeps a null Revision, which GetValueOrDefault turns into 0,
-                // from matching an item whose Id is 0.
-                if (num.GetValueOrDefault() == num2)
-                {
-                    return num.HasValue;
-                }
-
-                return false;
+                // A null Revision matches no item, not even one whose Id is 0.
+                return batch.Revision == item.Id;
             }
 
             private bool IsTimedOfItem(TimedRecord timed)
             {
-                long? num = timed.Updated;
-                long num2 = item.Id;
-                if (num.GetValueOrDefault() == num2)
-                {
-                    return num.HasValue;
-                }
-
-                return false;
+                return timed.Updated == item.Id;
             }
         }
     }

@@ -465,7 +465,7 @@ namespace App.Media
             // The handler is copied to a local so that a concurrent unsubscribe between the null
             // check and the call cannot null it.
             Action handler = this.invalidated;
-            if ((object)handler != null)
+            if (handler != null)
             {
                 handler();
             }
@@ -508,7 +508,7 @@ namespace App.Media
         {
             // The local copy guards against a concurrent unsubscribe, as in RaiseInvalidated.
             Action handler = this.updated;
-            if ((object)handler != null)
+            if (handler != null)
             {
                 handler();
             }

@@ -108,18 +108,18 @@ namespace App.Media {
                     return;
                 }
 
-                IntPtr intPtr;
+                IntPtr notificationHandle;
                 // A nonzero result is failure; the state is left unsubscribed so a later call can
                 // try again.
                 if ( AMDeviceNotificationSubscribe( amDeviceNotificationCallback,
-                                                    0, 0, 3145, out intPtr ) != 0 ) {
+                                                    0, 0, 3145, out notificationHandle ) != 0 ) {
                     throw new InvalidOperationException( "Error with AMDeviceNotificationSubscribe" );
                 }
 
                 // Marked subscribed only after the native call succeeds, keeping the flag and the
                 // handle in step.
                 _subscriptionState.IsSubscribed = true;
-                _subscriptionState.NotificationHandle = intPtr;
+                _subscriptionState.NotificationHandle = notificationHandle;
                 bool canSync = SyncSession.CanSync();
             }
         }

@@ -171,16 +171,16 @@ namespace App.Media
                 (new Func<DeviceInfo, NotificationProxy> (NewProxy), parent);
         }
 
-        private static NotificationProxy NewProxy (DeviceInfo hw)
+        private static NotificationProxy NewProxy (DeviceInfo device)
         {
             NotificationProxy proxy;
             IntPtr npc;
 
             // Status 0 means the service started. From then on npc belongs to the proxy as its
             // Handle.
-            if (ServiceConnection.AMDeviceSecureStartService (hw.Handle, NativeCoreFoundation.CreateCFString (ServiceName), 0, out npc) == 0)
+            if (ServiceConnection.AMDeviceSecureStartService (device.Handle, NativeCoreFoundation.CreateCFString (ServiceName), 0, out npc) == 0)
             {
-                proxy = new NotificationProxy (hw, npc);
+                proxy = new NotificationProxy (device, npc);
 
                 // If listening cannot be set up, the service is shut down again and the caller
                 // gets null rather than a proxy that would never raise DeviceEvent. Callers of

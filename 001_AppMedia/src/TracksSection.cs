@@ -164,8 +164,7 @@ namespace App.Media {
 		}
 		public static string GetSectionName(WelteVio.Media.TracksSectionType kind, bool useDefaultName=false) {
 			string name;
-			var sectionKind=kind;
-			switch(sectionKind) {
+			switch(kind) {
 			case WelteVio.Media.TracksSectionType.Audio:
 				name=StringTable.GetString(25930);
 				break;
@@ -227,24 +226,19 @@ namespace App.Media {
 			return this.GetOrAddItem(tracks, new TrackNode(name));
 		}
 		public bool RemoveComposer(ComposerNode item) {
-			var removed=this.RemoveItem(composers, item);
-			return removed;
+			return this.RemoveItem(composers, item);
 		}
 		public bool RemoveAlbum(LabeledItem item) {
-			var removed=this.RemoveItem(albums, item);
-			return removed;
+			return this.RemoveItem(albums, item);
 		}
 		public bool RemoveArtist(ArtistNode item) {
-			var removed=this.RemoveItem(artists, item);
-			return removed;
+			return this.RemoveItem(artists, item);
 		}
 		public bool RemoveGenre(GenreNode item) {
-			var removed=this.RemoveItem(genres, item);
-			return removed;
+			return this.RemoveItem(genres, item);
 		}
 		public bool RemoveTrack(TrackNode item) {
-			var removed=this.RemoveItem(tracks, item);
-			return removed;
+			return this.RemoveItem(tracks, item);
 		}
 	}
 }

@@ -14,8 +14,8 @@ namespace App.Media
         long _length;   // This records the length of the stream.
 
         public VirtualStream(AfcClient client, string path,
-            FileShare share, bool readOnly = true, bool checkHost = true)
-            : base(client, path, IntPtr.Zero, readOnly, checkHost,
+            FileShare share, bool canRead = true, bool canWrite = true)
+            : base(client, path, IntPtr.Zero, canRead, canWrite,
             share)
         {
         }
