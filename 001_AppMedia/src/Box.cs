@@ -45,7 +45,7 @@ namespace App.Media {
                     oBox = new ListBlock();
                     break;
                 case "mith":
-                    oBox = new ElementGroupSection();
+                    oBox = new TrackListSection();
                     break;
                 case "mlit":
                     oBox = new Volume();

@@ -323,7 +323,7 @@ namespace App.Media {
             }
         }
 
-        public void RunInBackground(AfcClient request, SyncGate context) {
+        public void RunInBackground(AfcClient afc, SyncGate gate) {
             // Only one background run per item at a time. A call made while a run is in progress
             // does no work and releases the gate at once, so each call releases the gate exactly
             // once.
@@ -331,7 +331,7 @@ namespace App.Media {
             {
                 Thread thread;
                 ThreadStart start = delegate {
-                    this.DoWork(request, context);
+                    this.DoWork(afc, gate);
                 };
                 thread = new Thread(start);
                 // A background thread does not keep the process alive when the app exits.
@@ -341,7 +341,7 @@ namespace App.Media {
                 return;
             }
 
-            context.Complete();
+            gate.Complete();
         }
 
         /// <summary>
@@ -349,7 +349,7 @@ namespace App.Media {
         /// released before the running flag is cleared, so a call that arrives in that short gap is
         /// refused and releases its own gate.
         /// </summary>
-        private void DoWork(AfcClient request, SyncGate context) {
+        private void DoWork(AfcClient afc, SyncGate gate) {
             this.RaiseCompleted();
             bool success = true;
 
@@ -357,7 +357,7 @@ namespace App.Media {
             {
                 // The delete result is not checked, so success stays true here. Metadata is
                 // dropped and any open stream is closed.
-                PurchaseSync.DeletePath(this.fileName, request, context.CreateChild());
+                PurchaseSync.DeletePath(this.fileName, afc, gate.CreateChild());
                 this.metadata = null;
 
                 if(this.content != null)
@@ -376,8 +376,8 @@ namespace App.Media {
                         Stream stream;
                         success = PurchaseSync.TryExtractFile(this.content,
                                                               this.fileName,
-                                                              request,
-                                                              context.CreateChild(),
+                                                              afc,
+                                                              gate.CreateChild(),
                                                               out newKey, out stream);
 
                         if(success)
@@ -393,8 +393,8 @@ namespace App.Media {
                     else
                     {
                         newKey = PurchaseSync.ReadTextFile(this.fileName,
-                                                           request,
-                                                           context.CreateChild());
+                                                           afc,
+                                                           gate.CreateChild());
 
                         success = (newKey != null);
                     }
@@ -417,7 +417,7 @@ namespace App.Media {
             // the upload already failed.
             for(int i = 0; i < this.validators.Count && success; i++)
             {
-                success = this.validators[i](this, request);
+                success = this.validators[i](this, afc);
             }
 
             // On failure isDirty stays set, so a later run tries the upload again.
@@ -428,7 +428,7 @@ namespace App.Media {
             }
 
             this.RaiseFinished(success);
-            context.Complete();
+            gate.Complete();
             Interlocked.Exchange(ref this.running, 0);
         }
 

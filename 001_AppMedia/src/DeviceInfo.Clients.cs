@@ -6,13 +6,13 @@ namespace App.Media
         /// <summary>
         /// Reports whether a client for the path can be served, opening one if needed. With reload
         /// set, any cached clients are closed and a fresh one is fetched. Without it, an entry
-        /// found only in completedCalls does not count while IsPrimary, because FindCached ignores
+        /// found only in secondaryClients does not count while IsPrimary, because FindCached ignores
         /// that map in primary mode.
         /// </summary>
         private bool IsCached(string path, bool reload)
         {
             bool result;
-            if (this.pendingCalls.ContainsKey(path) || this.completedCalls.ContainsKey(path))
+            if (this.primaryClients.ContainsKey(path) || this.secondaryClients.ContainsKey(path))
             {
                 if (reload)
                 {
@@ -23,7 +23,7 @@ namespace App.Media
                 }
                 else
                 {
-                    if (!this.pendingCalls.ContainsKey(path) && this.IsPrimary)
+                    if (!this.primaryClients.ContainsKey(path) && this.IsPrimary)
                     {
                         result = (this.FetchEntry(path) != null);
                     }
@@ -40,8 +40,8 @@ namespace App.Media
             return result;
         }
         /// <summary>
-        /// Opens a client and caches it in the map for the current mode: pendingCalls when
-        /// IsPrimary, otherwise completedCalls. Returns null when the connection or the open fails,
+        /// Opens a client and caches it in the map for the current mode: primaryClients when
+        /// IsPrimary, otherwise secondaryClients. Returns null when the connection or the open fails,
         /// and any exception also gives null.
         /// </summary>
         private AfcClient FetchEntry(string path)
@@ -56,11 +56,11 @@ namespace App.Media
                     {
                         if (this.IsPrimary)
                         {
-                            this.pendingCalls.Add(path, client);
+                            this.primaryClients.Add(path, client);
                         }
                         else
                         {
-                            this.completedCalls.Add(path, client);
+                            this.secondaryClients.Add(path, client);
                         }
                         result = client;
                     }
@@ -87,13 +87,13 @@ namespace App.Media
             return this.Invoke<AfcClient, string>(new Func<string, AfcClient>(this.FindCached), path);
         }
         /// <summary>
-        /// pendingCalls is checked first. In primary mode only pendingCalls counts; otherwise
-        /// completedCalls is the fallback.
+        /// primaryClients is checked first. In primary mode only primaryClients counts; otherwise
+        /// secondaryClients is the fallback.
         /// </summary>
         private AfcClient FindCached(string path)
         {
             AfcClient client;
-            if (!this.pendingCalls.TryGetValue(path, out client) && (this.IsPrimary || !this.completedCalls.TryGetValue(path, out client)))
+            if (!this.primaryClients.TryGetValue(path, out client) && (this.IsPrimary || !this.secondaryClients.TryGetValue(path, out client)))
             {
                 client = null;
             }
@@ -102,7 +102,7 @@ namespace App.Media
         private AfcClient FindPrimary(string path)
         {
             AfcClient client;
-            if (!this.pendingCalls.TryGetValue(path, out client))
+            if (!this.primaryClients.TryGetValue(path, out client))
             {
                 client = null;
             }
@@ -111,7 +111,7 @@ namespace App.Media
         private AfcClient FindSecondary(string path)
         {
             AfcClient client;
-            if (!this.completedCalls.TryGetValue(path, out client))
+            if (!this.secondaryClients.TryGetValue(path, out client))
             {
                 client = null;
             }
@@ -176,7 +176,7 @@ namespace App.Media
             {
                 client.Close();
             }
-            this.pendingCalls.Remove(path);
+            this.primaryClients.Remove(path);
         }
         private void ReleaseSecondary(string path)
         {
@@ -185,7 +185,7 @@ namespace App.Media
             {
                 client.Close();
             }
-            this.completedCalls.Remove(path);
+            this.secondaryClients.Remove(path);
         }
         public void Release(AfcClient client)
         {
@@ -198,14 +198,14 @@ namespace App.Media
         private void ReleaseCore(AfcClient client)
         {
             client.Close();
-            if (this.pendingCalls.ContainsValue(client))
+            if (this.primaryClients.ContainsValue(client))
             {
-                this.pendingCalls.Remove(client.Path);
+                this.primaryClients.Remove(client.Path);
                 return;
             }
-            if (this.completedCalls.ContainsValue(client))
+            if (this.secondaryClients.ContainsValue(client))
             {
-                this.completedCalls.Remove(client.Path);
+                this.secondaryClients.Remove(client.Path);
             }
         }
         /// <summary>

@@ -162,8 +162,8 @@ namespace App.Media {
         /// Both maps are keyed by string and hold AfcClient instances. They start empty for each
         /// device.
         /// </summary>
-        private Dictionary<string, AfcClient> pendingCalls = new Dictionary<string, AfcClient>();
-        private Dictionary<string, AfcClient> completedCalls = new Dictionary<string, AfcClient>();
+        private Dictionary<string, AfcClient> primaryClients = new Dictionary<string, AfcClient>();
+        private Dictionary<string, AfcClient> secondaryClients = new Dictionary<string, AfcClient>();
         /// <summary>
         /// A weak reference does not keep its target alive, so Target can become null at any time.
         /// </summary>
@@ -333,12 +333,12 @@ namespace App.Media {
         }
 
         private void ReleaseAll() {
-            foreach (AfcClient client in new List<AfcClient>(pendingCalls.Values))
+            foreach (AfcClient client in new List<AfcClient>(primaryClients.Values))
                 client.Close();
-            foreach (AfcClient client in new List<AfcClient>(completedCalls.Values))
+            foreach (AfcClient client in new List<AfcClient>(secondaryClients.Values))
                 client.Close();
-            pendingCalls.Clear();
-            completedCalls.Clear();
+            primaryClients.Clear();
+            secondaryClients.Clear();
             // The device's notification proxies stop listening, so no event reaches a shut-down
             // DeviceInfo.
             if (primarySession != null)

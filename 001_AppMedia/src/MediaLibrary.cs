@@ -296,12 +296,12 @@ namespace App.Media
             {
                 if (namedRecord != null && !String.IsNullOrEmpty(namedRecord.Title))
                 {
-                    if (page != null && !String.IsNullOrEmpty(page.Text92))
+                    if (page != null && !String.IsNullOrEmpty(page.MediaPath))
                     {
                         // Both the root and the relative name must be non-empty, or no URL is
                         // produced. The fixed "Media" folder sits between them, so a root "R" and
                         // a name "a\b.mp3" give "R\Media\a\b.mp3".
-                        string url = Path.Combine(namedRecord.Title, "Media" + "\\" + page.Text92);
+                        string url = Path.Combine(namedRecord.Title, "Media" + "\\" + page.MediaPath);
                         return url;
                     }
                     return null;
@@ -312,7 +312,7 @@ namespace App.Media
             {
                 if (page != null)
                 {
-                    string value = page.Text89;
+                    string value = page.Title;
                     return value;
                 }
                 return null;
@@ -321,7 +321,7 @@ namespace App.Media
             {
                 if (page != null)
                 {
-                    string value = page.Text02;
+                    string value = page.Artist;
                     return value;
                 }
                 return null;
@@ -415,9 +415,9 @@ namespace App.Media
             {
                 if (page != null)
                 {
-                    if (page.Optional93 != null)
+                    if (page.TrackNumber != null)
                     {
-                        int number = (int)(page.Optional93.Value);
+                        int number = (int)(page.TrackNumber.Value);
                         return number;
                     }
                     return 0;
@@ -467,15 +467,14 @@ namespace App.Media
                 return section;
             }
             /// <summary>
-            /// Number07 is returned unchanged, with no unit conversion. A track without a page
+            /// Size is returned unchanged, with no unit conversion. A track without a page
             /// reports 0.
             /// </summary>
             public long GetSize()
             {
                 if (page != null)
                 {
-                    long duration = page.Number07;
-                    return duration;
+                    return page.Size;
                 }
                 return 0L;
             }
@@ -484,10 +483,10 @@ namespace App.Media
                 System.DateTime time;
                 if (page != null)
                 {
-                    // Number14 counts seconds from this fixed epoch. For example, 86400 gives one
+                    // ModifiedTime counts seconds from this fixed epoch. For example, 86400 gives one
                     // day after it. A track with no page reports the epoch itself.
                     time = new System.DateTime(2001, 1, 1);
-                    time = time.AddSeconds(page.Number14);
+                    time = time.AddSeconds(page.ModifiedTime);
                     return time;
                 }
                 time = new System.DateTime(2001, 1, 1);

@@ -131,10 +131,10 @@ namespace App.Media {
         internal long Id {
             get { return this._id; }
         }
-        internal string Text89 {
+        internal string Title {
             get { return this._text89; }
         }
-        internal string Text02 {
+        internal string Artist {
             get { return this._text02; }
         }
         internal long? Optional90 {
@@ -149,7 +149,7 @@ namespace App.Media {
         internal long Number04 {
             get { return this._number04; }
         }
-        internal string Text92 {
+        internal string MediaPath {
             get { return this._text92; }
         }
         internal long Number05 {
@@ -158,7 +158,7 @@ namespace App.Media {
         internal long Number06 {
             get { return this._number06; }
         }
-        internal long Number07 {
+        internal long Size {
             get { return this._number07; }
         }
         internal long Number08 {
@@ -183,10 +183,10 @@ namespace App.Media {
         internal long Number13 {
             get { return this._number13; }
         }
-        internal long Number14 {
+        internal long ModifiedTime {
             get { return this._number14; }
         }
-        internal long? Optional93 {
+        internal long? TrackNumber {
             get { return this._optional93; }
         }
         internal long Number15 {
@@ -561,7 +561,7 @@ namespace App.Media {
                         value._id = (long)rdr.GetValue(ordinalOfId);
                     // The empty-string initializer survives only when this column is missing from
                     // the result. When the column is present and the row holds NULL, the field is
-                    // set to null. Callers of Text89, Text92 and Text96 through Text99 must
+                    // set to null. Callers of Title, MediaPath and Text96 through Text99 must
                     // therefore handle both null and "".
                     if (ordinalOfText89 >= 0)
                         value._text89 = !rdr.IsDBNull(ordinalOfText89) ? rdr.GetValue(ordinalOfText89) as string

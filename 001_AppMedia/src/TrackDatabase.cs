@@ -79,9 +79,9 @@ namespace App.Media {
         /// </summary>
         internal static List<TrackRecord> GetTracks(Library library, bool create) {
             foreach (ListBlock block in library.Blocks) {
-                ElementGroupSection section = block.Content as ElementGroupSection;
+                TrackListSection section = block.Content as TrackListSection;
                 if (block.Kind == ListBlock.ListBlockType.Tracks && section != null) {
-                    return section.Attachments;
+                    return section.Tracks;
                 }
             }
             if (!create) {
@@ -89,9 +89,9 @@ namespace App.Media {
             }
             ListBlock tracks = new ListBlock();
             tracks.Kind = ListBlock.ListBlockType.Tracks;
-            tracks.Content = new ElementGroupSection();
+            tracks.Content = new TrackListSection();
             library.Blocks.Add(tracks);
-            return ((ElementGroupSection)tracks.Content).Attachments;
+            return ((TrackListSection)tracks.Content).Tracks;
         }
 
         internal static TrackRecord FindTrack(Library library, long persistentId) {

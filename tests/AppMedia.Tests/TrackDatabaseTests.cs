@@ -40,14 +40,14 @@ namespace AppMedia.Tests {
             playlists.Children.Add(new BlobElement("mxyz"));
 
             T library = new T();
-            library.Blocks.Add(Block(ListBlock.ListBlockType.Tracks, new ElementGroupSection()));
+            library.Blocks.Add(Block(ListBlock.ListBlockType.Tracks, new TrackListSection()));
             library.Blocks.Add(Block(ListBlock.ListBlockType.Playlists, playlists));
             return library;
         }
 
         private static void AssertBuiltTree(Library library) {
             Assert.Equal(new[] { ListBlock.ListBlockType.Tracks, ListBlock.ListBlockType.Playlists }, library.Blocks.Select(b => b.Kind));
-            Assert.Empty(Assert.IsType<ElementGroupSection>(library.Blocks[0].Content).Attachments);
+            Assert.Empty(Assert.IsType<TrackListSection>(library.Blocks[0].Content).Tracks);
             ElementListSection playlists = Assert.IsType<ElementListSection>(library.Blocks[1].Content);
             PlaylistRecord playlist = Assert.IsType<PlaylistRecord>(playlists.Children[0]);
             MovieHeaderBox item = Assert.Single(playlist.Children);

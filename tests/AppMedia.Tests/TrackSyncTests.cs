@@ -57,7 +57,7 @@ namespace AppMedia.Tests {
                 ElementListSection lists = new ElementListSection("mdcl");
                 lists.Children.Add(new PlaylistRecord());
                 Library database = new Library();
-                database.Blocks.Add(TrackDatabaseTests.Block(ListBlock.ListBlockType.Tracks, new ElementGroupSection()));
+                database.Blocks.Add(TrackDatabaseTests.Block(ListBlock.ListBlockType.Tracks, new TrackListSection()));
                 database.Blocks.Add(TrackDatabaseTests.Block(ListBlock.ListBlockType.Playlists, lists));
                 File.WriteAllBytes(Path.Combine(box, StringTable.Get(1092)), TrackDatabaseTests.Write(database));
                 File.WriteAllText(Path.Combine(box, StringTable.Get(1216)), "media library");
@@ -91,7 +91,7 @@ namespace AppMedia.Tests {
             DeviceInfo device = StandInDevices.AddMediaDevice(name, out box);
             try {
                 Library database = new Library();
-                database.Blocks.Add(TrackDatabaseTests.Block(ListBlock.ListBlockType.Tracks, new ElementGroupSection()));
+                database.Blocks.Add(TrackDatabaseTests.Block(ListBlock.ListBlockType.Tracks, new TrackListSection()));
                 byte[] withoutTrack = TrackDatabaseTests.Write(database);
                 TrackMetadata metadata = new TrackMetadata();
                 metadata.SetTitle("Old");

@@ -3,16 +3,16 @@ using System.IO;
 
 namespace App.Media
 {
-    internal sealed class ElementGroupSection : SectionBase {
-        protected List<TrackRecord> attachments = new List<TrackRecord>();
+    internal sealed class TrackListSection : SectionBase {
+        protected List<TrackRecord> tracks = new List<TrackRecord>();
 
-        public ElementGroupSection() {}
+        public TrackListSection() {}
         public override string BoxType {
             get { return "mith"; }
         }
 
-        public List<TrackRecord> Attachments {
-            get { return attachments; }
+        public List<TrackRecord> Tracks {
+            get { return tracks; }
         }
 
         protected override void ReadHeader(BinaryReader br) {
@@ -24,9 +24,9 @@ namespace App.Media
                 TrackRecord record = Box.ReadBox(br) as TrackRecord;
 
                 // Boxes that are not TrackRecord are still read from the stream but dropped, so
-                // Attachments can hold fewer entries than the stored count.
+                // Tracks can hold fewer entries than the stored count.
                 if(record != null)
-                    attachments.Add(record);
+                    tracks.Add(record);
             }
         }
 
@@ -38,14 +38,14 @@ namespace App.Media
             try {
                 int i;
 
-                for(i = 0; i < attachments.Count; i++)
-                    bwProps.Write(Box.Serialize(attachments[i]));
+                for(i = 0; i < tracks.Count; i++)
+                    bwProps.Write(Box.Serialize(tracks[i]));
 
                 if(size <= 0)
                     size = 92;
 
                 // The record count must be set before base.Write, which writes the header.
-                endPosition = attachments.Count;
+                endPosition = tracks.Count;
                 base.Write(bw); // write the header
                 bw.Write(((MemoryStream)bwProps.BaseStream).ToArray());
             }
