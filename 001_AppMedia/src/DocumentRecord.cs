@@ -84,32 +84,22 @@ namespace App.Media {
 						document.id = (long)reader.GetValue(idIndex);
 					}
 					if (titleIndex >= 0) {
-						DocumentRecord target = document;
 						// A value that is not text reads as null through the as-cast.
-						string value = !reader.IsDBNull(titleIndex) ? reader.GetValue(titleIndex) as string : null;
-						target.title = value;
+						document.title = !reader.IsDBNull(titleIndex) ? reader.GetValue(titleIndex) as string : null;
 					}
 					if (authorIndex >= 0) {
-						DocumentRecord target = document;
-						string value = !reader.IsDBNull(authorIndex) ? reader.GetValue(authorIndex) as string : null;
-						target.author = value;
+						document.author = !reader.IsDBNull(authorIndex) ? reader.GetValue(authorIndex) as string : null;
 					}
 					if (summaryIndex >= 0) {
-						DocumentRecord target = document;
-						string value = !reader.IsDBNull(summaryIndex) ? reader.GetValue(summaryIndex) as string : null;
-						target.summary = value;
+						document.summary = !reader.IsDBNull(summaryIndex) ? reader.GetValue(summaryIndex) as string : null;
 					}
 					if (locationIndex >= 0) {
-						DocumentRecord target = document;
-						string value = !reader.IsDBNull(locationIndex) ? reader.GetValue(locationIndex) as string : null;
-						target.location = value;
+						document.location = !reader.IsDBNull(locationIndex) ? reader.GetValue(locationIndex) as string : null;
 					}
 					// Content and sizeBytes are read separately; nothing here ties sizeBytes to
 					// the blob's length.
 					if (contentIndex >= 0) {
-						DocumentRecord target = document;
-						byte[] value = !reader.IsDBNull(contentIndex) ? reader.GetValue(contentIndex) as byte[] : null;
-						target.content = value;
+						document.content = !reader.IsDBNull(contentIndex) ? reader.GetValue(contentIndex) as byte[] : null;
 					}
 					if (sizeBytesIndex >= 0) {
 						// sizeBytes and revision are unboxed without a null check. When present,

@@ -64,26 +64,18 @@ namespace App.Media {
 						item.id = (long)reader.GetValue(idIndex);
 					}
 					if (parentIdIndex >= 0) {
-						ItemRecord2 target = item;
 						// The as-cast turns a value of any other storage type into null, the same
 						// as a NULL.
-						long? value = !reader.IsDBNull(parentIdIndex) ? reader.GetValue(parentIdIndex) as long? : null;
-						target.parentId = value;
+						item.parentId = !reader.IsDBNull(parentIdIndex) ? reader.GetValue(parentIdIndex) as long? : null;
 					}
 					if (linkedIdIndex >= 0) {
-						ItemRecord2 target = item;
-						long? value = !reader.IsDBNull(linkedIdIndex) ? reader.GetValue(linkedIdIndex) as long? : null;
-						target.linkedId = value;
+						item.linkedId = !reader.IsDBNull(linkedIdIndex) ? reader.GetValue(linkedIdIndex) as long? : null;
 					}
 					if (ownerIdIndex >= 0) {
-						ItemRecord2 target = item;
-						long? value = !reader.IsDBNull(ownerIdIndex) ? reader.GetValue(ownerIdIndex) as long? : null;
-						target.ownerId = value;
+						item.ownerId = !reader.IsDBNull(ownerIdIndex) ? reader.GetValue(ownerIdIndex) as long? : null;
 					}
 					if (payloadIndex >= 0) {
-						ItemRecord2 target = item;
-						byte[] value = !reader.IsDBNull(payloadIndex) ? reader.GetValue(payloadIndex) as byte[] : null;
-						target.payload = value;
+						item.payload = !reader.IsDBNull(payloadIndex) ? reader.GetValue(payloadIndex) as byte[] : null;
 					}
 					result.Add(item.id, item);
 				}

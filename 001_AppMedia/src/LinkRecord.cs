@@ -47,16 +47,12 @@ namespace App.Media {
 						link.id = (long)reader.GetValue(idIndex);
 					}
 					if (timestampIndex >= 0) {
-						LinkRecord target = link;
 						// A timestamp stored as text or real reads as null rather than raising an
 						// error.
-						long? value = !reader.IsDBNull(timestampIndex) ? reader.GetValue(timestampIndex) as long? : null;
-						target.timestamp = value;
+						link.timestamp = !reader.IsDBNull(timestampIndex) ? reader.GetValue(timestampIndex) as long? : null;
 					}
 					if (labelIndex >= 0) {
-						LinkRecord target = link;
-						string value = !reader.IsDBNull(labelIndex) ? reader.GetValue(labelIndex) as string : null;
-						target.label = value;
+						link.label = !reader.IsDBNull(labelIndex) ? reader.GetValue(labelIndex) as string : null;
 					}
 					result.Add(link.id, link);
 				}

@@ -112,8 +112,7 @@ namespace App.Media
             MediaItem2 item;
             if (items.TryGetValue(persistentId, out item))
             {
-                IMediaItem track = new LibraryTrack(this, item);
-                return track;
+                return new LibraryTrack(this, item);
             }
             return null;
         }
@@ -301,8 +300,7 @@ namespace App.Media
                         // Both the root and the relative name must be non-empty, or no URL is
                         // produced. The fixed "Media" folder sits between them, so a root "R" and
                         // a name "a\b.mp3" give "R\Media\a\b.mp3".
-                        string url = Path.Combine(namedRecord.Title, "Media" + "\\" + page.MediaPath);
-                        return url;
+                        return Path.Combine(namedRecord.Title, "Media" + "\\" + page.MediaPath);
                     }
                     return null;
                 }
@@ -312,8 +310,7 @@ namespace App.Media
             {
                 if (page != null)
                 {
-                    string value = page.Title;
-                    return value;
+                    return page.Title;
                 }
                 return null;
             }
@@ -321,8 +318,7 @@ namespace App.Media
             {
                 if (page != null)
                 {
-                    string value = page.Artist;
-                    return value;
+                    return page.Artist;
                 }
                 return null;
             }
@@ -330,8 +326,7 @@ namespace App.Media
             {
                 if (cacheEntry != null)
                 {
-                    string value = cacheEntry.Name;
-                    return value;
+                    return cacheEntry.Name;
                 }
                 return null;
             }
@@ -339,8 +334,7 @@ namespace App.Media
             {
                 if (cacheEntry != null)
                 {
-                    string value = cacheEntry.Title;
-                    return value;
+                    return cacheEntry.Title;
                 }
                 return null;
             }
@@ -348,8 +342,7 @@ namespace App.Media
             {
                 if (document != null)
                 {
-                    string value = document.Title;
-                    return value;
+                    return document.Title;
                 }
                 return null;
             }
@@ -357,8 +350,7 @@ namespace App.Media
             {
                 if (document != null)
                 {
-                    string value = document.Author;
-                    return value;
+                    return document.Author;
                 }
                 return null;
             }
@@ -366,8 +358,7 @@ namespace App.Media
             {
                 if (itemRecord != null)
                 {
-                    string value = itemRecord.Name;
-                    return value;
+                    return itemRecord.Name;
                 }
                 return null;
             }
@@ -375,8 +366,7 @@ namespace App.Media
             {
                 if (itemRecord != null)
                 {
-                    string value = itemRecord.Title;
-                    return value;
+                    return itemRecord.Title;
                 }
                 return null;
             }
@@ -384,8 +374,7 @@ namespace App.Media
             {
                 if (detailedRecord != null)
                 {
-                    string value = detailedRecord.Title;
-                    return value;
+                    return detailedRecord.Title;
                 }
                 return null;
             }
@@ -393,8 +382,7 @@ namespace App.Media
             {
                 if (contentRecord != null)
                 {
-                    string value = contentRecord.Summary;
-                    return value;
+                    return contentRecord.Summary;
                 }
                 return null;
             }
@@ -402,8 +390,7 @@ namespace App.Media
             {
                 if (contentRecord != null)
                 {
-                    string value = contentRecord.Title;
-                    return value;
+                    return contentRecord.Title;
                 }
                 return null;
             }
@@ -417,8 +404,7 @@ namespace App.Media
                 {
                     if (page.TrackNumber != null)
                     {
-                        int number = (int)(page.TrackNumber.Value);
-                        return number;
+                        return (int)(page.TrackNumber.Value);
                     }
                     return 0;
                 }

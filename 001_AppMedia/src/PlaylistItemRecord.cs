@@ -37,19 +37,19 @@ namespace App.Media
 			try
 			{
 				using DbDataReader dbDataReader = dbCommand.ExecuteReader();
-				int num = dbDataReader.GetOrdinal("DateCreated");
-				int num2 = dbDataReader.GetOrdinal("PlaylistPosition");
+				int dateCreatedOrdinal = dbDataReader.GetOrdinal("DateCreated");
+				int playlistPositionOrdinal = dbDataReader.GetOrdinal("PlaylistPosition");
 				while (dbDataReader.Read())
 				{
 					PlaylistItemRecord record = new PlaylistItemRecord();
-					if (num >= 0)
+					if (dateCreatedOrdinal >= 0)
 					{
-						record.sourceId = (long)dbDataReader.GetValue(num);
+						record.sourceId = (long)dbDataReader.GetValue(dateCreatedOrdinal);
 					}
-					if (num2 >= 0)
+					if (playlistPositionOrdinal >= 0)
 					{
 						// A null, or a value that is not an Int64, leaves ExpiresTicks null.
-						record.expiresTicks = (dbDataReader.IsDBNull(num2) ? null : (dbDataReader.GetValue(num2) as long?));
+						record.expiresTicks = (dbDataReader.IsDBNull(playlistPositionOrdinal) ? null : (dbDataReader.GetValue(playlistPositionOrdinal) as long?));
 					}
 					dictionary.Add(record.sourceId, record);
 				}

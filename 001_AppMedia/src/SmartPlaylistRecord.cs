@@ -81,42 +81,42 @@ namespace App.Media
 			try
 			{
 				using DbDataReader dbDataReader = dbCommand.ExecuteReader();
-				int num = dbDataReader.GetOrdinal("DateCreated");
-				int num2 = dbDataReader.GetOrdinal("Name");
-				int num3 = dbDataReader.GetOrdinal("SearchCriteria");
-				int num4 = dbDataReader.GetOrdinal("ImageData");
-				int num5 = dbDataReader.GetOrdinal("SecondsPerUpdate");
-				int num6 = dbDataReader.GetOrdinal("NodeID");
+				int dateCreatedOrdinal = dbDataReader.GetOrdinal("DateCreated");
+				int nameOrdinal = dbDataReader.GetOrdinal("Name");
+				int searchCriteriaOrdinal = dbDataReader.GetOrdinal("SearchCriteria");
+				int imageDataOrdinal = dbDataReader.GetOrdinal("ImageData");
+				int secondsPerUpdateOrdinal = dbDataReader.GetOrdinal("SecondsPerUpdate");
+				int nodeIdOrdinal = dbDataReader.GetOrdinal("NodeID");
 				while (dbDataReader.Read())
 				{
 					SmartPlaylistRecord record = new SmartPlaylistRecord();
-					if (num >= 0)
+					if (dateCreatedOrdinal >= 0)
 					{
 						// Unboxing needs an Int64 here, so a null or a value of another type
 						// throws InvalidCastException.
-						record.contentId = (long)dbDataReader.GetValue(num);
+						record.contentId = (long)dbDataReader.GetValue(dateCreatedOrdinal);
 					}
-					if (num2 >= 0)
+					if (nameOrdinal >= 0)
 					{
 						// Summary keeps its empty-string default only when the column is absent; a
 						// database null sets it to null.
-						record.summary = (dbDataReader.IsDBNull(num2) ? null : (dbDataReader.GetValue(num2) as string));
+						record.summary = (dbDataReader.IsDBNull(nameOrdinal) ? null : (dbDataReader.GetValue(nameOrdinal) as string));
 					}
-					if (num3 >= 0)
+					if (searchCriteriaOrdinal >= 0)
 					{
-						record.title = (dbDataReader.IsDBNull(num3) ? null : (dbDataReader.GetValue(num3) as string));
+						record.title = (dbDataReader.IsDBNull(searchCriteriaOrdinal) ? null : (dbDataReader.GetValue(searchCriteriaOrdinal) as string));
 					}
-					if (num4 >= 0)
+					if (imageDataOrdinal >= 0)
 					{
-						record.payload = (dbDataReader.IsDBNull(num4) ? null : (dbDataReader.GetValue(num4) as byte[]));
+						record.payload = (dbDataReader.IsDBNull(imageDataOrdinal) ? null : (dbDataReader.GetValue(imageDataOrdinal) as byte[]));
 					}
-					if (num5 >= 0)
+					if (secondsPerUpdateOrdinal >= 0)
 					{
-						record.createdTicks = (long)dbDataReader.GetValue(num5);
+						record.createdTicks = (long)dbDataReader.GetValue(secondsPerUpdateOrdinal);
 					}
-					if (num6 >= 0)
+					if (nodeIdOrdinal >= 0)
 					{
-						record.modifiedTicks = (long)dbDataReader.GetValue(num6);
+						record.modifiedTicks = (long)dbDataReader.GetValue(nodeIdOrdinal);
 					}
 					dictionary.Add(record.contentId, record);
 				}

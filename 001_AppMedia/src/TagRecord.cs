@@ -38,10 +38,8 @@ namespace App.Media {
 						tag.id = (long)reader.GetValue(idIndex);
 					}
 					if (nameIndex >= 0) {
-						TagRecord target = tag;
 						// NULL values and values that are not text both give null.
-						string value = !reader.IsDBNull(nameIndex) ? reader.GetValue(nameIndex) as string : null;
-						target.name = value;
+						tag.name = !reader.IsDBNull(nameIndex) ? reader.GetValue(nameIndex) as string : null;
 					}
 					result.Add(tag.id, tag);
 				}

@@ -101,52 +101,52 @@ namespace App.Media
 			try
 			{
 				using DbDataReader dbDataReader = dbCommand.ExecuteReader();
-				int num = dbDataReader.GetOrdinal("DateCreated");
-				int num2 = dbDataReader.GetOrdinal("DateLastAccessed");
-				int num3 = dbDataReader.GetOrdinal("Name");
-				int num4 = dbDataReader.GetOrdinal("DateLastOutput");
-				int num5 = dbDataReader.GetOrdinal("DateLastManualUpdate");
-				int num6 = dbDataReader.GetOrdinal("FileName");
-				int num7 = dbDataReader.GetOrdinal("ImageData");
-				int num8 = dbDataReader.GetOrdinal("SearchCriteria");
+				int dateCreatedOrdinal = dbDataReader.GetOrdinal("DateCreated");
+				int dateLastAccessedOrdinal = dbDataReader.GetOrdinal("DateLastAccessed");
+				int nameOrdinal = dbDataReader.GetOrdinal("Name");
+				int dateLastOutputOrdinal = dbDataReader.GetOrdinal("DateLastOutput");
+				int dateLastManualUpdateOrdinal = dbDataReader.GetOrdinal("DateLastManualUpdate");
+				int fileNameOrdinal = dbDataReader.GetOrdinal("FileName");
+				int imageDataOrdinal = dbDataReader.GetOrdinal("ImageData");
+				int searchCriteriaOrdinal = dbDataReader.GetOrdinal("SearchCriteria");
 				while (dbDataReader.Read())
 				{
 					VersionRecord record = new VersionRecord();
-					if (num >= 0)
+					if (dateCreatedOrdinal >= 0)
 					{
 						// Only the key column is unboxed directly, so a null or non-Int64 value
 						// here throws; the other columns accept nulls.
-						record.versionId = (long)dbDataReader.GetValue(num);
+						record.versionId = (long)dbDataReader.GetValue(dateCreatedOrdinal);
 					}
-					if (num2 >= 0)
+					if (dateLastAccessedOrdinal >= 0)
 					{
 						// The as-cast also gives null when the stored value is not an Int64, so a
 						// value of the wrong type reads as missing instead of failing.
-						record.publishedTicks = (dbDataReader.IsDBNull(num2) ? null : (dbDataReader.GetValue(num2) as long?));
+						record.publishedTicks = (dbDataReader.IsDBNull(dateLastAccessedOrdinal) ? null : (dbDataReader.GetValue(dateLastAccessedOrdinal) as long?));
 					}
-					if (num3 >= 0)
+					if (nameOrdinal >= 0)
 					{
-						record.label = (dbDataReader.IsDBNull(num3) ? null : (dbDataReader.GetValue(num3) as string));
+						record.label = (dbDataReader.IsDBNull(nameOrdinal) ? null : (dbDataReader.GetValue(nameOrdinal) as string));
 					}
-					if (num4 >= 0)
+					if (dateLastOutputOrdinal >= 0)
 					{
-						record.retiredTicks = (dbDataReader.IsDBNull(num4) ? null : (dbDataReader.GetValue(num4) as long?));
+						record.retiredTicks = (dbDataReader.IsDBNull(dateLastOutputOrdinal) ? null : (dbDataReader.GetValue(dateLastOutputOrdinal) as long?));
 					}
-					if (num5 >= 0)
+					if (dateLastManualUpdateOrdinal >= 0)
 					{
-						record.archivedTicks = (dbDataReader.IsDBNull(num5) ? null : (dbDataReader.GetValue(num5) as long?));
+						record.archivedTicks = (dbDataReader.IsDBNull(dateLastManualUpdateOrdinal) ? null : (dbDataReader.GetValue(dateLastManualUpdateOrdinal) as long?));
 					}
-					if (num6 >= 0)
+					if (fileNameOrdinal >= 0)
 					{
-						record.note = (dbDataReader.IsDBNull(num6) ? null : (dbDataReader.GetValue(num6) as string));
+						record.note = (dbDataReader.IsDBNull(fileNameOrdinal) ? null : (dbDataReader.GetValue(fileNameOrdinal) as string));
 					}
-					if (num7 >= 0)
+					if (imageDataOrdinal >= 0)
 					{
-						record.signature = (dbDataReader.IsDBNull(num7) ? null : (dbDataReader.GetValue(num7) as byte[]));
+						record.signature = (dbDataReader.IsDBNull(imageDataOrdinal) ? null : (dbDataReader.GetValue(imageDataOrdinal) as byte[]));
 					}
-					if (num8 >= 0)
+					if (searchCriteriaOrdinal >= 0)
 					{
-						record.checksum = (dbDataReader.IsDBNull(num8) ? null : (dbDataReader.GetValue(num8) as byte[]));
+						record.checksum = (dbDataReader.IsDBNull(searchCriteriaOrdinal) ? null : (dbDataReader.GetValue(searchCriteriaOrdinal) as byte[]));
 					}
 					dictionary.Add(record.versionId, record);
 				}
