@@ -82,7 +82,7 @@ namespace App.Media
             this.EndConnection();
             return result;
         }
-        public AfcClient GetPage(string path)
+        public AfcClient GetCachedClient(string path)
         {
             return this.Invoke<AfcClient, string>(new Func<string, AfcClient>(this.FindCached), path);
         }
@@ -117,15 +117,15 @@ namespace App.Media
             }
             return client;
         }
-        public AfcClient ReadPage(string path)
+        public AfcClient GetClient(string path)
         {
-            return this.Invoke<AfcClient, string>(new Func<string, AfcClient>(this.LoadPage), path);
+            return this.Invoke<AfcClient, string>(new Func<string, AfcClient>(this.LoadClient), path);
         }
         /// <summary>
         /// Returns a usable client or null. A cached client that fails IsValid is closed and
         /// dropped, then a new one is fetched.
         /// </summary>
-        private AfcClient LoadPage(string path)
+        private AfcClient LoadClient(string path)
         {
             AfcClient client;
             if ((client = this.FindCached(path)) == null)
@@ -320,7 +320,7 @@ namespace App.Media
                             session.TryPostNotification(NotificationProxy.NotificationName.ProxyClosed);
                             string rootPath = StringTable.Get(1065);
                             AfcClient client;
-                            if ((client = this.FindCached(rootPath)) != null || (client = this.LoadPage(rootPath)) != null)
+                            if ((client = this.FindCached(rootPath)) != null || (client = this.LoadClient(rootPath)) != null)
                             {
                                 string primaryPath = StringTable.Get(2067);
                                 string secondaryPath = StringTable.Get(2122);

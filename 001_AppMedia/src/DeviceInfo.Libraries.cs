@@ -162,7 +162,7 @@ namespace App.Media
 				var wasCached = (client = FindCached(pageKey)) != null;
 				if (wasCached == false)
 				{
-					client = LoadPage(pageKey);
+					client = LoadClient(pageKey);
 				}
 
 				if (client != null)
@@ -350,7 +350,7 @@ namespace App.Media
 				var wasCached = (client = FindCached(pageKey)) != null;
 				if (wasCached == false)
 				{
-					client = LoadPage(pageKey);
+					client = LoadClient(pageKey);
 				}
 
 				if (client != null)
@@ -390,7 +390,7 @@ namespace App.Media
 				var wasCached = (client = FindCached(pageKey)) != null;
 				if (wasCached == false)
 				{
-					client = LoadPage(pageKey);
+					client = LoadClient(pageKey);
 				}
 
 				if (client != null)

@@ -86,7 +86,7 @@ namespace App.Media {
                 return false;
             }
             List<object> acceptedIds = new List<object>((object[])accepted);
-            AfcClient client = this.Device.ReadPage(StringTable.Get(1065));
+            AfcClient client = this.Device.GetClient(StringTable.Get(1065));
             foreach (MediaItem item in newItems) {
                 if (client == null || !acceptedIds.Contains(item.Id)) {
                     continue;

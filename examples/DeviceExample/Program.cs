@@ -36,7 +36,7 @@ static class Program {
         lock (devices)
             devices[session.AMDeviceHandle] = device;
         Dictionary<string, object> info = device.GetDeviceInfo();
-        AfcClient afc = device.ReadPage(AfcClient.AfcServiceName);
+        AfcClient afc = device.GetClient(AfcClient.AfcServiceName);
         List<string> root = afc == null ? null : afc.ListDirectory("/");
         lock (Console.Out) {
             Console.WriteLine("Arrived: " + device.Identifier);

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace AppMedia.Tests {
     /// <summary>
-    /// The device's file system through the AfcClient that DeviceInfo.ReadPage opens on the
+    /// The device's file system through the AfcClient that DeviceInfo.GetClient opens on the
     /// stand-in device's afc/ folder.
     /// </summary>
     [Collection("devices")]
@@ -16,7 +16,7 @@ namespace AppMedia.Tests {
         private readonly AfcClient afc;
 
         public AfcClientTests() {
-            afc = device.Info.ReadPage(AfcClient.AfcServiceName);
+            afc = device.Info.GetClient(AfcClient.AfcServiceName);
         }
 
         public void Dispose() {
@@ -190,30 +190,30 @@ namespace AppMedia.Tests {
         public void AnAppContainerIsOpenedThroughHouseArrest() {
             Directory.CreateDirectory(Path.Combine(device.Folder, "apps", "com.example.app", "Documents"));
 
-            AfcClient container = device.Info.ReadPage("com.example.app");
+            AfcClient container = device.Info.GetClient("com.example.app");
             Assert.Equal(new[] { "Documents" }, container.ListDirectory("/"));
-            Assert.Null(device.Info.ReadPage("com.example.missing"));
+            Assert.Null(device.Info.GetClient("com.example.missing"));
         }
 
         [Fact]
         public void ClientsAreCachedUntilReleasedOrInvalid() {
-            Assert.Same(afc, device.Info.GetPage(AfcClient.AfcServiceName));
-            Assert.Same(afc, device.Info.ReadPage(AfcClient.AfcServiceName));
-            Assert.Null(device.Info.GetPage("com.example.app"));
+            Assert.Same(afc, device.Info.GetCachedClient(AfcClient.AfcServiceName));
+            Assert.Same(afc, device.Info.GetClient(AfcClient.AfcServiceName));
+            Assert.Null(device.Info.GetCachedClient("com.example.app"));
             Assert.True(device.Info.CheckCondition("com.example.app", false));
-            Assert.NotNull(device.Info.GetPage("com.example.app"));
+            Assert.NotNull(device.Info.GetCachedClient("com.example.app"));
             Assert.False(device.Info.CheckCondition("com.example.missing", false));
 
             device.Info.Release(AfcClient.AfcServiceName);
-            Assert.Null(device.Info.GetPage(AfcClient.AfcServiceName));
+            Assert.Null(device.Info.GetCachedClient(AfcClient.AfcServiceName));
             Assert.Null(afc.ListDirectory("/"));
 
-            AfcClient second = device.Info.ReadPage(AfcClient.AfcServiceName);
+            AfcClient second = device.Info.GetClient(AfcClient.AfcServiceName);
             second.Close();
-            AfcClient third = device.Info.ReadPage(AfcClient.AfcServiceName);
+            AfcClient third = device.Info.GetClient(AfcClient.AfcServiceName);
             Assert.NotSame(second, third);
             Assert.True(device.Info.CheckCondition(AfcClient.AfcServiceName, true));
-            Assert.NotSame(third, device.Info.GetPage(AfcClient.AfcServiceName));
+            Assert.NotSame(third, device.Info.GetCachedClient(AfcClient.AfcServiceName));
             Assert.Null(third.ListDirectory("/"));
         }
 

@@ -78,7 +78,7 @@ namespace AppMedia.Tests {
         [Fact]
         public void WrittenPurchasesAreReadBackWithTheLibrarysBooks() {
             StandInDevices.WithContainer(S(1065), (device, root) => {
-                AfcClient client = device.ReadPage(S(1065));
+                AfcClient client = device.GetClient(S(1065));
                 File.WriteAllText(Path.Combine(root, S(23649) + "c.mp3"), "abc");
                 File.WriteAllText(Path.Combine(root, "lib.mp3"), "");
                 object[] purchases = { new Dictionary<object, object> { { S(2349), "c.mp3" }, { S(23684), "key c" } } };
@@ -127,7 +127,7 @@ namespace AppMedia.Tests {
                 SyncGate gate = new SyncGate();
                 using (FileStream source = File.OpenRead(zip)) {
                     item.Content = source;
-                    item.RunInBackground(device.ReadPage(S(1065)), gate);
+                    item.RunInBackground(device.GetClient(S(1065)), gate);
                     gate.WaitForCompletion();
                 }
 
@@ -154,7 +154,7 @@ namespace AppMedia.Tests {
                 gate.RequestStop();
                 using (FileStream source = File.OpenRead(zip)) {
                     item.Content = source;
-                    item.RunInBackground(device.ReadPage(S(1065)), gate);
+                    item.RunInBackground(device.GetClient(S(1065)), gate);
                     gate.WaitForCompletion();
                 }
 
@@ -176,7 +176,7 @@ namespace AppMedia.Tests {
                 item.Rename("A/B: C?");
                 item.MarkDeleted();
                 SyncGate gate = new SyncGate();
-                item.RunInBackground(device.ReadPage(S(1065)), gate);
+                item.RunInBackground(device.GetClient(S(1065)), gate);
                 gate.WaitForCompletion();
 
                 Assert.Equal(S(23854) + "A_B_ C_.mp4", item.FullPath);

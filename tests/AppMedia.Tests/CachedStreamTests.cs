@@ -16,7 +16,7 @@ namespace AppMedia.Tests {
 
         private static CachedStream Open(DeviceInfo device, string root, string text, bool buffered, out AfcClient client) {
             File.WriteAllText(Path.Combine(root, "f.bin"), text);
-            client = device.ReadPage(App);
+            client = device.GetClient(App);
             return Assert.IsType<CachedStream>(client.OpenFileWithOptions("f.bin", FileAccess.ReadWrite, FileShare.None, FileMode.Open, buffered));
         }
 

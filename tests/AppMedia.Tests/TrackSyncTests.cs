@@ -72,7 +72,7 @@ namespace AppMedia.Tests {
                 // A new file removed before it was sent is dropped; the one after it is still sent.
                 AddFile(library, name, "Dropped", out song).MarkLoaded();
                 MediaTrack track = AddFile(library, name, "New Song", out song);
-                Assert.True(library.ScanTracks(device.ReadPage(Media), new SyncGate()));
+                Assert.True(library.ScanTracks(device.GetClient(Media), new SyncGate()));
 
                 Assert.Equal(new[] { track }, library.Children);
                 Assert.False(track.HasNoSource);
@@ -103,7 +103,7 @@ namespace AppMedia.Tests {
                 Assert.True(library.TryGetSection(TracksSectionType.Audio, out audio));
                 Assert.True(audio.RemoveAlbum(audio.Albums.Single()));
 
-                Assert.True(library.ScanTracks(device.ReadPage(Media), new SyncGate()));
+                Assert.True(library.ScanTracks(device.GetClient(Media), new SyncGate()));
 
                 Assert.Empty(library.Children);
                 Assert.Equal(withoutTrack, File.ReadAllBytes(Path.Combine(box, Rebuilt)));
@@ -128,14 +128,14 @@ namespace AppMedia.Tests {
                 Directory.CreateDirectory(sync);
 
                 using (new FileStream(Path.Combine(sync, "lock"), FileMode.Create, FileAccess.ReadWrite, FileShare.None))
-                    Assert.False(library.ScanTracks(device.ReadPage(Media), new SyncGate()));
+                    Assert.False(library.ScanTracks(device.GetClient(Media), new SyncGate()));
 
                 Assert.True(track.HasNoSource);
                 Assert.Equal(new[] { false }, results);
                 Assert.Empty(Directory.GetFiles(box));
                 Assert.Equal(new[] { "BeginSync", "SyncFailed" }, Commands(name));
 
-                Assert.True(library.ScanTracks(device.ReadPage(Media), new SyncGate()));
+                Assert.True(library.ScanTracks(device.GetClient(Media), new SyncGate()));
                 Assert.False(track.HasNoSource);
                 Assert.Equal(new[] { false, true }, results);
             } finally {
