@@ -1,11 +1,12 @@
 using System.Windows;
+using System.Windows.Media.Animation;
 
 namespace Holders
 {
     /// <summary>
     /// Linear: the value moves at an even pace.
     /// </summary>
-    public sealed class DefaultEasingFunction : AnimationEasingBase
+    public sealed class DefaultEasingFunction : EasingFunctionBase
     {
         protected override double EaseInCore(double normalizedTime)
         {

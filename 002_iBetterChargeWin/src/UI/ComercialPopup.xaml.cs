@@ -71,7 +71,7 @@ namespace iBetterChargeWin.UI
         {
             Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate
             {
-                Storyboard storyboard = AnimationApplier.Create(mainBorder, this, null, false, HandoffBehavior.SnapshotAndReplace, null).MarginTo(645, 0d, 0d, 0d, 0d, new CubicEaseFactory(), FillBehavior.HoldEnd).Wait(15000, FillBehavior.HoldEnd).MarginTo(645, 0d, 90d, 0d, 0d, new CubicEaseFactory(), FillBehavior.HoldEnd).FadeTo(235, 0.8, FillBehavior.HoldEnd).Play(null);
+                Storyboard storyboard = AnimationApplier.Create(mainBorder, this, null, false, HandoffBehavior.SnapshotAndReplace, null).MarginTo(645, 0d, 0d, 0d, 0d, new CubicEase(), FillBehavior.HoldEnd).Wait(15000, FillBehavior.HoldEnd).MarginTo(645, 0d, 90d, 0d, 0d, new CubicEase(), FillBehavior.HoldEnd).FadeTo(235, 0.8, FillBehavior.HoldEnd).Play(null);
             }));
         }
 
@@ -92,7 +92,7 @@ namespace iBetterChargeWin.UI
 
             Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate
             {
-                Storyboard storyboard = AnimationApplier.Create(mainBorder, this, null, false, HandoffBehavior.SnapshotAndReplace, null).MarginTo(645, 0d, 90d, 0d, 0d, new CubicEaseFactory(), FillBehavior.HoldEnd).FadeTo(235, 0.8, FillBehavior.HoldEnd).PlayOnce(null);
+                Storyboard storyboard = AnimationApplier.Create(mainBorder, this, null, false, HandoffBehavior.SnapshotAndReplace, null).MarginTo(645, 0d, 90d, 0d, 0d, new CubicEase(), FillBehavior.HoldEnd).FadeTo(235, 0.8, FillBehavior.HoldEnd).PlayOnce(null);
             }));
         }
     }

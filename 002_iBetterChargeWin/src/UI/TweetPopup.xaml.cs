@@ -30,7 +30,7 @@ namespace iBetterChargeWin.UI
 			// completed.
 			System.Windows.Application.Current.Dispatcher.BeginInvoke(
 				System.Windows.Threading.DispatcherPriority.Normal,
-				new Holders.CallbackHandler(() =>
+				new System.Action(() =>
 				{
 					// Slides the border in over 645 ms, holds it for 15 seconds, then slides it
 					// down by 90 and fades it out.
@@ -58,7 +58,7 @@ namespace iBetterChargeWin.UI
 			});
 			System.Windows.Application.Current.Dispatcher.BeginInvoke(
 				System.Windows.Threading.DispatcherPriority.Normal,
-				new Holders.CallbackHandler(() =>
+				new System.Action(() =>
 				{
 					System.Windows.Media.Animation.Storyboard openStoryboard =
 							Holders.AnimationApplier.BeginStoryboard(mainBorder, this)

@@ -99,8 +99,8 @@ namespace iBetterChargeWin.UI
                   .OnCompleted(delegate (object s, EventArgs ee)
                   {
                       text1.CreateStoryboard(this)
-                      .AddDoubleAnimation(1000, 1, new CubicEaseFactory(), FillBehavior.HoldEnd)
-                      .AddTranslateYAnimation(300, 100, 150, 0, 0, new CubicEaseFactory(), FillBehavior.HoldEnd)
+                      .AddDoubleAnimation(1000, 1, new CubicEase(), FillBehavior.HoldEnd)
+                      .AddTranslateYAnimation(300, 100, 150, 0, 0, new CubicEase(), FillBehavior.HoldEnd)
                       .OnCompleted(null);
                   });
                 return null;
@@ -112,8 +112,8 @@ namespace iBetterChargeWin.UI
                 .OnCompleted(delegate (object s, EventArgs ee)
                 {
                    text2.CreateStoryboard(this)
-                   .AddDoubleAnimation(500, 1, new CubicEaseFactory(), FillBehavior.HoldEnd)
-                   .AddTranslateYAnimation(1500, 100, 210, 0, 0, new CubicEaseFactory(), FillBehavior.HoldEnd)
+                   .AddDoubleAnimation(500, 1, new CubicEase(), FillBehavior.HoldEnd)
+                   .AddTranslateYAnimation(1500, 100, 210, 0, 0, new CubicEase(), FillBehavior.HoldEnd)
                    .OnCompleted(delegate(object s2,EventArgs e2)
                    {
                        // These run once text2 has finished. The logo is dimmed to 0.4 and StartBtn
@@ -121,14 +121,14 @@ namespace iBetterChargeWin.UI
                        Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new DispatcherOperationCallback(delegate
                        {
                            DratedexLogo2x.CreateStoryboard(this)
-                           .AddDoubleAnimation(500,0.4,new CubicEaseFactory(), FillBehavior.HoldEnd)
+                           .AddDoubleAnimation(500,0.4,new CubicEase(), FillBehavior.HoldEnd)
                            .OnCompleted(null);
                            return null;
                        }),null);
                        Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new DispatcherOperationCallback(delegate
                        {
                            StartBtn.CreateStoryboard(this)
-                           .AddDoubleAnimation(500,0.9,new CubicEaseFactory(),FillBehavior.HoldEnd)
+                           .AddDoubleAnimation(500,0.9,new CubicEase(),FillBehavior.HoldEnd)
                            .OnCompleted(null);
                            return null;
                        }),null);
@@ -155,10 +155,10 @@ namespace iBetterChargeWin.UI
                     // Slide offsets go in steps of 434: -434, -868, -1302, -1736, -2170, -2604.
                     // Each step moves startScreen up by one slide height. Changing the slide
                     // height means changing all of these values.
-                    startScreen.CreateStoryboard(this).AddTranslateYAnimation(1200, 0, -434, 0, 0, new CubicEaseFactory(), FillBehavior.HoldEnd).OnCompleted(null);
+                    startScreen.CreateStoryboard(this).AddTranslateYAnimation(1200, 0, -434, 0, 0, new CubicEase(), FillBehavior.HoldEnd).OnCompleted(null);
                     scr2Text1.CreateStoryboard(this)
                     .BeginTime(200, FillBehavior.HoldEnd)
-                    .AddTranslateYAnimation(1200, 0, 0, 0, 0, new CubicEaseFactory(), FillBehavior.HoldEnd)
+                    .AddTranslateYAnimation(1200, 0, 0, 0, 0, new CubicEase(), FillBehavior.HoldEnd)
                     .OnCompleted(null);
                     return null;
                 }), null);
@@ -167,10 +167,10 @@ namespace iBetterChargeWin.UI
                 {
                     Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new DispatcherOperationCallback(delegate
                     {
-                        startScreen.CreateStoryboard(this).AddTranslateYAnimation(1200, 0, -868, 0, 0, new CubicEaseFactory(), FillBehavior.HoldEnd).OnCompleted(null);
+                        startScreen.CreateStoryboard(this).AddTranslateYAnimation(1200, 0, -868, 0, 0, new CubicEase(), FillBehavior.HoldEnd).OnCompleted(null);
                         scr3Text1.CreateStoryboard(this)
                         .BeginTime(200, FillBehavior.HoldEnd)
-                        .AddTranslateYAnimation(1200, 0, 0, 0, 0, new CubicEaseFactory(), FillBehavior.HoldEnd)
+                        .AddTranslateYAnimation(1200, 0, 0, 0, 0, new CubicEase(), FillBehavior.HoldEnd)
                         .OnCompleted(null);
                         return null;
                     }), null);
@@ -179,14 +179,14 @@ namespace iBetterChargeWin.UI
                     {
                         Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new DispatcherOperationCallback(delegate
                         {
-                            startScreen.CreateStoryboard(this).AddTranslateYAnimation(1200, 0, -1302, 0, 0, new CubicEaseFactory(), FillBehavior.HoldEnd).Start(null);
+                            startScreen.CreateStoryboard(this).AddTranslateYAnimation(1200, 0, -1302, 0, 0, new CubicEase(), FillBehavior.HoldEnd).Start(null);
                             scr4text1.CreateStoryboard(this)
                             .BeginTime(200, FillBehavior.HoldEnd)
-                            .AddTranslateYAnimation(1200, 0, 0, 0, 140, new CubicEaseFactory(), FillBehavior.HoldEnd)
+                            .AddTranslateYAnimation(1200, 0, 0, 0, 140, new CubicEase(), FillBehavior.HoldEnd)
                             .Start(null);
                             scr4text2.CreateStoryboard(this)
                             .BeginTime(400, FillBehavior.HoldEnd)
-                            .AddTranslateYAnimation(1200, 0, 0, 0, 100, new CubicEaseFactory(), FillBehavior.HoldEnd)
+                            .AddTranslateYAnimation(1200, 0, 0, 0, 100, new CubicEase(), FillBehavior.HoldEnd)
                             .Start(null);
                             return null;
                         }), null);
@@ -197,9 +197,9 @@ namespace iBetterChargeWin.UI
                             {
                                 // The BeginTime calls delay each element by 200, 400 or 600 ms, so
                                 // the texts come in one after another behind the slide scroll.
-                                startScreen.CreateStoryboard(this).AddTranslateYAnimation(1200, 0, -1736, 0, 0, new CubicEaseFactory(), FillBehavior.HoldEnd).BeginTime(200,FillBehavior.HoldEnd).Start(null);
+                                startScreen.CreateStoryboard(this).AddTranslateYAnimation(1200, 0, -1736, 0, 0, new CubicEase(), FillBehavior.HoldEnd).BeginTime(200,FillBehavior.HoldEnd).Start(null);
                                 scr5text1.CreateStoryboard(this)
-                                .AddTranslateYAnimation(1200, 0, 0, 0, 120, new CubicEaseFactory(), FillBehavior.HoldEnd)
+                                .AddTranslateYAnimation(1200, 0, 0, 0, 120, new CubicEase(), FillBehavior.HoldEnd)
                                 .BeginTime(400, FillBehavior.HoldEnd).Start(null);
                                 return null;
                             }), null);
@@ -219,18 +219,18 @@ namespace iBetterChargeWin.UI
             {
                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new DispatcherOperationCallback(delegate
                 {
-                    startScreen.CreateStoryboard(this).AddTranslateYAnimation(1200, 0, -2170, 0, 0, new CubicEaseFactory(), FillBehavior.HoldEnd).OnCompleted(null);
+                    startScreen.CreateStoryboard(this).AddTranslateYAnimation(1200, 0, -2170, 0, 0, new CubicEase(), FillBehavior.HoldEnd).OnCompleted(null);
                     scr6text1.CreateStoryboard(this)
                     .BeginTime(200, FillBehavior.HoldEnd)
-                    .AddTranslateYAnimation(1200, 0, 100, 0, 0, new CubicEaseFactory(), FillBehavior.HoldEnd)
+                    .AddTranslateYAnimation(1200, 0, 100, 0, 0, new CubicEase(), FillBehavior.HoldEnd)
                     .Start(null);
                     scr6text2.CreateStoryboard(this)
                     .BeginTime(400, FillBehavior.HoldEnd)
-                    .AddTranslateYAnimation(1200, 0, 220, 0, 0, new CubicEaseFactory(), FillBehavior.HoldEnd)
+                    .AddTranslateYAnimation(1200, 0, 220, 0, 0, new CubicEase(), FillBehavior.HoldEnd)
                     .Start(null);
                     scr6text3.CreateStoryboard(this)
                     .BeginTime(600, FillBehavior.HoldEnd)
-                    .AddTranslateYAnimation(1200, 0, 255, 0, 0, new CubicEaseFactory(), FillBehavior.HoldEnd)
+                    .AddTranslateYAnimation(1200, 0, 255, 0, 0, new CubicEase(), FillBehavior.HoldEnd)
                     .Start(null);
                     return null;
                 }), null);
@@ -255,18 +255,18 @@ namespace iBetterChargeWin.UI
                 {
                     // The final step scrolls to -2604, one slide past the "connect your device"
                     // step at -2170.
-                    startScreen.CreateStoryboard(this).AddTranslateYAnimation(1200, 0, -2604, 0, 0, new CubicEaseFactory(), FillBehavior.HoldEnd).OnCompleted(null);
+                    startScreen.CreateStoryboard(this).AddTranslateYAnimation(1200, 0, -2604, 0, 0, new CubicEase(), FillBehavior.HoldEnd).OnCompleted(null);
                     scr7text1.CreateStoryboard(this)
                 .BeginTime(200, FillBehavior.HoldEnd)
-                .AddTranslateYAnimation(1200, 0, 80, 0, 0, new CubicEaseFactory(), FillBehavior.HoldEnd)
+                .AddTranslateYAnimation(1200, 0, 80, 0, 0, new CubicEase(), FillBehavior.HoldEnd)
                 .Start(null);
                     scr7text2.CreateStoryboard(this)
                     .BeginTime(400, FillBehavior.HoldEnd)
-                    .AddTranslateYAnimation(1200, 0, 180, 0, 0, new CubicEaseFactory(), FillBehavior.HoldEnd)
+                    .AddTranslateYAnimation(1200, 0, 180, 0, 0, new CubicEase(), FillBehavior.HoldEnd)
                     .Start(null);
                     scr7text3.CreateStoryboard(this)
                     .BeginTime(600, FillBehavior.HoldEnd)
-                    .AddTranslateYAnimation(1200, 0, 210, 0, 0, new CubicEaseFactory(), FillBehavior.HoldEnd)
+                    .AddTranslateYAnimation(1200, 0, 210, 0, 0, new CubicEase(), FillBehavior.HoldEnd)
                     .Start(null);
                     return null;
                 }), null);

@@ -22,7 +22,7 @@ namespace iBetterChargeWin.UserControls
 
         #region Fields
 
-        AnimationEasingBase easeFunction;
+        EasingFunctionBase easeFunction;
 
         #endregion
 
@@ -34,7 +34,7 @@ namespace iBetterChargeWin.UserControls
         /// </summary>
         public TopMenu()
         {
-            easeFunction = new CubicEaseFactory();
+            easeFunction = new CubicEase();
             this.InitializeComponent();
         }
 

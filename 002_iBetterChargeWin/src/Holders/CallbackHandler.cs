@@ -1,4 +1,0 @@
-namespace Holders
-{
-    public delegate void CallbackHandler();
-}
