@@ -1,5 +1,4 @@
 using GoogleAnalytics.Tracker;
-using Holders;
 
 namespace iBetterChargeWin
 {

@@ -6,8 +6,7 @@ using System.Reflection;
 using System.Resources;
 using System.Windows;
 using Microsoft.Win32;
-using iBetterChargeWin.Common1;
-using Holders;
+using Common;
 
 namespace iBetterChargeWin
 {

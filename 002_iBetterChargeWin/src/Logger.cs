@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using iBetterChargeWin.Common1;
+using Common;
 
 namespace iBetterChargeWin
 {

@@ -17,7 +17,7 @@ using System.Windows;
 using System.Collections.Generic;
 using System.Linq;
 using iBetterChargeWin.Presenters;
-using iBetterChargeWin.Common1;
+using Common;
 using iBetterChargeWin.Model;
 using iBetterChargeWin.Updates;
 using Drawing = System.Drawing;

@@ -4,7 +4,7 @@ using System.Net.Json;
 using System.Reflection;
 using System.Text;
 using System.Threading;
-using iBetterChargeWin.Common1;
+using Common;
 using iBetterChargeWin.Model.Data;
 using iBetterChargeWin.Properties;
 using iBetterChargeWin.UI;

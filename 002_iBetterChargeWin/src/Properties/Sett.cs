@@ -1,6 +1,6 @@
 using System.Windows;
 using Common.Core.Serialization;
-using iBetterChargeWin.Common1;
+using Common;
 
 namespace iBetterChargeWin.Properties
 {

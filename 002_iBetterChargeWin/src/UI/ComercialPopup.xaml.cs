@@ -1,4 +1,5 @@
-using Holders;
+using Common.Animations;
+using Common.Helper;
 using System;
 using System.Text;
 using System.Windows;

@@ -1,4 +1,5 @@
-using Holders;
+using Common;
+using Common.Helper;
 using System;
 using System.Linq;
 using System.Text;

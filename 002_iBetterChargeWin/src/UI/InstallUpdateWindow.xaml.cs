@@ -11,7 +11,7 @@ namespace iBetterChargeWin.UI
             InitializeComponent();
 
             // The shield icon is only set on Vista or later.
-            if (Holders.WindowsVersionInfo.Current >= Holders.WindowsVersion.Vista)
+            if (Common.WindowsVersionInfo.Current >= Common.WindowsVersion.Vista)
             {
                 try
                 {

@@ -34,7 +34,7 @@ namespace iBetterChargeWin.UI
 		private void popupElement_ContentRendered(object sender, System.EventArgs e)
 		{
 			// Slides in, stays 15 seconds, slides out and closes.
-			Holders.AnimationApplier.BeginStoryboard(mainBorder, this)
+			Common.Animations.AnimationApplier.BeginStoryboard(mainBorder, this)
 					.SlideAnimation(645, 0.0, 0.0, 0.0, 0.0)
 					.Hold(15000)
 					.SlideAnimation(645, 0.0, 90.0, 0.0, 0.0)

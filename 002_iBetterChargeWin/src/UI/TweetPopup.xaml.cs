@@ -35,7 +35,7 @@ namespace iBetterChargeWin.UI
 					// Slides the border in over 645 ms, holds it for 15 seconds, then slides it
 					// down by 90 and fades it out.
 					System.Windows.Media.Animation.Storyboard openStoryboard =
-							Holders.AnimationApplier.BeginStoryboard(mainBorder, this)
+							Common.Animations.AnimationApplier.BeginStoryboard(mainBorder, this)
 							.SlideAnimation(645, 0.0, 0.0, 0.0, 0.0)
 							.Hold(15000)
 							.SlideAnimation(645, 0.0, 90.0, 0.0, 0.0)
@@ -61,7 +61,7 @@ namespace iBetterChargeWin.UI
 				new System.Action(() =>
 				{
 					System.Windows.Media.Animation.Storyboard openStoryboard =
-							Holders.AnimationApplier.BeginStoryboard(mainBorder, this)
+							Common.Animations.AnimationApplier.BeginStoryboard(mainBorder, this)
 							.SlideAnimation(645, 0.0, 90.0, 0.0, 0.0)
 							.FadeOut(235, 0.8)
 							.Start(null);

@@ -9,7 +9,8 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using iBetterChargeWin.UserControls;
-using Holders;
+using Common;
+using Common.Animations;
 using Timer = System.Timers.Timer;
 using System.Timers;
 

@@ -1,6 +1,6 @@
 namespace iBetterChargeWin.Updates
 {
-    public sealed class iBetterChargeWinUpdateChecker : Holders.UpdateCheckerBase
+    public sealed class iBetterChargeWinUpdateChecker : UpdateCheckerBase
     {
         /// <summary>
         /// Version reported to the base checker; it starts from the global setting and can be

@@ -1,6 +1,6 @@
 namespace iBetterChargeWin.Updates
 {
-    public sealed class iBetterChargeWinUpdateInstaller : Holders.UpdateInstallerBase
+    public sealed class iBetterChargeWinUpdateInstaller : UpdateInstallerBase
     {
         public override string PathToSave { get { return Common.Helper.SpecialPathHelper.UserDownloadsFolder; } }
 
@@ -17,6 +17,6 @@ namespace iBetterChargeWin.Updates
         /// <summary>
         /// Each access returns a new key provider instance.
         /// </summary>
-        public override Holders.PublicKeyProviderBase PublicKey { get { return new Holders.UpdatePublicKey(); } }
+        public override PublicKeyProviderBase PublicKey { get { return new UpdatePublicKey(); } }
     }
 }

@@ -9,8 +9,7 @@ using System.Windows.Media.Animation;
 using System.Threading;
 using Common.UI.Controls;
 using iBetterChargeWin;
-using iBetterChargeWin.Common1.Animations;
-using Holders;
+using Common.Animations;
 
 namespace iBetterChargeWin.UserControls
 {
@@ -57,8 +56,7 @@ namespace iBetterChargeWin.UserControls
 		{
 			animationCancelationObj.SetNewValue();
 
-			// Value is false while an earlier switch is still animating; AnimationCancellation's
-			// code is not shown, so this rests on the branch that follows.
+			// Value is false while an earlier switch is still animating.
 			if (!animationCancelationObj.Value)
 			{
 				tabsToChange.Add(newTab);
@@ -160,7 +158,7 @@ namespace iBetterChargeWin.UserControls
 						return;
 					}
 
-					Storyboard showStoryboard = CreateStoryboard(newSnapshotControl, 200, 1.0, 0.0);
+					Storyboard showStoryboard = CreateStoryboard(newSnapshotControl, DURATION, 1.0, 0.0);
 					showStoryboard.Completed += (s, args) =>
 						{
 							newSnapshotControl.IsSnapshot = false;

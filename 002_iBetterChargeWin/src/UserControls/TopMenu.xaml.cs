@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using Holders;
+using Common.Animations;
 
 namespace iBetterChargeWin.UserControls
 {
@@ -173,7 +173,7 @@ namespace iBetterChargeWin.UserControls
             else if (oldTab == TabsEnum.Ignored)
                 (aboutText.Foreground as System.Windows.Media.SolidColorBrush).BeginAnimation(System.Windows.Media.SolidColorBrush.ColorProperty, firstDownAnim);
 
-            // animateColor is never passed as true by the callers shown, so the else branch is the
+            // animateColor is never passed as true by the callers, so the else branch is the
             // one that runs.
             if (animateColor)
             {

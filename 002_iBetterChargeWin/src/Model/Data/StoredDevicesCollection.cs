@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 
 using Common.Core;
 
-using Holders;
 
 
 namespace iBetterChargeWin.Model.Data

@@ -1,5 +1,5 @@
 using System.IO;
-using iBetterChargeWin.Common1;
+using Common;
 
 namespace iBetterChargeAPIs.Helpers
 {

@@ -1,8 +1,8 @@
 using System;
 using System.IO;
-using iBetterChargeWin.Common1;
+using Common;
 
-namespace Holders
+namespace iBetterChargeWin.Updates
 {
     public abstract class UpdateCheckerBase
     {

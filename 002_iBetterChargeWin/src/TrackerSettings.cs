@@ -1,4 +1,4 @@
-namespace Holders
+namespace iBetterChargeWin
 {
     public sealed class TrackerSettings
     {

@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using GoogleAnalytics.Tracker;
-using iBetterChargeWin;
 
-namespace Holders
+namespace iBetterChargeWin
 {
     /// <summary>
     /// Queues analytics events and hands them to the analytics service on Flush.

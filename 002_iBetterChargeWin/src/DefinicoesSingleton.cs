@@ -1,11 +1,11 @@
-namespace Holders
+namespace iBetterChargeWin
 {
     /// <summary>
     /// Analytics names of a click on the commercial popup.
     /// </summary>
     internal static class DefinicoesSingleton
     {
-        public const string EventCategory = iBetterChargeWin.Common1.EventCategory.CommercialEvents;
+        public const string EventCategory = Common.EventCategory.CommercialEvents;
 
         public const string EventAction = "CommercialPopup";
 

@@ -1,4 +1,4 @@
-namespace iBetterChargeWin.Common1
+namespace Common
 {
     /// <summary>
     /// Const values are compiled into callers, so any change needs those callers rebuilt.

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace Holders
+namespace Common
 {
     internal static class NativeWindowMessenger
     {

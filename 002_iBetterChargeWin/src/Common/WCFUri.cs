@@ -1,7 +1,6 @@
 using System;
-using Holders;
 
-namespace iBetterChargeWin.Common1
+namespace Common
 {
     public sealed class WCFUri : ServiceUriBase
     {

@@ -1,4 +1,4 @@
-namespace Holders
+namespace iBetterChargeWin.Updates
 {
     internal sealed class UpdatePublicKey : PublicKeyProviderBase
     {

@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 
-namespace iBetterChargeWin.Common1
+namespace Common
 {
     public static class UiApp
     {

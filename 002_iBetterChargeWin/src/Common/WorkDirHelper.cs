@@ -1,8 +1,7 @@
 using System;
 using System.IO;
-using iBetterChargeWin.Common1;
 
-namespace iBetterChargeWin.Common1
+namespace Common
 {
     public sealed class WorkDirHelper
     {

@@ -1,6 +1,6 @@
 using System.Threading;
 
-namespace iBetterChargeWin.Common1.Animations
+namespace Common.Animations
 {
     /// <summary>
     /// Stands for one running animation. A new one is running until Reset; a request made while it

@@ -1,6 +1,6 @@
 using System;
 
-namespace iBetterChargeWin.Common1
+namespace Common
 {
     /// <summary>
     /// Prepares a call to a web address for HttpUtil.

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Media.Animation;
 
-namespace Holders
+namespace Common.Animations
 {
     /// <summary>
     /// Builds one storyboard on one element. Each added animation starts at the current offset, so

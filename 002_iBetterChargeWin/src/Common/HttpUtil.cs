@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Net.Http;
 
-namespace iBetterChargeWin.Common1
+namespace Common
 {
     public static class HttpUtil
     {

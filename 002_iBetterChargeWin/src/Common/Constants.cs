@@ -1,4 +1,4 @@
-namespace iBetterChargeWin.Common1
+namespace Common
 {
     /// <summary>
     /// Const values are copied into callers at compile time, so changing them requires rebuilding

@@ -1,4 +1,4 @@
-namespace Holders
+namespace Common.Helper
 {
     internal static class UpdateAvailabilityChecker
     {

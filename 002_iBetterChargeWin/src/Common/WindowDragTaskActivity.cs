@@ -1,6 +1,6 @@
 using System.Windows;
 
-namespace Holders
+namespace Common
 {
     internal static class WindowDragTaskActivity
     {

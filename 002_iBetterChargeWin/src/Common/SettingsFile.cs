@@ -6,7 +6,7 @@ using System.Xml.Linq;
 using System.Xml.Serialization;
 using Common.Core.Serialization;
 
-namespace Holders
+namespace Common
 {
     /// <summary>
     /// Settings in one XML file: each stored object is a child of the root element, written by

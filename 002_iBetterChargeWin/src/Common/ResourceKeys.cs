@@ -1,4 +1,4 @@
-namespace iBetterChargeWin.Common1
+namespace Common
 {
     /// <summary>
     /// Keys of the application resources the program puts in at run time.

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Media.Animation;
 
-namespace Holders
+namespace Common.Animations
 {
     /// <summary>
     /// Entry points of StoryboardBuilder: target is the animated element, owner the element that

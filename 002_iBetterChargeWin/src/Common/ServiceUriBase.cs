@@ -1,4 +1,4 @@
-namespace Holders
+namespace Common
 {
     /// <summary>
     /// The address of a service endpoint: Domain, then the user part, the base path and the

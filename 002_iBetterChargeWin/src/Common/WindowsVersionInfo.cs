@@ -1,6 +1,6 @@
 using System;
 
-namespace Holders
+namespace Common
 {
     /// <summary>
     /// Windows releases in order, so they compare with &lt; and &gt;=.

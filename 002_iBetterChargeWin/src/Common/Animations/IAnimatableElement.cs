@@ -1,4 +1,4 @@
-namespace iBetterChargeWin.Common1.Animations
+namespace Common.Animations
 {
     public interface IAnimatableElement
     {

@@ -1,6 +1,5 @@
-using Holders;
 
-namespace iBetterChargeWin.Common1
+namespace Common
 {
     public static class XmlFileSettingsSaverFactory
     {

@@ -1,7 +1,7 @@
 using System;
 using System.Security.Cryptography;
 
-namespace Holders
+namespace iBetterChargeWin.Updates
 {
     /// <summary>
     /// The RSA public key (in .NET's XML key format) that updates are signed against.

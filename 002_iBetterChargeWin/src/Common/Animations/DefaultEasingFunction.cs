@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Media.Animation;
 
-namespace Holders
+namespace Common.Animations
 {
     /// <summary>
     /// Linear: the value moves at an even pace.
