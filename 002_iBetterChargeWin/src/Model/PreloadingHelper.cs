@@ -57,7 +57,7 @@ namespace iBetterChargeWin.Model
             try
             {
                 List<CommercialPair> serializableCommercialPairs =
-                    Sett.Default.UserSettings.CommercialPairs;
+                    Settings.Default.UserSettings.CommercialPairs;
 
                 CommercialPair commercialPair = serializableCommercialPairs.Find(_commercialPair => _commercialPair.ID == pairId);
 
@@ -79,7 +79,7 @@ namespace iBetterChargeWin.Model
                     try
                     {
                         List<CommercialPair> serializableCommercialPairs =
-                            Sett.Default.UserSettings.CommercialPairs;
+                            Settings.Default.UserSettings.CommercialPairs;
 
                         CommercialPair commercialPair = new CommercialPair();
 
@@ -88,7 +88,7 @@ namespace iBetterChargeWin.Model
 
                         serializableCommercialPairs.Add(commercialPair);
 
-                        Sett.Default.UserSettings.SaveCommand.Execute(null);
+                        Settings.Default.UserSettings.SaveCommand.Execute(null);
                     }
                     catch (Exception ex)
                     {

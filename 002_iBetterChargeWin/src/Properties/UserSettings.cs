@@ -46,13 +46,13 @@ namespace iBetterChargeWin.Properties
 
             public bool CanExecute(object parameter)
             {
-                return Sett.Saver != null;
+                return Settings.Saver != null;
             }
 
             public void Execute(object parameter)
             {
                 if (this.CanExecute(parameter))
-                    Sett.Saver.Set(this.m_Settings);
+                    Settings.Saver.Set(this.m_Settings);
             }
         }
     }

@@ -15,7 +15,7 @@ namespace iBetterChargeAPIs.Helpers
 
         public static UserSettings Settings
         {
-            get { return Sett.Default.UserSettings; }
+            get { return iBetterChargeWin.Properties.Settings.Default.UserSettings; }
         }
     }
 }

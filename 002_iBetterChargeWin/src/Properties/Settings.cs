@@ -8,12 +8,12 @@ namespace iBetterChargeWin.Properties
     /// The program's settings, kept in the settings file that XmlFileSettingsSaverFactory puts in
     /// the application resources.
     /// </summary>
-    public sealed class Sett
+    public sealed class Settings
     {
-        private static readonly Sett s_Default = new Sett();
+        private static readonly Settings s_Default = new Settings();
         private UserSettings m_UserSettings;
 
-        public static Sett Default
+        public static Settings Default
         {
             get { return s_Default; }
         }
