@@ -3,7 +3,7 @@ using System.Data.Common;
 
 namespace App.Media {
     /// <summary>
-    /// One item row of the iOS 5 photo database, the twin of ItemRecord3. Its fields are set only
+    /// One item row of the iOS 5 photo database, the twin of PhotoItemRecord. Its fields are set only
     /// by LoadAll.
     /// </summary>
     internal sealed class CacheEntry {
@@ -26,7 +26,7 @@ namespace App.Media {
         internal double? NullableDouble2 { get { return this.nullableDouble2; } }
 
         /// <summary>
-        /// Runs one query and returns its rows keyed by EntryId, by the rules of ItemRecord3: an
+        /// Runs one query and returns its rows keyed by EntryId, by the rules of PhotoItemRecord: an
         /// absent column keeps its default, NULL gives null, and a repeated id makes Add throw.
         /// </summary>
         internal static Dictionary<long, CacheEntry> LoadAll(SqliteDatabase database, DbConnection connection, DbTransaction transaction = null) {

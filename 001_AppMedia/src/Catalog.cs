@@ -14,7 +14,7 @@ namespace App.Media
     {
         private SqliteDatabase database;
 
-        private Dictionary<long, ItemRecord3> items = new Dictionary<long, ItemRecord3>();
+        private Dictionary<long, PhotoItemRecord> items = new Dictionary<long, PhotoItemRecord>();
 
         private Dictionary<long, BatchRecord> batches = new Dictionary<long, BatchRecord>();
 
@@ -58,7 +58,7 @@ namespace App.Media
                 System.Data.Common.DbTransaction dbTransaction = dbConnection.BeginTransaction();
                 try
                 {
-                    items = ItemRecord3.LoadItems(database, dbConnection, dbTransaction);
+                    items = PhotoItemRecord.LoadItems(database, dbConnection, dbTransaction);
                     batches = BatchRecord.LoadBatches(database, dbConnection, dbTransaction);
                     extendedRecords = ExtendedRecord.LoadExtendedRecords(database, dbConnection, dbTransaction);
                     timedRecords = TimedRecord.LoadTimedRecords(database, dbConnection, dbTransaction);
@@ -86,7 +86,7 @@ namespace App.Media
         Dictionary<long, ISnapshotInfo> IRecordIndex.GetRecordMap()
         {
             Dictionary<long, ISnapshotInfo> dictionary = new Dictionary<long, ISnapshotInfo>();
-            List<ItemRecord3> list = new List<ItemRecord3>(items.Values);
+            List<PhotoItemRecord> list = new List<PhotoItemRecord>(items.Values);
             int num = 0;
             while (num < list.Count)
             {
@@ -113,13 +113,13 @@ namespace App.Media
 
             private Catalog owner;
 
-            private ItemRecord3 item;
+            private PhotoItemRecord item;
 
             private Dictionary<long, BatchRecord> batchesByCheckpoint;
 
             private Dictionary<long, ExtendedRecord> extendedById;
 
-            public ItemView(Catalog owner, ItemRecord3 item)
+            public ItemView(Catalog owner, PhotoItemRecord item)
             {
                 this.owner = owner;
                 this.item = item;

@@ -12,7 +12,7 @@ namespace App.Media
         /// <summary>
         /// Every collection starts empty so no field is null before Load replaces them.
         /// </summary>
-        private Dictionary<long, MediaItem2> items = new Dictionary<long, MediaItem2>();
+        private Dictionary<long, MediaItemRecord> items = new Dictionary<long, MediaItemRecord>();
         private Dictionary<long, PageRecord> pages = new Dictionary<long, PageRecord>();
         private Dictionary<long, NamedRecord> namedRecords = new Dictionary<long, NamedRecord>();
         private Dictionary<long, AlbumRecord> cacheEntries = new Dictionary<long, AlbumRecord>();
@@ -64,7 +64,7 @@ namespace App.Media
                     {
                         version = pair.Value;
                     }
-                    items = MediaItem2.LoadItems(connectionFactory, connection, transaction);
+                    items = MediaItemRecord.LoadItems(connectionFactory, connection, transaction);
                     pages = PageRecord.LoadAll(connectionFactory, connection, transaction);
                     namedRecords = NamedRecord.LoadNamedRecords(connectionFactory, connection, transaction);
                     cacheEntries = AlbumRecord.LoadEntries(connectionFactory, connection, transaction);
@@ -100,7 +100,7 @@ namespace App.Media
         Dictionary<long, IMediaItem> ICacheSource.GetRecordMap()
         {
             Dictionary<long, IMediaItem> result = new Dictionary<long, IMediaItem>();
-            List<MediaItem2> list = new List<MediaItem2>(items.Values);
+            List<MediaItemRecord> list = new List<MediaItemRecord>(items.Values);
             for (int i = 0; i < list.Count; i++)
             {
                 result.Add(list[i].PersistentId, new LibraryTrack(this, list[i]));
@@ -109,7 +109,7 @@ namespace App.Media
         }
         IMediaItem ICacheSource.GetEntry(long persistentId)
         {
-            MediaItem2 item;
+            MediaItemRecord item;
             if (items.TryGetValue(persistentId, out item))
             {
                 return new LibraryTrack(this, item);
@@ -192,7 +192,7 @@ namespace App.Media
         private sealed class LibraryTrack : IMediaItem
         {
             private MediaLibrary library;
-            private MediaItem2 item;
+            private MediaItemRecord item;
             private PageRecord page;
             private NamedRecord namedRecord;
             private AlbumRecord cacheEntry;
@@ -205,7 +205,7 @@ namespace App.Media
             /// stood when it was created. A missing row leaves the matching field null, and the
             /// getters then return null or zero.
             /// </summary>
-            public LibraryTrack(MediaLibrary library, MediaItem2 item)
+            public LibraryTrack(MediaLibrary library, MediaItemRecord item)
             {
                 this.library = library;
                 this.item = item;
@@ -419,31 +419,31 @@ namespace App.Media
                 WelteVio.Media.TracksSectionType section;
                 switch (item.Kind)
                 {
-                case MediaItem2.ItemType.Podcast:
+                case MediaItemRecord.ItemType.Podcast:
                     section = WelteVio.Media.TracksSectionType.Podcast;
                     break;
-                case MediaItem2.ItemType.Audiobook:
+                case MediaItemRecord.ItemType.Audiobook:
                     section = WelteVio.Media.TracksSectionType.Audiobook;
                     break;
-                case MediaItem2.ItemType.VideoPodcast:
+                case MediaItemRecord.ItemType.VideoPodcast:
                     section = WelteVio.Media.TracksSectionType.VideoPodcast;
                     break;
-                case MediaItem2.ItemType.Audio:
+                case MediaItemRecord.ItemType.Audio:
                     section = WelteVio.Media.TracksSectionType.Audio;
                     break;
-                case MediaItem2.ItemType.ItunesU:
-                case MediaItem2.ItemType.ItunesUVideo:
-                case MediaItem2.ItemType.ItunesU2:
-                case MediaItem2.ItemType.ItunesUVideo2:
+                case MediaItemRecord.ItemType.ItunesU:
+                case MediaItemRecord.ItemType.ItunesUVideo:
+                case MediaItemRecord.ItemType.ItunesU2:
+                case MediaItemRecord.ItemType.ItunesUVideo2:
                     section = WelteVio.Media.TracksSectionType.ItunesU;
                     break;
-                case MediaItem2.ItemType.TVShow:
+                case MediaItemRecord.ItemType.TVShow:
                     section = WelteVio.Media.TracksSectionType.TVShow;
                     break;
-                case MediaItem2.ItemType.MusicVideo:
+                case MediaItemRecord.ItemType.MusicVideo:
                     section = WelteVio.Media.TracksSectionType.AudioAndVideo;
                     break;
-                case MediaItem2.ItemType.Video:
+                case MediaItemRecord.ItemType.Video:
                     section = WelteVio.Media.TracksSectionType.Video;
                     break;
                 default:

@@ -8,7 +8,7 @@ namespace App.Media
     /// One row of the media track table, filled only by LoadItems and read-only afterwards. A
     /// column missing from the query leaves its field at the default.
     /// </summary>
-    internal sealed class MediaItem2
+    internal sealed class MediaItemRecord
     {
         private long persistentId;
         private long rawKind;
@@ -288,9 +288,9 @@ namespace App.Media
         /// Builds a fresh dictionary on every call, with one entry per row read, keyed by
         /// PersistentId. The transaction may be null; it is passed on unchanged to the command.
         /// </summary>
-        internal static Dictionary<long, MediaItem2> LoadItems(ConnectionFactory connectionFactory, DbConnection connection, DbTransaction transaction = null)
+        internal static Dictionary<long, MediaItemRecord> LoadItems(ConnectionFactory connectionFactory, DbConnection connection, DbTransaction transaction = null)
         {
-            Dictionary<long, MediaItem2> dictionary = new Dictionary<long, MediaItem2>();
+            Dictionary<long, MediaItemRecord> dictionary = new Dictionary<long, MediaItemRecord>();
             using (DbCommand command = connectionFactory.CreateCommand(StringTable.Get(10865), connection, transaction))
             {
                 using DbDataReader reader = command.ExecuteReader();
@@ -329,7 +329,7 @@ namespace App.Media
                 while (reader.Read())
                 {
                     // A new instance per row, so no value carries over from the previous row.
-                    MediaItem2 item = new MediaItem2();
+                    MediaItemRecord item = new MediaItemRecord();
                     // If the id column is absent, every item keeps PersistentId 0, and all rows
                     // are keyed under 0.
                     if (idOrdinal >= 0)

@@ -8,7 +8,7 @@ namespace App.Media {
     /// Read-only snapshot of one item row. Its fields are assigned only by LoadItems, so a record
     /// does not change once it has been added to the table.
     /// </summary>
-    internal sealed class ItemRecord3 {
+    internal sealed class PhotoItemRecord {
         
         private long id;
         
@@ -38,7 +38,7 @@ namespace App.Media {
         
         private System.Nullable<double> ratio = default(System.Nullable<double>);
 
-        public ItemRecord3() {
+        public PhotoItemRecord() {
         }
 
         internal long Id {
@@ -129,8 +129,8 @@ namespace App.Media {
         /// Runs one query and returns its rows keyed by id. The transaction may be null and is
         /// passed to the command as given. An empty result gives an empty table.
         /// </summary>
-        internal static System.Collections.Generic.Dictionary<long, ItemRecord3> LoadItems(SqliteDatabase database, System.Data.Common.DbConnection connection, System.Data.Common.DbTransaction transaction = null) {
-            System.Collections.Generic.Dictionary<long, ItemRecord3> items = new Dictionary<long, ItemRecord3>();
+        internal static System.Collections.Generic.Dictionary<long, PhotoItemRecord> LoadItems(SqliteDatabase database, System.Data.Common.DbConnection connection, System.Data.Common.DbTransaction transaction = null) {
+            System.Collections.Generic.Dictionary<long, PhotoItemRecord> items = new Dictionary<long, PhotoItemRecord>();
             System.Data.Common.DbCommand command = database.CreateCommand(StringTable.Get(20098), connection, transaction);
             try {
                 using System.Data.Common.DbDataReader reader = command.ExecuteReader();
@@ -154,7 +154,7 @@ namespace App.Media {
                 while (reader.Read()) {
                     // A fresh record is made for each row, so a skipped or NULL column leaves null
                     // (or 0 for id) rather than a value carried over from the previous row.
-                    ItemRecord3 item = new ItemRecord3();
+                    PhotoItemRecord item = new PhotoItemRecord();
                     // Without an id column every record keeps id 0, and all rows share that key.
                     // The cast unboxes: a NULL id throws NullReferenceException and an id boxed as
                     // another type throws InvalidCastException, and either ends the load.
