@@ -5,7 +5,7 @@ namespace App.Media {
 	public abstract class FileNode {
 		private FileNode parent;
 
-		private string path;
+		private string sanitizedName;
 
 		private string name;
 
@@ -43,36 +43,36 @@ namespace App.Media {
 			}
 		}
 
-		public virtual string Path //targetName
+		public virtual string SanitizedName
 		{
 			get {
-				return path;
+				return sanitizedName;
 			}
 			// Characters are swapped for '_' first, then the result is lowercased, so two names
-			// differing only in case share a Path.
+			// differing only in case share a SanitizedName.
 			private set {
 				string result = value;
 				for (int index = 0; index < invalidChars.Length; index++) {
 					result = result.Replace(invalidChars[index], '_');
 				}
 				result = result.ToLower();
-				path = result;
+				sanitizedName = result;
 			}
 		}
 
-		public string Name //realName
+		public string Name
 		{
 			get {
 				return name;
 			}
-			// Path is recomputed on every assignment, so it always matches Name.
+			// SanitizedName is recomputed on every assignment, so it always matches Name.
 			private set {
 				name = value;
-				Path = value;
+				SanitizedName = value;
 			}
 		}
 
-		public bool IsAnonymous { //isPlaceHolder
+		public bool IsAnonymous {
 			get {
 				return isAnonymous;
 			}

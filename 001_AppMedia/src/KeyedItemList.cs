@@ -9,11 +9,11 @@ namespace App.Media {
         }
 
         /// <summary>
-        /// Each entry is looked up by its Path.
+        /// Each entry is looked up by its SanitizedName.
         /// </summary>
         protected override string GetKeyForItem(TItem item) {
 
-			return item.Path;
+			return item.SanitizedName;
 
 		}
 

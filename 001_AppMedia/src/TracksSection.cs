@@ -88,8 +88,8 @@ namespace App.Media {
 		}
 		/// <summary>
 		/// Picks the item to point at, in this order. First the collection's selected item, when
-		/// the candidate is null or has the same Path under the collection's comparer. Then an item
-		/// already stored under the candidate's Path. Then existing, if it is still in the
+		/// the candidate is null or has the same SanitizedName under the collection's comparer. Then an item
+		/// already stored under the candidate's SanitizedName. Then existing, if it is still in the
 		/// collection. Otherwise the candidate itself. A null candidate never yields null.
 		/// </summary>
 		private T GetOrAddItem<T>(KeyedItemList<T> collection, T candidate, T existing=null)where T: FileNode, new() {
@@ -99,9 +99,9 @@ namespace App.Media {
 			if(isNew) {
 				selected=new T();
 			}
-			if(candidate==null||collection.Comparer.Equals(candidate.Path, selected.Path)) {
+			if(candidate==null||collection.Comparer.Equals(candidate.SanitizedName, selected.SanitizedName)) {
 				result=selected;
-			} else if(collection.TryGetValue(candidate.Path, out result)) {
+			} else if(collection.TryGetValue(candidate.SanitizedName, out result)) {
 				isNew=false;
 			} else if(existing!=null&&collection.Contains(existing)) {
 				result=existing;
