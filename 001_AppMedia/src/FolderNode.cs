@@ -8,7 +8,7 @@ namespace App.Media {
 		/// <summary>
 		/// The nearest TracksSection, including this node, or null.
 		/// </summary>
-		internal virtual TracksSection FindArchiveAncestor() {
+		internal virtual TracksSection FindSection() {
 			TracksSection section;
 			FileNode node = this;
 			while ((section = node as TracksSection) == null && node != null) {

@@ -157,9 +157,9 @@ namespace App.Media {
 			track.SourceFile=this.GetOrAddItem(tracks, track.AlbumName!=null||track.SortTitle!=null?new TrackNode(track.AlbumName, track.SortTitle, newValue):null);
 		}
 		/// <summary>
-		/// A section is its own archive ancestor, so upward searches stop here.
+		/// A section is its own nearest section, so upward searches stop here.
 		/// </summary>
-		internal override TracksSection FindArchiveAncestor() {
+		internal override TracksSection FindSection() {
 			return this;
 		}
 		public static string GetSectionName(WelteVio.Media.TracksSectionType kind, bool useDefaultName=false) {
